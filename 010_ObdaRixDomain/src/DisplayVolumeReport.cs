@@ -1,0 +1,10 @@
+namespace ObdaRix.Domain;
+
+/// <summary>
+/// One refresh of the display's volume controls: the current state, when known, plus which
+/// controls can actuate.
+/// </summary>
+public sealed record DisplayVolumeReport(
+    SoundVolume? Volume,
+    bool CanSetLevel,
+    bool CanSetMute);

@@ -1,0 +1,4 @@
+namespace ObdaRix.Domain;
+
+/// <summary> The parts of a recording's timeline. </summary>
+public enum TimelinePart { Track, Start, End, Playhead }

@@ -1,0 +1,26 @@
+using System.Collections.Generic;
+using ObdaRix.Application;
+using ObdaRix.Domain;
+
+namespace ObdaRix.Presentation;
+
+/// <summary>
+/// Everything the toolbox page can ask of the app: the state of the window shortcuts, the display
+/// and sign-in screen settings, and the files, screenshot, trial and workspace actions.
+/// </summary>
+public sealed record ToolboxActions(
+    System.Func<WindowShortcutRow, ShortcutRowState> State,
+    System.Action<WindowShortcutRow, bool> SetOn,
+    System.Func<WindowShortcutRow, ShortcutModifiers, bool> SetModifiers,
+    System.Action<IReadOnlyCollection<WindowShortcutRow>> RestoreDefaults,
+    System.Action SettingsWereReset,
+    System.Func<bool> SleepsAndWakesDisplays,
+    System.Action<bool> SetSleepsAndWakesDisplays,
+    System.Func<bool> ShowsSignInScreen,
+    System.Action<bool> SetShowsSignInScreen,
+    System.Func<bool> IsHostUnavailable,
+    System.Action CheckHost,
+    FilesActions Files,
+    ScreenshotSettingsActions Screenshots,
+    ToolTrials Trials,
+    WorkspacesActions Workspaces);

@@ -1,0 +1,135 @@
+using System.Text;
+using ObdaRix.Application;
+using ObdaRix.Domain;
+using ObdaRix.Infrastructure.Engine.Native;
+
+namespace ObdaRix.Infrastructure.Engine;
+
+internal static class EventDecoder
+{
+    /// <summary>`WSAECONNREFUSED` (10061).</summary>
+    private const int WinsockConnectionRefused = 10061;
+
+    private static ControlMessageEvent Message(uint session, in SdControlMessage native)
+    {
+        unsafe
+        {
+            // The body is copied out because the native buffer is only valid during the event
+            // callback.
+            return new ControlMessageEvent(session, native.Kind,
+                new ReadOnlySpan<byte>((void*)native.Body, (int)native.Length).ToArray(),
+                new MonotonicInstant((long)native.ReceivedNs));
+        }
+    }
+
+    private static FilesMessageEvent FilesMessage(uint session, uint files,
+        in SdControlMessage native)
+    {
+        unsafe
+        {
+            return new FilesMessageEvent(session, files, native.Kind,
+                new ReadOnlySpan<byte>((void*)native.Body, (int)native.Length).ToArray());
+        }
+    }
+
+    private static FileContentEvent Content(uint session, uint files, in SdFileContent native)
+    {
+        unsafe
+        {
+            return new FileContentEvent(
+                session, files, native.Request, native.Offset,
+                new ReadOnlySpan<byte>((void*)native.Data, (int)native.Length).ToArray());
+        }
+    }
+
+    private static ControlOpened Opened(in SdControlOpened native)
+    {
+        // Codes other than 1 and 2 mean no fallback took place.
+        var fallback = native.IPv4Fallback switch
+        {
+            1 => IPv4FallbackReason.CombinedTooLarge,
+            2 => IPv4FallbackReason.PathMtuBelowCombinedIpv4Minimum,
+            _ => (IPv4FallbackReason?)null,
+        };
+        // An unsealed open carries no installation or identity, only the IPv4 fallback reason.
+        if (native.Sealed == 0)
+            return new ControlOpened(false, null, null, fallback);
+        unsafe
+        {
+            // The bytes are taken as they arrive, so no swap at the boundary.
+            fixed (byte* installationId = native.DisplayInstallationId,
+                   identity = native.DisplayIdentity)
+                return new ControlOpened(true,
+                    InstallationId.FromRfc4122Bytes(
+                        new ReadOnlySpan<byte>(installationId, 16)),
+                    new ConnectionIdentity(
+                        new ReadOnlySpan<byte>(identity, 32)),
+                    fallback);
+        }
+    }
+
+    private static ConnectionClose Close(in SdClosed native)
+    {
+        var reason = native.Reason switch
+        {
+            (int)SdCloseReason.Local => ConnectionCloseReason.Local,
+            (int)SdCloseReason.PeerLeft => ConnectionCloseReason.PeerClosed,
+            (int)SdCloseReason.AddressInUse => ConnectionCloseReason.AddressInUse,
+            (int)SdCloseReason.Unsuitable => ConnectionCloseReason.UnsuitableNetwork,
+            (int)SdCloseReason.Untrusted => ConnectionCloseReason.Untrusted,
+            (int)SdCloseReason.HelperLost => ConnectionCloseReason.HelperLost,
+            (int)SdCloseReason.Superseded => ConnectionCloseReason.Superseded,
+            (int)SdCloseReason.VerificationFailed => ConnectionCloseReason.VerificationFailed,
+            (int)SdCloseReason.SuitabilityOutOfDate => ConnectionCloseReason.SuitabilityOutOfDate,
+            _ => ConnectionCloseReason.Failed,
+        };
+        // A refused connection is flagged apart from every other failure.
+        return new ConnectionClose(reason, reason == ConnectionCloseReason.Failed
+            && native.SystemError == WinsockConnectionRefused);
+    }
+
+    /// <summary>
+    /// Untrusted counts as a helper malfunction here, while for a connection it keeps its own close
+    /// reason.
+    /// </summary>
+    private static ConsoleFailureCause HelperFailure(in SdClosed native) => native.Reason switch
+    {
+        (int)SdCloseReason.Failed or (int)SdCloseReason.Untrusted
+            => ConsoleFailureCause.Malfunction,
+        (int)SdCloseReason.PeerLeft or (int)SdCloseReason.Local
+            => ConsoleFailureCause.PeerClosed,
+        _ => ConsoleFailureCause.Recoverable,
+    };
+
+    private static unsafe SpeedTestSent SpeedTest(in SdSpeedTestDone native)
+    {
+        // BurstCount sizes the array, so it must not exceed the entries the native SendStartedNs
+        // buffer holds.
+        var starts = new MonotonicInstant[(int)native.BurstCount];
+        for (var index = 0; index < starts.Length; index++)
+            starts[index] = new MonotonicInstant((long)native.SendStartedNs[index]);
+        // Any outcome code other than completed or cancelled is treated as failed.
+        var outcome = native.Outcome == (int)SdSpeedOutcome.Completed
+            ? SpeedTestSendOutcome.Completed
+            : native.Outcome == (int)SdSpeedOutcome.Cancelled
+                ? SpeedTestSendOutcome.Cancelled
+                : SpeedTestSendOutcome.Failed;
+        return new SpeedTestSent((int)native.TestNumber, outcome, starts);
+    }
+
+    private static LogEvent Log(in SdLog native)
+    {
+        var level = native.Level switch
+        {
+            (int)SdLogLevel.Error => LogLevel.Error,
+            (int)SdLogLevel.Warning => LogLevel.Warning,
+            (int)SdLogLevel.Info => LogLevel.Info,
+            _ => LogLevel.Debug,
+        };
+        unsafe
+        {
+            return new LogEvent(level,
+                Encoding.UTF8.GetString(native.Text, (int)native.Length));
+        }
+    }
+}
