@@ -17,7 +17,9 @@ public enum ConnectingStep
 /// </summary>
 public enum IPv4FallbackReason { LinkLocalSilent, LinkLocalFailed, NoLinkLocalAddress }
 
+#if false // declared in LinkKind.cs, whose order LinkKinds.Min relies on
 public enum LinkKind { Unknown, DeviceCable, UsbNetwork, Wifi, Ethernet, Thunderbolt }
+#endif
 
 public enum LinkUnavailability
 {

@@ -31,12 +31,12 @@ public sealed class FileTransferBatches
         {
             // A member joining a cancelled batch gets no batch id and is told it is cancelled, so
             // it never starts; LastLive is left alone and the batch can still expire.
-            return new(null, Cancelled: true);
+            return new(null, IsRefused: true);
         }
 
         // Joining counts as activity and keeps the batch open for another Linger.
         batch.LastLive = now;
-        return new(batch.Id, Cancelled: false);
+        return new(batch.Id, IsRefused: false);
     }
 
     /// <summary>Starts tracking a batch for the folder <paramref name="folder"/>.</summary>

@@ -128,7 +128,7 @@ public static class LinkChoicePolicy
             // A candidate with no reusable level is measured, except at the Floor, where
             // only a device cable is worth measuring.
             if (others.FirstOrDefault(candidate => measured.ReusableLevel(candidate.Kind, now, facts.ThunderboltSpeed) is null
-                                                   && (live < QualityLevel.Floor || candidate.Kind is LinkKind.DeviceCable)) is { } toMeasure)
+                                                   && (live < QualityLevel.Low || candidate.Kind is LinkKind.DeviceCable)) is { } toMeasure)
                 return new LinkReview.Measure(toMeasure);
 
             // Every candidate either measured at or below the live level, or is not worth

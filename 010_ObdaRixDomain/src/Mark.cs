@@ -5,7 +5,9 @@ using System.Numerics;
 namespace ObdaRix.Domain;
 
 /// <summary>The markup tool that produced a mark.</summary>
+#if false // declared in Markup.cs
 public enum MarkupTool { None, Arrow, Line, Rectangle, Oval, Text, Steps, Pencil, Highlighter, Pixelate }
+#endif
 
 /// <summary>One annotation in an image's vector layer.</summary>
 /// <remarks>

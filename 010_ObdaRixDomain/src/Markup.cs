@@ -7,6 +7,8 @@ public enum MarkupRecordRequest { Video, Gif }
 
 public enum MarkupTool
 {
+    /// <summary>No tool: a mark made by none (MarkGeometry leaves it as it is).</summary>
+    None,
     Select,
     Arrow,
     Text,

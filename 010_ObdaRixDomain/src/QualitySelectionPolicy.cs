@@ -39,10 +39,10 @@ public static class QualitySelectionPolicy
             Effective: effective,
             Adjustment: Adjustment(requested, target, effective, Availability(target)),
             Suggestion: Suggestion(facts.Choice, offered, Deliverable(offered)),
-            Offered: offered,
-            Lossless: lossless,
-            Compressed: compressed,
-            Note: lossless.IsAvailable && facts.Raw == RawQualification.ConfirmedBelowRawRate
+            Recommended: offered,
+            LosslessAvailability: lossless,
+            CompressedAvailability: compressed,
+            LosslessNote: lossless.IsAvailable && facts.Raw == RawQualification.ConfirmedBelowRawRate
                 ? QualityNote.LinkMeasuredSlower : null);
 
         // Lossless is judged on the link's measurement as well; the compressed levels on the

@@ -66,7 +66,7 @@ public static class ShortcutKeys
     /// <summary>
     /// The number key that switches to workspace <paramref name="number" />.
     /// </summary>
-    public static ShortcutKey Of(WorkspaceNumber number) => (ShortcutKey)((int)ShortcutKey.One + (number.Value - 1));
+    public static ShortcutKey Of(WorkspaceNumber number) => (ShortcutKey)((int)ShortcutKey.Digit1 + (number.Value - 1));
 
     /// <summary>
     /// Which workspace <paramref name="key" /> switches to, or <c>null</c>
@@ -74,13 +74,13 @@ public static class ShortcutKeys
     /// </summary>
     public static WorkspaceNumber? NumberOf(ShortcutKey key)
     {
-        // Relies on One to Nine being consecutive in ShortcutKey, as Of(WorkspaceNumber) does.
-        if (key < ShortcutKey.One || key > ShortcutKey.Nine)
+        // Relies on Digit1 to Digit9 being consecutive in ShortcutKey, as Of(WorkspaceNumber) does.
+        if (key < ShortcutKey.Digit1 || key > ShortcutKey.Digit9)
             return null;
 
-        // Key One gives 1 and Nine gives 9, always within WorkspaceNumber's range, so Of never
+        // Key Digit1 gives 1 and Digit9 gives 9, always within WorkspaceNumber's range, so Of never
         // returns null here.
-        return WorkspaceNumber.Of(((int)key - (int)ShortcutKey.One) + 1);
+        return WorkspaceNumber.Of(((int)key - (int)ShortcutKey.Digit1) + 1);
     }
 
     /// <summary>How the settings window names a key: number keys by their digit.</summary>

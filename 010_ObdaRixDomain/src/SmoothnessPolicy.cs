@@ -93,7 +93,7 @@ public static class SmoothnessPolicy
     /// on its speed alone.
     /// </summary>
     public static TimeSpan? LatencyBudget(SmoothnessStream stream) =>
-        stream.Codec != VideoCodec.None || stream.IsFullColour ? null : RawLatencyBudget;
+        stream.Codec != CodecKind.Raw || stream.IsFullColour ? null : RawLatencyBudget;
 
     /// <summary>Whether a stream's replaced frames count against it: they do unless it already carries full colour.</summary>
     public static bool CountsReplacedFrames(SmoothnessStream stream) => !stream.IsFullColour;
@@ -166,7 +166,7 @@ public static class SmoothnessPolicy
 
         // Highest quality is suggested only when a codec is in use and the options offer it;
         // otherwise the choice falls to the link.
-        if (stream.Codec != VideoCodec.None && options.OffersHighest)
+        if (stream.Codec != CodecKind.Raw && options.OffersHighest)
         {
             return SmoothnessAdvice.HighestQuality;
         }
@@ -192,7 +192,7 @@ public static class SmoothnessPolicy
         reachesOverThunderbolt && preferences.CandidateOrder.FirstOrDefault() != LinkKind.Thunderbolt
             ? preferences.PreferredClass switch
             {
-                PreferredLinkClass.Link or PreferredLinkClass.DeviceCable => SmoothnessCable.OtherConnectionPreferred,
+                PreferredLinkClass.Ethernet or PreferredLinkClass.Wifi or PreferredLinkClass.Network => SmoothnessCable.OtherConnectionPreferred,
                 _ => SmoothnessCable.NotPreferred,
             }
             : SmoothnessCable.Unavailable;

@@ -16,8 +16,8 @@ public sealed record StillRefinement(BitRate BitRate, TimeSpan Stillness, int Fr
     {
         (TimeSpan Interval, int FrameCount)? pacing = level switch
         {
-            QualityLevel.Compact when streamsFullRaster => FullRasterLowPacing,
-            QualityLevel.High or QualityLevel.Exact
+            QualityLevel.Low when streamsFullRaster => FullRasterLowPacing,
+            QualityLevel.High or QualityLevel.Medium
                 when codec == CodecKind.Hevc || (codec == CodecKind.H264 && streamsFullRaster) => FullRatePacing,
             _ => null,
         };

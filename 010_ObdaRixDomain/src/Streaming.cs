@@ -34,7 +34,9 @@ public enum QualityRestriction
     DisplayCannotDecode,
 }
 
+#if false // declared in EncoderRasterLadder.cs
 public enum RasterStep { Down, Up }
+#endif
 
 /// <summary>
 /// Qualifications move from Unconfirmed through the confirmed or measured states, and the two

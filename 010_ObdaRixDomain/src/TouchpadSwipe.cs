@@ -62,10 +62,10 @@ public sealed class TouchpadSwipe
         // Vertical wins when it travels at least 0.1 and at least twice the horizontal; checked
         // first, so it takes precedence.
         if (vertical >= MinimumTravel && vertical >= MinimumDominance * horizontal)
-            return dy < 0 ? DesktopGestureAction.Up : DesktopGestureAction.Down;
+            return dy < 0 ? DesktopGestureAction.MissionControl : DesktopGestureAction.AppWindows;
 
         if (horizontal >= MinimumTravel && horizontal >= MinimumDominance * vertical)
-            return dx < 0 ? DesktopGestureAction.LeftMost : DesktopGestureAction.RightMost;
+            return dx < 0 ? DesktopGestureAction.SpaceLeft : DesktopGestureAction.SpaceRight;
 
         return null;
     }
