@@ -37,8 +37,8 @@ public sealed class ProMenuText(TextCatalog text)
     /// </summary>
     public string Snap(SnapPosition position) => position switch
     {
-        SnapPosition.Left        => text.Get("windowManagement.leftHalf"),
-        SnapPosition.Right       => text.Get("windowManagement.rightHalf"),
+        SnapPosition.LeftHalf    => text.Get("windowManagement.leftHalf"),
+        SnapPosition.RightHalf   => text.Get("windowManagement.rightHalf"),
         SnapPosition.TopLeft     => text.Get("windowManagement.topLeft"),
         SnapPosition.TopRight    => text.Get("windowManagement.topRight"),
         SnapPosition.BottomLeft  => text.Get("windowManagement.bottomLeft"),
@@ -59,10 +59,10 @@ public sealed class ProMenuText(TextCatalog text)
     /// </summary>
     private string KeyName(ShortcutKey key) => key switch
     {
-        ShortcutKey.Left  => text.Get("shortcuts.keyLeft"),
-        ShortcutKey.Right => text.Get("shortcuts.keyRight"),
-        ShortcutKey.Up    => text.Get("shortcuts.keyUp"),
-        ShortcutKey.Down  => text.Get("shortcuts.keyDown"),
+        ShortcutKey.LeftArrow  => text.Get("shortcuts.keyLeft"),
+        ShortcutKey.RightArrow => text.Get("shortcuts.keyRight"),
+        ShortcutKey.UpArrow    => text.Get("shortcuts.keyUp"),
+        ShortcutKey.DownArrow  => text.Get("shortcuts.keyDown"),
         _                 => ShortcutKeys.Name(key),
     };
 }

@@ -52,10 +52,10 @@ public sealed class ScreenshotsText(TextCatalog text)
     /// </summary>
     public string Action(CaptureAction action) => text.Get(action switch
     {
-        CaptureAction.Area => "screenshots.captureArea",
-        CaptureAction.Screen => "screenshots.captureScreen",
-        CaptureAction.Text => "screenshots.captureText",
-        CaptureAction.Record => "screenshots.recordScreen",
+        CaptureAction.CaptureArea => "screenshots.captureArea",
+        CaptureAction.CaptureScreen => "screenshots.captureScreen",
+        CaptureAction.CaptureText => "screenshots.captureText",
+        CaptureAction.RecordScreen => "screenshots.recordScreen",
         _ => "screenshots.repeatArea",
     });
 
@@ -65,8 +65,8 @@ public sealed class ScreenshotsText(TextCatalog text)
     /// </summary>
     public string AfterCapture(AfterCapture choice) => text.Get(choice switch
     {
-        ObdaRix.Domain.AfterCapture.Copy => "screenshots.afterCopy",
-        ObdaRix.Domain.AfterCapture.Save => "screenshots.afterSave",
+        ObdaRix.Domain.AfterCapture.CopyAndClose => "screenshots.afterCopy",
+        ObdaRix.Domain.AfterCapture.SaveAndClose => "screenshots.afterSave",
         _ => "screenshots.afterShowMarkup",
     });
 
@@ -75,7 +75,7 @@ public sealed class ScreenshotsText(TextCatalog text)
     /// the toolbox's shared formatter.
     /// </summary>
     public string Modifiers(ShortcutModifiers modifiers) =>
-        modifiers == ShortcutModifiers.None ? NoModifier : ToolboxText.Modifiers(modifiers);
+        modifiers == 0 ? NoModifier : ToolboxText.Modifiers(modifiers);
 
     /// <summary>One key's own name — most are themselves; PrintScreen gets the language's name for it.</summary>
     public string KeyName(string key) =>
@@ -86,7 +86,7 @@ public sealed class ScreenshotsText(TextCatalog text)
     public string Shortcut(CaptureShortcut? shortcut) => shortcut switch
     {
         null => NoShortcut,
-        { Modifiers: ShortcutModifiers.None } s => KeyName(s.Key),
+        { Modifiers: 0 } s => KeyName(s.Key),
         { } s => $"{ToolboxText.Modifiers(s.Modifiers)}+{KeyName(s.Key)}",
     };
 
@@ -94,7 +94,7 @@ public sealed class ScreenshotsText(TextCatalog text)
     public string WithShortcut(string title, CaptureShortcut? shortcut) => shortcut is not null ? $"{title}\t{Shortcut(shortcut)}" : title;
 
     /// <summary>Why the shortcut box refused what was typed.</summary>
-    public string Refusal(CaptureShortcutRefusal refusal) => text.Get(refusal == CaptureShortcutRefusal.NoModifier
+    public string Refusal(CaptureShortcutRefusal refusal) => text.Get(refusal == CaptureShortcutRefusal.NoModifierKeys
         ? "screenshots.noModifierKeys"
         : "shortcuts.sameAsOther");
     public string WindowsPrintScreen => text.Get("screenshots.windowsPrintScreen");

@@ -69,7 +69,7 @@ public sealed class TextCatalog
     public string CodecName(ObdaRix.Domain.CodecKind codec, string rawName) =>
         codec switch
         {
-            ObdaRix.Domain.CodecKind.Cpu => rawName,
+            ObdaRix.Domain.CodecKind.Raw => rawName,
             ObdaRix.Domain.CodecKind.Hevc => Get("advanced.hevc"),
             _ => Get("advanced.h264")
         };

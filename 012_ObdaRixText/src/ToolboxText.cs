@@ -163,12 +163,12 @@ public sealed class ToolboxText
         => state switch
         {
             DisplayFilesState.Available => text.Get("files.state.available"),
-            DisplayFilesState.Disconnected => text.Get("status.notConnected"),
-            DisplayFilesState.StatusStale => text.Format("files.state.displayNeedsUpdate", display),
+            DisplayFilesState.NotConnected => text.Get("status.notConnected"),
+            DisplayFilesState.DisplayNeedsUpdate => text.Format("files.state.displayNeedsUpdate", display),
             DisplayFilesState.NotShared => text.Get("files.state.notShared"),
-            DisplayFilesState.PeerRequired => text.Format(touch ? "files.state.awaitingApprovalTouch" : "files.state.awaitingApproval", display),
-            DisplayFilesState.PeerDenied => text.Get("files.state.denied"),
-            DisplayFilesState.PeerIdentityChanged => text.Format("files.state.identityChanged", display),
+            DisplayFilesState.AwaitingApproval => text.Format(touch ? "files.state.awaitingApprovalTouch" : "files.state.awaitingApproval", display),
+            DisplayFilesState.Denied => text.Get("files.state.denied"),
+            DisplayFilesState.IdentityChanged => text.Format("files.state.identityChanged", display),
             _ => text.Format("files.state.failed", display)
         };
 
@@ -180,7 +180,7 @@ public sealed class ToolboxText
         => state switch
         {
             DisplayFilesState.Available => text.Pair(display, text.Get("common.allowed")),
-            DisplayFilesState.Disconnected or DisplayFilesState.NotShared or DisplayFilesState.PeerDenied => text.Pair(display, FilesState(state, display, touch)),
+            DisplayFilesState.NotConnected or DisplayFilesState.NotShared or DisplayFilesState.Denied => text.Pair(display, FilesState(state, display, touch)),
             _ => FilesState(state, display, touch)
         };
 
@@ -213,7 +213,7 @@ public sealed class ToolboxText
     /// </summary>
     private static readonly (ShortcutModifiers Modifier, string Name)[] ModifierNames =
     [
-        (ShortcutModifiers.Windows, "Win"),
+        (ShortcutModifiers.Win, "Win"),
         (ShortcutModifiers.Control, "Ctrl"),
         (ShortcutModifiers.Alt, "Alt"),
         (ShortcutModifiers.Shift, "Shift")
@@ -225,10 +225,10 @@ public sealed class ToolboxText
     private static string KeyName(ShortcutKey key)
         => key switch
         {
-            ShortcutKey.Left => "←",
-            ShortcutKey.Right => "→",
-            ShortcutKey.Up => "↑",
-            ShortcutKey.Down => "↓",
+            ShortcutKey.LeftArrow => "←",
+            ShortcutKey.RightArrow => "→",
+            ShortcutKey.UpArrow => "↑",
+            ShortcutKey.DownArrow => "↓",
             _ => ShortcutKeys.Name(key)
         };
 }

@@ -67,7 +67,7 @@ public sealed class TransfersText
         // name the display.
         return reason switch
         {
-            FileTransferFailure.NotConnected => text.Format("win.transfers.failedDisconnected", display),
+            FileTransferFailure.Disconnected => text.Format("win.transfers.failedDisconnected", display),
             FileTransferFailure.NoSpace => text.Format("win.transfers.failedNoSpace", display),
             FileTransferFailure.TooLarge => text.Format("win.transfers.failedTooLarge", display),
             FileTransferFailure.Denied => text.Format("win.transfers.failedDenied", display),
