@@ -17,7 +17,7 @@ namespace ObdaRix.Wire;
 /// <para>The manner of a scroll and the touchpad measurements are not wire fields at all: they
 /// arrive as axis quantities and the values derived from them are not transmitted, so the
 /// contract cannot carry a derived value that could disagree with its components.</para></remarks>
-public sealed record DesktopSample(
+public sealed partial record DesktopSample(
     string Event,
     string? Button = null,
     string? Unit = null,

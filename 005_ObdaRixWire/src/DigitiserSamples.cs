@@ -30,6 +30,7 @@ public static class PenTool
     internal static readonly string[] All = [Pen, Eraser];
 }
 
+#if false // declared in Pen.cs
 /// <summary>Each pen sample, in the order the host saw them.</summary>
 public sealed record PenEvents(PenSample[] Samples) : IControlMessage
 {
@@ -46,3 +47,4 @@ public sealed record PenEvents(PenSample[] Samples) : IControlMessage
         return this;
     }
 }
+#endif

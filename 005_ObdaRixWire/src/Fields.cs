@@ -5,7 +5,7 @@ namespace ObdaRix.Wire;
 
 /// <summary>The checks of one <see cref="IControlMessage.Checked"/> call: clamping, closed
 /// sets, absorbed fields, and the fields it had to drop, collected in order.</summary>
-internal sealed class FieldCheck
+internal sealed partial class FieldCheck
 {
     /// <summary>
     /// Bounds a batch and sizes the prefix table, so a batch never indexes past the prebuilt

@@ -146,7 +146,7 @@ public sealed record FilesRequest(
     private static long? Within(
         long? value, long least, long most, string key)
     {
-        _ = FieldCheck.Within(value, least, most, key);
+        FieldCheck.Within(value, least, most, key);
         return value;
     }
 
@@ -179,10 +179,10 @@ public sealed record FilesReply(
     IControlMessage IControlMessage.Checked(FieldCheck check)
     {
         FilesLimits.RequestId(Id, "id");
-        _ = FieldCheck.Within(Next, 0L, uint.MaxValue, "next");
+        FieldCheck.Within(Next, 0L, uint.MaxValue, "next");
         // An inline read reply holds at most 4194304 bytes, the same ceiling a read request may
         // ask for, and may be zero for an empty slice.
-        _ = FieldCheck.Within(Length, 0L, 4194304L, "length");
+        FieldCheck.Within(Length, 0L, 4194304L, "length");
         if (Items is not null)
         {
             // A listing batch holds at most 1000 items; a longer listing continues through the

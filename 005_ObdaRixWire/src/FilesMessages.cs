@@ -53,7 +53,7 @@ public sealed record FileRoot(long Id, string Kind, string Name, ulong Capacity,
 /// <param name="Version">An opaque value identifying this content revision.</param>
 /// <param name="Hidden">Whether the entry is hidden.</param>
 /// <param name="ReadOnly">Whether the entry refuses writes.</param>
-public sealed record FileItem(ulong Id, string Name, string Kind, ulong? Size, long Modified,
+public sealed partial record FileItem(ulong Id, string Name, string Kind, ulong? Size, long Modified,
     long Created, string Version, bool? Hidden = null, bool? ReadOnly = null)
 {
 }

@@ -3,13 +3,13 @@ using System.Text.Json.Serialization;
 namespace ObdaRix.Wire;
 
 /// <summary>A key going down, coming up, or arriving as text.</summary>
-public sealed record KeySample(string Event, long? Usage, string[]? Modifiers,
+public sealed partial record KeySample(string Event, long? Usage, string[]? Modifiers,
                                string? Text, long Time) : ISample<KeySample>
 {
     /// <summary>What secure text the host lets through, in UTF-8 bytes.</summary>
     private const int MaximumTextBytes = 256;
 
-    internal KeySample Checked(FieldCheck check, string prefix)
+    KeySample ISample<KeySample>.Checked(FieldCheck check, string prefix)
     {
         // Usage is a 16-bit code, so 0 to 0xFFFF inclusive.
         FieldCheck.Within(Usage, 0, 0xFFFF, "usage", prefix);
@@ -17,7 +17,7 @@ public sealed record KeySample(string Event, long? Usage, string[]? Modifiers,
         // The message is built before the event is known, since it is used only when the event is
         // unrecognised.
         string stated = Event.Equals(KeyEvent.Text)
-            ? $"{prefix}event is \"text\" for a sample that is not a {Android.Policy.MeasuredNoun}"
+            ? $"{prefix}event is \"text\" for a sample that is not a {KeyEvent.Text} sample"
             : $"{prefix}event is {JsonString.Quote(Event)}";
 
         // An unknown event still has its other fields and modifiers checked, so every fault is
@@ -41,7 +41,7 @@ public sealed record KeySample(string Event, long? Usage, string[]? Modifiers,
                 check.Absent(Usage, $"{prefix}usage", $"{prefix}event is {Event}");
                 // A text event must carry text, capped at 256 UTF-8 bytes.
                 FieldCheck.Required(Text, $"{prefix}text", $"{prefix}event is text");
-                FieldCheck.Within(Text, MaximumTextBytes, $"{prefix}text");
+                FieldCheck.Bytes(Text, MaximumTextBytes, $"{prefix}text");
                 break;
         }
 

@@ -29,9 +29,9 @@ public sealed record PenSample(
         // Out-of-range positions are clamped, never rejected.
         return this with
         {
-            X = check.Clamp(X, 0, Geometry.Micro, "x", prefix),
-            Y = check.Clamp(Y, 0, Geometry.Micro, "y", prefix),
-            Pressure = firm ? check.Clamp(Pressure, 0, Geometry.Micro, "pressure", prefix)
+            X = check.Clamp(X, 0, Millionths.Whole, "x", prefix),
+            Y = check.Clamp(Y, 0, Millionths.Whole, "y", prefix),
+            Pressure = firm ? check.Clamp(Pressure, 0, Millionths.Whole, "pressure", prefix)
                 : check.Dropped(Pressure, "pressure", prefix),
             Altitude = firm ? check.Clamp(Altitude, 0, PerpendicularMicroradians, "altitude", prefix)
                 : check.Dropped(Altitude, "altitude", prefix),

@@ -21,8 +21,8 @@ public sealed record PointerSample(
         return this with
         {
             Button = Phase == "move" ? null : Button,
-            X = check.Clamp(X, 0, Geometry.Micro, "x", prefix),
-            Y = check.Clamp(Y, 0, Geometry.Micro, "y", prefix)
+            X = check.Clamp(X, 0, Millionths.Whole, "x", prefix),
+            Y = check.Clamp(Y, 0, Millionths.Whole, "y", prefix)
         };
     }
 }
@@ -58,8 +58,8 @@ public sealed record Scroll(
         var (px, py) = TouchPoint.Checked(X, Y, check);
         return this with
         {
-            Dx = check.Clamp(Dx, -Geometry.Micro, Geometry.Micro, "dx", ""),
-            Dy = check.Clamp(Dy, -Geometry.Micro, Geometry.Micro, "dy", ""),
+            Dx = check.Clamp(Dx, -Millionths.Whole, Millionths.Whole, "dx", ""),
+            Dy = check.Clamp(Dy, -Millionths.Whole, Millionths.Whole, "dy", ""),
             X = px,
             Y = py
         };
@@ -78,6 +78,6 @@ public sealed record Magnify(
         FieldCheck.Token(Phase, GesturePhase.All, "phase", "");
         FieldCheck.Within(Time, 0, Int64.MaxValue, "time", "");
         var (px, py) = TouchPoint.Checked(X, Y, check);
-        return this with { Delta = check.Clamp(Delta, -Geometry.Micro, Geometry.Micro, "delta", ""), X = px, Y = py };
+        return this with { Delta = check.Clamp(Delta, -Millionths.Whole, Millionths.Whole, "delta", ""), X = px, Y = py };
     }
 }

@@ -6,9 +6,11 @@ namespace ObdaRix.Wire;
 /// <param name="Playback">How the host hears the peers, one <see cref="SoundPlayback"/> value.</param>
 /// <param name="Output">The host's playback output, one <see cref="SoundOutput"/> value.</param>
 /// <param name="Muted">Whether that output is muted.</param>
+/// <param name="Channel">Which channels of the computer's sound the display plays; absent means stereo.</param>
 public sealed record SoundState(string Playback,
                                 string Output,
-                                bool Muted) : IControlMessage
+                                bool Muted,
+                                string? Channel = null) : IControlMessage
 {
     /// <summary>Its message kind.</summary>
     public static ushort Kind => 25;
