@@ -53,19 +53,19 @@ public static class AccessPolicy
             {
                 // The hour is spent once the used time reaches it exactly: 60 minutes used blocks,
                 // 59 minutes 59 seconds does not.
-                return pictureTimeUsed >= PictureTimeBeforeSignIn ? AccessBlock.PictureTimeUsed : null;
+                return pictureTimeUsed >= PictureTimeBeforeSignIn ? AccessBlock.PictureTimeUsedUp : null;
             }
 
             // Outside setup, a signed-out person is asked to sign in whatever time is left of the
             // hour.
-            return AccessBlock.SignInRequired;
+            return AccessBlock.SignedOut;
         }
 
         // The limit is counted from the snapshot's issue time, so an answer issued 30 days ago
         // blocks, and one issued 29 days and 23 hours ago does not.
         if (snapshot is null || now - snapshot.IssuedAt >= OfflineLimit)
         {
-            return AccessBlock.Offline;
+            return AccessBlock.VerificationRequired;
         }
 
         // A trial with no end date never expires here; only an explicit Expired state or a passed
@@ -73,7 +73,7 @@ public static class AccessPolicy
         bool hasExpired = snapshot.State == EntitlementState.Expired
                           || (snapshot is { State: EntitlementState.Trial, TrialEndsAt: not null } && now >= snapshot.TrialEndsAt.Value);
 
-        return hasExpired ? AccessBlock.Expired : null;
+        return hasExpired ? AccessBlock.TrialEnded : null;
     }
 
     /// <summary>

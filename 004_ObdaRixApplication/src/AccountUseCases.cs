@@ -232,7 +232,7 @@ public sealed partial class AccountUseCases : IAsyncDisposable
             if (this.lastForcedRefresh is not { } last || now - last >= ForcedRefreshSpacing)
             {
                 this.lastForcedRefresh = now;
-                request = EntitlementRequest.ForcedRefresh;
+                request = EntitlementRequest.Forced;
             }
         }
 
@@ -362,7 +362,7 @@ public sealed partial class AccountUseCases : IAsyncDisposable
     /// <returns>What it did; see <see cref="BuyAsync"/>.</returns>
     public async Task<CheckoutOutcome> UpgradeAsync(ProUpgradeEntryPoint entryPoint, CancellationToken cancellation)
     {
-        var outcome = await CheckoutAsync(CheckoutProduct.ProUpgrade, cancellation).ConfigureAwait(false);
+        var outcome = await CheckoutAsync(CheckoutProduct.WindowsPro, cancellation).ConfigureAwait(false);
 
         if (outcome is CheckoutOutcome.Opened)
         {
@@ -495,7 +495,7 @@ public sealed partial class AccountUseCases : IAsyncDisposable
     /// upgrade, a licence for the licence.
     /// </summary>
     private static bool Holds(EntitlementSnapshot? snapshot, CheckoutProduct product)
-        => product == CheckoutProduct.ProUpgrade
+        => product == CheckoutProduct.WindowsPro
             ? snapshot is { Tier: LicenceTier.Pro }
             : snapshot is { State: EntitlementState.Licensed };
 
@@ -533,7 +533,7 @@ public sealed partial class AccountUseCases : IAsyncDisposable
     private void OnStatusChanged(ComputerStatus status)
     {
         // Any status change is posted; the handler itself does no work on the raising thread.
-        this.mailbox.Post(UnblockBrowserProviders);
+        this.mailbox.Post(Evaluate);
     }
 
     /// <summary>Writes the counted picture time back while it is being used, then reschedules itself.</summary>

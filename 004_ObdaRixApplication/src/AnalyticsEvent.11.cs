@@ -16,13 +16,15 @@ using ObdaRix.Domain;
 /// Variants carry only bounded values (enums, buckets and flags),
 /// never paths, file names or host identifiers.
 /// </remarks>
-public abstract record AnalyticsEvent
+public abstract partial record AnalyticsEvent
 {
+#if false // declared in AnalyticsEvent.10.cs
     /// <summary>
     /// The user flipped the Low-latency toggle. <c>IsOn</c> is the
     /// new value.
     /// </summary>
     public sealed record LowLatencyChanged(bool IsOn) : AnalyticsEvent;
+#endif
 
     /// <summary>
     /// The user flipped the Keeps motion smooth toggle. <c>IsOn</c>
@@ -69,6 +71,7 @@ public abstract record AnalyticsEvent
     public sealed record FilesTransferCancelled(FileTransferDirection Direction, bool IsFolder)
         : AnalyticsEvent;
 
+#if false // declared in AnalyticsEvent.12.cs
     /// <summary>
     /// The user toggled the per-row Prioritize affordance.
     /// <c>On</c> is the new state.
@@ -78,4 +81,5 @@ public abstract record AnalyticsEvent
         bool IsFolder,
         bool On)
         : AnalyticsEvent;
+#endif
 }

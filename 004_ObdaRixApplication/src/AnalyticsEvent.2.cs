@@ -51,6 +51,7 @@ public abstract partial record AnalyticsEvent
     /// </summary>
     public sealed record ConsoleScreenFailed(ConsoleFailureCause Cause) : AnalyticsEvent;
 
+#if false // declared in AnalyticsEvent.3.cs
     /// <summary>
     /// A session begin that could not reach the stream.
     /// </summary>
@@ -73,4 +74,5 @@ public abstract partial record AnalyticsEvent
             this.Link = Link;
         }
     }
+#endif
 }

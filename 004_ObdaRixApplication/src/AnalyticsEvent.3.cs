@@ -7,7 +7,7 @@ namespace ObdaRix.Application;
 /// payload is a closed type: no display resolution, no machine name, no pairing
 /// details, no free text. Where a number exists, it has already been bucketed.
 /// </summary>
-public abstract record AnalyticsEvent
+public abstract partial record AnalyticsEvent
 {
     public sealed record ComputerSessionStartFailed(
         SessionFailure Failure,
@@ -39,9 +39,11 @@ public abstract record AnalyticsEvent
 
     public sealed record CableOfferAccepted : AnalyticsEvent;
 
+#if false // declared in AnalyticsEvent.4.cs
     /// <summary>
     /// Carries only the link kind and a fixed fallback reason, so the event records that the older
     /// protocol was used without any address or network detail.
     /// </summary>
     public sealed record IPv4FallbackUsed(LinkKind Link, IPv4FallbackReason Reason) : AnalyticsEvent;
+#endif
 }

@@ -8,7 +8,7 @@ namespace ObdaRix.Application;
 /// record arbitrary data. Every value here is something we've decided is safe and
 /// useful to measure.
 /// </summary>
-public abstract record AnalyticsEvent
+public abstract partial record AnalyticsEvent
 {
     /// <summary>
     /// We used IPv4 instead of IPv6 for one of the link's checks. Recording this

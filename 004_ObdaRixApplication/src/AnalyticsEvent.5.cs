@@ -4,6 +4,7 @@ namespace ObdaRix.Application;
 
 public abstract partial record AnalyticsEvent {
 
+#if false // declared in AnalyticsEvent.4.cs
     public sealed partial record SmoothnessCheckFinished : AnalyticsEvent {
         public FrameRateBucket FrameRate { get => ayk; init => ayk = value; }
 
@@ -42,6 +43,7 @@ public abstract partial record AnalyticsEvent {
             MeasuredOnDisplay = this.MeasuredOnDisplay;
         }
     }
+#endif
 
     /// <summary>
     /// After records how long the check ran before stopping, as a coarse bucket rather than a raw
@@ -62,5 +64,5 @@ public abstract partial record AnalyticsEvent {
 
     public sealed record SoundStarted(LinkKind Link, SoundOutputClass Output) : AnalyticsEvent;
 
-    public sealed record SoundUnavailable(SoundUnavailableReason Reason) : AnalyticsEvent;
+    public sealed partial record SoundUnavailable(SoundUnavailableReason Reason) : AnalyticsEvent;
 }

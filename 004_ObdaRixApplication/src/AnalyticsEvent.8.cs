@@ -6,13 +6,15 @@ namespace ObdaRix.Application;
 /// One anonymous telemetry event. Every property is an enum-backed value or a flag, so an instance
 /// cannot hold a process name, a window title, a file path, a workspace name or a file id.
 /// </summary>
-public abstract record AnalyticsEvent
+public abstract partial record AnalyticsEvent
 {
+#if false // declared in AnalyticsEvent.7.cs
     /// <summary>
     /// Nested sealed records close the set of events: only types declared here derive from
     /// AnalyticsEvent, so a switch over them can cover every case.
     /// </summary>
     public sealed record WindowShortcutSwitched(WindowShortcutRow Row, bool IsOn) : AnalyticsEvent;
+#endif
 
     public sealed record WindowShortcutModifiersChanged(
         WindowShortcutRow Row,
@@ -37,5 +39,7 @@ public abstract record AnalyticsEvent
     /// </summary>
     public sealed record DisplaySleepRequested(DisplaySleepCause Cause) : AnalyticsEvent;
 
+#if false // declared in AnalyticsEvent.9.cs
     public sealed record DisplayWakeFinished(DisplayWakeOutcome Outcome) : AnalyticsEvent;
+#endif
 }

@@ -26,8 +26,8 @@ public abstract partial record AnalyticsEvent
         return profile.Codec switch
         {
             CodecKind.Raw => AnalyticsEncoding.Raw,
-            CodecKind.H264 => tiled ? AnalyticsEncoding.H264Tiled : AnalyticsEncoding.H264,
-            _ => tiled ? AnalyticsEncoding.HevcTiled : AnalyticsEncoding.Hevc,
+            CodecKind.H264 => tiled ? AnalyticsEncoding.H264Bc7 : AnalyticsEncoding.H264,
+            _ => tiled ? AnalyticsEncoding.HevcBc7 : AnalyticsEncoding.Hevc,
         };
     }
 

@@ -3,7 +3,7 @@ using ObdaRix.Wire;
 
 namespace ObdaRix.Application;
 
-internal sealed class CameraRoute : MediaRoute
+internal sealed partial class CameraRoute : MediaRoute
 {
     public bool SharesCamera { get; private set; }
 

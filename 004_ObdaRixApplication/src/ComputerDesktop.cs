@@ -6,6 +6,9 @@ using System.Threading;
 using System.Threading.Tasks;
 using ObdaRix.Domain;
 using ObdaRix.Wire;
+using StagePresentation = ObdaRix.Domain.StagePresentation;
+using DesktopControlState = ObdaRix.Wire.DesktopControlState;
+using DesktopControlEnd = ObdaRix.Domain.DesktopControlEnd;
 
 namespace ObdaRix.Application;
 
@@ -75,9 +78,9 @@ public sealed partial class ComputerDesktop : IDesktopInputListener, IAsyncDispo
 
         // A display with no reported presentation counts as not on Stage, so the first toggle asks
         // for Stage.
-        var wanted = presentations.GetValueOrDefault(display) == StagePresentation.Stage
+        var wanted = presentations.GetValueOrDefault(display) == StagePresentation.FullScreen
             ? StagePresentation.PictureInPicture
-            : StagePresentation.Stage;
+            : StagePresentation.FullScreen;
         // Target only returns ids present in peers, so the indexer cannot miss here.
         ports.Connections.Send(peers[display].Connection, DesktopWire.Request(wanted));
         lastUsed = display;
@@ -94,17 +97,17 @@ public sealed partial class ComputerDesktop : IDesktopInputListener, IAsyncDispo
         // the same display named, is a pure toggle off.
         if (step is ControlStep.Requesting or ControlStep.AwaitingPermission or ControlStep.Active)
         {
-            Stop(DesktopControlEndReason.LocalCommand);
+            Stop(DesktopControlEndReason.StoppedByUser);
             if (named is not { } asked || asked == target)
             {
                 return;
             }
         }
 
-        if (Target(DisplayTools.RemoteControl, named) is not { } chosen)
+        if (Target(DisplayTools.DesktopControl, named) is not { } chosen)
         {
             NoTarget("control");
-            ports.Analytics.Record(new AnalyticsEvent.DesktopControlStarted(DesktopControlStartOutcome.NoTargets));
+            ports.Analytics.Record(new AnalyticsEvent.DesktopControlStarted(DesktopControlStartOutcome.NotFound));
             return;
         }
 
@@ -118,7 +121,7 @@ public sealed partial class ComputerDesktop : IDesktopInputListener, IAsyncDispo
         // The request is sent before the deadline is armed. If the target is no longer in peers,
         // nothing is sent and the timer alone ends the attempt as NoAnswer.
         Tell(true);
-        timers.Arm(DesktopTimer.Answer, AnswerDeadline, () => Refused(DesktopControlStartOutcome.NoAnswer, "no answer"));
+        timers.Arm(DesktopTimer.Answer, AnswerDeadline, () => Refused(DesktopControlStartOutcome.NotFound, "no answer"));
     });
 
     public void EndControl(DesktopControlEndReason reason) => mailbox.Post(() => Stop(reason));
@@ -126,7 +129,7 @@ public sealed partial class ComputerDesktop : IDesktopInputListener, IAsyncDispo
     /// <summary>
     /// The final stop runs on the mailbox, so it is ordered after every action already posted.
     /// </summary>
-    public ValueTask DisposeAsync() => new(mailbox.Run(() => Stop(DesktopControlEndReason.LocalCommand)));
+    public ValueTask DisposeAsync() => new(mailbox.Run(() => Stop(DesktopControlEndReason.StoppedByUser)));
 
     void IDesktopInputListener.Captured(CapturedInput input)
     {
@@ -140,7 +143,7 @@ public sealed partial class ComputerDesktop : IDesktopInputListener, IAsyncDispo
     }
 
     // Marshalled onto the mailbox so the stop runs in order with everything else there.
-    void IDesktopInputListener.Locked() => mailbox.Post(() => Stop(DesktopControlEndReason.PermissionRevoked));
+    void IDesktopInputListener.Locked() => mailbox.Post(() => Stop(DesktopControlEndReason.ScreenLocked));
 
     internal void Connected(InstallationId display, string name, EngineSession connection, MonitorOutput output, DisplayTools tools) =>
         mailbox.Post(() =>
@@ -159,7 +162,7 @@ public sealed partial class ComputerDesktop : IDesktopInputListener, IAsyncDispo
         // just refresh the menu.
         if (step != ControlStep.Idle && display == target)
         {
-            Stop(DesktopControlEndReason.Disconnected);
+            Stop(DesktopControlEndReason.PictureLost);
         }
 
         PublishTargets();
@@ -185,16 +188,16 @@ public sealed partial class ComputerDesktop : IDesktopInputListener, IAsyncDispo
 
         switch (message)
         {
-            case DesktopControlState.Opened opened:
+            case { State: DesktopControl.Active or DesktopControl.NeedsPermission }:
                 // The first Opened after a request moves to AwaitingPermission and starts capture.
                 // A second Opened makes control active. An Opened in any other step is ignored.
                 switch (step)
                 {
                     case ControlStep.Requesting:
-                        RecordStart(DesktopControlStartOutcome.Opened);
+                        RecordStart(DesktopControlStartOutcome.ApprovalNeeded);
                         step = ControlStep.AwaitingPermission;
                         timers.Cancel(DesktopTimer.Answer);
-                        capture.Start(target, opened.Application, this);
+                        router = capture.Start(this) is { } origin ? new DesktopInputRouter(endModifiers, origin) : null;
                         return;
                     case ControlStep.AwaitingPermission:
                         step = ControlStep.Active;
@@ -205,12 +208,17 @@ public sealed partial class ComputerDesktop : IDesktopInputListener, IAsyncDispo
                         return;
                 }
 
-            case DesktopControlState.Refused:
-                Refused(DesktopControlStartOutcome.Refused, "refused: the display could not start or keep desktop control");
+            case { State: DesktopControl.HeldByOther or DesktopControl.Locked }:
+                Refused(DesktopControlStartOutcome.Blocked, "refused: the display could not start or keep desktop control");
                 return;
 
-            case DesktopControlState.Ended ended:
-                Stop(ended.Reason);
+            case { State: DesktopControl.Off } ended:
+                Stop(DesktopWire.State(ended).Ended switch
+                {
+                    DesktopControlEnd.BackToFullScreen => DesktopControlEndReason.BackToFullScreen,
+                    DesktopControlEnd.Declined or DesktopControlEnd.LostPermission => DesktopControlEndReason.NotAllowed,
+                    _ => DesktopControlEndReason.StoppedByUser,
+                });
                 return;
         }
     });
@@ -323,7 +331,7 @@ public sealed partial class ComputerDesktop : IDesktopInputListener, IAsyncDispo
         if (ended)
         {
             SendWaiting();
-            End(DesktopControlEndReason.LocalCommand);
+            End(DesktopControlEndReason.StoppedByUser);
         }
         else
         {

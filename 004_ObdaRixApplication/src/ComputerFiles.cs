@@ -3,7 +3,9 @@ using System.Globalization;
 using System.Security.Cryptography;
 
 using ObdaRix.Domain;
+#if false // no folder declares the namespace ObdaRix.Engine; nothing here is taken from it
 using ObdaRix.Engine;
+#endif
 using ObdaRix.Wire;
 
 namespace ObdaRix.Application;
@@ -330,7 +332,7 @@ public sealed class ComputerFiles : IAsyncDisposable
 
         // Another computer under the pinned identity is not retried: it is the same refusal until the Display forgets. Access the Display
         // itself refused belongs to the switches, and any other close retries after the delay.
-        if (close.Reason is ConnectionCloseReason.IdentityMismatch)
+        if (close.Reason is ConnectionCloseReason.Untrusted)
         {
             route.IsIdentityChanged = true;
 
@@ -373,7 +375,7 @@ public sealed class ComputerFiles : IAsyncDisposable
 
         // Unknown message kinds are ignored rather than treated as a fault, so a newer Display can
         // send kinds this side does not know.
-        if (parsed is ParsedControl.Refused { Fault: ControlFault.UnknownMessage })
+        if (parsed is ParsedControl.Refused { Fault: ControlFault.UnknownKind })
         {
             return;
         }
@@ -661,7 +663,7 @@ public sealed class ComputerFiles : IAsyncDisposable
             else if (ShouldDial(route)) Dial(display, route);
 
             // A ready location Windows refused is not tried again here.
-            if (IsOn && route is { State: DisplayFilesState.Ready, Name: { } name, IsLocationRefused: false } && !served.Contains(display))
+            if (IsOn && route is { State: DisplayFilesState.Available, Name: { } name, IsLocationRefused: false } && !served.Contains(display))
                 route.IsLocationRefused = !Serve(display, name);
         }
 
@@ -728,7 +730,7 @@ public sealed class ComputerFiles : IAsyncDisposable
             var stored = ports.SecureStore.Read(IdentityRecord);
             // Only a seed of exactly the expected length is accepted; a stored value of any other
             // length falls through to the status check below.
-            if (stored is { Status: SecureReadStatus.Read, Value.Length: IdentitySeedLength } read)
+            if (stored is { Status: SecureReadStatus.Found, Value.Length: IdentitySeedLength } read)
             {
                 return identitySeed = read.Value;
             }
@@ -888,7 +890,7 @@ public sealed class ComputerFiles : IAsyncDisposable
         var waiting = Available(display) == null ? FileTransferPhase.WaitingForDisplay : FileTransferPhase.Queued;
 
         samples.AddRange(route.Uploads.Select(queued => new FileTransferSample(
-            queued.Transfer, display, FileTransferDirection.ToDisplay, queued.Source.Name, queued.Batch, 0, queued.Source.Size, waiting,
+            queued.Transfer, display, FileTransferDirection.Upload, queued.Source.Name, queued.Batch, 0, queued.Source.Size, waiting,
             queued.IsCancellable)
             { IsPrioritized = queued.Priority.IsPrioritized }));
 

@@ -1,5 +1,6 @@
 using ObdaRix.Domain;
 using ObdaRix.Wire;
+using DesktopControlState = ObdaRix.Wire.DesktopControlState;
 using System.Collections.Concurrent;
 using System.Collections.Immutable;
 
@@ -13,7 +14,7 @@ internal sealed partial class ComputerSession
 
     private IdleReason idleReason = new IdleReason.NotStarted();
     private ConnectOrigin origin = ConnectOrigin.Watching;
-    private SessionEndCause graceCause = SessionEndCause.Cancelled;
+    private SessionEndCause graceCause = SessionEndCause.ConnectionLost;
 
     private List<MonitorMode> monitorModes = new();
     private readonly List<string> monitorTrail = new();
@@ -71,17 +72,17 @@ internal sealed partial class ComputerSession
         {
             // When restarting, the display is not asked to sleep, because it is told instead that
             // the host is updating.
-            if (asksDisplay && !restarting) AskToSleep(DisplaySleepCause.Quit);
+            if (asksDisplay && !restarting) AskToSleep(DisplaySleepCause.ComputerShutDown);
             hasQuit = true;
-            var cause = forUpdate ? SessionEndCause.ApplicationUpdating : SessionEndCause.ApplicationQuitting;
-            End(cause, restarting ? PeerFarewell.HostUpdating : SessionEndCauses.FarewellToDisplay(cause));
+            var cause = forUpdate ? SessionEndCause.AppUpdating : SessionEndCause.AppQuit;
+            End(cause, restarting ? PeerFarewell.Restarting : SessionEndCauses.FarewellToDisplay(cause));
             Publish();
         });
 
     public void Forget(Action forgotten) => Post(() =>
     {
         isForgotten = true;
-        End(SessionEndCause.Forgotten);
+        End(SessionEndCause.DisconnectedByUser);
         forgotten();
     });
 
@@ -216,7 +217,7 @@ internal sealed partial class ComputerSession
                 ports.Streams.RequestPicture(running);
                 break;
             case TilesReceived received when stream is { } receiving:
-                ports.Streams.TilesReceived(receiving, (uint)received.Generation, received.Sequence);
+                ports.Streams.TilesReceived(receiving, (uint)received.Generation, (ulong)received.Sequence);
                 break;
             case TimeProbe probe:
                 Send(ReplyTo(probe, receivedAt));
@@ -299,7 +300,7 @@ internal sealed partial class ComputerSession
                 return decoded.Message;
             // Only a refusal that names a fault counts as malformed. A refusal without a fault
             // falls through to the default case and is skipped as an unknown kind.
-            case ParsedControl.Refused refused when refused.Fault != ControlFault.None:
+            case ParsedControl.Refused refused when refused.Fault != ControlFault.UnknownKind:
                 ports.Log.Write(LogLevel.Warning, "session",
                     $"Malformed control message {kind} from {id}: {refused.Fault} {refused.Detail}");
                 malformed();
@@ -355,12 +356,12 @@ internal sealed partial class ComputerSession
         var facts = Handshake.Facts(greeting, link, hooks.Offers);
         if (facts is not { Panel.IsUsable: true })
         {
-            failed(SessionFailure.InvalidSurface);
+            failed(SessionFailure.InvalidDisplayPanel);
             return null;
         }
         if (facts.Id != id)
         {
-            failed(SessionFailure.Unrecognized);
+            failed(SessionFailure.DisplayIdentityChanged);
             return null;
         }
         return facts;

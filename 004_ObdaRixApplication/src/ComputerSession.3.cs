@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using ObdaRix.Domain;
 using ObdaRix.Wire;
+using PixelLayout = ObdaRix.Domain.PixelLayout;
 
 namespace ObdaRix.Application;
 
@@ -26,11 +27,11 @@ internal sealed partial class ComputerSession
         return stage switch
         {
             SessionStage.Searching => new ComputerSessionPhase.Searching(),
-            SessionStage.Dialing => new ComputerSessionPhase.Connecting(ConnectingStep.Linking),
-            SessionStage.Greeting => new ComputerSessionPhase.Connecting(ConnectingStep.Agreeing),
-            SessionStage.Measuring => new ComputerSessionPhase.Connecting(ConnectingStep.Measuring),
-            SessionStage.Held => new ComputerSessionPhase.Connecting(ConnectingStep.Preparing),
-            _ => new ComputerSessionPhase.Connecting(ConnectingStep.Starting),
+            SessionStage.Dialing => new ComputerSessionPhase.Connecting(ConnectingStep.Dialing),
+            SessionStage.Greeting => new ComputerSessionPhase.Connecting(ConnectingStep.ExchangingGreetings),
+            SessionStage.Measuring => new ComputerSessionPhase.Connecting(ConnectingStep.MeasuringLink),
+            SessionStage.Held => new ComputerSessionPhase.Connecting(ConnectingStep.HeldForSetup),
+            _ => new ComputerSessionPhase.Connecting(ConnectingStep.StartingPicture),
         };
     }
 
@@ -88,7 +89,7 @@ internal sealed partial class ComputerSession
         if (farewell is { } sent) SayFarewell(sent);
         // The monitor outlives the session for a grace period, and goes
         // unless the picture comes back within it.
-        bool keepsMonitor = cause == SessionEndCause.HostEnded && monitor != null;
+        bool keepsMonitor = cause == SessionEndCause.PeerHandedOver && monitor != null;
         // Only a host-ended session keeps its monitor. Every other ending, and every failure,
         // removes it with the rest of the teardown.
         Teardown(keepsMonitor: keepsMonitor);
@@ -112,7 +113,7 @@ internal sealed partial class ComputerSession
         if (hasConnected) RecordSummary(SessionEndCause.ConnectionLost);
         ports.Analytics.Record(new AnalyticsEvent.ComputerSessionStartFailed(failure,
             display?.Link ?? route?.Interface.Kind ?? default));
-        SayFarewell(PeerFarewell.ConnectionLost);
+        SayFarewell(PeerFarewell.Disconnecting);
         Teardown();
         stage = SessionStage.Idle;
         idleReason = new IdleReason.StartFailed(failure);
@@ -207,8 +208,8 @@ internal sealed partial class ComputerSession
     /// </summary>
     private void SayFarewell(PeerFarewell farewell) => Send(new GoodbyeNotice(farewell switch
     {
-        PeerFarewell.Quit => "quit",
-        PeerFarewell.Obsolete => "update",
+        PeerFarewell.Quitting => "quit",
+        PeerFarewell.Updating => "update",
         PeerFarewell.SigningIn => "signingIn",
         PeerFarewell.SigningOut => "signingOut",
         PeerFarewell.Restarting => "restarting",
@@ -313,7 +314,7 @@ internal sealed partial class ComputerSession
     private void ShowDesktopTools()
     {
         if (connection is { } live && display is { } facts
-            && (facts.Tools & (DisplayTools.Arrange | DisplayTools.Controls)) != 0)
+            && (facts.Tools & DisplayTools.Desktop) != 0)
             hooks.Desktop?.Connected(id, facts.Name, live, monitor?.Output, facts.Tools);
     }
 
@@ -322,7 +323,7 @@ internal sealed partial class ComputerSession
         // The method returns false until an answer is in. The query is asked once, and the pinned
         // renderer takes precedence over the monitor's adapter.
         if (encoders.Adapter != null || encoderRecheck == EncoderRecheck.Answered) return true;
-        if (encoderRecheck == EncoderRecheck.NotAsked)
+        if (encoderRecheck == EncoderRecheck.Due)
         {
             encoderRecheck = EncoderRecheck.Asked;
             var pinned = pinnedRenderer;
@@ -377,11 +378,11 @@ internal sealed partial class ComputerSession
     {
         if (profile == null)
             return new FilesLinkBudget(facts.Link, measured, BitRate.Zero, 0);
-        if (profile.Codec != CodecKind.Passthrough)
+        if (profile.Codec != CodecKind.Raw)
             return new FilesLinkBudget(facts.Link, measured, profile.BitRate ?? BitRate.Zero, 0);
         // For passthrough the budget is pixels times a per-layout factor. For example, 1920x1080
         // with the factor of 12 gives 24,883,200.
-        int lanes = profile.Layout == PixelLayout.BiPlanarYuv420_422_10 ? MaximumModes : 12;
+        int lanes = profile.Layout == PixelLayout.Nv12VideoRange ? MaximumModes : 12;
         return new FilesLinkBudget(facts.Link, measured, BitRate.Zero,
             (long)profile.Size.Width * profile.Size.Height * lanes);
     }
@@ -443,7 +444,7 @@ internal sealed partial class ComputerSession
     {
         // The redial happens only from a clear dial, so a sealed redial cannot loop back into
         // another one.
-        if (!facts.SharesKeyboardMouse || dialSeal != SealMode.Clear) return false;
+        if (!facts.SharesKeyboardMouse || dialSeal != SealMode.None) return false;
         ports.Log.Write(LogLevel.Info, "session",
             $"{id} offers its keyboard and mouse; connecting again with its control sealed");
         LoseConnection(false);

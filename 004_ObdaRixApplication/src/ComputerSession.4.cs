@@ -4,6 +4,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using ObdaRix.Domain;
 using ObdaRix.Wire;
+using QualityLevel = ObdaRix.Domain.QualityLevel;
 
 namespace ObdaRix.Application;
 
@@ -65,8 +66,8 @@ internal sealed partial class ComputerSession
 
     private static string Described(DesktopChangeWay way) => way switch
     {
-        DesktopChangeWay.Supplied => "as laid out",
-        DesktopChangeWay.SuppliedVirtualAware => "as laid out aware of virtual modes",
+        DesktopChangeWay.AllowChanges => "as laid out",
+        DesktopChangeWay.SaveToDatabase => "as laid out aware of virtual modes",
         _ => "by Windows' extend",
     };
 
@@ -110,7 +111,7 @@ internal sealed partial class ComputerSession
         // The trail is cleared before Fail so a later attempt in this session does not report
         // stale steps.
         ForgetMonitorTrail();
-        Fail(SessionFailure.MonitorNotShown);
+        Fail(SessionFailure.VirtualDisplayCreationFailed);
     }
 
     /// <summary>The mistakes of a reconnect that worked.</summary>
@@ -190,7 +191,7 @@ internal sealed partial class ComputerSession
     }
 
     /// <summary>Another network interface answered, or the cable came back: put a picture on it.</summary>
-    public void OfferPath(DisplayRoute offered, bool movesThere) => Post(() => OnPathOffered(offered, movesThere));
+    public void OfferPath(DisplayRoute offered, bool movesAutomatically) => Post(() => OnPathOffered(offered, movesAutomatically));
 
     public void CablePulled() => Post(OnCablePulled);
 
@@ -233,7 +234,7 @@ internal sealed partial class ComputerSession
         path = p with { IsSealed = opened.IsSealed && p.Seal == SealMode.All, IsPinned = IsPinned(opened), IsOpened = true };
         NoteAddressFamily(p.Route, opened);
         ports.Connections.Send(p.Connection,
-            Handshake.Greeting(hooks.Computer(), p.Route.Interface.Kind, hooks.Offers, extends: false));
+            Handshake.Greeting(hooks.Computer(), p.Route.Interface.Kind, hooks.Offers, inSetup: false));
         ports.Connections.Send(p.Connection, StatisticsOverlay());
         TellLock(p.Connection);
         timers.Arm(SessionTimer.PathDeadline, SessionTimings.GreetingDeadline, PathFailed);
@@ -297,10 +298,10 @@ internal sealed partial class ComputerSession
     {
         // A pulled cable while away does not end the session; the display is expected to be gone
         // then.
-        if (stage != SessionStage.Away)
+        if (stage != SessionStage.Idle)
         {
             ports.Log.Write(LogLevel.Info, "session", $"The cable to {id} was pulled");
-            End(SessionEndCause.LinkFailed);
+            End(SessionEndCause.CableUnplugged);
         }
     }
 
@@ -317,10 +318,10 @@ internal sealed partial class ComputerSession
         switch (stage)
         {
             // A picture already up is planned again at the chosen level.
-            case SessionStage.Streaming or SessionStage.StreamingOnScreen:
+            case SessionStage.Streaming:
                 // The cause is set only around ShowPicture so StartStream reports this choice; it
                 // is cleared after, so later changes fall back to their own cause.
-                qualityChangeCause = choice == QualityChoice.Recommended ? QualityChangeCause.Recommendation : QualityChangeCause.Choice;
+                qualityChangeCause = choice == QualityChoice.Recommended ? QualityChangeCause.FollowedRecommendation : QualityChangeCause.UserChoice;
                 ShowPicture();
                 qualityChangeCause = null;
                 break;
@@ -336,7 +337,7 @@ internal sealed partial class ComputerSession
     {
         switch (stage)
         {
-            case SessionStage.Streaming or SessionStage.StreamingOnScreen:
+            case SessionStage.Streaming:
                 ShowPicture();
                 break;
             default:
@@ -404,11 +405,11 @@ internal sealed partial class ComputerSession
             // After a connection, a missing plan ends the session; before one, it fails with
             // whether the display decodes anything at all.
             if (hasConnected)
-                End(SessionEndCause.QualityUnavailable);
+                End(SessionEndCause.EncoderFailed);
             else
                 Fail(facts.DecodesRaw || facts.DecodesCompressedVideo
-                    ? SessionFailure.NoWorkablePicture
-                    : SessionFailure.NothingDecodesIt);
+                    ? SessionFailure.EncoderUnavailable
+                    : SessionFailure.NoUsableStreamFormat);
             return;
         }
 
@@ -541,11 +542,11 @@ internal sealed partial class ComputerSession
         streamConfig = newConfig;
         // Once set, this stays set; it records that a raw picture ran over the speed test's
         // connection.
-        testBesideRaw |= planned.Codec == CodecKind.Bgra8
+        testBesideRaw |= planned.Codec == CodecKind.Raw
             && speedTest?.Connection == connection;
         if (runningLevel is { } previous && previous != level)
             ports.Analytics.Record(new AnalyticsEvent.QualityChanged(previous, level,
-                qualityChangeCause ?? (this.quality?.IsLowered == true ? QualityChangeCause.Lowering : QualityChangeCause.Recommendation)));
+                qualityChangeCause ?? (this.quality?.IsLowered == true ? QualityChangeCause.LinkLimit : QualityChangeCause.FollowedRecommendation)));
         profile = planned;
         runningLevel = level;
         TilesPlanned(planned, level);
@@ -559,7 +560,7 @@ internal sealed partial class ComputerSession
     /// returns false: no picture yet, a raw picture, or any other difference.</summary>
     private bool RetuneRate(StreamProfile planned, QualityLevel level, StreamConfig config)
     {
-        if (stream is not { } running || config.Codec == CodecKind.Bgra8
+        if (stream is not { } running || config.Codec == CodecKind.Raw
             || streamConfig is not { } restarting)
             return false;
 
@@ -594,7 +595,7 @@ internal sealed partial class ComputerSession
         // the closed one.
         stream = null;
         accepted = false;
-        smoothness.NoteBreak(SmoothnessInterruption.StreamRestarted);
+        smoothness.NoteBreak(SmoothnessInterruption.StreamChanged);
         if (close.Reason == ConnectionCloseReason.EncoderFailed && profile is not null)
         {
             AnswerEncoderFailure(profile);
@@ -609,10 +610,10 @@ internal sealed partial class ComputerSession
     {
         if (monitor is null) return;
         ForgetMonitor();
-        smoothness.NoteBreak(SmoothnessInterruption.MonitorRecreated);
+        smoothness.NoteBreak(SmoothnessInterruption.PictureLost);
         ports.Log.Write(LogLevel.Warning, "session", $"The monitor of {id} went with the display driver's handle");
         StopStream();
-        if (stage is SessionStage.Streaming or SessionStage.StreamingOnScreen)
+        if (stage is SessionStage.Streaming)
             RecoverPicture();
     }
 
@@ -633,7 +634,7 @@ internal sealed partial class ComputerSession
         // The fifth failed rebuild ends the session; counting starts with the first rebuild.
         if (++captureFailures >= 5)
         {
-            End(SessionEndCause.PictureLost);
+            End(SessionEndCause.CaptureFailed);
             return;
         }
         // Rebuilds are delayed by a timer so repeated failures do not spin.
@@ -645,7 +646,7 @@ internal sealed partial class ComputerSession
         mailbox.Run(() =>
         {
             if (asksDisplay)
-                AskToSleep(DisplaySleepCause.Host);
+                AskToSleep(DisplaySleepCause.ComputerAsleep);
             OnWillSleep();
             Publish();
         });
@@ -657,7 +658,7 @@ internal sealed partial class ComputerSession
         if (!ShowsPictureAndSharesPower)
             return;
         // A host sleep asks the display to sleep; any other cause asks it to shut down.
-        Send(new PowerRequest(cause == DisplaySleepCause.Host ? "sleep" : "shutDown"));
+        Send(new PowerRequest(cause == DisplaySleepCause.ComputerAsleep ? "sleep" : "shutDown"));
         displayAskedToSleep = true;
         hooks.Power?.Asked(id, wakeAddresses, wakePort, cause);
     }

@@ -1,5 +1,7 @@
 using ObdaRix.Domain;
 using ObdaRix.Wire;
+using QualityLevel = ObdaRix.Domain.QualityLevel;
+using PixelLayout = ObdaRix.Domain.PixelLayout;
 
 namespace ObdaRix.Application;
 
@@ -566,7 +568,7 @@ internal sealed partial class ComputerSession
             ? Resolve(current, QualityChoice.Level(down)).Effective
             : null;
         return new(
-            level != QualityLevel.Smooth && Resolve(current, QualityChoice.Level(QualityLevel.Smooth)).Effective == QualityLevel.Smooth,
+            level != QualityLevel.Low && Resolve(current, QualityChoice.Level(QualityLevel.Low)).Effective == QualityLevel.Low,
             lower is { } reachable && (int)reachable < (int)stream.Level,
             cable);
     }

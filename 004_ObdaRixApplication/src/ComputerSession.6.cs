@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using ObdaRix.Domain;
 using ObdaRix.Wire;
+using QualityLevel = ObdaRix.Domain.QualityLevel;
 
 namespace ObdaRix.Application;
 
@@ -73,9 +74,9 @@ internal sealed partial class ComputerSession
     /// </summary>
     private bool RawMayRun(DisplayFacts facts) =>
         facts.DecodesRaw
-        && !failedCodecs.Contains(CodecKind.Atom420_10)
+        && !failedCodecs.Contains(CodecKind.Raw)
         && !rawFailedLinks.Contains(facts.Link)
-        && ports.Settings.Read(ComputerSettings.Encoder(id)) is EncoderPreference.Automatic or EncoderPreference.Software;
+        && ports.Settings.Read(ComputerSettings.Encoder(id)) is EncoderPreference.Automatic or EncoderPreference.Lossless;
 
     /// <summary>
     /// What the menu compares candidates by: the figure read beside the
@@ -84,7 +85,7 @@ internal sealed partial class ComputerSession
     /// </summary>
     private LinkMeasurement Figure(DisplayFacts facts) =>
         readingBesideRaw is { } confirmed
-        && (profile is not { Codec: CodecKind.Atom420_10 }
+        && (profile is not { Codec: CodecKind.Raw }
             || QualityPolicy.CarriesRaw(confirmed, facts.Panel))
             ? confirmed
             : measurement!;
@@ -94,8 +95,8 @@ internal sealed partial class ComputerSession
     /// verdict drawn from the figure.
     /// </summary>
     private RawQualification RawFor(DisplayFacts facts) =>
-        failedCodecs.Contains(CodecKind.Atom420_10) ? RawQualification.RefusedByComputer :
-        rawFailedLinks.Contains(facts.Link) ? RawQualification.NotSupportedOnLink :
+        failedCodecs.Contains(CodecKind.Raw) ? RawQualification.FailedInSession :
+        rawFailedLinks.Contains(facts.Link) ? RawQualification.FailedWithDisplay :
         QualityPolicy.RawQualificationFor(Figure(facts), facts.Panel, rawConfirmed);
 
     private LinkMeasurement? StoredMeasurement(LinkKind link)
@@ -400,7 +401,7 @@ internal sealed partial class ComputerSession
     private void OnTestConnection()
     {
         // A session that cannot reach the display fails the test at once instead of queueing it.
-        if (stage == SessionStage.Parked
+        if (stage == SessionStage.Idle
             || waitingForWake || accessBlocked || sleeping)
         {
             shownTest = new SpeedTestState.Failed(SpeedTestFailure.Unreachable);
@@ -581,7 +582,7 @@ internal sealed partial class ComputerSession
         CodecKind? codec = stage == SessionStage.Streaming ? profile?.Codec : null;
         // The Good level counts as available until a quality has been resolved.
         bool separate = quality is not { } resolved
-            || resolved.Availability(QualityLevel.Good).IsAvailable;
+            || resolved.Availability(QualityLevel.Highest).IsAvailable;
         return EncodingFactsPolicy.Of(inputs, codec, separate);
     }
 

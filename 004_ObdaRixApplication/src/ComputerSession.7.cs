@@ -1,5 +1,6 @@
 using System.Collections.Frozen;
 using ObdaRix.Wire;
+using QualityLevel = ObdaRix.Domain.QualityLevel;
 using ObdaRix.Domain;
 
 namespace ObdaRix.Application;

@@ -1,5 +1,6 @@
 using ObdaRix.Domain;
 using ObdaRix.Wire;
+using QualityLevel = ObdaRix.Domain.QualityLevel;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -22,7 +23,7 @@ internal sealed partial class ComputerSession
 
     private int attempt = 1;
     private EngineSession? connection;
-    private SealMode dialSeal = SealMode.Plain;
+    private SealMode dialSeal = SealMode.None;
     private LinkKind dialledLink;
     private bool isEncrypted;
 
@@ -127,7 +128,7 @@ internal sealed partial class ComputerSession
     private bool testBesidePictureDue;
     private bool rawConfirmed;
     private StreamStatisticsMemory statisticsMemory;
-    private (StreamStatistics, ProcessUsage, MonotonicInstant)? lineOpened;
+    private (StreamStatistics Statistics, ProcessUsage Usage, MonotonicInstant Opened)? lineOpened;
     private SpeedTestRun speedTest;
     private int nextTest;
     private bool testBesideRaw;
@@ -200,7 +201,7 @@ internal sealed partial class ComputerSession
     /// </summary>
     private static string Why(IPv4FallbackReason reason) => reason switch
     {
-        IPv4FallbackReason.LinkLocalTimedOut => "link-local gave no answer in time",
+        IPv4FallbackReason.LinkLocalSilent => "link-local gave no answer in time",
         IPv4FallbackReason.LinkLocalFailed => "link-local failed first",
         IPv4FallbackReason.NoLinkLocalAddress => "the Display gave no link-local address",
         _ => throw new ArgumentOutOfRangeException(nameof(reason), reason, null),
@@ -275,7 +276,7 @@ internal sealed partial class ComputerSession
         if (hasQuit) return;
 
         // A panel asking again is the opposite of opting out.
-        if (requested == ConnectOrigin.Chosen && record is { OptedOutOfAutomaticConnection: true } marked)
+        if (requested == ConnectOrigin.User && record is { OptedOutOfAutomaticConnection: true } marked)
             SaveRecord(marked with { OptedOutOfAutomaticConnection = false });
 
         // Already dialling or connected: each origin wants the dial that is already happening,
@@ -284,7 +285,7 @@ internal sealed partial class ComputerSession
         {
             // A chosen connect during a grace period ends the lost connection outright and dials
             // afresh rather than waiting out the grace.
-            if (requested == ConnectOrigin.Chosen && graceSince is not null)
+            if (requested == ConnectOrigin.User && graceSince is not null)
             {
                 RecordSummary(SessionEndCause.ConnectionLost);
                 Teardown(false);
@@ -368,9 +369,9 @@ internal sealed partial class ComputerSession
     {
         // Only one connection at a time; a dial is skipped while blocked, sleeping or without a
         // route.
-        if (stage == SessionStage.Idle || connection is not null || accessBlocked || sleeping
+        if (stage == SessionStage.Idle || this.connection is not null || accessBlocked || sleeping
             || route is not { } dialTarget) return;
-        if (trust.IsUnreadable) { Fail(SessionFailure.TrustUnavailable); return; }
+        if (trust.IsUnreadable) { Fail(SessionFailure.SecureStorageUnavailable); return; }
         var seal = SealFor(dialTarget);
         // Each dial gets a fresh attempt number so events from an older connection can be told
         // apart and ignored.
@@ -421,11 +422,11 @@ internal sealed partial class ComputerSession
                 // protected seal.
                 TryDial();
                 return;
-            case ConnectionCloseReason.IdentityMismatch:
-                Fail(SessionFailure.IdentityMismatch);
+            case ConnectionCloseReason.Untrusted:
+                Fail(SessionFailure.DisplayIdentityChanged);
                 return;
-            case ConnectionCloseReason.SealFailed:
-                Fail(SessionFailure.SealFailed);
+            case ConnectionCloseReason.VerificationFailed:
+                Fail(SessionFailure.EncryptionFailed);
                 return;
         }
 
@@ -460,7 +461,7 @@ internal sealed partial class ComputerSession
             if (refusalsInRow >= 3)
             {
                 // Three straight refusals: the listener is gone, and the dial stops.
-                End(SessionEndCause.DisplayLeft);
+                End(SessionEndCause.DisplayQuit);
                 return;
             }
         }
@@ -523,7 +524,7 @@ internal sealed partial class ComputerSession
     /// <summary>The Display said goodbye: the connection waits out its grace.</summary>
     private void OnDisplayGoodbye()
     {
-        if (hasConnected) StartGrace(SessionEndCause.DisplayLeft, false);
+        if (hasConnected) StartGrace(SessionEndCause.DisplayQuit, false);
     }
 
     private void OnDisplaySleep(SleepNotice notice)
@@ -541,7 +542,7 @@ internal sealed partial class ComputerSession
     /// </summary>
     private void DisplaySlept()
     {
-        End(SessionEndCause.DisplaySlept);
+        End(SessionEndCause.DisplayAsleep);
         // The slept connection ends first; the new dial then starts as a watching wake dial.
         Begin(ConnectOrigin.Watching, wake: true);
     }

@@ -1,5 +1,6 @@
 using ObdaRix.Domain;
 using ObdaRix.Wire;
+using QualityLevel = ObdaRix.Domain.QualityLevel;
 
 namespace ObdaRix.Application;
 
@@ -165,11 +166,11 @@ public sealed partial class ComputerSessions : IConsoleHostListener, IDiscoveryL
                 return; // this App stands in for it and only props the notice
             }
 
-            if (end == SessionEnd.LogOff && hostShowsConsole)
+            if (end == SessionEnd.SignOut && hostShowsConsole)
             {
                 handing = HandToHost(HostHandover.SigningOut);
             }
-            else if (end is SessionEnd.Restart or SessionEnd.PoweringOff)
+            else if (end is SessionEnd.Restart or SessionEnd.Shutdown)
             {
                 // Only a restart while the Host shows the console keeps displays waiting for it; a
                 // power-off or a restart without the Host's window quits them outright.
@@ -281,7 +282,7 @@ public sealed partial class ComputerSessions : IConsoleHostListener, IDiscoveryL
         {
             foreach (var id in hostShows.Keys)
             {
-                host.Take(new ConsoleTake(id, AsksConsoleDisplay: true));
+                host.Take(new ConsoleTake(id, GivesBack: true));
             }
         }
     }
@@ -388,7 +389,7 @@ public sealed partial class ComputerSessions : IConsoleHostListener, IDiscoveryL
         // A farewell is sent only when the Host shows the console. Signing out tells the display
         // that the console returns; otherwise it tells the display that a person is present.
         PeerFarewell? notice = !hostShowsConsole ? null
-            : why == HostHandover.SigningOut ? PeerFarewell.ConsoleReturning : PeerFarewell.PersonPresent;
+            : why == HostHandover.SigningOut ? PeerFarewell.SigningOut : PeerFarewell.SigningIn;
         // Displays the Host would not dial get no farewell, so they do not wait for it.
         var ending = sessions.Values.Select(session => session.HandToHost(HostDials(session.Id) ? notice : null)).ToList();
         if (!hostShowsConsole)
@@ -526,13 +527,13 @@ public sealed partial class ComputerSessions : IConsoleHostListener, IDiscoveryL
         switch (link)
         {
             // Cable links are up before any account is signed in.
-            case LinkKind.UsbCable or LinkKind.Thunderbolt or LinkKind.USB4:
+            case LinkKind.DeviceCable or LinkKind.Thunderbolt or LinkKind.UsbNetwork:
                 return true;
-            case LinkKind.PersonalAreaNetwork:
+            case LinkKind.Wifi:
                 // A personal-area link is up before sign-in only when its Wi-Fi profile is shared
                 // with all users.
                 var iface = routed
-                    ?? links.Interfaces.FirstOrDefault(known => known.Kind == LinkKind.PersonalAreaNetwork);
+                    ?? links.Interfaces.FirstOrDefault(known => known.Kind == LinkKind.Wifi);
                 return iface is not null && ports.WifiProfiles?.IsSharedWithAllUsers(iface.Id) == true;
             default:
                 return false;
@@ -717,7 +718,7 @@ public sealed partial class ComputerSessions : IConsoleHostListener, IDiscoveryL
 
     /// <summary>Stops the session for that display, forever until it is connected again.</summary>
     public void Disconnect(InstallationId display) =>
-        mailbox.Post(() => sessions.GetValueOrDefault(display)?.Stop(SessionEndCause.Disconnected));
+        mailbox.Post(() => sessions.GetValueOrDefault(display)?.Stop(SessionEndCause.DisconnectedByUser));
 
     public void ChooseQuality(InstallationId display, QualityChoice choice) =>
         mailbox.Post(() => Session(display).ChooseQuality(choice));
@@ -1004,7 +1005,7 @@ public sealed partial class ComputerSessions : IConsoleHostListener, IDiscoveryL
     public async Task Release(InstallationId display, bool appSignsIn)
     {
         var ending = Task.CompletedTask;
-        PeerFarewell? notice = appSignsIn ? PeerFarewell.PersonPresent : null;
+        PeerFarewell? notice = appSignsIn ? PeerFarewell.SigningIn : null;
         await mailbox.Run(() => ending = sessions.GetValueOrDefault(display)?.HandToHost(notice) ?? Task.CompletedTask)
             .ConfigureAwait(false);
         await ending.ConfigureAwait(false);
@@ -1127,7 +1128,7 @@ public sealed partial class ComputerSessions : IConsoleHostListener, IDiscoveryL
 
     /// <summary>What this person's app shows as a display's full path line.</summary>
     private string PathSummary(InstallationId id) => PathLines.Summary(
-        pathSummaries.GetValueOrDefault(id) ?? PathLines.Choice(new LinkChoice.Unavailable(LinkUnavailability.NoUsableLink)),
+        pathSummaries.GetValueOrDefault(id) ?? PathLines.Choice(new LinkChoice.Unavailable(LinkUnavailability.PeerNotSeen)),
         sightingLines.GetValueOrDefault(id) ?? "none");
 
     /// <summary>
@@ -1171,7 +1172,7 @@ public sealed partial class ComputerSessions : IConsoleHostListener, IDiscoveryL
         var movesOverNetwork = paths.TryGetValue(id, out var found) && LinkChoicePolicy.ReachesOverNetwork(found.Facts, found.Preferences);
         // A pulled cable moves to the network only when its kind moves and the network is
         // reachable; otherwise it is handled as a pulled cable.
-        var respondsToPulled = LinkChoicePolicy.ResponseToPulled(live.Kind) == PulledCableResponse.Moves
+        var respondsToPulled = LinkChoicePolicy.ResponseToPulled(live.Kind) == PulledCableResponse.MoveOntoNetwork
             && movesOverNetwork;
         if (live.IsCable && !respondsToPulled)
         {
@@ -1195,7 +1196,7 @@ public sealed partial class ComputerSessions : IConsoleHostListener, IDiscoveryL
         // Assumes paths already holds this display.
         var found = paths[id];
         // A display that was unreachable and now has a cable dials at once over it.
-        if (report.Status.Phase.LastEndCause == SessionEndCause.Unreachable
+        if (report.Status.Phase.LastEndCause == SessionEndCause.ConnectionLost
             && LinkChoicePolicy.ReachesOverCable(found.Facts, found.Preferences))
         {
             session.Connect(ConnectOrigin.CableAppeared);
@@ -1219,7 +1220,7 @@ public sealed partial class ComputerSessions : IConsoleHostListener, IDiscoveryL
                 break;
             // Leaving ends the session as lowered quality.
             case LinkReview.Leave:
-                session.Stop(SessionEndCause.LoweredQuality);
+                session.Stop(SessionEndCause.LinkNoLongerAllowed);
                 break;
         }
     }
@@ -1241,7 +1242,7 @@ public sealed partial class ComputerSessions : IConsoleHostListener, IDiscoveryL
     {
         // Only an unreachable session with known paths gets hints; any other status is returned as
         // it came.
-        if (status.Phase.LastEndCause != SessionEndCause.Unreachable || !paths.TryGetValue(id, out var found))
+        if (status.Phase.LastEndCause != SessionEndCause.ConnectionLost || !paths.TryGetValue(id, out var found))
         {
             return status;
         }
@@ -1507,7 +1508,7 @@ public sealed partial class ComputerSessions : IConsoleHostListener, IDiscoveryL
         // A newly lost right to secure screens ends desktop control before the displays redial.
         if (FollowSignInScreen() && !showsSecureScreens)
         {
-            desktop?.EndControl(DesktopControlEndReason.SecureScreenCame);
+            desktop?.EndControl(DesktopControlEndReason.ScreenLocked);
             RedialForSecureScreens();
         }
 
@@ -1647,10 +1648,10 @@ public sealed partial class ComputerSessions : IConsoleHostListener, IDiscoveryL
 
     /// <summary>The cable the displayed picture travels over right now, the one a check carries a speed for.</summary>
     private SmoothnessCable Cable(InstallationId display) =>
-        routes.GetValueOrDefault(display)?.IsTouchDisplay == true ? SmoothnessCable.Touch
+        routes.GetValueOrDefault(display)?.IsTouchDisplay == true ? SmoothnessCable.Unavailable
         : SmoothnessPolicy.Cable(
             paths.TryGetValue(display, out var facts) && facts.Facts.Sightings.Any(
-                link => link.Kind == LinkKind.UsbCable && link.IsLive),
+                link => link.Kind == LinkKind.Thunderbolt && link.IsLive),
             ComputerSettings.LinkPreferences(ports.Settings, display));
 
     /// <summary>The display's smoothness, with the share state of its finished result and whether a check can start.</summary>
@@ -1822,13 +1823,13 @@ public sealed partial class ComputerSessions : IConsoleHostListener, IDiscoveryL
         var link = report?.Path?.Kind
                    ?? routes.GetValueOrDefault(id)?.Interface.Kind
                    ?? hosted?.Measurements.MaxBy(measurement => measurement.MeasuredAt)?.Link
-                   ?? LinkKind.Local;
+                   ?? LinkKind.Unknown;
         var quality = report?.Quality?.Effective
                       ?? report?.Quality?.Requested
                       ?? (hosted?.Qualities.TryGetValue(link, out var remembered) == true
                           ? remembered
                           : QualityPolicy.ProvisionalLevel(link));
-        return new ConnectedDetails(link, quality, KeepsMotionSmooth: false, false, false); // a picture, not a connection
+        return new ConnectedDetails(link, quality, IsEncrypted: false, false, false); // a picture, not a connection
     }
 
     /// <summary>

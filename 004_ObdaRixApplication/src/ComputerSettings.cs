@@ -49,7 +49,7 @@ public static class ComputerSettings
     /// Defaults to a 60 Hz cap until a display is given its own.
     /// </summary>
     public static SettingKey<FrameRateCap> FrameRateCap(InstallationId display) =>
-        new($"display.{display}.frameRateCap", Domain.FrameRateCap.Hertz60);
+        new($"display.{display}.frameRateCap", Domain.FrameRateCap.Sixty);
 
     /// <summary>
     /// Unset by default, meaning no limit is stored for the display.

@@ -257,22 +257,9 @@ public sealed partial class ComputerSound : IOutputVolumeListener, IAsyncDisposa
     {
         var report = routes.Select(entry => new DisplaySound(
             entry.Key,
-            entry.Value.SharesSound,
             Classify(entry.Value),
-            entry.Value.State is { } state
-                ? new SoundOutput(
-                    Enum.TryParse<ChannelRole>(state.Channel, ignoreCase: true, out var channel)
-                        ? channel : ChannelRole.Stereo,
-                    state.Output,
-                    state.Muted)
-                : null,
-            entry.Value.Volume,
-            entry.Key == playing && entry.Value.Connection is not null
-                ? new SoundConnection(
-                    entry.Value.Link,
-                    entry.Value.AppliedLevel?.LoopbackGain ?? 0d,
-                    entry.Value.AppliedLevel?.Silent ?? false)
-                : null))
+            entry.Value.State?.Muted ?? false,
+            entry.Value.Connection is not null && entry.Value.State?.Playback == "turnedOff"))
             .ToList();
         foreach (var entry in report)
             if (entry.Fact is SoundFact.Unavailable unavailable

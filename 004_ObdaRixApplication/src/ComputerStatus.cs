@@ -38,7 +38,7 @@ public sealed record ComputerStatus(
 
     /// <summary>When the Pro trial ends, for a licensed trial with Pro allowed.</summary>
     public DateTimeOffset? ProTrialEndsAt =>
-        ProFeatures == ProFeatureState.Allowed && Entitlement is { State: EntitlementState.Licensed, Tier: LicenceTier.Trial, ProTrialEndsAt: { } ends }
+        ProFeatures == ProFeatureState.Allowed && Entitlement is { State: EntitlementState.Licensed, Tier: LicenceTier.Standard, ProTrialEndsAt: { } ends }
             ? AccessPolicy.ProEnd(Entitlement)
             : null;
 

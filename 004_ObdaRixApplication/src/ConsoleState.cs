@@ -7,7 +7,7 @@ namespace ObdaRix.Application;
 /// front of the mouse and keyboard, with the session number and the user on it
 /// when they are known.
 /// </summary>
-public readonly record struct ConsoleState(
+public readonly partial record struct ConsoleState(
     bool IsLocked,
     bool IsElsewhere,
     bool IsDisplayOff,

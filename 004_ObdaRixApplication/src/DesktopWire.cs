@@ -2,6 +2,8 @@ using System.Collections.Generic;
 using System.Linq;
 using ObdaRix.Domain;
 using ObdaRix.Wire;
+using StagePresentation = ObdaRix.Domain.StagePresentation;
+using DesktopControlEnd = ObdaRix.Domain.DesktopControlEnd;
 using DesktopControlState = ObdaRix.Domain.DesktopControlState;
 namespace ObdaRix.Application;
 
@@ -29,7 +31,7 @@ internal static class DesktopWire
         state.Presentation == "pictureInPicture" ? StagePresentation.PictureInPicture : StagePresentation.FullScreen;
 
     /// <summary>
-    /// Any state or end reason this side does not know falls back to Starting and no end, so new
+    /// Any state or end reason this side does not know falls back to Off and no end, so new
     /// wire values never throw here.
     /// </summary>
     public static (DesktopControlState State, DesktopControlEnd? Ended) State(Wire.DesktopControlState state) =>
@@ -40,7 +42,7 @@ internal static class DesktopWire
                 "needsPermission" => DesktopControlState.NeedsPermission,
                 "heldByOther" => DesktopControlState.HeldByOther,
                 "locked" => DesktopControlState.Locked,
-                _ => DesktopControlState.Starting,
+                _ => DesktopControlState.Off,
             },
             state.Ended switch
             {

@@ -81,9 +81,9 @@ internal sealed record DisplayFacts(
     /// <summary>The kind of screen a device kind names; anything but "iPad" or "iPhone", or nothing, is a laptop.</summary>
     public static DisplayDevice DeviceOf(string? kind) => kind switch
     {
-        "iPad" => DisplayDevice.Tablet,
-        "iPhone" => DisplayDevice.Phone,
-        _ => DisplayDevice.Laptop
+        "iPad" => DisplayDevice.IPad,
+        "iPhone" => DisplayDevice.IPhone,
+        _ => DisplayDevice.Mac
     };
 
     /// <summary>
@@ -131,7 +131,7 @@ internal sealed record DisplayFacts(
 
     /// <summary>The most a frame in a format can take at its largest size.</summary>
     private static long Payload(DisplayFormat format) => format.Codec == CodecKind.Raw
-        ? format.Layout == PixelLayout.StridedBGRA
+        ? format.Layout == PixelLayout.Bgra
             ? ((long)format.Maximum.Width * 4 + RowPaddingMaximum) * format.Maximum.Height
             : (format.Maximum.Width + RowPaddingMaximum) * (format.Maximum.Height + format.Maximum.Height / 2L)
         : (long)format.Maximum.Width * format.Maximum.Height * 3 / 2 + CompressedAllowance;

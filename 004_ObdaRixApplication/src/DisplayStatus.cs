@@ -16,7 +16,7 @@ public sealed record DisplayStatus(
     DisplaySmoothness? Smoothness = null,
     PanelBrightness? Brightness = null,
     bool WifiStutters = false,
-    DisplayDevice Device = DisplayDevice.Unknown,
+    DisplayDevice Device = DisplayDevice.Mac,
     DisplayAppVersion? Version = null,
     EncodingFacts? Encoding = null,
     DisplayTools Tools = DisplayTools.None,

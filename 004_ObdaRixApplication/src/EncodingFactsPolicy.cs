@@ -8,17 +8,17 @@ internal static class EncodingFactsPolicy
     ///<summary>What a plan's inputs say about each encoding, with the codec encoding now, or nothing while one is only starting.</summary>
     public static EncodingFacts Of(StreamPlanInputs inputs, CodecKind? running, bool highestAllowed)
         => new(
-            Block(CodecKind.HEVC, inputs.Encoders.HevcMaximum, inputs.Display),
+            Block(CodecKind.Hevc, inputs.Encoders.HevcMaximum, inputs.Display),
             Block(CodecKind.H264, inputs.Encoders.H264Maximum, inputs.Display),
             Bc7Block(inputs),
             Colour(inputs, highestAllowed),
             running,
-            inputs.FailedCodecs.Contains(CodecKind.HEVC),
+            inputs.FailedCodecs.Contains(CodecKind.Hevc),
             inputs.FailedCodecs.Contains(CodecKind.H264));
 
     ///<summary>Why a compressed codec cannot be used — the display does not decode it, or this computer could open no encoder for it — or nothing, when both can.</summary>
     private static CodecBlock? Block(CodecKind codec, PixelSize? encoderMaximum, DisplayFacts display)
-        => display.Format(codec, PixelLayout.YCbCr420) == null
+        => display.Format(codec, PixelLayout.Nv12VideoRange) == null
             ? CodecBlock.Display
             : encoderMaximum != null ? null : CodecBlock.ThisPc;
 
@@ -47,7 +47,7 @@ internal static class EncodingFactsPolicy
     ///and what the tile layer says about it.</summary>
     private static FullColourAvailability Colour(StreamPlanInputs inputs, bool highestAllowed)
         => FullColourAvailability.Evaluate(
-            highestAllowed && (inputs.Preference is EncoderPreference.Automatic or EncoderPreference.FullColour)
-            && inputs.Display.Format(CodecKind.Raw, PixelLayout.StridedBGRA) != null,
+            highestAllowed && (inputs.Preference is EncoderPreference.Automatic or EncoderPreference.Lossless)
+            && inputs.Display.Format(CodecKind.Raw, PixelLayout.Bgra) != null,
             TileLayerPolicy.ColourBlock(inputs.Preference, inputs.Display.Tiles, StreamPlanner.LayerCapture(inputs) ?? inputs.Display.Panel.SurfacePixelSize, inputs.SustainedRate, inputs.TileProbe, inputs.TilesFailed));
 }

@@ -447,7 +447,7 @@ internal sealed class FilesConnection
             // The parent is the path without its last part. An item at the root has no path, so no
             // parent is reported.
             var path = download.Fetch.File.Path;
-            hooks.Stale(new FileLocation(download.Fetch.File.Root, path.Take(path.Count - 1).ToList()));
+            hooks.Stale(new FileLocation(download.Fetch.File.Root, path.Take(path.Count - 1).ToList(), 0ul));
         }
     }
 
@@ -571,7 +571,7 @@ internal sealed class FilesConnection
     {
         while (cancels.TryPeek(out long target))
         {
-            if (!Send(new FilesRequest(NextId(), "cancel", null, null, null, target: target),
+            if (!Send(new FilesRequest(NextId(), "cancel", null, null, null, Request: target),
                 null)) return true;
             cancels.Dequeue();
         }

@@ -126,7 +126,7 @@ internal sealed class FilesTransferLog
     /// <summary>A sync-root failure as the phase a failed transfer ends in.</summary>
     public static Domain.FileTransferPhase Failed(SyncRootFailure failure) => new Domain.FileTransferPhase.Failed(failure switch
     {
-        SyncRootFailure.Offline => Domain.FileTransferFailure.Offline,
+        SyncRootFailure.Offline => Domain.FileTransferFailure.Disconnected,
         SyncRootFailure.NoSpace => Domain.FileTransferFailure.NoSpace,
         SyncRootFailure.TooLarge => Domain.FileTransferFailure.TooLarge,
         SyncRootFailure.Denied => Domain.FileTransferFailure.Denied,

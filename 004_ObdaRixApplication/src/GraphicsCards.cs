@@ -204,7 +204,7 @@ public sealed class GraphicsCards
 	/// </summary>
 	PinnedEncoders Pin(GpuAdapter adapter)
 	{
-		EncoderCapabilities capabilities = encoders.QueryOnly(adapter, fullColour: false);
+		EncoderCapabilities capabilities = encoders.QueryOnly(adapter, onDesktop: false);
 
 		string route = capabilities.Adapter is not null
 			? "its hardware encoders"

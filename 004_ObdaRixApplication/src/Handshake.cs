@@ -1,6 +1,10 @@
 using System.Linq;
 using ObdaRix.Domain;
 using ObdaRix.Wire;
+using QualityNote = ObdaRix.Domain.QualityNote;
+using QualityLevel = ObdaRix.Domain.QualityLevel;
+using PixelLayout = ObdaRix.Domain.PixelLayout;
+using QualityRestriction = ObdaRix.Domain.QualityRestriction;
 using ClockSurface = ObdaRix.Wire.Surface;
 
 namespace ObdaRix.Application;
@@ -28,8 +32,8 @@ internal static class Handshake
     /// <summary>Whether the peer's protocol floor can still talk to us: it ended above our version — it moved on
     /// (<c>MovedOn</c>) — or it reached back below our oldest — we moved on (<c>WeMovedOn</c>). Null means compatible.</summary>
     public static UpdateRequirement? Incompatibility(long peerVersion, long peerOldest) =>
-        peerOldest > ProtocolVersion ? UpdateRequirement.MovedOn
-        : peerVersion < OldestProtocolVersion ? UpdateRequirement.WeMovedOn
+        peerOldest > ProtocolVersion ? UpdateRequirement.ThisComputer
+        : peerVersion < OldestProtocolVersion ? UpdateRequirement.Peer
         : null;
 
     /// <summary>
@@ -59,14 +63,14 @@ internal static class Handshake
         return new(
             new InstallationId(installation), greeting.Name, LinkChoicePolicy.AgreedKind(localLink, Link(greeting.LinkClass)),
             Panel(panel, surface), Formats(greeting.Formats ?? []), Tiles(greeting.Formats ?? []),
-            Sound: Shares(greeting, offers, "sound"), Camera: Shares(greeting, offers, "camera"),
-            Touch: Shares(greeting, offers, "touch"), KeyboardMouse: Shares(greeting, offers, "keyboardMouse"),
-            Power: Shares(greeting, offers, "power"), SecureScreen: Shares(greeting, offers, "secureScreen"),
+            SharesSound: Shares(greeting, offers, "sound"), SharesCamera: Shares(greeting, offers, "camera"),
+            SharesTouch: Shares(greeting, offers, "touch"), SharesKeyboardMouse: Shares(greeting, offers, "keyboardMouse"),
+            SharesPower: Shares(greeting, offers, "power"), SharesSecureScreen: Shares(greeting, offers, "secureScreen"),
             Tools: (Shares(greeting, offers, "pictureInPicture") ? DisplayTools.PictureInPicture : DisplayTools.None)
                 | (Shares(greeting, offers, "desktopControl") ? DisplayTools.DesktopControl : DisplayTools.None)
                 | (Shares(greeting, offers, "files") ? DisplayTools.Files : DisplayTools.None),
             DeviceKind: greeting.DeviceKind,
-            AppVersion: new DisplayAppVersion(greeting.AppVersion, greeting.Build), Model: greeting.Model,
+            Version: new DisplayAppVersion(greeting.AppVersion, greeting.Build), Model: greeting.Model,
             ModelIdentifier: greeting.ModelIdentifier, SystemVersion: greeting.SystemVersion);
     }
 
@@ -98,8 +102,8 @@ internal static class Handshake
             RefreshRate = new RefreshRate(Clamped(panel.RefreshRate))
         };
         // Physical size is set only when both millimetre fields are present; one alone is dropped.
-        value.PhysicalSize = panel is { WidthMillimetres: { } w, HeightMillimetres: { } h }
-            ? new PhysicalSize(w, h) : null;
+        value = value with { PhysicalSize = panel is { WidthMillimetres: { } w, HeightMillimetres: { } h }
+            ? new PhysicalSize(w, h) : null };
         return WithSurface(value, surface);
     }
 
@@ -152,7 +156,7 @@ internal static class Handshake
         var (columns, rows) = TileOffer.Grid(raster);
         return new ObdaRix.Wire.TileLayout(
             64, columns, rows, raster.Width, raster.Height, "lz4",
-            mode is TileMode.Full or TileMode.Whole, mode != TileMode.Whole);
+            mode is TileMode.OverlaySkip or TileMode.Whole, mode != TileMode.Whole);
     }
 
     /// <summary>
@@ -166,8 +170,8 @@ internal static class Handshake
             SurfacePixelSize = new PixelSize(Clamped(surface.PixelWidth), Clamped(surface.PixelHeight)),
             SurfaceSize = new PointSize(Clamped(surface.PointWidth), Clamped(surface.PointHeight))
         };
-        value.SurfaceBackingPixelSize = surface is { BackingPixelWidth: { } w, BackingPixelHeight: { } h }
-            ? new PixelSize(Clamped(w), Clamped(h)) : null;
+        value = value with { SurfaceBackingPixelSize = surface is { BackingPixelWidth: { } w, BackingPixelHeight: { } h }
+            ? new PixelSize(Clamped(w), Clamped(h)) : null };
         return value;
     }
 
@@ -179,7 +183,7 @@ internal static class Handshake
     private static TileOffer Tiles(IEnumerable<FormatOffer> offers) =>
         offers.Where(offer => offer.Codec == "bc7" && offer.Layout == "bc7Blocks"
                 && (offer.Tile ?? 64) == 64 && (offer.Compression ?? "lz4") == "lz4")
-            .Select(offer => new TileOffer(Maximum(offer), offer.Layer ?? 0, offer.Full ?? false, offer.ComposeRate))
+            .Select(offer => new TileOffer(Maximum(offer), offer.Layer ?? false, offer.Full ?? false, offer.ComposeRate))
             .FirstOrDefault();
 
     /// <summary>
@@ -221,7 +225,7 @@ internal static class Handshake
     /// </summary>
     private static string RestrictionToken(QualityRestriction restriction) => restriction switch
     {
-        QualityRestriction.LinkTooSlow => "linkTooSlow",
+        QualityRestriction.LinkTooSlowForLossless => "linkTooSlow",
         QualityRestriction.RawFailedInSession => "rawFailedInSession",
         QualityRestriction.RawFailedWithDisplay => "rawFailedWithDisplay",
         _ => "displayCannotDecode"
@@ -238,7 +242,7 @@ internal static class Handshake
     private static readonly (LinkKind Link, string Token)[] LinkTokens =
     [
         (LinkKind.Thunderbolt, "thunderbolt"), (LinkKind.Ethernet, "ethernet"),
-        (LinkKind.WiFi, "wifi"), (LinkKind.UsbNetwork, "usbNetwork"),
+        (LinkKind.Wifi, "wifi"), (LinkKind.UsbNetwork, "usbNetwork"),
         (LinkKind.DeviceCable, "deviceCable"), (LinkKind.Unknown, "unknown"),
     ];
 

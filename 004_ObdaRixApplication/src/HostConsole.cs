@@ -227,7 +227,7 @@ public sealed partial class HostConsole : IConsoleClientsListener, IDisposable
             log.Write(LogLevel.Info, Category, $"The app of session {client.Session} takes {take.Display}");
 
             // With no streams, the answer waits for whatever retire is under way.
-            var released = streams?.Release(take.Display, reappear: !take.GivesBack) ?? quitting;
+            var released = streams?.Release(take.Display, appSignsIn: !take.GivesBack) ?? quitting;
 
             // Not awaited, so the mailbox is not held while the release completes. The answer is
             // sent from whatever thread completes it, not from the mailbox.

@@ -14,11 +14,11 @@ internal sealed record HotKeyReport<TKey>(HashSet<TKey> Taken, string Detail)
     public static HotKeyReport<TKey> Of(IReadOnlyDictionary<TKey, HotKeyRegistration> results)
     {
         // Every shortcut that did not register, whatever the reason, goes into the log detail.
-        var notAvailable = results.Where(result => result.Value is not HotKeyRegistration.Registered).ToList();
+        var notAvailable = results.Where(result => result.Value is not HotKeyRegistration.Succeeded).ToList();
         var taken = new HashSet<TKey>();
         // Only shortcuts another application holds go into Taken; other failures appear only in
         // the detail.
-        foreach (var key in notAvailable.Where(result => result.Value is HotKeyRegistration.TakenByAnotherApp).Select(result => result.Key)) taken.Add(key);
+        foreach (var key in notAvailable.Where(result => result.Value is HotKeyRegistration.Taken).Select(result => result.Key)) taken.Add(key);
         // With nothing unavailable the detail is empty; otherwise it starts with "; not available:
         // " so it can be appended to a log line.
         return new HotKeyReport<TKey>(

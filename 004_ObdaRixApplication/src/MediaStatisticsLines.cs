@@ -1,3 +1,5 @@
+using ObdaRix.Domain;
+
 namespace ObdaRix.Application;
 
 /// <summary>The statistics log lines: one per open display connection on the chosen channel,

@@ -1,3 +1,5 @@
+using ObdaRix.Domain;
+
 namespace ObdaRix.Application;
 
 /// <summary>The link-choice log lines, the computer's side: the link choice, the routes this

@@ -1,3 +1,5 @@
+using ObdaRix.Domain;
+
 namespace ObdaRix.Application;
 
 /// <summary>The statistics window's context and the two statistics snapshots it spans, the only
@@ -52,7 +54,7 @@ internal static class PictureStatisticsLine
         // Bytes sent over the window as a rate; for example 25,000,000 bytes over 10 s is 20
         // megabits per second.
         fields.Add(("mbps", StatisticsFormat.Megabits(closed.BytesSent - opened.BytesSent, seconds)));
-        if (window.Profile.Tiles != TileDetection.None)
+        if (window.Profile.Tiles != TileMode.None)
         {
             fields.Add(("tile_updates", StatisticsFormat.Count(closed.TileUpdates - opened.TileUpdates)));
             fields.Add(("tile_mbps", StatisticsFormat.Megabits(closed.TileBytes - opened.TileBytes, seconds)));

@@ -1,3 +1,5 @@
+using ObdaRix.Domain;
+
 namespace ObdaRix.Application;
 
 /// <summary>The displays the engine presents, by wire data alone: the servers of a UDP reply
@@ -13,7 +15,7 @@ internal static class PresenceRoutes
     public static IReadOnlyList<LinkInterface> Sightings(DiscoveredDisplay display, LinkFactsSnapshot links) =>
         display.Endpoints
             .Select(endpoint => (Link: links.Interface(endpoint.Interface)
-                    ?? new LinkInterface(endpoint.Interface, LinkKind.Unidentified, isLive: true, allowsIPv4: false),
+                    ?? new LinkInterface(endpoint.Interface, LinkKind.Unknown, IsLive: true),
                 Address: endpoint.Address))
             .Where(seen => !IsIPv4(seen.Address) || AddressFamilyPolicy.AllowsIPv4(seen.Link.Kind))
             .Select(seen => seen.Link)
@@ -27,8 +29,8 @@ internal static class PresenceRoutes
         var addresses = display.Endpoints.Where(endpoint => endpoint.Interface == link.Id)
             .Select(endpoint => endpoint.Address).ToList();
         return new DisplayRoute(link,
-            Ipv6: addresses.FirstOrDefault(address => !IsIPv4(address)),
-            Ipv4: AddressFamilyPolicy.AllowsIPv4(link.Kind) ? addresses.FirstOrDefault(IsIPv4) : null,
+            IPv6: addresses.FirstOrDefault(address => !IsIPv4(address)),
+            IPv4: AddressFamilyPolicy.AllowsIPv4(link.Kind) ? addresses.FirstOrDefault(IsIPv4) : null,
             display.IsTouchDisplay,
             display.OffersKeyboardMouse);
     }

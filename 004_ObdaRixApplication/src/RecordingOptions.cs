@@ -22,7 +22,7 @@ public sealed record RecordingOptions(
 {
     /// <summary>What the chosen sources put in the recording.</summary>
     public RecordingAudio Audio =>
-        Format == RecordingFormat.WebM ? RecordingAudio.None : RecordingClock.Audio(Microphone, ComputerSound);
+        Format == RecordingFormat.Gif ? RecordingAudio.None : RecordingClock.Audio(Microphone, ComputerSound);
 }
 
 /// <summary>Where the recording is, for the indicator.</summary>

@@ -84,17 +84,17 @@ internal sealed class FilesRoute
     /// </summary>
     public Domain.DisplayFilesState State => (Connection, OffersFiles, IsIdentityChanged, IsDenied, Access) switch
     {
-        (null, _, _, _, _) => Domain.DisplayFilesState.Unreachable,
-        (not null, false, _, _, _) => Domain.DisplayFilesState.NoFiles,
+        (null, _, _, _, _) => Domain.DisplayFilesState.NotConnected,
+        (not null, false, _, _, _) => Domain.DisplayFilesState.DisplayNeedsUpdate,
         (not null, _, true, _, _) => Domain.DisplayFilesState.IdentityChanged,
         (not null, _, _, true, _) => Domain.DisplayFilesState.Denied,
-        (not null, _, _, _, "allowed") => Domain.DisplayFilesState.Allowed,
+        (not null, _, _, _, "allowed") => Domain.DisplayFilesState.Available,
         (not null, _, _, _, "awaitingApproval") => Domain.DisplayFilesState.AwaitingApproval,
         (not null, _, _, _, "notShared") => Files is not null
             ? Domain.DisplayFilesState.AwaitingApproval
             : HasFailed ? Domain.DisplayFilesState.Failed : Domain.DisplayFilesState.NotShared,
         (not null, _, _, _, _) when HasFailed => Domain.DisplayFilesState.Failed,
-        (not null, _, _, _, _) when Files is not null || IsSharing => Domain.DisplayFilesState.Unreachable,
+        (not null, _, _, _, _) when Files is not null || IsSharing => Domain.DisplayFilesState.NotConnected,
         _ => Domain.DisplayFilesState.NotShared
     };
 

@@ -61,7 +61,7 @@ public sealed class ReviewPrompt
     {
         // The answer is stored before it is recorded, so the next step is already chosen even if
         // recording fails.
-        settings.Write(Answered, liked ? ReviewPromptStep.Typing : ReviewPromptStep.Complaining);
+        settings.Write(Answered, liked ? ReviewPromptStep.Liked : ReviewPromptStep.NotLiked);
         analytics.Record(new AnalyticsEvent.ReviewPromptAnswered(liked));
     }
 

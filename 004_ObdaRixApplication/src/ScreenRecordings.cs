@@ -92,7 +92,7 @@ public sealed class ScreenRecordings
 
         // Which sound goes into the file — the machine's, the user's own, or both (#16).
         var audio = options.Audio;
-        var micWanted = audio is RecordingAudio.Microphone or RecordingAudio.MachineAndMicrophone;
+        var micWanted = audio is RecordingAudio.Microphone or RecordingAudio.Both;
         // A microphone id is passed on only when sound from the microphone is wanted and the id is
         // still among the listed sources. An id for a device that has gone becomes null.
         var microphoneId = micWanted && Microphones().Any(source => source.Id == options.MicrophoneId)
@@ -103,8 +103,8 @@ public sealed class ScreenRecordings
             File: scratch,
             Area: area,
             Plan: RecordingPlan.For(new PixelSize(area.Width, area.Height)),
-            Machine: audio is RecordingAudio.Machine or RecordingAudio.MachineAndMicrophone,
-            Microphone: audio is RecordingAudio.Microphone or RecordingAudio.MachineAndMicrophone,
+            ComputerSound: audio is RecordingAudio.ComputerSound or RecordingAudio.Both,
+            Microphone: audio is RecordingAudio.Microphone or RecordingAudio.Both,
             ShowsPointer: options.ShowsPointer,
             Window: window,
             MicrophoneId: microphoneId);

@@ -1,5 +1,6 @@
 using ObdaRix.Domain;
 namespace ObdaRix.Application;
+#if false // declared in ScreenshotsState.cs
 /// <summary>The screenshot tool turned on or off in the panel.</summary>
 /// <param name="Enabled">Whether keyboard capture is on.</param>
 /// <param name="Shortcuts">The shortcut bound to each action, none where nothing is bound.</param>
@@ -14,6 +15,7 @@ namespace ObdaRix.Application;
 /// <param name="Folders">The folders the save dialog offers.</param>
 /// <param name="AreShortcutsDefault">True when every action is on its default key.</param>
 public sealed record ScreenshotsState(bool Enabled, IReadOnlyDictionary<CaptureAction, CaptureShortcut?> Shortcuts, IReadOnlySet<CaptureAction> Taken, string SaveFolder, AfterCapture AfterCapture, bool ShowsPointer, bool ShowsLoupe, PickerFolders Folders, bool AreShortcutsDefault);
+#endif
 /// <summary>
 /// The screenshot tool.
 /// It listens for the capture shortcuts and, when one fires, freezes the screens and hands the frozen screens to the capture window.
@@ -413,7 +415,7 @@ public sealed class ScreenshotFeature : IAsyncDisposable
     // The stop shortcut stops a running recording; otherwise it starts a capture like the others.
     private void Act(CaptureAction action, nint? screen)
     {
-        if (action == CaptureAction.StopRecording && _isRecording)
+        if (action == CaptureAction.RecordScreen && _isRecording)
         {
             // The stop shortcut ends a recording only while one runs. At other times it starts a
             // capture.

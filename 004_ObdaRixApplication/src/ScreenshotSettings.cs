@@ -67,7 +67,7 @@ public static class ScreenshotSettings
         [CaptureAction.CaptureText] = new("screenshots.captureTextKeys", ""),
         [CaptureAction.RecordScreen] =
             new("screenshots.recordKeys", CaptureShortcut.RecordScreenDefault.Stored),
-        [CaptureAction.RepeatArea] = new("screenshots.repeatAreaKeys", ""),
+        [CaptureAction.RepeatLastArea] = new("screenshots.repeatAreaKeys", ""),
     };
 
     /// <summary>The hot-key store key holding an action's shortcut.</summary>

@@ -104,5 +104,5 @@ internal static class SessionTimings
     /// Whether dials of this kind that go unanswered are reported.
     /// </summary>
     public static bool ReportsUnansweredDials(LinkKind link) =>
-        link is LinkKind.FileTransfer or LinkKind.MonitorWaker;
+        link is LinkKind.Ethernet or LinkKind.Wifi;
 }

@@ -3,4 +3,4 @@ namespace ObdaRix.Application;
 /// <summary>
 /// T fixes the setting's value type; Default supplies its fallback value.
 /// </summary>
-public sealed record SettingKey<T>(string Name, T Default);
+public sealed record SettingKey<T>(string Name, T Default = default!);

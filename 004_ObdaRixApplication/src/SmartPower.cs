@@ -36,7 +36,7 @@ public sealed class SmartPower : IDisposable
     private int hasWokenAtLaunch;
 
     /// <summary>The Computer's Pro status, read across threads with the worker's fences; <see cref="IsActive"/> is the one place that reads them together.</summary>
-    private int proFeatures = (int)ProFeatures.Unknown;
+    private int proFeatures = (int)ProFeatureState.Locked;
 
     public SmartPower(ComputerPorts ports, IWakePacketSender packets, ComputerStatusBoard board,
         InstallationId computer)
@@ -54,7 +54,7 @@ public sealed class SmartPower : IDisposable
     public bool IsOn => ports.Settings.Read(SleepsAndWakesDisplays);
 
     /// <summary>The feature runs only while it is switched on and Pro features are on.</summary>
-    internal bool IsActive => IsOn && Volatile.Read(ref proFeatures) == (int)ProFeatures.On;
+    internal bool IsActive => IsOn && Volatile.Read(ref proFeatures) == (int)ProFeatureState.Allowed;
 
     public void Start()
     {
@@ -141,7 +141,7 @@ public sealed class SmartPower : IDisposable
             // A token from before the round began is the connection the sleep request closed as the display went down.
             if (rounds.TryGetValue(display, out var round))
                 Finish(display, connectionOpenedAt < round.StartedAt
-                    ? DisplayWakeOutcome.AnsweredBeforeWaking : DisplayWakeOutcome.Woken);
+                    ? DisplayWakeOutcome.KeptConnection : DisplayWakeOutcome.Reconnected);
             // Forget runs even when no round is found, so the stored addresses are dropped and the
             // unheard count falls to match the set.
             Forget(display);
@@ -193,7 +193,7 @@ public sealed class SmartPower : IDisposable
         Volatile.Write(ref proFeatures, (int)status.ProFeatures);
         // The exchange lets only the first report of Pro turning on start the launch wake. Later
         // flips from off to on do not wake again; DidWake covers recovery.
-        if (status.ProFeatures == ProFeatures.On && Interlocked.Exchange(ref hasWokenAtLaunch, 1) == 0)
+        if (status.ProFeatures == ProFeatureState.Allowed && Interlocked.Exchange(ref hasWokenAtLaunch, 1) == 0)
             Wake();
     }
 
@@ -261,7 +261,7 @@ public sealed class SmartPower : IDisposable
         if (step + 1 < schedule.Length)
             timers.Arm(display, schedule[step + 1] - schedule[step], () => SendPackets(display, step + 1));
         else
-            Finish(display, DisplayWakeOutcome.StillAsleepAfterRetries);
+            Finish(display, DisplayWakeOutcome.NoAnswer);
     }
 
     private void Finish(InstallationId display, DisplayWakeOutcome outcome)

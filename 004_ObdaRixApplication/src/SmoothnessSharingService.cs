@@ -135,8 +135,8 @@ public sealed class SmoothnessSharingService
     /// <summary>What the share comes from; nothing while one is being sent or already shared.</summary>
     private static SmoothnessShareSource? Source(SmoothnessShareState state) => state switch
     {
-        SmoothnessShareState.OfferState => SmoothnessShareSource.Offer,
-        SmoothnessShareState.ReadyState or SmoothnessShareState.Failed => SmoothnessShareSource.Retry,
+        SmoothnessShareState.OfferState => SmoothnessShareSource.Ask,
+        SmoothnessShareState.ReadyState or SmoothnessShareState.Failed => SmoothnessShareSource.Button,
         _ => null,
     };
 

@@ -1,5 +1,6 @@
 using ObdaRix.Domain;
 using ObdaRix.Wire;
+using PixelLayout = ObdaRix.Domain.PixelLayout;
 
 namespace ObdaRix.Application;
 
@@ -179,7 +180,7 @@ internal sealed class SpeedTestRun
     {
         // A failed sent summary or report ends the run at once, before the other message arrives.
         // Only a completed pair goes on to analysis.
-        if (sent is { Outcome: not SpeedTestSentOutcome.Completed })
+        if (sent is { Outcome: not SpeedTestSendOutcome.Sent })
         {
             return Failed(SpeedTestFailure.Interrupted);
         }
@@ -281,7 +282,7 @@ internal sealed class SpeedTestRun
     /// </summary>
     private int RawBurstBytes() => (int)Math.Clamp(
         panel.IsUsable
-            ? PixelLayouts.RawFrameByteCount(PixelLayout.RgbaStraight8,
+            ? PixelLayouts.RawFrameByteCount(PixelLayout.Bgra,
                 QualityPolicy.RawStreamBound(panel)).Bytes
             : 0L,
         NetworkBurstBytes, MaximumBurstBytes);

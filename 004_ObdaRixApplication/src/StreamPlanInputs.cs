@@ -12,7 +12,7 @@ internal sealed record StreamPlanInputs(
     EncoderCapabilities Encoders,
     bool FullColour,
     IReadOnlySet<CodecKind> FailedCodecs,
-    EncoderPreference Preference = EncoderPreference.Balanced,
+    EncoderPreference Preference = EncoderPreference.Automatic,
     BitRate? SustainedRate = null,
     bool TilesFailed = false,
     TileEncoderProbeAnswer TileProbe = null,

@@ -84,13 +84,13 @@ internal static class StreamPlanner
         var panel2 = panel with { SurfaceSize = tile };
         // A lone tile keeps at least the full surface raster, even where the native clamp would
         // cut it. Shared tiles take the clamped raster.
-        panel2.SurfacePixelSize = computers == 1
+        panel2 = panel2 with { SurfacePixelSize = computers == 1
             ? new PixelSize(Math.Max(encoderRaster.Width, panel.SurfacePixelSize.Width), Math.Max(encoderRaster.Height, panel.SurfacePixelSize.Height))
-            : encoderRaster;
+            : encoderRaster };
         if (panel.SurfaceBackingPixelSize is { } backing)
         {
             // The backing raster is scaled like the surface but is not held to the native raster.
-            panel2.SurfaceBackingPixelSize = Tile(backing);
+            panel2 = panel2 with { SurfaceBackingPixelSize = Tile(backing) };
         }
         return panel2;
     }
@@ -105,7 +105,7 @@ internal static class StreamPlanner
         // Every rung's capture size, both as planned and with HEVC marked as failed.
         var withoutHevc = inputs with
         {
-            FailedCodecs = new HashSet<CodecKind>(inputs.FailedCodecs) { CodecKind.LossyHevc },
+            FailedCodecs = new HashSet<CodecKind>(inputs.FailedCodecs) { CodecKind.Hevc },
         };
 
         // Rungs that plan nothing give a null capture size, and OfType drops those.
@@ -117,22 +117,22 @@ internal static class StreamPlanner
     /// <summary>The encoders counted as though they could take everything the device offers:
     /// the display's maxima alone, with no adapter.</summary>
     private static EncoderCapabilities AtOffer(DisplayFacts display) => new(
-        display.Format(CodecKind.LossyHevc, PixelLayout.Bgra8)?.Maximum,
-        display.Format(CodecKind.LossyH264, PixelLayout.Bgra8)?.Maximum,
+        display.Format(CodecKind.Hevc, PixelLayout.Bgra)?.Maximum,
+        display.Format(CodecKind.H264, PixelLayout.Bgra)?.Maximum,
         null);
 
     private static StreamProfile? Raw(StreamPlanInputs inputs)
     {
-        if (inputs.FailedCodecs.Contains(CodecKind.RawHdr))
+        if (inputs.FailedCodecs.Contains(CodecKind.Raw))
         {
             return null;
         }
         // Full colour tries the 10-bit layout first and falls back to 8-bit BGRA; without full
         // colour only BGRA is tried.
         var format = (inputs.FullColour
-                ? inputs.Display.Format(CodecKind.RawHdr, PixelLayout.Rgb10A2)
+                ? inputs.Display.Format(CodecKind.Raw, PixelLayout.Bgra)
                 : null)
-            ?? inputs.Display.Format(CodecKind.RawHdr, PixelLayout.Bgra8);
+            ?? inputs.Display.Format(CodecKind.Raw, PixelLayout.Bgra);
         if (format is null)
         {
             return null;
@@ -146,9 +146,9 @@ internal static class StreamPlanner
             return null;
         }
         return new StreamProfile(
-            CodecKind.RawHdr, format.Layout, video, video,
-            FrameRate: null, BitRate: null,
-            TileLayers: null, QueueBytes: 0, LowLatency: true, Rung: 0, StillRefinement: null);
+            CodecKind.Raw, format.Layout, video, video,
+            FrameRateCap: null, BitRate: null,
+            Layer: null, TileByteRate: 0, LowLatency: true, Rung: 0, Refinement: null);
     }
 
     /// <summary>The compressed stream for a rung: the first codec in order of preference that
@@ -165,9 +165,9 @@ internal static class StreamPlanner
         var preferred = EncoderPreferences.PreferredCodec(inputs.Preference);
         // Only these two lossy codecs are ever tried; any other preference is ordered as HEVC
         // first.
-        var preference = preferred == CodecKind.LossyH264
-            ? new[] { CodecKind.LossyH264, CodecKind.LossyHevc }
-            : new[] { CodecKind.LossyHevc, CodecKind.LossyH264 };
+        var preference = preferred == CodecKind.H264
+            ? new[] { CodecKind.H264, CodecKind.Hevc }
+            : new[] { CodecKind.Hevc, CodecKind.H264 };
         // A codec whose format or capture session fails is marked, and the next candidate is
         // chosen rather than failing the rung permanently.
         var chosen = preference
@@ -179,7 +179,7 @@ internal static class StreamPlanner
             return null;
         }
         var video = chosen.Video;
-        var frameRate = CompressedFrameRate(entry, inputs.Display.Panel, inputs.Display.Format(chosen.Codec, PixelLayout.Bgra8), inputs.Cap);
+        var frameRate = CompressedFrameRate(entry, inputs.Display.Panel, inputs.Display.Format(chosen.Codec, PixelLayout.Bgra), inputs.Cap);
         // A layer capture the monitor cannot hold falls back to the candidate's own size.
         var capture = LayerCapture(inputs) ?? chosen.Size;
         // A probe exists only when capture and video sizes differ, meaning the encoder must scale.
@@ -196,9 +196,9 @@ internal static class StreamPlanner
         var plan = TileLayerPolicy.Plan(new TileLayerFacts(
             level, inputs.Preference, chosen.Codec, capture, video, frameRate,
             inputs.Display.Tiles,
-            TilesWouldCompose: inputs.Display.Formats.Any(format =>
-                format.Codec == CodecKind.LossyHevc && format.HardwareDecode),
-            TilesDecodeInHardware: inputs.Display.Formats.Any(format =>
+            DisplayDecodesHevcInHardware: inputs.Display.Formats.Any(format =>
+                format.Codec == CodecKind.Hevc && format.HardwareDecode),
+            VideoDecodesInHardware: inputs.Display.Formats.Any(format =>
                 format.Codec == chosen.Codec && format.DecodesInHardware(video)),
             inputs.SustainedRate, inputs.TileProbe, coster, inputs.TilesFailed, inputs.FullColour,
             still is { BitRate: var refine } && refine > bitRate));
@@ -212,7 +212,7 @@ internal static class StreamPlanner
         // it.
         var keepsStill = plan.Mode is TileMode.None or TileMode.OverlayYielding;
         return new StreamProfile(
-            chosen.Codec, PixelLayout.Bgra8, video, plan.Mode is TileMode.None ? chosen.Size : capture,
+            chosen.Codec, PixelLayout.Bgra, video, plan.Mode is TileMode.None ? chosen.Size : capture,
             frameRate, bitRate, plan, plan.Mode is not TileMode.None ? inputs.Display.Tiles?.ComposeRate ?? 0 : 0,
             inputs.LowLatency, chosen.Rung, keepsStill ? still : null);
     }
@@ -231,14 +231,14 @@ internal static class StreamPlanner
     {
         // A codec is offered only when both the encoder maximum and the display's BGRA format
         // exist for it.
-        if ((codec == CodecKind.LossyHevc ? inputs.Encoders.HevcMaximum : inputs.Encoders.H264Maximum) is not { } encoder ||
-            inputs.Display.Format(codec, PixelLayout.Bgra8) is not { } offer)
+        if ((codec == CodecKind.Hevc ? inputs.Encoders.HevcMaximum : inputs.Encoders.H264Maximum) is not { } encoder ||
+            inputs.Display.Format(codec, PixelLayout.Bgra) is not { } offer)
         {
             return null;
         }
         // The panel's points are the floor the raster ladder cannot go below.
         var floor = Points(inputs.Display.Panel);
-        if (codec == CodecKind.LossyH264)
+        if (codec == CodecKind.H264)
         {
             return OnMonitor(Fit(raster, Bound(encoder, offer)), inputs) is { } h264
                 ? new StreamPlanner.CompressedCandidate(codec, h264, Even(EncoderRasterLadder.Raster(h264, inputs.RasterRung, floor)), inputs.RasterRung)
@@ -252,7 +252,7 @@ internal static class StreamPlanner
         // A non-preferred HEVC tries only the requested rung; a preferred one may step down to the
         // lowest rung. Max keeps the range non-empty when the requested rung is already past the
         // lowest.
-        var coarsest = preferred == CodecKind.LossyHevc
+        var coarsest = preferred == CodecKind.Hevc
             ? Math.Max(inputs.RasterRung, EncoderRasterLadder.LowestRung) : inputs.RasterRung;
         // The first rung whose video fits the encoder wins; if none fits, the result is null and
         // the next codec is tried.
@@ -284,7 +284,7 @@ internal static class StreamPlanner
     private static PixelSize Raster(CompressedLevel entry, DisplayPanel panel)
     {
         var surface = panel.SurfacePixelSize;
-        if (entry.Raster == CompressedRasterRule.SurfacePixelsCappedAt &&
+        if (entry.Raster == CompressedRasterRule.OnePixelPerPoint &&
             (entry.FullRasterPixelLimit is not { } limit || surface.PixelCount > limit))
         {
             // Points are taken as pixels here, so a 2x panel encodes at half its raster.

@@ -101,13 +101,13 @@ internal sealed class StreamStatisticsMemory
 
         var readout = new StreamReadout(
             profile.Codec,
-            IsTiled: profile.Tiles != TileLayer.Off,
-            FrameRateCap: profile.FrameRateCap ?? QualityPolicy.RawFrameRate,
+            HasTileLayer: profile.Tiles != TileMode.None,
+            FrameRate: profile.FrameRateCap ?? QualityPolicy.RawFrameRate,
             judgement,
 
             // A latency is current for a lifetime of the readout only.
             Latency: this.latencyMeasuredAt is { } router && now - router <= StreamReadout.LatencyLifetime ? this.latency : null,
-            StreamOut: movingNow && profile.Codec != CodecKind.Raw && since is { } from
+            BitRate: movingNow && profile.Codec != CodecKind.Raw && since is { } from
                 ? new BitRate((long)((mark.Bytes - from.Bytes) * 8 / length.TotalSeconds))
                 : null);
 

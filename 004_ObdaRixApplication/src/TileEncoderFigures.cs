@@ -7,7 +7,7 @@ namespace ObdaRix.Application;
 /// port: two encoders built from different hardware have different costs, so the cost is reported
 /// rather than assumed from a per-GPU matrix.
 /// </summary>
-public sealed record TileEncoderFigures(
+public sealed partial record TileEncoderFigures(
     TimeSpan TypedMedian,
     TimeSpan TypedPercentile95,
     TimeSpan FullBetterAtReference)

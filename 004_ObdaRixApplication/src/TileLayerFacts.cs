@@ -56,7 +56,7 @@ internal sealed record TileLayerFacts(
     // The layer covers a moving picture: a detail level, an HEVC stream sent at the full
     // capture raster, and the video still refining the still.
     public bool LayerYieldsToVideo =>
-        Level is QualityLevel.DetailError or QualityLevel.BalancedDetailError &&
+        Level is QualityLevel.High or QualityLevel.Medium &&
         VideoCodec == CodecKind.Hevc &&
         CaptureRaster == VideoRaster &&
         VideoRefinesStill;

@@ -90,14 +90,14 @@ internal static class TileLayerPolicy
     /// </summary>
     private static (TileMode Mode, TileLayerReason? Reason) Decide(TileLayerFacts facts)
     {
-        if (facts.VideoCodec == CodecKind.None)
+        if (facts.VideoCodec == CodecKind.Raw)
         {
             return (TileMode.None, null);
         }
 
         // A lossless codec the person chose always wins over the layer, before any measurement is
         // consulted.
-        if (facts.Preference is EncoderPreference.LosslessCpu or EncoderPreference.LosslessGpu)
+        if (facts.Preference is EncoderPreference.Lossless)
         {
             return (TileMode.None, TileLayerReason.ManualCodec);
         }
@@ -141,7 +141,7 @@ internal static class TileLayerPolicy
 
         // The person's GPU choice falls back to the overlay when a full change cannot be carried,
         // and otherwise reports the link where it is below the burst rate.
-        if (facts.Preference == EncoderPreference.LayeredTileGpu)
+        if (facts.Preference == EncoderPreference.Bc7)
         {
             return composition
                 ? (Full(offer), TileLayerReason.ManualBc7)
@@ -157,7 +157,7 @@ internal static class TileLayerPolicy
         {
             // Full colour takes the overlay even at rates and sizes the automatic rules turn down;
             // whether it yields to video or leads follows the facts.
-            return (facts.LayerYieldsToVideo ? TileMode.Overlay : TileMode.OverlayLeads, TileLayerReason.FullColour);
+            return (facts.LayerYieldsToVideo ? TileMode.OverlayYielding : TileMode.Overlay, TileLayerReason.FullColour);
         }
 
         return (mode, reason);
@@ -208,7 +208,7 @@ internal static class TileLayerPolicy
         TileEncoderProbeAnswer? computerProbe,
         bool failedInSession)
     {
-        if (preference is EncoderPreference.LosslessCpu or EncoderPreference.LosslessGpu)
+        if (preference is EncoderPreference.Lossless)
         {
             return TileLayerReason.ManualCodec;
         }

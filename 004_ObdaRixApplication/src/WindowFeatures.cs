@@ -110,8 +110,8 @@ public sealed class WindowFeatures : IAsyncDisposable
     /// <returns>its setting</returns>
     public static SettingKey<bool> IsOnKey(WindowShortcutRow row) => row switch
     {
-        WindowShortcutRow.MoveWindow => MovesWindowsWithKeys,
-        WindowShortcutRow.SnapWindow => SnapsWindowsWithKeys,
+        WindowShortcutRow.Move => MovesWindowsWithKeys,
+        WindowShortcutRow.Snap => SnapsWindowsWithKeys,
         WindowShortcutRow.PictureInPicture => ShowsPictureInPictureWithKeys,
         WindowShortcutRow.ControlDisplay => ControlsDisplayWithKeys,
         _ => OpensWorkspacesWithKeys,
@@ -124,8 +124,8 @@ public sealed class WindowFeatures : IAsyncDisposable
     /// <returns>its setting</returns>
     public static SettingKey<int> ModifiersKey(WindowShortcutRow row) => row switch
     {
-        WindowShortcutRow.MoveWindow => MoveWindowModifiers,
-        WindowShortcutRow.SnapWindow => SnapWindowModifiers,
+        WindowShortcutRow.Move => MoveWindowModifiers,
+        WindowShortcutRow.Snap => SnapWindowModifiers,
         WindowShortcutRow.PictureInPicture => PictureInPictureModifiers,
         WindowShortcutRow.ControlDisplay => ControlDisplayModifiers,
         _ => WorkspaceModifiers,
@@ -147,7 +147,7 @@ public sealed class WindowFeatures : IAsyncDisposable
         // released as the tier allows.
         pro = new ProFeaturesGate(board, mailbox, Reconcile);
         rows = new ShortcutRows(
-            Enum.GetValues<WindowShortcutRow>().Where(row => row != WindowShortcutRow.OpenWorkspaces),
+            Enum.GetValues<WindowShortcutRow>().Where(row => row != WindowShortcutRow.Workspaces),
             ports.Keys,
             ports.Settings,
             ports.Analytics,
@@ -258,13 +258,13 @@ public sealed class WindowFeatures : IAsyncDisposable
                 {
                     // Changing or dropping the control combination ends control in progress, since
                     // the key that would end it no longer matches.
-                    desktop.EndControl(DesktopControlEndReason.ShortcutChanged);
+                    desktop.EndControl(DesktopControlEndReason.StoppedByUser);
                 }
             }
         }
 
         // Losing Pro ends control even when no registration changed.
-        if (isStarted && !pro.IsAllowed) { desktop.EndControl(DesktopControlEndReason.ComputerProEnded); }
+        if (isStarted && !pro.IsAllowed) { desktop.EndControl(DesktopControlEndReason.NotAllowed); }
 
         foreach (ShortcutRow data in rows.All.Values) { changed |= data.Claim(isStarted); }
 
@@ -278,8 +278,8 @@ public sealed class WindowFeatures : IAsyncDisposable
     {
         switch (row)
         {
-            case WindowShortcutRow.MoveWindow: OnMovePressed(key); break;
-            case WindowShortcutRow.SnapWindow: OnSnapPressed(key); break;
+            case WindowShortcutRow.Move: OnMovePressed(key); break;
+            case WindowShortcutRow.Snap: OnSnapPressed(key); break;
             case WindowShortcutRow.PictureInPicture: TogglePictureInPicture(null); break;
             // Every other row reaching this handler is ControlDisplay, the only one left among the
             // owned rows.
@@ -304,7 +304,7 @@ public sealed class WindowFeatures : IAsyncDisposable
     /// <param name="named">the window to move, or <c>null</c>; remote control names one from its request</param>
     public void Move(MoveDirection direction, nint? named)
     {
-        ShortcutRow row = rows.All[WindowShortcutRow.MoveWindow];
+        ShortcutRow row = rows.All[WindowShortcutRow.Move];
         // Only a remote request names a window, so only it counts as a menu use.
         ProMenuItem? menuItem = named is null ? null : ProMenuItem.MoveWindow;
         Act(row, menuItem, $"move {direction}", () =>
@@ -312,7 +312,7 @@ public sealed class WindowFeatures : IAsyncDisposable
             (WindowShortcutOutcome outcome, string explanation) = shortcuts.Move(direction, named);
 
             // "Moved" here means a window was found; it decides whether the sound plays.
-            return (outcome != WindowShortcutOutcome.NoWindow,
+            return (outcome != WindowShortcutOutcome.CannotMove,
                 new AnalyticsEvent.WindowMovedByShortcut(direction, outcome),
                 explanation);
         });
@@ -325,13 +325,13 @@ public sealed class WindowFeatures : IAsyncDisposable
     /// <param name="named">the window to snap, or <c>null</c>; remote control names one from its request</param>
     public void Snap(SnapPosition position, nint? named)
     {
-        ShortcutRow row = rows.All[WindowShortcutRow.SnapWindow];
+        ShortcutRow row = rows.All[WindowShortcutRow.Snap];
         ProMenuItem? menuItem = named is null ? null : ProMenuItem.SnapWindow;
         Act(row, menuItem, $"snap {position}", () =>
         {
             (WindowSnapOutcome outcome, string explanation) = snaps.Snap(position, named);
 
-            return (outcome != WindowSnapOutcome.NoWindow,
+            return (outcome != WindowSnapOutcome.CannotMove,
                 new AnalyticsEvent.WindowSnapped(position, outcome),
                 explanation);
         });

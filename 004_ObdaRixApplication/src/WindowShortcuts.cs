@@ -24,37 +24,37 @@ internal sealed class WindowShortcuts
     public (WindowShortcutOutcome Result, string Detail) Move(MoveDirection direction, IntPtr? named)
     {
         if (WindowPlacing.Target(windows, named, out var failure) is not { } window)
-            return (WindowShortcutOutcome.NotReachable, $"not moved: {failure}");
+            return (WindowShortcutOutcome.CannotMove, $"not moved: {failure}");
 
         // Monitors are read on every press, so a monitor plugged in or removed since the last
         // shortcut is seen.
         var areas = monitors.Read();
         if (WindowGeometry.MonitorOf(window.Frame, areas) is not { } on
             || NeighbourMonitor.Next(on, direction, areas) is not { } to)
-            return (WindowShortcutOutcome.NothingThere, "no monitor that way");
+            return (WindowShortcutOutcome.NoScreenThatWay, "no monitor that way");
 
         // A full screen window is sent to the whole bounds of the next monitor, not its work area,
         // so it still covers the taskbar there.
         if (WindowPlacing.IsFullScreen(window, on))
             return WindowPlacing.Place(windows, window.Handle, window.Frame, to.Bounds, to.Bounds) is not null
-                ? (WindowShortcutOutcome.Placed, "full screen moved")
-                : (WindowShortcutOutcome.NotReachable, "full screen not moved: refused");
+                ? (WindowShortcutOutcome.Moved, "full screen moved")
+                : (WindowShortcutOutcome.CannotMove, "full screen not moved: refused");
 
         // The shift is worked out between the two monitors from the frame the window had before,
         // relative to where it was on its own monitor.
         if (WindowPlacing.PlaceUnmaximised(windows, window,
                 frame => WindowGeometry.Shifted(frame, on, to), to.WorkArea, out var reason) is null)
-            return (WindowShortcutOutcome.NotReachable, "not moved: " + reason);
+            return (WindowShortcutOutcome.CannotMove, "not moved: " + reason);
 
         // Only a window that was maximised needs maximising again once its restored frame is on
         // the new monitor.
         if (!window.IsMaximised)
-            return (WindowShortcutOutcome.Placed, "moved");
+            return (WindowShortcutOutcome.Moved, "moved");
 
         // Maximised windows are restored, then put back so: the move cannot be left
         // only half made when they re-maximised on the monitor they had left.
         return windows.Maximise(window.Handle)
-            ? (WindowShortcutOutcome.Placed, "moved maximised")
-            : (WindowShortcutOutcome.Placed, "moved; not maximised again");
+            ? (WindowShortcutOutcome.Moved, "moved maximised")
+            : (WindowShortcutOutcome.Moved, "moved; not maximised again");
     }
 }

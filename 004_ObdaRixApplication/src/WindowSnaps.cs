@@ -32,20 +32,20 @@ internal sealed class WindowSnaps
     public (WindowSnapOutcome Result, string Detail) Snap(SnapPosition position, IntPtr? named)
     {
         if (WindowPlacing.Target(windows, named, out var failure) is not { } window)
-            return (WindowSnapOutcome.NothingToSnap, $"not snapped: {failure}");
+            return (WindowSnapOutcome.CannotMove, $"not snapped: {failure}");
 
         if (WindowGeometry.MonitorOf(window.Frame, monitors.Read()) is not { } on)
-            return (WindowSnapOutcome.NothingToSnap, "not snapped: on no monitor");
+            return (WindowSnapOutcome.CannotMove, "not snapped: on no monitor");
 
         // Full screen windows are left alone, since any snap frame would shrink them to the work
         // area.
         if (WindowPlacing.IsFullScreen(window, on))
-            return (WindowSnapOutcome.NothingToSnap, "not snapped: full screen");
+            return (WindowSnapOutcome.CannotMove, "not snapped: full screen");
 
         var area = on.WorkArea;
         // Restore is handled before any snap frame is worked out, since it goes back to a
         // remembered frame instead.
-        if (position == SnapPosition.Restore) return Return(window, area);
+        if (position == SnapPosition.Back) return Return(window, area);
 
         var snapped = SnapGeometry.Frame(position, area);
 
@@ -56,7 +56,7 @@ internal sealed class WindowSnaps
             : _ => snapped;
 
         if (WindowPlacing.PlaceUnmaximised(windows, window, wanted, area, out var reason) is not { } placed)
-            return (WindowSnapOutcome.NothingToSnap, "not snapped: " + reason);
+            return (WindowSnapOutcome.CannotMove, "not snapped: " + reason);
 
         // Recorded only after a placing succeeded, with the restored frame as the one to go back
         // to and whether the window had been maximised.
@@ -73,7 +73,7 @@ internal sealed class WindowSnaps
         // The record is taken only when the window is still at the frame the snap left it, so a
         // window moved or resized since, or a recycled handle, is not put back.
         if (history.Take(window.Handle, window.Frame) is not { } record)
-            return (WindowSnapOutcome.NothingToRestore, "no earlier frame");
+            return (WindowSnapOutcome.NoEarlierFrame, "no earlier frame");
 
         // Clamped to the monitor and work area it wants, so the window is put back fully on
         // screen rather than wherever its frame belonged on a monitor it has since left.
@@ -81,7 +81,7 @@ internal sealed class WindowSnaps
         // Even a put back goes through the same placing, so a maximised window is restored first
         // and a refused frame is left as it stands.
         if (WindowPlacing.PlaceUnmaximised(windows, window, _ => earlier, area, out var failure) is null)
-            return (WindowSnapOutcome.NothingToSnap, "not put back: " + failure);
+            return (WindowSnapOutcome.CannotMove, "not put back: " + failure);
 
         // A maximised window was restored, so it is put back again now it is where it was.
         return record.WasMaximised && !windows.Maximise(window.Handle)

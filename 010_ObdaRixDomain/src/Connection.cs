@@ -61,6 +61,8 @@ public enum SessionEndCause
     LinkNoLongerAllowed,
     AppQuit,
     AppUpdating,
+    /// <summary>The display was handed to the Host, which shows it on its own monitor.</summary>
+    PeerHandedOver,
 }
 
 /// <summary>
