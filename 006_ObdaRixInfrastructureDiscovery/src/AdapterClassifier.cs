@@ -22,7 +22,7 @@ internal static class AdapterClassifier
     {
         // Thunderbolt is checked first because its identity markers decide the kind whatever the
         // interface type.
-        if (IsThunderboltPeerNetwork(adapter)) return LinkKind.ThunderboltBridge;
+        if (IsThunderboltPeerNetwork(adapter)) return LinkKind.Thunderbolt;
 
         var wired = WiredTypes.Contains(adapter.IfType);
         if (!wired && adapter.IfType != WifiType)
@@ -31,11 +31,11 @@ internal static class AdapterClassifier
         // A wired adapter from the Apple USB vendor is a tether, and it is accepted before the
         // physical-bus check.
         if (wired && adapter.PnpInstanceId?.StartsWith(AppleUsbVendor, StringComparison.OrdinalIgnoreCase) is true)
-            return LinkKind.UsbTether;
+            return LinkKind.UsbNetwork;
 
         if (!IsPhysicalDevice(adapter.PnpInstanceId)) return null;
 
-        return wired ? LinkKind.Wired : LinkKind.Wifi;
+        return wired ? LinkKind.Ethernet : LinkKind.Wifi;
     }
 
     public static LinkInterface? ToLink(AdapterFacts adapter)

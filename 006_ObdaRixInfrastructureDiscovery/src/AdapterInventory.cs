@@ -4,6 +4,7 @@ using System.Net.Sockets;
 
 namespace ObdaRix.Infrastructure.Discovery;
 
+#if false // declared in AdapterFacts.cs
 /// One adapter's raw identity and metadata, with no classification applied yet.
 internal record AdapterFacts(
     uint Index,
@@ -15,6 +16,7 @@ internal record AdapterFacts(
     IReadOnlyList<string> HardwareComponents,
     long SpeedBitsPerSecond,
     string Name);
+#endif
 
 /// Reads the machine's adapters so `WindowsLinkFacts` and the prefix
 /// lookup probe use the same enumeration.

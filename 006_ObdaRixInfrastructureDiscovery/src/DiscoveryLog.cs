@@ -82,7 +82,7 @@ internal sealed class DiscoveryLog
             interfaces = description;
         }
 
-        log.Write(LogLevel.Detail, Category, "live interfaces: " + description);
+        log.Write(LogLevel.Debug, Category, "live interfaces: " + description);
     }
 
     /// <summary>A sighting left the answer set.</summary>
@@ -96,7 +96,7 @@ internal sealed class DiscoveryLog
             unusable.Remove((sighting.FullName, sighting.Interface));
         }
 
-        log.Write(LogLevel.Detail, Category,
+        log.Write(LogLevel.Debug, Category,
             $"gone {Label(sighting.FullName, sighting.Record.Installation)} on interface {sighting.Interface}: {reason}");
     }
 
@@ -107,7 +107,7 @@ internal sealed class DiscoveryLog
         // the mark so a new failure is reported again.
         if (Unusable(name, interfaceIndex, out var label))
         {
-            log.Write(LogLevel.Notice, Category,
+            log.Write(LogLevel.Info, Category,
                 $"resolve of {label} on interface {interfaceIndex} failed: status {status}");
         }
     }
@@ -122,7 +122,7 @@ internal sealed class DiscoveryLog
         {
             if (Unusable(sighting.FullName, sighting.Interface, out var label))
             {
-                log.Write(LogLevel.Notice, Category,
+                log.Write(LogLevel.Info, Category,
                     $"resolve of {label} on interface {sighting.Interface} gave no usable address");
             }
 
@@ -167,7 +167,7 @@ internal sealed class DiscoveryLog
         }
 
         // Addresses and full names are not listed; the label identifies the instance.
-        log.Write(LogLevel.Detail, Category,
+        log.Write(LogLevel.Debug, Category,
             $"seen {label} on interface {sighting.Interface}: " +
             $"install id {(record.Installation is null ? "missing or invalid" : "valid")}, " +
             $"protocol {record.ProtocolVersion?.ToString() ?? "missing or invalid"}" +
@@ -198,11 +198,11 @@ internal sealed class DiscoveryLog
 
         if (failure is null)
         {
-            log.Write(LogLevel.Detail, Category, "browse recovered");
+            log.Write(LogLevel.Debug, Category, "browse recovered");
         }
         else
         {
-            log.Write(LogLevel.Notice, Category, "browse failed: " + failure);
+            log.Write(LogLevel.Info, Category, "browse failed: " + failure);
         }
     }
 

@@ -19,6 +19,29 @@ internal sealed partial class InterfaceChangeWatch : IDisposable
     private GCHandle<System.Threading.Timer> context;
     private readonly nint registration;
 
+    /// <summary>AF_UNSPEC: IPv4 and IPv6 addresses alike.</summary>
+    private const ushort AnyFamily = 0;
+
+    public unsafe InterfaceChangeWatch(Action changed)
+    {
+        settle = new System.Threading.Timer(_ => changed(), null,
+            System.Threading.Timeout.Infinite, System.Threading.Timeout.Infinite);
+        context = new GCHandle<System.Threading.Timer>(settle);
+        var status = NotifyUnicastIpAddressChange(AnyFamily,
+            &OnChange, GCHandle<System.Threading.Timer>.ToIntPtr(context), 0, out registration);
+        if (status != 0)
+        {
+            context.Dispose();
+            settle.Dispose();
+            throw new System.ComponentModel.Win32Exception((int)status);
+        }
+    }
+
+    [LibraryImport("iphlpapi.dll")]
+    private static unsafe partial uint NotifyUnicastIpAddressChange(ushort family,
+        delegate* unmanaged<nint, nint, uint, void> callback, nint callerContext, byte initialNotification,
+        out nint notificationHandle);
+
     [LibraryImport("iphlpapi.dll")]
     private static partial uint CancelMibChangeNotify2(nint handle);
 

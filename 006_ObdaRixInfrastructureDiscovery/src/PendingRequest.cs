@@ -48,6 +48,20 @@ internal sealed class PendingRequest : IDisposable
         }, request, false);
     }
 
+    /// <summary>Asks which instances of a service type exist, on every interface; null when the browse did not start.</summary>
+    public static unsafe PendingRequest Browse(string serviceType, Action<uint, nint> answered)
+        => new PendingRequest(serviceType, 0,
+                (nint)(delegate* unmanaged<uint, nint, nint, void>)&OnBrowseAnswer, answered,
+                DnsSdApi.DnsServiceBrowseCancel)
+            .Start(DnsSdApi.DnsServiceBrowse);
+
+    /// <summary>Asks where one instance lives, on one interface; null when the resolve did not start.</summary>
+    public static unsafe PendingRequest Resolve(string instanceName, uint interfaceIndex, Action<uint, nint> answered)
+        => new PendingRequest(instanceName, interfaceIndex,
+                (nint)(delegate* unmanaged<uint, nint, nint, void>)&OnResolveAnswer, answered,
+                DnsSdApi.DnsServiceResolveCancel)
+            .Start(DnsSdApi.DnsServiceResolve);
+
     /// <summary>Withdraws the query; cancels a still-pending one first.</summary>
     public void Dispose()
     {

@@ -9,4 +9,9 @@ public enum CaptureSource
     Own = 0,
     OwnThenHelper = 1,
     HelperOnly = 2,
+
+    /// <summary>
+    /// The Host's name for <see cref="Own"/>: as SYSTEM it captures on the kernel's display thread itself.
+    /// </summary>
+    KernelDisplayThread = Own,
 }

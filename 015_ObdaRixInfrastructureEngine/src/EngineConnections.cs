@@ -92,7 +92,7 @@ public sealed class EngineConnections : IDisplayConnections
             StructSize = EngineNative.SizeOf<SdSessionParams>(),
             ScopeId = (uint)address.ScopeId,
             Port = (ushort)primary.Port,
-            SealMode = dial.Seal switch { SealMode.Sealed => (byte)1, SealMode.Plain => (byte)2, _ => (byte)0 },
+            SealMode = dial.Seal switch { SealMode.ControlOnly => EngineNative.Seal.ControlOnly, SealMode.All => EngineNative.Seal.All, _ => EngineNative.Seal.None },
             CaptureMode = !dial.ShowsSecureScreens ? (byte)0
                 : capture switch
                 {

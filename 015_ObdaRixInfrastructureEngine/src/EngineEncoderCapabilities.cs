@@ -69,7 +69,7 @@ public sealed class EngineEncoderCapabilities : IEncoderCapabilities
     public ScaledEncodeCost ScaleCost(ScaledEncodeProbe probe)
     {
         if (answers.ProbeAdapter(renderAdapter()) is not { } adapter)
-            return new ScaledEncodeCost.Failed(Unsupported: false);
+            return new ScaledEncodeCost.Failed(Definitive: false);
 
         var parameters = new SdScaleProbeParams
         {
@@ -81,12 +81,12 @@ public sealed class EngineEncoderCapabilities : IEncoderCapabilities
             Height = (uint)probe.Raster.Height,
             FrameRateCap = (uint)(probe.FrameRateCap?.FramesPerSecond ?? 0),
             BitRate = (uint)Math.Min(probe.BitRate.BitsPerSecond, uint.MaxValue),
-            Codec = probe.Codec == CodecKind.H264 ? (byte)2 : (byte)3,
+            Codec = probe.Codec == CodecKind.H264 ? EngineNative.Codec.H264 : EngineNative.Codec.Hevc,
         };
 
         var timing = new SdScaleProbe { StructSize = EngineNative.SizeOf<SdScaleProbe>() };
         if (!host.Call(engine => EngineNative.ProbeScaledEncode(engine, in parameters, ref timing)))
-            return new ScaledEncodeCost.Failed(Unsupported: false);
+            return new ScaledEncodeCost.Failed(Definitive: false);
 
         return Cost(in timing);
     }
@@ -155,8 +155,8 @@ public sealed class EngineEncoderCapabilities : IEncoderCapabilities
             (flags & encoderFlag) != 0 ? new PixelSize((int)maxWidth, (int)maxHeight) : null;
 
         return new EncoderCapabilities(
-            HighEfficiency: Limit(1u, caps.HevcMaxWidth, caps.HevcMaxHeight),
-            Compatible: Limit(2u | 4u,
+            HevcMaximum: Limit(1u, caps.HevcMaxWidth, caps.HevcMaxHeight),
+            H264Maximum: Limit(2u | 4u,
                 caps.H264MaxWidth, caps.H264MaxHeight),
             Adapter: (caps.Flags & (1u | 2u)) != 0
                 ? caps.Adapter.ToAdapter()

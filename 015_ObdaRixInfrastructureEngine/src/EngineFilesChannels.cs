@@ -79,6 +79,29 @@ public sealed unsafe class EngineFilesChannels : IFilesChannels
     return native;
     }
 
+  public FilesSendResult Send(EngineFiles files, ushort kind, ReadOnlySpan<byte> body)
+    {
+    // Pinned for the call only; the pointer travels as an nint because a lambda cannot capture it.
+    fixed (byte* bytes = body)
+      {
+      var address = (nint)bytes;
+      var length = (uint)body.Length;
+      return Outcome(files, host.Result(engine => EngineNative.FilesSend(
+        engine, files.Value, kind, (byte*)address, length)));
+      }
+    }
+
+  public FilesSendResult SendContent(EngineFiles files, uint request, ulong offset, ReadOnlySpan<byte> chunk)
+    {
+    fixed (byte* bytes = chunk)
+      {
+      var address = (nint)bytes;
+      var length = (uint)chunk.Length;
+      return Outcome(files, host.Result(engine => EngineNative.FilesSendContent(
+        engine, files.Value, request, offset, (byte*)address, length)));
+      }
+    }
+
   private FilesSendResult Outcome(EngineFiles files, int result)
     {
     // A result of -1 means the peer sent an invalid message; the channel is closed and listeners

@@ -15,6 +15,42 @@ public sealed unsafe class EngineHost : IDisposable
 
   internal EngineRouter Router { get; }
   internal CaptureSource Capture { get; }
+
+  /// <summary>
+  /// Starts the engine. Its events are decoded on the engine's thread, while their payloads are
+  /// valid, and handed to the router on the pump's thread in arrival order.
+  /// </summary>
+  public EngineHost(ILog log, CaptureSource capture)
+    {
+    Capture = capture;
+    Router = new EngineRouter(log);
+    pump = new EventPump(failure =>
+      log.Write(LogLevel.Error, "engine", $"An engine event's recipient failed: {failure.Message}"));
+    self = new GCHandle<EngineHost>(this);
+    var config = new SdEngineConfig
+      {
+      StructSize = EngineNative.SizeOf<SdEngineConfig>(),
+      AbiVersion = EngineNative.AbiVersion,
+      OnEvent = &OnEvent,
+      Context = GCHandle<EngineHost>.ToIntPtr(self)
+      };
+    var result = EngineNative.EngineCreate(in config, out handle);
+    if (result < 0)
+      {
+      pump.Dispose();
+      self.Dispose();
+      throw new InvalidOperationException(
+        $"The engine did not start (result {result}; it speaks ABI {EngineNative.EngineAbiVersion()}, this build {EngineNative.AbiVersion})");
+      }
+    }
+
+  [UnmanagedCallersOnly(CallConvs = [typeof(System.Runtime.CompilerServices.CallConvCdecl)])]
+  private static void OnEvent(nint context, SdEvent* engineEvent)
+    {
+    var host = GCHandle<EngineHost>.FromIntPtr(context).Target;
+    if (EventDecoder.Decode(in *engineEvent) is { } decoded)
+      host.pump.Post(() => host.Router.Route(decoded));
+    }
   /// <summary>
   /// Negative native results, including -6 after disposal, count as failure.
   /// </summary>

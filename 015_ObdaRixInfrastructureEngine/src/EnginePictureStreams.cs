@@ -31,8 +31,8 @@ public sealed class EnginePictureStreams : IPictureStreams
             engine, session.Value, in native, out stream));
         // A negative result yields no stream, but only these two statuses tell the caller the
         // session itself has gone; any other failure leaves it open.
-        sessionClosed = result is (int)SdStatus.SdNotConnected
-            or (int)SdStatus.SdConnectionAborted;
+        sessionClosed = result is EngineNative.Result.NotFound
+            or EngineNative.Result.Closed;
         return result < 0 ? null : new EngineStream(stream);
     }
 

@@ -18,7 +18,7 @@ public static unsafe class EngineSecureInput
         // Pinned for the native call only; the engine must not keep the pointer after it returns.
         fixed (byte* addressed = messages)
             return EngineNative.SecureInputWrite(addressed, (uint)messages.Length)
-                == (int)SdStatus.SdOk;
+                == EngineNative.Result.Ok;
     }
 
     /// <returns>True if the answer was written; false if the engine
@@ -30,10 +30,17 @@ public static unsafe class EngineSecureInput
         if (query.Length != MessageSize || answer.Length != MessageSize) return false;
         fixed (byte* queried = query)
         fixed (byte* filled = answer)
-            return EngineNative.SecureInputQuery(queried, filled) == (int)SdStatus.SdOk;
+            return EngineNative.SecureInputQuery(queried, filled) == EngineNative.Result.Ok;
     }
 
     public static void Release() => EngineNative.SecureInputRelease();
+
+    /// <summary>Calls <paramref name="moved"/> whenever the focus on the secure desktop moves; null ends the watch.</summary>
+    public static void Watch(Action? moved)
+    {
+        Volatile.Write(ref focusMoved, moved);
+        EngineNative.SecureInputWatch(moved is null ? null : &FocusMoved);
+    }
 
     [UnmanagedCallersOnly(CallConvs = [typeof(System.Runtime.CompilerServices.CallConvCdecl)])]
     private static void FocusMoved() => Volatile.Read(ref focusMoved)?.Invoke();

@@ -10,6 +10,37 @@ internal static class EventDecoder
     /// <summary>`WSAECONNREFUSED` (10061).</summary>
     private const int WinsockConnectionRefused = 10061;
 
+    /// <summary>
+    /// One engine event in application terms, read while its payload is still valid (during the
+    /// callback); null for an event type nothing here routes.
+    /// </summary>
+    public static unsafe EngineEvent? Decode(in SdEvent native)
+    {
+        var session = native.Session;
+        var handle = native.Handle;
+        var payload = native.Payload;
+        return native.Type switch
+        {
+            EngineNative.EventType.ControlOpened => new ControlOpenedEvent(session, Opened(in *(SdControlOpened*)payload)),
+            EngineNative.EventType.ControlMessage => Message(session, in *(SdControlMessage*)payload),
+            EngineNative.EventType.SessionClosed => new SessionClosedEvent(session, Close(in *(SdClosed*)payload)),
+            EngineNative.EventType.StreamClosed => new StreamClosedEvent(session, handle, Close(in *(SdClosed*)payload)),
+            EngineNative.EventType.SpeedTestDone => new SpeedTestDoneEvent(session, SpeedTest(in *(SdSpeedTestDone*)payload)),
+            EngineNative.EventType.Log => Log(in *(SdLog*)payload),
+            EngineNative.EventType.MediaClosed => new MediaClosedEvent(session, handle, Close(in *(SdClosed*)payload)),
+            EngineNative.EventType.CameraPictureNeeded => new CameraPictureNeededEvent(session, handle),
+            EngineNative.EventType.TilesStopped => new TilesStoppedEvent(session, handle),
+            EngineNative.EventType.ControlDrained => new ControlDrainedEvent(session),
+            EngineNative.EventType.CaptureBlocked => new CaptureBlockedEvent(session, handle),
+            EngineNative.EventType.HelperLive => new HelperEvent(session, handle, null),
+            EngineNative.EventType.HelperFailed => new HelperEvent(session, handle, HelperFailure(in *(SdClosed*)payload)),
+            EngineNative.EventType.FilesOpened => new FilesOpenedEvent(session, handle, Opened(in *(SdControlOpened*)payload)),
+            EngineNative.EventType.FilesMessage => FilesMessage(session, handle, in *(SdControlMessage*)payload),
+            EngineNative.EventType.FileContent => Content(session, handle, in *(SdFileContent*)payload),
+            _ => null,
+        };
+    }
+
     private static ControlMessageEvent Message(uint session, in SdControlMessage native)
     {
         unsafe
@@ -47,8 +78,8 @@ internal static class EventDecoder
         // Codes other than 1 and 2 mean no fallback took place.
         var fallback = native.IPv4Fallback switch
         {
-            1 => IPv4FallbackReason.CombinedTooLarge,
-            2 => IPv4FallbackReason.PathMtuBelowCombinedIpv4Minimum,
+            EngineNative.IPv4Fallback.LinkLocalSilent => IPv4FallbackReason.LinkLocalSilent,
+            EngineNative.IPv4Fallback.LinkLocalFailed => IPv4FallbackReason.LinkLocalFailed,
             _ => (IPv4FallbackReason?)null,
         };
         // An unsealed open carries no installation or identity, only the IPv4 fallback reason.
@@ -109,9 +140,9 @@ internal static class EventDecoder
         for (var index = 0; index < starts.Length; index++)
             starts[index] = new MonotonicInstant((long)native.SendStartedNs[index]);
         // Any outcome code other than completed or cancelled is treated as failed.
-        var outcome = native.Outcome == (int)SdSpeedOutcome.Completed
-            ? SpeedTestSendOutcome.Completed
-            : native.Outcome == (int)SdSpeedOutcome.Cancelled
+        var outcome = native.Outcome == EngineNative.SpeedTest.Sent
+            ? SpeedTestSendOutcome.Sent
+            : native.Outcome == EngineNative.SpeedTest.Cancelled
                 ? SpeedTestSendOutcome.Cancelled
                 : SpeedTestSendOutcome.Failed;
         return new SpeedTestSent((int)native.TestNumber, outcome, starts);
@@ -121,9 +152,9 @@ internal static class EventDecoder
     {
         var level = native.Level switch
         {
-            (int)SdLogLevel.Error => LogLevel.Error,
-            (int)SdLogLevel.Warning => LogLevel.Warning,
-            (int)SdLogLevel.Info => LogLevel.Info,
+            EngineNative.Log.Error => LogLevel.Error,
+            EngineNative.Log.Warning => LogLevel.Warning,
+            EngineNative.Log.Info => LogLevel.Info,
             _ => LogLevel.Debug,
         };
         unsafe

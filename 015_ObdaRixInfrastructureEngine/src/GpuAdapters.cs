@@ -69,6 +69,46 @@ public static partial class GpuAdapters
     private sealed record Listed(
         GpuAdapter Adapter, string Name, uint Vendor, uint Device, bool IsSoftware, bool IsIndirect);
 
+    /// <summary>Every adapter DXGI lists, or null when the listing itself failed.</summary>
+    private static unsafe List<Listed>? List()
+    {
+        if (CreateDXGIFactory1(in Factory1, out var factory) != Success)
+            return null;
+        try
+        {
+            var listed = new List<Listed>();
+            var enumAdapters = (delegate* unmanaged[Stdcall]<nint, uint, nint*, int>)Slot(factory, EnumAdapters1Slot);
+            // The listing ends at the first index DXGI has no adapter for.
+            nint adapter;
+            for (uint index = 0; enumAdapters(factory, index, &adapter) == Success; index++)
+            {
+                try
+                {
+                    var getDescription = (delegate* unmanaged[Stdcall]<nint, AdapterDescription*, int>)Slot(adapter, GetDesc1Slot);
+                    AdapterDescription description;
+                    if (getDescription(adapter, &description) != Success)
+                        continue;
+                    listed.Add(new Listed(
+                        new GpuAdapter((long)description.LuidHigh << 32 | description.LuidLow),
+                        new string(description.Name),
+                        description.VendorId,
+                        description.DeviceId,
+                        (description.Flags & SoftwareAdapter) != 0,
+                        IsIndirectDisplay(description.LuidLow, description.LuidHigh)));
+                }
+                finally
+                {
+                    Marshal.Release(adapter);
+                }
+            }
+            return listed;
+        }
+        finally
+        {
+            Marshal.Release(factory);
+        }
+    }
+
     /// <summary>Whether the adapter is an indirect-display device rather than a GPU.</summary>
     private static unsafe bool IsIndirectDisplay(uint luidLow, int luidHigh)
     {
@@ -151,7 +191,7 @@ public sealed class LauncherAppStarter(ILog log) : IConsoleAppStarter
         // retried.
         var result = EngineNative.StartConsoleApp(out var processId, out var nativeError);
         if (result == 0)
-            log.Write(LogLevel.Information, "console", $"The launcher started the app as process {processId}");
+            log.Write(LogLevel.Info, "console", $"The launcher started the app as process {processId}");
         else
             log.Write(LogLevel.Warning, "console", $"The launcher did not start the app (error {nativeError})");
     });

@@ -37,9 +37,9 @@ internal static class StreamConfigMapper
             KeyFrameInterval = KeyFrameInterval,
             Codec = config.Codec switch
             {
-                CodecKind.Hardware => 1,
-                CodecKind.Software => 2,
-                _ => 3,
+                CodecKind.Raw => EngineNative.Codec.Raw,
+                CodecKind.Hevc => EngineNative.Codec.Hevc,
+                _ => EngineNative.Codec.H264,
             },
             Layout = fullChroma ? (byte)2 : (byte)1,
             ConnectionCount = ConnectionCount,
@@ -51,11 +51,11 @@ internal static class StreamConfigMapper
             LinkByteRate = (uint)Math.Min(config.LinkByteRate, uint.MaxValue),
             TileMode = config.Tiles switch
             {
-                TileMode.Auto => 1,
-                TileMode.Dense => 3,
-                TileMode.Natural => 2,
-                TileMode.Wholes => 4,
-                _ => 0,
+                TileMode.Overlay => EngineNative.Tiles.Overlay,
+                TileMode.OverlaySkip => EngineNative.Tiles.OverlaySkip,
+                TileMode.Whole => EngineNative.Tiles.Whole,
+                TileMode.OverlayYielding => EngineNative.Tiles.OverlayYielding,
+                _ => EngineNative.Tiles.None,
             },
             LatencyMode = config.LowLatency ? (byte)0 : (byte)1,
             Primaries = 1, // BT.709

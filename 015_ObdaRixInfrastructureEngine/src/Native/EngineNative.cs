@@ -209,6 +209,7 @@ internal static partial class EngineNative
     /// </summary>
     public static class Result
     {
+        public const int Ok = 0;
         public const int InvalidArgument = -1;
         public const int NotFound = -3;
         public const int Busy = -5;
