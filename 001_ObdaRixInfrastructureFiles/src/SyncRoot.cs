@@ -230,7 +230,7 @@ internal sealed unsafe partial class SyncRoot : IDisposable
     [UnmanagedCallersOnly(CallConvs = [typeof(CallConvStdcall)])]
     private static void OnNotifyRename(CfCallbackInfo* info, byte* parameters)
         => Dispatch(info, (uint)CfCallback.NotifyRename,
-            (root, keys) => root.NotifyRename(*info, keys, *(uint*)(parameters + 24), Marshal.PtrToStringUni(*(nint*)(parameters + 32))!),
+            (root, keys) => root.NotifyRename(*info, keys, *(uint*)(parameters + 8), Marshal.PtrToStringUni(*(nint*)(parameters + 16))!),
             (root, keys) => root.Acknowledge(keys, (uint)CfOperation.AckRename, unchecked((int)0xC000CF12)));
 
     /// <summary>Finds the location of which the callback concerns and conveys what it was asked, refusing when that cannot be done.</summary>
@@ -279,8 +279,8 @@ internal sealed unsafe partial class SyncRoot : IDisposable
     private static int Status(SyncRootFailure failure) => failure switch
     {
         SyncRootFailure.NotFound => unchecked((int)0xC000CF11),
-        SyncRootFailure.NoAccess or SyncRootFailure.Unavailable => unchecked((int)0xC000CF12),
-        SyncRootFailure.DeletePending => unchecked((int)0xC000CF1B),
+        SyncRootFailure.Denied or SyncRootFailure.Offline => unchecked((int)0xC000CF12),
+        SyncRootFailure.Cancelled => unchecked((int)0xC000CF1B),
         _ => unchecked((int)0xC000CF18),
     };
 

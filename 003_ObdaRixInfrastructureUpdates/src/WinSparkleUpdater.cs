@@ -22,6 +22,45 @@ public sealed class WinSparkleUpdater : IUpdater, IDisposable
 
     public event Action<UpdateStatus, string?>? CheckEnded;
 
+    /// <summary>
+    /// Hands WinSparkle the feed, its signing key and the callbacks, then starts its daily check.
+    /// Null when the key is refused or WinSparkle.dll is missing: no update is ever taken unchecked.
+    /// </summary>
+    public static unsafe WinSparkleUpdater? Start(UpdaterConfiguration configuration, Action shutdownRequested, ILog log)
+    {
+        try
+        {
+            WinSparkleNative.win_sparkle_set_appcast_url(configuration.AppcastUrl);
+            if (WinSparkleNative.win_sparkle_set_eddsa_public_key(configuration.EdDsaPublicKey) == 0)
+            {
+                log.Write(LogLevel.Error, "updates", "WinSparkle refused the update signing key; updates are off");
+                return null;
+            }
+
+            WinSparkleNative.win_sparkle_set_app_details("ObdaRix", "ObdaRix", configuration.AppVersion);
+            WinSparkleNative.win_sparkle_set_shutdown_request_callback(&OnShutdownRequest);
+            WinSparkleNative.win_sparkle_set_did_find_update_callback(&OnFound);
+            WinSparkleNative.win_sparkle_set_did_not_find_update_callback(&OnUpToDate);
+            WinSparkleNative.win_sparkle_set_error_callback(&OnFailed);
+            WinSparkleNative.win_sparkle_set_update_cancelled_callback(&OnCancelled);
+            WinSparkleNative.win_sparkle_set_automatic_check_for_updates(1);
+            WinSparkleNative.win_sparkle_set_update_check_interval(DailyInterval);
+        }
+        catch (DllNotFoundException)
+        {
+            log.Write(LogLevel.Error, "updates", "WinSparkle.dll is missing; updates are off");
+            return null;
+        }
+
+        var updater = new WinSparkleUpdater();
+        shutdownRequest = shutdownRequested;
+        checkEnded = updater.OnCheckEnded;
+        versionReader = new AppcastVersionReader(configuration.AppcastUrl, new HttpClient());
+        WinSparkleNative.win_sparkle_init();
+        updater.isStarted = true;
+        return updater;
+    }
+
     public void CheckNow()
     {
         WinSparkleNative.win_sparkle_check_update_with_ui();
@@ -57,7 +96,7 @@ public sealed class WinSparkleUpdater : IUpdater, IDisposable
     private static void OnFound()
     {
         // Version comes from the feed reader; null when no reader is set.
-        checkEnded?.Invoke(UpdateStatus.UpdateAvailable, versionReader?.Read());
+        checkEnded?.Invoke(UpdateStatus.Found, versionReader?.Read());
     }
 
     [UnmanagedCallersOnly(CallConvs = [typeof(System.Runtime.CompilerServices.CallConvCdecl)])]
@@ -75,7 +114,8 @@ public sealed class WinSparkleUpdater : IUpdater, IDisposable
     [UnmanagedCallersOnly(CallConvs = [typeof(System.Runtime.CompilerServices.CallConvCdecl)])]
     private static void OnCancelled()
     {
-        checkEnded?.Invoke(UpdateStatus.Cancelled, null);
+        // A check the person cancelled ends with nothing found; the status keeps a found update.
+        checkEnded?.Invoke(UpdateStatus.Failed, null);
     }
 
     /// <summary>

@@ -7,7 +7,7 @@ namespace ObdaRix.Infrastructure.Recording;
 /// Converts frames to a video's size and colours on the graphics device's video processor.
 /// A picture that doesn't fit is letterboxed rather than stretched.
 /// </summary>
-internal sealed class AreaConverter : IDisposable
+internal sealed partial class AreaConverter : IDisposable
 {
     /// <summary>
     /// Colour-space values handed to the video processor for input and output; they are passed as
@@ -48,7 +48,7 @@ internal sealed class AreaConverter : IDisposable
     /// Scales to fit both ways while keeping the aspect ratio, then centres. Example: 1000x500 into
     /// 1280x720 gives scale 1.28, a 1280x640 picture at top 40.
     /// </summary>
-    static Rect Fitted(PixelSize content, PixelSize output)
+    internal static Rect Fitted(PixelSize content, PixelSize output)
     {
         var scale = Math.Min(output.Width / (double)content.Width, output.Height / (double)content.Height);
         var width = (int)Math.Round(content.Width * scale);
@@ -66,7 +66,7 @@ internal sealed class AreaConverter : IDisposable
 
     readonly record struct Rational(uint Numerator, uint Denominator);
 
-    readonly record struct Rect(int Left, int Top, int Right, int Bottom);
+    internal readonly record struct Rect(int Left, int Top, int Right, int Bottom);
 
     readonly record struct Colour(float Red, float Green, float Blue, float Alpha);
 

@@ -1,5 +1,5 @@
 using Microsoft.Win32.SafeHandles;
-using ObdaRix.Domain.Entities;
+using ObdaRix.Domain;
 using ObdaRix.Infrastructure.Driver.Native;
 
 namespace ObdaRix.Infrastructure.Driver;

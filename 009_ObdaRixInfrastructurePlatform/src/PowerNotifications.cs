@@ -175,10 +175,10 @@ public sealed unsafe partial class PowerNotifications : IDisposable
             // as an update.
             sessionEnding(
                 (flags & EndSessionCloseApp) is not 0
-                    ? SessionEnd.Update
+                    ? SessionEnd.AppClosed
                     : (flags & EndSessionLogOff) is not 0
-                        ? SessionEnd.Logoff
-                        : restarts.IsRestarting() ? SessionEnd.Closing : SessionEnd.Shutdown);
+                        ? SessionEnd.SignOut
+                        : restarts.IsRestarting() ? SessionEnd.Restart : SessionEnd.Shutdown);
         }
     }
 

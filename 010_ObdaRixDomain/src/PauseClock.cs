@@ -9,6 +9,9 @@ public sealed class PauseClock
     private readonly List<(long From, long To)> ended = [];
     private long? pausedAt;
 
+    /// <summary>Whether a pause is open.</summary>
+    public bool IsPaused => pausedAt is not null;
+
     /// <summary>Opens a pause at <paramref name="at"/>; a second one is ignored.</summary>
     public void Pause(long at)
         => pausedAt ??= Math.Max(at, ended.Count > 0 ? ended[^1].To : 0);

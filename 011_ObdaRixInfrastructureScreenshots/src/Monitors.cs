@@ -15,7 +15,7 @@ namespace ObdaRix.Infrastructure.Screenshots;
 /// </remarks>
 internal static class Monitors
 {
-    public static unsafe IReadOnlyList<ValueTuple<ScreenEntry, double>> Read()
+    public static unsafe IReadOnlyList<(ScreenEntry Screen, double Scale)> Read()
     {
         // GdiName -> FriendlyName, first entry winning.
         var names = new Dictionary<string, string>();

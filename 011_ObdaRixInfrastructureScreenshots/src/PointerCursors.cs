@@ -43,7 +43,7 @@ public sealed class PointerCursors : IPointerCursors
 
         var width = Gdi32.GetObjectW(
             band,
-            sizeof(BitmapInfo),
+            sizeof(BitmapObject),
             out var bitmap
         ) != 0
             ? bitmap.Width

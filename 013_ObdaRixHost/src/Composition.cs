@@ -99,7 +99,7 @@ internal sealed class Composition : IDisposable
         }
         catch (Exception failure)
         {
-            log.Write(LogLevel.Fault, "engine", "Asking the graphics cards' encoders at start failed: " + failure.Message);
+            log.Write(LogLevel.Error, "engine", "Asking the graphics cards' encoders at start failed: " + failure.Message);
         }
     }
 

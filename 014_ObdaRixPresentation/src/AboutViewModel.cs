@@ -52,7 +52,7 @@ public sealed class AboutViewModel : Observable
     {
         UpdateStatus.Checking => Words.CheckingForUpdates,
         UpdateStatus.UpToDate => Words.UpToDate,
-        UpdateStatus.Available => foundVersion is { } version
+        UpdateStatus.Found => foundVersion is { } version
             ? Words.VersionAvailable(version)
             : Words.UpdateAvailable,
         UpdateStatus.Failed => Words.UpdateCheckFailed,
@@ -63,7 +63,7 @@ public sealed class AboutViewModel : Observable
     public bool HasUpdateLine => UpdateLine.Length > 0;
 
     /// <summary>Shown while an update is available or being installed.</summary>
-    public bool ShowsUpdateNow => updateStatus == UpdateStatus.Available || UpdateNow.IsBusy;
+    public bool ShowsUpdateNow => updateStatus == UpdateStatus.Found || UpdateNow.IsBusy;
     /// <summary>Offered only while the updater is not off — off gets neither, since both would fail.</summary>
     public bool ShowsCheckForUpdates =>
         !ShowsUpdateNow && updateStatus is not UpdateStatus.Disabled;
@@ -79,7 +79,7 @@ public sealed class AboutViewModel : Observable
     }
 
     /// <summary>The Acknowledgements page appeared.</summary>
-    public void AcknowledgementsAppeared() => appeared(AnalyticsScreen.AcknowledgementsOpened);
+    public void AcknowledgementsAppeared() => appeared(AnalyticsScreen.Acknowledgements);
 
     public void ShowUpdate(UpdateStatus newStatus, string newFoundVersion = null)
     {

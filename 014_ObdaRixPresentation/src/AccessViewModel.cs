@@ -21,8 +21,8 @@ public sealed class AccessViewModel : Observable
         Text = words.Account; this.account = account; this.block = block; this.appeared = appeared;
         SignIn = new SignInViewModel(words, account);
         Purchase = purchase;
-        Buy = new BusyAction(() => { account.PaywallChose(PaywallChoice.Purchase); return Purchase.BuyFrom(PurchaseEntryPoint.Paywall); });
-        Verify = new BusyAction(() => { account.PaywallChose(PaywallChoice.CheckLicence); return Purchase.Verify.RunAsync(); });
+        Buy = new BusyAction(() => { account.PaywallChose(PaywallChoice.Buy); return Purchase.BuyFrom(PurchaseEntryPoint.Paywall); });
+        Verify = new BusyAction(() => { account.PaywallChose(PaywallChoice.AlreadyPurchased); return Purchase.Verify.RunAsync(); });
         // A refresh with no answer becomes the message shown; a failure shows AccountUnavailable.
         CheckLicence = new BusyAction(
             async () => PurchaseViewModel.Unanswered(await account.Refresh(CancellationToken.None), Text),
@@ -40,8 +40,8 @@ public sealed class AccessViewModel : Observable
     public BusyAction Buy { get; }
     public BusyAction Verify { get; }
 
-    public bool IsPaywall => block == AccessBlock.Paywall;
-    public bool IsLicenceCheck => block == AccessBlock.LicenceCheck;
+    public bool IsPaywall => block == AccessBlock.TrialEnded;
+    public bool IsLicenceCheck => block == AccessBlock.VerificationRequired;
     /// <summary>
     /// Any other block, including NoHourLeft and SignInRequired, shows sign-in.
     /// </summary>
@@ -49,12 +49,14 @@ public sealed class AccessViewModel : Observable
 
     public string Title => block switch
     {
-        AccessBlock.Paywall => Text.PaywallTitle,
-        AccessBlock.LicenceCheck => Text.LicenceCheck,
-        AccessBlock.NoHourLeft => Text.FreeHourEnded,
-        AccessBlock.SignInRequired => Text.SignInToKeepUsing,
+        AccessBlock.TrialEnded => Text.PaywallTitle,
+        AccessBlock.VerificationRequired => Text.LicenceCheck,
+        AccessBlock.PictureTimeUsedUp => Text.FreeHourEnded,
+        AccessBlock.SignedOut => Text.SignInToKeepUsing,
         _ => "",
     };
+
+    public bool HasTitle => Title.Length > 0;
 
     public AnalyticsScreen Screen =>
         IsPaywall ? AnalyticsScreen.Paywall : IsLicenceCheck ? AnalyticsScreen.LicenceCheck : AnalyticsScreen.SignIn;
@@ -110,5 +112,5 @@ public sealed class AccessViewModel : Observable
     }
 
     /// <summary>Signing out turns the screen to sign-in.</summary>
-    private void OnSignedOut() => Show(AccessBlock.SignInRequired);
+    private void OnSignedOut() => Show(AccessBlock.SignedOut);
 }

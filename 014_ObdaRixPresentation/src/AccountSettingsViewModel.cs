@@ -29,9 +29,9 @@ public sealed class AccountSettingsViewModel : Observable
         Purchase.SignedOut += OnSignedOut;
         Manage = new BusyAction(async () => await account.Manage(CancellationToken.None) is ManageOutcome.Unavailable unavailable
             ? Text.Unanswered(unavailable.IsOffline) : null, Text.AccountUnavailable);
-        Upgrade = PurchaseViewModel.Upgrade(account, Text, ProUpgradeEntryPoint.Menu);
+        Upgrade = PurchaseViewModel.Upgrade(account, Text, ProUpgradeEntryPoint.AccountTab);
         SignOut = new BusyAction(() => { account.SignOut(); Show(DateTimeOffset.Now); return Task.CompletedTask; },
-            confirm: () => ConfirmSignOut?.Invoke() ?? Task.FromResult(false));
+            ask: () => ConfirmSignOut?.Invoke() ?? Task.FromResult(false));
         Show(DateTimeOffset.Now);
     }
 
@@ -70,9 +70,9 @@ public sealed class AccountSettingsViewModel : Observable
     public bool OffersUpgrade => IsLicensed && snapshot?.Tier == LicenceTier.Standard;
     /// <summary>Signed in, and either at the paywall or without a licence.</summary>
     public bool OffersPurchase =>
-        snapshot is not null && (block is AccessBlock.Paywall || (block is null && snapshot.State != EntitlementState.Licensed));
+        snapshot is not null && (block is AccessBlock.TrialEnded || (block is null && snapshot.State != EntitlementState.Licensed));
     /// <summary>Signed in and at the paywall.</summary>
-    public bool OffersPurchaseCheck => snapshot is not null && block is AccessBlock.Paywall;
+    public bool OffersPurchaseCheck => snapshot is not null && block is AccessBlock.TrialEnded;
 
     /// <summary>Shows the computer's current access state.</summary>
     public void Show(ComputerStatus status, DateTimeOffset now)

@@ -13,12 +13,12 @@ public sealed class AdvancedSettingsViewModel : Observable
 {
     private static readonly EncoderPreference[] Encoders =
     [
-        EncoderPreference.SmallestFile, EncoderPreference.Lossless, EncoderPreference.Hevc, EncoderPreference.H264, EncoderPreference.Bc7,
+        EncoderPreference.Automatic, EncoderPreference.Lossless, EncoderPreference.Hevc, EncoderPreference.H264, EncoderPreference.Bc7,
     ];
     private static readonly PreferredLinkClass[] Connections =
     [
-        PreferredLinkClass.Automatic, PreferredLinkClass.Thunderbolt, PreferredLinkClass.WiredEthernet,
-        PreferredLinkClass.Wifi, PreferredLinkClass.OpaqueInternet,
+        PreferredLinkClass.Automatic, PreferredLinkClass.Thunderbolt, PreferredLinkClass.Ethernet,
+        PreferredLinkClass.Wifi, PreferredLinkClass.Network,
     ];
 
     private readonly ISettingsStore settings;
@@ -65,11 +65,11 @@ public sealed class AdvancedSettingsViewModel : Observable
         LogLevelNames = [Text.LogStandard, Text.LogDetailed];
         RevealLogs = BusyAction.Opening(system.RevealLogs, Text.OpenFailed);
         ChangeEncryption = new BusyAction(RedialInRequestedMode, Text.EncryptFailed);
-        Export = new BusyAction(() => system.ExportDiagnostics(exportPath!, CancellationToken.None), Text.ExportFailed, choosePath: AskExportPath);
+        Export = new BusyAction(() => system.ExportDiagnostics(exportPath!, CancellationToken.None), Text.ExportFailed, ask: AskExportPath);
         ForgetTrusted = new BusyAction(
             ForgetTrustedDisplays,
             Text.ForgetTrustedFailed,
-            choosePath: () => ConfirmForgetTrusted?.Invoke() ?? Task.FromResult(false));
+            ask: () => ConfirmForgetTrusted?.Invoke() ?? Task.FromResult(false));
         ResetToDefaults = new BusyAction(
             ResetShownDisplay,
             Text.ResetFailed)
@@ -362,8 +362,8 @@ public sealed class AdvancedSettingsViewModel : Observable
                 FullColourAvailability.EveryLevel => Text.ColourEveryLevel,
                 FullColourAvailability.BelowHighest => Text.ColourWhenStill,
                 FullColourAvailability.HighestOnly => Text.ColourCaption,
-                FullColourAvailability.Unavailable { Reason: TileLayerReason.DisplayUnsupported } => Text.ColourDisplayCannot(selection.ShownStatus.Name!),
-                FullColourAvailability.Unavailable { Reason: TileLayerReason.EncoderSlow } => Text.ColourLinkTooSlow,
+                FullColourAvailability.Unavailable { Reason: TileLayerReason.NotOffered } => Text.ColourDisplayCannot(selection.ShownStatus.Name!),
+                FullColourAvailability.Unavailable { Reason: TileLayerReason.LinkTooSlow } => Text.ColourLinkTooSlow,
                 FullColourAvailability.Unavailable { Reason: TileLayerReason.ManualCodec } =>
                     Text.ColourManualCodec(EncoderOptions[Array.IndexOf(Encoders, settings.Read(Encoder(shown.Id)))].Name),
                 _ => Text.ColourPcCannot,
@@ -422,16 +422,16 @@ public sealed class AdvancedSettingsViewModel : Observable
         }
         return option switch
         {
-            EncoderPreference.Lossless => status.Quality?.Availability(QualityLevel.Lossless) is { IsAvailable: false } availability
-                ? lines.OptionDescription(QualityLevel.Lossless, availability, null, status.Name)
+            EncoderPreference.Lossless => status.Quality?.Availability(QualityLevel.Highest) is { IsAvailable: false } availability
+                ? lines.OptionDescription(QualityLevel.Highest, availability, null, status.Name)
                 : null,
             EncoderPreference.Hevc => CodecReason(status.Encoding?.Hevc, status.Name, Text.Hevc),
             EncoderPreference.H264 => CodecReason(status.Encoding?.H264, status.Name, Text.H264),
             EncoderPreference.Bc7 => status.Encoding?.Bc7 switch
             {
-                TileLayerReason.DisplayUnsupported => Text.Bc7DisplayCannot(status.Name),
-                TileLayerReason.EncoderSlow => Text.Bc7LinkSlow,
-                TileLayerReason.ComputerSlow => Text.Bc7PcSlow,
+                TileLayerReason.NotOffered => Text.Bc7DisplayCannot(status.Name),
+                TileLayerReason.LinkTooSlow => Text.Bc7LinkSlow,
+                TileLayerReason.ComputerTooSlow => Text.Bc7PcSlow,
                 _ => null,
             },
             _ => null,
@@ -440,7 +440,7 @@ public sealed class AdvancedSettingsViewModel : Observable
 
     private string? CodecReason(CodecBlock? block, string displayName, string codec) => block switch
     {
-        CodecBlock.ThisComputer => Text.CodecThisPc(codec),
+        CodecBlock.ThisPc => Text.CodecThisPc(codec),
         CodecBlock.Display => Text.CodecDisplay(displayName, codec),
         _ => null,
     };
@@ -500,7 +500,7 @@ public sealed class AdvancedSettingsViewModel : Observable
         {
             EncoderPreference.Hevc => CodecKind.Hevc,
             EncoderPreference.H264 => CodecKind.H264,
-            EncoderPreference.Lossless => CodecKind.Lossless,
+            EncoderPreference.Lossless => CodecKind.Raw,
             _ => null,
         };
         if (chosen is null || chosen == running)
@@ -539,9 +539,9 @@ public sealed class AdvancedSettingsViewModel : Observable
         string codec = Text.CodecName(outcome.VideoCodec);
         return outcome.Reason switch
         {
-            TileLayerReason.DisplayUnsupported => Text.Bc7NotOffered(display!.Name, codec),
-            TileLayerReason.EncoderSlow => Text.Bc7LinkTooSlow(codec),
-            TileLayerReason.ComputerSlow => Text.Bc7ComputerTooSlow(codec),
+            TileLayerReason.NotOffered => Text.Bc7NotOffered(display!.Name, codec),
+            TileLayerReason.LinkTooSlow => Text.Bc7LinkTooSlow(codec),
+            TileLayerReason.ComputerTooSlow => Text.Bc7ComputerTooSlow(codec),
             _ => Text.Bc7FullNotCarried(codec),
         };
     }

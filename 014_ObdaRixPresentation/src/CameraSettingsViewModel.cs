@@ -39,8 +39,8 @@ public sealed class CameraSettingsViewModel(
     private string? UnavailableReason(CameraFact fact, bool isOn) => fact switch
     {
         CameraFact.NotConnected when !isOn => text.NotConnectedReason,
-        CameraFact.Unavailable { Cause: CameraUnavailableCause.Needed } => text.NeedsUpdateReason,
-        CameraFact.Unavailable { Cause: CameraUnavailableCause.Missing } => text.NoCameraReason,
+        CameraFact.Unavailable { Cause: CameraUnavailableCause.DisplayNeedsUpdate } => text.NeedsUpdateReason,
+        CameraFact.Unavailable { Cause: CameraUnavailableCause.NoCamera } => text.NoCameraReason,
         CameraFact.Unavailable { Cause: CameraUnavailableCause.Unsupported } => text.CameraUnsupportedReason,
         _ => null
     };

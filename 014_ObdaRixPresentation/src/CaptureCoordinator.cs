@@ -9,6 +9,7 @@ using System.IO;
 using System.Runtime.InteropServices;
 using Windows.System;
 using DataPackageOperation = Windows.ApplicationModel.DataTransfer.DataPackageOperation;
+using DispatcherQueue = Microsoft.UI.Dispatching.DispatcherQueue;
 
 namespace ObdaRix.Presentation;
 
@@ -219,16 +220,16 @@ public sealed partial class CaptureCoordinator : IDisposable
     {
         switch (requested)
         {
-            case CaptureAction.Fullscreen:
+            case CaptureAction.CaptureScreen:
                 // Falls back to the screen under the pointer when no frozen screen matches the
                 // requested monitor handle, including when the handle is null.
                 var current = frozen.Screens.FirstOrDefault(still => still.Screen.Monitor == screen) ?? frozen.ScreenUnderPointer;
                 return (current, new ScreenRect(0, 0, current.Size.Width, current.Size.Height), CaptureMode.Screen);
             // A remembered area only applies if a screen with the same bounds still exists;
             // otherwise selection proceeds interactively.
-            case CaptureAction.LastRegion when lastArea is var (bounds, area):
+            case CaptureAction.RepeatLastArea when lastArea is var (bounds, area):
                 if (frozen.Screens.FirstOrDefault(still => still.Screen.Bounds == bounds) is { } still)
-                    return (still, area, CaptureMode.Last);
+                    return (still, area, CaptureMode.RepeatArea);
                 break;
         }
         return null;
@@ -240,8 +241,8 @@ public sealed partial class CaptureCoordinator : IDisposable
         // ignored.
         if (session is { } capture)
         {
-            if (requested == CaptureAction.Text) RunAsync(CaptureCommand.CopyText);
-            if (requested == CaptureAction.Record) Record(capture);
+            if (requested == CaptureAction.CaptureText) RunAsync(CaptureCommand.CopyText);
+            if (requested == CaptureAction.RecordScreen) Record(capture);
         }
         else
         {
@@ -266,7 +267,7 @@ public sealed partial class CaptureCoordinator : IDisposable
         var captured = CaptureSession.Whole(screen, action, area, monitors, picked);
         // Whole-screen captures are not remembered as the last area, so a last-region request
         // keeps reusing the most recent drawn or window selection.
-        if (mode is CaptureMode.Selection or CaptureMode.Window or CaptureMode.Last)
+        if (mode is CaptureMode.Area or CaptureMode.Window or CaptureMode.RepeatArea)
         {
             lastArea = (screen.Screen.Bounds, area);
             MemoryChanged?.Invoke();
@@ -274,18 +275,18 @@ public sealed partial class CaptureCoordinator : IDisposable
 
         // Recording hands the area off and ends the capture without reporting it as taken or
         // opening the editor.
-        if (action == CaptureAction.Record)
+        if (action == CaptureAction.RecordScreen)
         {
             Record(captured, window: picked);
             return;
         }
 
-        feature.Taken(action == CaptureAction.Text ? CaptureMode.Text : mode, screen);
+        feature.Taken(action == CaptureAction.CaptureText ? CaptureMode.Text : mode, screen);
         // The session is set before the after-capture step because RunAsync returns immediately
         // when no session exists.
         session = captured;
 
-        if (action == CaptureAction.Text)
+        if (action == CaptureAction.CaptureText)
         {
             overlay.Hide();
             // Text mode recognizes and ends without ever showing the editor; End is called without
@@ -297,8 +298,8 @@ public sealed partial class CaptureCoordinator : IDisposable
 
         switch (feature.AfterCapture)
         {
-            case AfterCapture.Copy: await RunAsync(CaptureCommand.Copy); break;
-            case AfterCapture.Save: await RunAsync(CaptureCommand.Save); break;
+            case AfterCapture.CopyAndClose: await RunAsync(CaptureCommand.Copy); break;
+            case AfterCapture.SaveAndClose: await RunAsync(CaptureCommand.Save); break;
             default: await EditAsync(overlay, captured); break;
         }
     }
@@ -318,7 +319,7 @@ public sealed partial class CaptureCoordinator : IDisposable
         capture.Markup ??= MarkupFor?.Invoke(capture);
         bar = new(text, command => RunAsync(command), new(text, feature.TimerSeconds, StartTimer));
         await overlay.EditAsync(capture, bar);
-        appeared(AnalyticsScreen.Editor);
+        appeared(AnalyticsScreen.ScreenshotEditor);
     }
 
     private void End(CaptureSession? remembered = null)
@@ -557,10 +558,10 @@ public sealed partial class CaptureCoordinator : IDisposable
     {
         // The bar is captured before awaiting because End may clear or replace it during
         // recognition; only the current bar is reset afterwards.
-        if (bar is { } bar) bar.IsRecognizing = true;
+        if (this.bar is { } bar) bar.IsRecognizing = true;
         var text = await feature.RecognizeAsync(capture.Original);
         if (this.bar is { } done) done.IsRecognizing = false;
-        if (capture.Action != CaptureAction.Text) feature.Used(CaptureActionKind.Text);
+        if (capture.Action != CaptureAction.CaptureText) feature.Used(CaptureActionKind.Text);
         // An empty result shows a notice and leaves the clipboard untouched.
         if (text.Length == 0)
         {

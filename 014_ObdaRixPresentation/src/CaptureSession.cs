@@ -90,10 +90,9 @@ public sealed class CaptureSession
     /// from the capture it came from.</summary>
     public CaptureSession Pinned()
     {
-        // The screen record is copied before the picture is replaced, so the session it came from
+        // The screen record is copied with the picture replaced, so the session it came from
         // keeps its full picture.
-        var screen = Screen with { };
-        screen.Picture = Original;
+        var screen = Screen with { Picture = Original };
 
         // The picture is now only the crop, so Covered equals Crop, and Original crops it again to
         // the same area.

@@ -20,7 +20,7 @@ public sealed class CaptureShortcutRowItem : Observable
     /// <summary>
     /// Modifiers that are chosen while no shortcut is set wait here until a key is recorded.
     /// </summary>
-    private ShortcutModifiers pendingModifiers = ShortcutModifiers.Alt | ShortcutModifiers.Control | ShortcutModifiers.Windows;
+    private ShortcutModifiers pendingModifiers = ShortcutModifiers.Alt | ShortcutModifiers.Control | ShortcutModifiers.Win;
     private bool isTaken;
     private bool isEnabled;
     private bool isRecording;

@@ -33,7 +33,7 @@ internal static class Dialogs
         dialog.XamlRoot = root;
         // Copies the host content's actual theme, so the dialog matches a page whose theme differs
         // from the app's.
-        dialog.RequestedTheme = root.Content.ActualTheme;
+        dialog.RequestedTheme = ((FrameworkElement)root.Content).ActualTheme;
         dialog.Title = title;
         dialog.Content = message;
         dialog.PrimaryButtonText = confirm;

@@ -37,6 +37,7 @@ public sealed class DisplayItem : Observable
     public SmoothnessItem Smoothness { get; }
     public ResultCardItem SpeedTest { get; }
     public QualityLevel? SlowdownLevel { get; private set; }
+    public bool HasSuggestion => suggested is not null;
     public Words Words { get; }
     public string Name { get; private set; }
     public IReadOnlyList<QualityOption> Qualities { get; }
@@ -69,20 +70,20 @@ public sealed class DisplayItem : Observable
         }
     }
 
-    public bool ShowsThunderboltPreference => device == DisplayDevice.Computer;
+    public bool ShowsThunderboltPreference => device == DisplayDevice.Mac;
 
-    public string NetworkTitle => device == DisplayDevice.Computer
+    public string NetworkTitle => device == DisplayDevice.Mac
         ? Words.Settings.AllowNetwork
         : Words.Settings.AllowWiFi;
 
-    public string NetworkCaption => device == DisplayDevice.Computer
+    public string NetworkCaption => device == DisplayDevice.Mac
         ? Words.Settings.AllowNetworkCaption
         : Words.Settings.AllowWiFiCaption;
 
     public string Glyph => device switch
     {
-        DisplayDevice.Computer => "\uE7F4",
-        DisplayDevice.Device => "\uE8EA",
+        DisplayDevice.Mac => "\uE7F4",
+        DisplayDevice.IPhone => "\uE8EA",
         _ => "\uE70A",
     };
 
@@ -129,7 +130,7 @@ public sealed class DisplayItem : Observable
             {
                 Phase: ComputerSessionPhase.Idle
                 {
-                    Reason: IdleReason.Ended { Cause: SessionEndCause.WiredLost }
+                    Reason: IdleReason.Ended { Cause: SessionEndCause.CableUnplugged }
                 },
             };
         // Must run after Show, since the hint and CanStart read IsLinked, which depends on
@@ -270,7 +271,7 @@ public sealed class DisplayItem : Observable
         }
             ? (SessionFailure?)failed.Failure
             : null;
-        NeedsTrust = failure is SessionFailure.NotTrusted;
+        NeedsTrust = failure is SessionFailure.DisplayIdentityChanged;
         // A trust failure is shown through NeedsTrust, so it does not also count as a start
         // failure.
         IsStartFailed = failure is not null && !NeedsTrust;
@@ -281,10 +282,10 @@ public sealed class DisplayItem : Observable
             {
                 Phase: ComputerSessionPhase.Idle { Reason: IdleReason.Incompatible }
             };
-        OffersSignIn = row is DisplayRowStatus.Blocked { Block: AccessBlock.SignInRequired }
+        OffersSignIn = row is DisplayRowStatus.Blocked { Block: AccessBlock.SignedOut }
             or DisplayRowStatus.Session
             {
-                Phase: ComputerSessionPhase.Idle { Reason: IdleReason.Ended { Cause: SessionEndCause.AuthenticationFailed } }
+                Phase: ComputerSessionPhase.Idle { Reason: IdleReason.Ended { Cause: SessionEndCause.AccessEnded } }
             };
         ShowsProgress = progress;
         Raise(nameof(CanTest));
@@ -295,7 +296,7 @@ public sealed class DisplayItem : Observable
     /// before IsConnected is true.
     /// </summary>
     private bool IsLinked => IsConnected
-        || phase is ComputerSessionPhase.Connecting { Step: ConnectingStep.StartingSharing };
+        || phase is ComputerSessionPhase.Connecting { Step: ConnectingStep.HeldForSetup };
 
     private void ShowSpeedTest(SpeedTestState state, DateTimeOffset now)
     {

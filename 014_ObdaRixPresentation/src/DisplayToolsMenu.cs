@@ -14,22 +14,22 @@ internal sealed class DisplayToolsMenu(ToolboxText titles, ProMenuText text, Pro
     public MenuEntry? Entry(ProFeatureState proFeatures, ComputerStatus status)
     {
         var pip = actions.State(WindowShortcutRow.PictureInPicture);
-        var control = actions.State(WindowShortcutRow.Control);
+        var control = actions.State(WindowShortcutRow.ControlDisplay);
         // With both shortcuts off nothing is returned, so even the locked entry is hidden.
         if (!pip.IsOn && !control.IsOn) return null;
-        if (proFeatures != ProFeatureState.Unlocked)
+        if (proFeatures != ProFeatureState.Allowed)
             return new MenuEntry(text.DisplayLocked, actions.OpenPro);
         // Targets are read once so both tools list the same snapshot.
         var targets = actions.Targets();
         var items = new List<MenuEntry>();
         if (pip.IsOn)
             items.Add(Tool(
-                text.WithShortcut(text.PictureInPicture, pip.Modifiers, ShortcutKey.M), Candidates(status, targets, DisplayTools.PictureInPicture, target => target.ShowsPictureInPicture), actions.PictureInPicture));
+                text.WithShortcut(text.PictureInPicture, pip.Modifiers, ShortcutKey.P), Candidates(status, targets, DisplayTools.PictureInPicture, target => target.ShowsPictureInPicture), actions.PictureInPicture));
         if (control.IsOn)
             items.Add(Tool(
-                text.WithShortcut(text.Control, control.Modifiers, ShortcutKey.C), Candidates(status, targets, DisplayTools.Control, target => target.IsControlled), actions.ToggleControl));
+                text.WithShortcut(text.Control, control.Modifiers, ShortcutKey.K), Candidates(status, targets, DisplayTools.DesktopControl, target => target.IsControlled), actions.ToggleControl));
         // Only enabled tools are added, so the group holds one or two items.
-        return new MenuEntry(titles.DisplayGroup, Children: items);
+        return new MenuEntry(titles.DisplayGroup, Items: items);
     }
 
     /// <summary>
@@ -43,7 +43,7 @@ internal sealed class DisplayToolsMenu(ToolboxText titles, ProMenuText text, Pro
         {
             { Count: 0 } => new MenuEntry(title),
             { Count: 1 } sole => new MenuEntry(title, () => act(sole[0].Display.Id), sole[0].Checked, null, sole[0].Display.Id.ToString()),
-            _ => new MenuEntry(title, Children: [.. candidates.Select(candidate => new MenuEntry(
+            _ => new MenuEntry(title, Items: [.. candidates.Select(candidate => new MenuEntry(
                 candidate.Display.Name, () => act(candidate.Display.Id), candidate.Checked, null, candidate.Display.Id.ToString()))]),
         };
 

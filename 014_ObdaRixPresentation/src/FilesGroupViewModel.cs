@@ -131,10 +131,10 @@ public sealed class FilesDisplayItem : Observable
     /// Whether there is something to show: this computer holds nothing for the display,
     /// and no picture is awaited for it.
     /// </summary>
-    public bool OffersReveal => row?.State == DisplayFilesState.NotOnThisComputer && !awaitsPicture;
+    public bool OffersReveal => row?.State == DisplayFilesState.Available && !awaitsPicture;
 
     /// <summary>Whether there is something to ask again for the display.</summary>
-    public bool OffersAskAgain => row?.State is DisplayFilesState.Missing or DisplayFilesState.NotNamed;
+    public bool OffersAskAgain => row?.State is DisplayFilesState.NotShared or DisplayFilesState.Denied;
 
     public BusyAction Reveal { get; }
 

@@ -72,7 +72,7 @@ public sealed class KeyboardMouseSettingsViewModel : Observable
     /// <summary>Shows one switch per macOS computer in the status, and hides the group when there is none.</summary>
     public void Show(ComputerStatus status)
     {
-        var macs = status.Displays.Where(display => display.Device == DisplayDevice.MacOS).ToList();
+        var macs = status.Displays.Where(display => display.Device == DisplayDevice.Mac).ToList();
         KeyedItems.Sync(Switches, macs.Select(display => display.Id).ToList(), item => item.Id,
             index => new KeyboardMouseSwitch(macs[index].Id, displays.Actions, displays.Settings));
         // Switches now holds one item per Mac in the order of macs, so Zip pairs each display with

@@ -30,10 +30,10 @@ public sealed record LinkAppearance(LinkLine Line, LinkTone Tone, string? Badge 
     /// </summary>
     public static LinkAppearance Of(LinkKind link) => link switch
     {
-        LinkKind.Playing => new LinkAppearance(LinkLine.Solid, LinkTone.Positive, "\uE945"),
-        LinkKind.Requested => new LinkAppearance(LinkLine.Dotted, LinkTone.Neutral, "\uE701"),
-        LinkKind.Established => new LinkAppearance(LinkLine.Dotted, LinkTone.Neutral, "\uE839"),
-        LinkKind.Searching or LinkKind.Connecting => new LinkAppearance(LinkLine.Dotted, LinkTone.Neutral, "\uE88E"),
+        LinkKind.Thunderbolt => new LinkAppearance(LinkLine.Solid, LinkTone.Positive, "\uE945"),
+        LinkKind.Wifi => new LinkAppearance(LinkLine.Dotted, LinkTone.Neutral, "\uE701"),
+        LinkKind.Ethernet => new LinkAppearance(LinkLine.Dotted, LinkTone.Neutral, "\uE839"),
+        LinkKind.UsbNetwork or LinkKind.DeviceCable => new LinkAppearance(LinkLine.Dotted, LinkTone.Neutral, "\uE88E"),
         _ => new LinkAppearance(LinkLine.Dotted, LinkTone.Neutral, "\uE774"),
     };
 }

@@ -72,11 +72,11 @@ internal static class MarkRenderer
         picture.KeepOnly(marks);
         // Highlighters are multiplied into the picture rather than drawn over it, so they tint the
         // capture without covering the marks drawn after them.
-        DrawStill(session, still, marks.Where(mark => mark.Kind == MarkupTool.Highlight).ToList());
+        DrawStill(session, still, marks.Where(mark => mark.Kind == MarkupTool.Highlighter).ToList());
         // The hidden mark is left out so a mark being edited can be drawn separately without a
         // stale copy showing beneath it; pixelated areas and highlighters are always drawn, even
         // when hidden.
-        foreach (var mark in marks.Where(mark => mark.Id != hidden && mark.Kind is not (MarkupTool.Highlight or MarkupTool.Pixelate)))
+        foreach (var mark in marks.Where(mark => mark.Id != hidden && mark.Kind is not (MarkupTool.Highlighter or MarkupTool.Pixelate)))
             DrawMark(session, marks, mark);
     }
 
@@ -107,7 +107,7 @@ internal static class MarkRenderer
     /// <summary>The gap between the ink and a backed label's edge: nothing when unbacked, a little more horizontally.</summary>
     public static Vector2 TextPadding(MarkupStyle style)
     {
-        if (style.TextLook != TextLook.Backed) return Vector2.Zero;
+        if (style.TextLook != TextLook.Label) return Vector2.Zero;
         // At text size 20 the padding is 8 horizontally and 4 vertically.
         return new Vector2((float)style.Metrics.TextSize * 0.4f, (float)style.Metrics.TextSize * 0.2f);
     }
@@ -162,13 +162,13 @@ internal static class MarkRenderer
                 session.DrawRectangle(Rect(mark.Box), outline, width + 2);
                 session.DrawRectangle(Rect(mark.Box), colour, width);
                 break;
-            case MarkupTool.Ellipse:
+            case MarkupTool.Oval:
                 var centre = new Vector2(mark.Box.X + mark.Box.Width / 2, mark.Box.Y + mark.Box.Height / 2);
                 var radii = new Vector2(mark.Box.Width / 2, mark.Box.Height / 2);
                 session.DrawEllipse(centre, radii.X, radii.Y, outline, width + 2);
                 session.DrawEllipse(centre, radii.X, radii.Y, colour, width);
                 break;
-            case MarkupTool.Step:
+            case MarkupTool.Steps:
                 var radius = (float)mark.Style.Metrics.Badge / 2;
                 // The circle that is 1 larger shows as the contrast rim around the badge.
                 session.FillCircle(mark.First, radius + 1, outline);
@@ -188,7 +188,7 @@ internal static class MarkRenderer
                 DrawText(session, mark, colour, outline);
                 break;
             case MarkupTool.Pixelate:
-            case MarkupTool.Highlight:
+            case MarkupTool.Highlighter:
                 break;
         }
     }
@@ -207,7 +207,7 @@ internal static class MarkRenderer
                 session.DrawGeometry(glyphs, edge, (float)style.Metrics.Stroke * 2, Round);
                 session.FillGeometry(glyphs, colour);
                 break;
-            case TextLook.Backed:
+            case TextLook.Label:
                 var corner = (float)style.Metrics.TextSize * 0.3f;
                 var frame = mark.Box;
                 // Growing the frame by half a unit puts the 1-wide edge just outside the plate, so

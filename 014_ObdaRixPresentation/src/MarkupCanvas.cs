@@ -346,7 +346,7 @@ public sealed class MarkupCanvas : UserControl
             // The start point is doubled so a still pointer has two endpoints to
             // drag; a mark that never moves is discarded rather than left as a dot.
             var mark = new Mark(nextId++, Tool,
-                Tool is MarkupTool.Pencil or MarkupTool.Highlighter or MarkupTool.Number
+                Tool is MarkupTool.Pencil or MarkupTool.Highlighter or MarkupTool.Steps
                     ? ImmutableCollectionsMarshal.AsImmutableArray([point])
                     : ImmutableCollectionsMarshal.AsImmutableArray([point, point]),
                 MarkStyle, string.Empty);
@@ -395,7 +395,7 @@ public sealed class MarkupCanvas : UserControl
                 MarkupTool.Pencil or MarkupTool.Highlighter when MarkGeometry.KeepsPencilPoint(current.Last, point) =>
                     (current with { }) with { Points = current.Points.Add(point) },
                 MarkupTool.Pencil or MarkupTool.Highlighter => current,
-                MarkupTool.Number => current with { Points = ImmutableCollectionsMarshal.AsImmutableArray([point]) },
+                MarkupTool.Steps => current with { Points = ImmutableCollectionsMarshal.AsImmutableArray([point]) },
                 _ => current with
                 {
                     Points = ImmutableCollectionsMarshal.AsImmutableArray(

@@ -50,7 +50,7 @@ public sealed class MarkupToolColumn : UserControl
         // which gives the document order in the summary.
         foreach (MarkupTool tool in (MarkupTool[])
                                     [
-                                        MarkupTool.Pointer, MarkupTool.Arrow, MarkupTool.Text
+                                        MarkupTool.Select, MarkupTool.Arrow, MarkupTool.Text
                                     ])
         {
             column.Children.Add(ToolButton(tool));
@@ -60,8 +60,8 @@ public sealed class MarkupToolColumn : UserControl
 
         foreach (MarkupTool tool in (MarkupTool[])
                                     [
-                                        MarkupTool.Pen, MarkupTool.Highlighter, MarkupTool.Eraser,
-                                        MarkupTool.Step
+                                        MarkupTool.Pencil, MarkupTool.Highlighter, MarkupTool.Pixelate,
+                                        MarkupTool.Steps
                                     ])
         {
             column.Children.Add(ToolButton(tool));
@@ -153,7 +153,7 @@ public sealed class MarkupToolColumn : UserControl
     {
         // The step tool's face is a circled "1" built in place; every other tool uses its font
         // glyph.
-        FrameworkElement face = tool == MarkupTool.Step
+        FrameworkElement face = tool == MarkupTool.Steps
                                     ? new Border
                                     {
                                         Width           = 14,
@@ -295,13 +295,13 @@ public sealed class MarkupToolColumn : UserControl
     {
         return tool switch
         {
-            MarkupTool.Pointer => "\uE7C9",
+            MarkupTool.Select => "\uE7C9",
             MarkupTool.Arrow => "\uE72A",
             MarkupTool.Text => "\uE8D2",
             MarkupTool.Rectangle => "\uE739",
-            MarkupTool.Ellipse => "\uEA3A",
+            MarkupTool.Oval => "\uEA3A",
             MarkupTool.Line => "\uE738",
-            MarkupTool.Pen => "\uE70F",
+            MarkupTool.Pencil => "\uE70F",
             MarkupTool.Highlighter => "\uE7E6",
             _ => "\uE80A"
         };

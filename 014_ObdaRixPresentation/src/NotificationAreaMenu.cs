@@ -98,7 +98,7 @@ namespace ObdaRix.Presentation
             this.opened.ExecuteRequested += (_, _) =>
             {
                 this.Opened();
-                appeared.Invoke(AnalyticsScreen.Menu);
+                appeared.Invoke(AnalyticsScreen.StatusMenu);
             };
             this.icon.LeftClickCommand = this.opened;
             this.icon.RightClickCommand = this.opened;
@@ -199,7 +199,7 @@ namespace ObdaRix.Presentation
 
         private async Task BuyAsync()
         {
-            await this.purchase.BuyFrom(PurchaseEntryPoint.Menu);
+            await this.purchase.BuyFrom(PurchaseEntryPoint.StatusMenuTrialLine);
             if (this.buy.HasFailed)
             {
                 this.buyFailed.Invoke();
@@ -311,7 +311,7 @@ namespace ObdaRix.Presentation
             => AccessPolicy.LicenceCheckDaysLeft(this.status.Entitlement, DateTimeOffset.Now);
 
         private bool NeedsUpdate()
-            => this.status.Displays.Any(display => display.Row is DisplayRowStatus.Session { Phase: ComputerSessionPhase.Idle { Reason: IdleReason.Incompatible { Requirement: UpdateRequirement.ComputerUpdateRequired } } });
+            => this.status.Displays.Any(display => display.Row is DisplayRowStatus.Session { Phase: ComputerSessionPhase.Idle { Reason: IdleReason.Incompatible { Requirement: UpdateRequirement.ThisComputer } } });
 
         private MenuFlyoutSubItem DisplayMenu(DisplayItem display)
         {
@@ -440,9 +440,9 @@ namespace ObdaRix.Presentation
             }
             this.icon.ToolTipText = this.status.Icon switch
             {
-                NotificationAreaIcon icon when icon.Accessory == NotificationAreaAccessory.Attention => this.words.Shell.IconAttention,
+                NotificationAreaIcon icon when icon.Accessory == NotificationAreaAccessory.AttentionBadge => this.words.Shell.IconAttention,
                 NotificationAreaIcon icon when icon.IsFilled => this.words.Shell.IconConnected,
-                NotificationAreaIcon icon when icon.Accessory == NotificationAreaAccessory.Connecting => this.words.Shell.IconConnecting,
+                NotificationAreaIcon icon when icon.Accessory == NotificationAreaAccessory.Spinner => this.words.Shell.IconConnecting,
                 _ => this.words.Shell.AppName,
             };
         }
@@ -474,7 +474,7 @@ namespace ObdaRix.Presentation
                 this.spinner.Stop();
                 return;
             }
-            bool spinning = this.status.Icon.Accessory == NotificationAreaAccessory.Connecting;
+            bool spinning = this.status.Icon.Accessory == NotificationAreaAccessory.Spinner;
             if (spinning && !this.spinner.IsRunning)
             {
                 this.spinner.Start();
@@ -483,7 +483,7 @@ namespace ObdaRix.Presentation
             {
                 this.spinner.Stop();
             }
-            (bool Light, bool Filled, bool Attention, int? Phase) shown = (this.isTaskbarLight, this.status.Icon.IsFilled, this.status.Icon.Accessory == NotificationAreaAccessory.Attention, spinning ? this.spinnerPhase : null);
+            (bool Light, bool Filled, bool Attention, int? Phase) shown = (this.isTaskbarLight, this.status.Icon.IsFilled, this.status.Icon.Accessory == NotificationAreaAccessory.AttentionBadge, spinning ? this.spinnerPhase : null);
             // The tuple includes the spinner phase only while connecting, so a static icon is not
             // reassigned on every status update.
             if (this.iconShown == shown)
@@ -503,6 +503,9 @@ namespace ObdaRix.Presentation
             // and is disposed only in Dispose.
             this.icon.Icon = (Icon)cached.Clone();
         }
+
+        /// <summary>The connection got slower and a lower level is suggested.</summary>
+        private static bool Slowed(DisplayItem display) => display.SlowdownLevel is not null;
 
         private void AddNotices(IList<MenuFlyoutItemBase> items)
         {

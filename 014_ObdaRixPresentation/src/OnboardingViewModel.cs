@@ -49,7 +49,7 @@ public sealed class OnboardingViewModel : Observable
         SystemActions system,
         ToolboxActions toolbox,
         Action<AnalyticsEvent> recordEvent,
-        OnboardingFlow flow = OnboardingFlow.All)
+        OnboardingFlow flow = OnboardingFlow.FirstRun)
     {
         this.flow = flow;
         steps = StepsOf(flow);
@@ -66,18 +66,18 @@ public sealed class OnboardingViewModel : Observable
 
         HoldPicture(displays.Actions);
 
-        Displays = new DisplayList(displays, showsProgress: true);
+        Displays = new DisplayList(displays, listsNearby: true);
         Startup = new StartupSwitch(system, words.Settings);
         ArrangeDisplays = BusyAction.Opening(system.OpenDisplaySettings, words.Settings.OpenFailed);
         SignIn = new SignInViewModel(words, account);
         ProTour = new ProTourViewModel(words, toolbox, IsProIntroduction);
-        Upgrade = PurchaseViewModel.Upgrade(account, words.Account, ProUpgradeEntryPoint.Welcome);
+        Upgrade = PurchaseViewModel.Upgrade(account, words.Account, ProUpgradeEntryPoint.ProIntroduction);
 
         SignIn.SignedIn += OnSignedIn;
         SignIn.PropertyChanged += OnSignInChanged;
     }
 
-    public bool IsProIntroduction => flow == OnboardingFlow.Pro;
+    public bool IsProIntroduction => flow == OnboardingFlow.ProIntroduction;
     public bool ShowsDots => steps.Length > 1;
 
     private bool AddsDisplay => flow == OnboardingFlow.AddDisplay;
@@ -85,7 +85,7 @@ public sealed class OnboardingViewModel : Observable
     private static OnboardingStep[] StepsOf(OnboardingFlow flow) => flow switch
     {
         OnboardingFlow.AddDisplay => AddDisplaySteps,
-        OnboardingFlow.Pro => [OnboardingStep.ProTour],
+        OnboardingFlow.ProIntroduction => [OnboardingStep.ProTour],
         _ => AllSteps,
     };
 
@@ -132,7 +132,7 @@ public sealed class OnboardingViewModel : Observable
     // A person whose free hour has ended is asked to sign in again from the page they are on,
     // while looking for a display or testing its link.
     public bool AsksToSignIn =>
-        current.Block == AccessBlock.TrialExpired
+        current.Block == AccessBlock.TrialEnded
         && step is OnboardingStep.Connect or OnboardingStep.SpeedTest;
 
     public bool IsConnect => step == OnboardingStep.Connect && !AsksToSignIn;
@@ -219,7 +219,7 @@ public sealed class OnboardingViewModel : Observable
         OnboardingStep.SpeedTest when AsksToSignIn => "\uE77B",
         OnboardingStep.Camera => "\uE8B8",
         // A sign-in handed to the browser shows its own glyph while the person is away.
-        OnboardingStep.Account => SignIn.Stage is SignInStage.AwaitingBrowser or SignInStage.Waiting
+        OnboardingStep.Account => SignIn.IsWaitingForProvider
             ? "\uE715" : "\uE77B",
         _ => "",
     };
@@ -443,7 +443,7 @@ public sealed class OnboardingViewModel : Observable
     // The camera step is offered only for a display that does not use a camera yet and has
     // one that is off or unavailable for a reason the person can fix.
     private bool CameraApplies() =>
-        current.Block != AccessBlock.TrialExpired
+        current.Block != AccessBlock.TrialEnded
         && linkedId is { } display
         && !settings.Read(ComputerCamera.UsesCamera(display))
         && media.Cameras.Any(camera => camera.Display == display && !camera.IsTurnedOffOnDisplay
@@ -451,9 +451,9 @@ public sealed class OnboardingViewModel : Observable
                 {
                     // Only these causes make the camera count as unavailable-but-fixable; any
                     // other cause keeps the step out of the walk.
-                    Cause: CameraUnavailableCause.MobileConnected
-                        or CameraUnavailableCause.MobileMissingPermission
-                        or CameraUnavailableCause.MobilePasscodeNotFound
+                    Cause: CameraUnavailableCause.Suspended
+                        or CameraUnavailableCause.NotAllowed
+                        or CameraUnavailableCause.DisplayNeedsUpdate
                 });
 
     /// <summary>
@@ -463,7 +463,7 @@ public sealed class OnboardingViewModel : Observable
     private DisplayStatus? FirstReached() => current.Displays.FirstOrDefault(display =>
         display.Session.Phase.IsConnected
         || display.Session.Phase is ComputerSessionPhase.Connecting
-            { Step: ConnectingStep.Pairing or ConnectingStep.SecuringConnection or ConnectingStep.Connecting }
+            { Step: ConnectingStep.ExchangingGreetings or ConnectingStep.MeasuringLink or ConnectingStep.HeldForSetup }
     );
 
     // A connected display shows its link; one still connecting, or a list still working
@@ -540,7 +540,7 @@ public sealed class OnboardingViewModel : Observable
     // Once shown, the tour stays in the walk so going back finds it.
     private bool ProTourApplies() => ShowedProTour
         ? true
-        : current.ProFeatures == ProFeatureState.Absent
+        : current.ProFeatures == ProFeatureState.Upgradable
             || current.Block is null
             && account.Snapshot() is null;
 
@@ -577,7 +577,7 @@ public sealed class OnboardingViewModel : Observable
     {
         // The Pro introduction shows no display, so it takes no hold; ReleasePicture is then a
         // no-op.
-        if (flow != OnboardingFlow.Pro)
+        if (flow != OnboardingFlow.ProIntroduction)
         {
             holdPicture = actions.HoldPictureForSetup;
             holdPicture(true);

@@ -227,7 +227,7 @@ internal sealed class OverlaySurface : UserControl
         else if (!isDragging)
         {
             // A single press-and-release with no travel is a click, which means the whole screen.
-            overlay.Owner.Selected(overlay, new ScreenRect(0, 0, screen.Size.Width, screen.Size.Height), CaptureMode.FullScreen);
+            overlay.Owner.Selected(overlay, new ScreenRect(0, 0, screen.Size.Width, screen.Size.Height), CaptureMode.Screen);
         }
         else
         {

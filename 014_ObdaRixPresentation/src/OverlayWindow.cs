@@ -10,6 +10,7 @@ using ObdaRix.Domain;
 using ObdaRix.Text;
 using UiColor = Windows.UI.Color;
 using UiPoint = Microsoft.UI.Input.PointerPoint;
+using Path = Microsoft.UI.Xaml.Shapes.Path;
 
 namespace ObdaRix.Presentation;
 

@@ -55,8 +55,8 @@ internal sealed class PinWindow
             HorizontalAlignment = HorizontalAlignment.Right,
             Children =
             {
-                Buttons.Compact(Buttons.Glyph("\uE8C8", text.Copy, text.Copy, () => copy(this))),
-                Buttons.Compact(Buttons.Glyph("\uE711", text.Close, text.Close, window.Close)),
+                Buttons.Compact(Buttons.Glyph("\uE8C8", text.Copy, text.Copy, () => copy(this), Buttons.CompactGlyph)),
+                Buttons.Compact(Buttons.Glyph("\uE711", text.Close, text.Close, window.Close, Buttons.CompactGlyph)),
             },
         };
         bar.Children.Add(actions);
@@ -85,7 +85,7 @@ internal sealed class PinWindow
         host.Loaded += (_, _) => host.Focus(FocusState.Programmatic);
         AutomationProperties.SetName(host, text.Pinned);
         window.Content = host;
-        WindowSetup.Floating(window);
+        WindowSetup.Floating(window, framed: false);
         makeFrameless(WindowSetup.Handle(window), true);
         // The window is sized at the capture screen's scale, because no XamlRoot is available yet.
         var size = WindowSize(original.Screen.Scale);

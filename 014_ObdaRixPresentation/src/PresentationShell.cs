@@ -59,7 +59,7 @@ public sealed partial class PresentationShell : IDisposable
 			() => this.captures.HasLastCapture,
 			this.captures.RestoreLastCapture,
 			this.OpenProFromMenu);
-		this.menu = new NotificationAreaMenu(this.displays, services.System, services.Updates.Status != UpdateStatus.Managed,
+		this.menu = new NotificationAreaMenu(this.displays, services.System, services.Updates.Status != UpdateStatus.Disabled,
 			this.purchase, this.ShowCheckoutFailure, this.AddDisplay, this.OpenSettings, this.OpenAccess, this.appeared,
 			screenshots, ProMenuActions.Of(services.Windows, services.Desktop, this.OpenProFromMenu, services.Workspaces, this.SaveWorkspaceFromMenu), this.OpenTransfers,
 			new ReviewPromptMenu(this.words.ReviewPrompt, services.ReviewPrompt, services.Computer));
@@ -284,7 +284,7 @@ public sealed partial class PresentationShell : IDisposable
 				this.services.System, this.services.Computer, this.appeared,
 				this.services.ReviewPrompt);
 			model.AddDisplayRequested += this.AddDisplay;
-			model.SignInRequested += () => this.OpenAccess(AccessBlock.NotSignedIn);
+			model.SignInRequested += () => this.OpenAccess(AccessBlock.SignedOut);
 			model.Advanced.MenuStatisticsSwitched += () => this.Refresh(this.services.Board.Current);
 			this.settings = new SettingsWindow(model);
 			// On close the shared field is cleared so the next OpenSettings builds a fresh window
@@ -305,7 +305,7 @@ public sealed partial class PresentationShell : IDisposable
 	private void ShowCheckoutFailure()
 	{
 		this.OpenSettings();
-		this.settings?.ShowSection(AnalyticsScreen.Account);
+		this.settings?.ShowSection(AnalyticsScreen.SettingsAccount);
 	}
 
 	private void OpenProFromMenu() => this.OpenPro(ProMenuSource.Menu);
@@ -316,7 +316,7 @@ public sealed partial class PresentationShell : IDisposable
 	/// </summary>
 	private void OnLockedProShortcutPressed() => this.OnUi(() =>
 	{
-		this.OpenPro(ProMenuSource.LockedShortcut);
+		this.OpenPro(ProMenuSource.Shortcut);
 		if (this.settings is { } settings)
 		{
 			this.services.Workspaces.BringToFront(WindowSetup.Handle(settings));
@@ -325,14 +325,14 @@ public sealed partial class PresentationShell : IDisposable
 
 	private void OpenPro(ProMenuSource source)
 	{
-		this.services.Analytics.Record(new AnalyticsEvent.ProMenuUsed(ProMenuItem.Settings, source));
+		this.services.Analytics.Record(new AnalyticsEvent.ProMenuUsed(ProMenuItem.ShowPro, source));
 		this.OpenSettings();
-		this.settings?.ShowSection(AnalyticsScreen.Workspaces);
+		this.settings?.ShowSection(AnalyticsScreen.SettingsToolbox);
 	}
 
 	private async void SaveWorkspaceFromMenu()
 	{
-		var reading = this.services.Workspaces.Capture(WorkspaceSource.TrayCommand);
+		var reading = this.services.Workspaces.Capture(WorkspaceSource.Menu);
 		// WhenAny only awaits completion and never rethrows, so a failed or cancelled capture is
 		// silently skipped here instead of escaping an async void method.
 		await Task.WhenAny(reading);
@@ -358,7 +358,7 @@ public sealed partial class PresentationShell : IDisposable
 		if (this.settings is { } restored)
 		{
 			this.services.Workspaces.BringToFront(WindowSetup.Handle(restored));
-			restored.ShowSection(AnalyticsScreen.Workspaces);
+			restored.ShowSection(AnalyticsScreen.SettingsToolbox);
 			restored.ViewModel.Toolbox.Workspaces.OfferSave(number, windows);
 		}
 	}
@@ -366,7 +366,7 @@ public sealed partial class PresentationShell : IDisposable
 	private void ShowSignedIn()
 	{
 		this.OpenSettings();
-		this.settings?.ShowSection(AnalyticsScreen.Account);
+		this.settings?.ShowSection(AnalyticsScreen.SettingsAccount);
 	}
 
 	private void OpenAccess(AccessBlock block)

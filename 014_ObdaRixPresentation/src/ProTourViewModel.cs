@@ -34,6 +34,8 @@ public sealed partial class ProTourViewModel : Observable
     public bool IsUnlocked => !IsLocked;
     public string Title => IsLocked ? toolbox.UpgradeTitle : Text.Title;
     public string Line => line;
+    public bool CanTryPictureInPicture => pictureTarget is not null;
+    public bool CanTryControl => controlTarget is not null;
 
     public ProTourRow Files { get; }
     public ProTourRow PictureInPicture { get; }
@@ -172,7 +174,7 @@ public sealed partial class ProTourViewModel : Observable
             // one, and any other state, clears the line.
             var next = state switch
             {
-                ProIntroductionState.Active when shown.Entitlement is { } own
+                ProIntroductionState.Trial when shown.Entitlement is { } own
                     && AccessPolicy.ProEnd(own) is { } end =>
                     toolbox.ProTrialDaysLeft(
                         TrialStatus.Until(end, now).DaysLeft),
@@ -226,11 +228,11 @@ public sealed partial class ProTourViewModel : Observable
             ? new List<DisplayStatus>()
             : status.Displays.Where(Reached).ToList();
         var tools = reached.Aggregate(
-            DisplayTools.Nothing,
+            DisplayTools.None,
             static (tools, display) => tools | display.Tools);
         var screenshots = actions.Screenshots.State();
         pictureTarget = Target(reached, DisplayTools.PictureInPicture, WindowShortcutRow.PictureInPicture);
-        controlTarget = Target(reached, DisplayTools.Control, WindowShortcutRow.Control);
+        controlTarget = Target(reached, DisplayTools.DesktopControl, WindowShortcutRow.ControlDisplay);
         Raise(nameof(CanTryPictureInPicture), nameof(CanTryControl));
         offersFiles = tools.HasFlag(DisplayTools.Files);
         Raise(nameof(FilesChoice), nameof(OffersFilesTurnOn));
@@ -257,13 +259,13 @@ public sealed partial class ProTourViewModel : Observable
             Need(reached, DisplayTools.PictureInPicture, needsPicture: true));
 
         Control.Show(
-            [.. WindowKey(WindowShortcutRow.Control, "", toolbox.WithControlKey)],
-            Need(reached, DisplayTools.Control, needsPicture: true));
+            [.. WindowKey(WindowShortcutRow.ControlDisplay, "", toolbox.WithControlKey)],
+            Need(reached, DisplayTools.DesktopControl, needsPicture: true));
 
         WindowManagement.Show(
             [
-                .. WindowKey(WindowShortcutRow.CornerSnapping, Text.SnapKey, toolbox.WithSnapKeys),
-                .. WindowKey(WindowShortcutRow.WindowMovement, Text.MoveKey, toolbox.WithArrows),
+                .. WindowKey(WindowShortcutRow.Snap, Text.SnapKey, toolbox.WithSnapKeys),
+                .. WindowKey(WindowShortcutRow.Move, Text.MoveKey, toolbox.WithArrows),
             ],
             "");
 
@@ -297,7 +299,7 @@ public sealed partial class ProTourViewModel : Observable
     /// </summary>
     private static bool Reached(DisplayStatus display) =>
         display.Session.Phase.IsConnected
-            || display.Session.Phase is ComputerSessionPhase.Connecting { Step: ConnectingStep.AppearingOnTheComputer };
+            || display.Session.Phase is ComputerSessionPhase.Connecting { Step: ConnectingStep.HeldForSetup };
 
     private InstallationId? Target(
         IReadOnlyList<DisplayStatus> reached,
@@ -401,8 +403,8 @@ public sealed partial class ProTourViewModel : Observable
                     .Select(display => new DisplayFilesRow(
                         display.Id,
                         display.Name,
-                        DisplayFilesState.CanChoose,
-                        display.Device != DisplayDevice.Unknown)))
+                        DisplayFilesState.DisplayNeedsUpdate,
+                        display.Device != DisplayDevice.Mac)))
             .ToList();
 
         KeyedItems.Sync(

@@ -17,7 +17,7 @@ public sealed class PurchaseViewModel : Observable
         this.system = system;
         // Buy reports failures as AccountUnavailable; BuyFrom reuses the same busy state with a
         // different entry point, so both show busy together.
-        Buy = new BusyAction(() => system.OpenPurchasePage(PurchaseEntryPoint.PurchaseSheet), text.AccountUnavailable);
+        Buy = new BusyAction(() => system.OpenPurchasePage(PurchaseEntryPoint.AccountTab), text.AccountUnavailable);
         Verify = new BusyAction(VerifyAsync, text.AccountUnavailable);
         // Sign-out clears the old "no purchase" message and verify state before SignedOut fires,
         // so listeners see a clean sheet; its failure text is empty.
@@ -62,7 +62,7 @@ public sealed class PurchaseViewModel : Observable
         var answer = await account.VerifyPurchase(default);
         // Only a refresh that succeeded yet left the account short of Pro counts as "no purchase";
         // an unavailable answer says nothing here.
-        if (answer is EntitlementRefresh.Refreshed { Snapshot.State: not EntitlementState.Pro })
+        if (answer is EntitlementRefresh.Refreshed { Snapshot.State: not EntitlementState.Licensed })
             NoPurchase = Text.NoPurchaseFound(account.Identity()?.Email);
         // Null means answered; otherwise the offline or unreachable wording for the busy action to
         // show.

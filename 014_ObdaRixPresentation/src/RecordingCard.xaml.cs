@@ -208,7 +208,7 @@ public sealed partial class RecordingCard : Window
         CopyAction = new BusyAction(() => flow.CopyAsync(GiveKeptFileAsync()), text.SaveFailed);
         // Close and Escape run this same action, so they show the same question
         // whichever comes first.
-        closeAction = new BusyAction(() => { flow.Finish(CaptureActionKind.Cancelled); return Task.CompletedTask; }, "",
+        closeAction = new BusyAction(() => { flow.Finish(CaptureActionKind.Cancel); return Task.CompletedTask; }, "",
             ConfirmCloseAsync);
         InitializeComponent();
         WindowSetup.ReleaseBindingsOnClose(this, Bindings);
@@ -433,6 +433,6 @@ public sealed partial class RecordingCard : Window
     private void OnDropCompleted(UIElement sender, DropCompletedEventArgs args)
     {
         // A completed drop hands the file on, so the card is done.
-        if (args.DropResult != DataPackageOperation.None) { flow.Finish(CaptureActionKind.Dragged); }
+        if (args.DropResult != DataPackageOperation.None) { flow.Finish(CaptureActionKind.Drag); }
     }
 }

@@ -306,7 +306,7 @@ public sealed class RecordingFlow : IRunningRecording
         current.Result = result;
         current.OnEnded();
         // A failed capture always shows the card, whatever the after-capture setting says.
-        if (result.Failure is not null || current.Options.AfterCapture == AfterCapture.Card)
+        if (result.Failure is not null || current.Options.AfterCapture == AfterCapture.OpenEditor)
         {
             ShowCard(current, result.Failure is null ? null : text.Failed);
             return;
@@ -317,7 +317,7 @@ public sealed class RecordingFlow : IRunningRecording
         {
             // Copy makes a file in the recording's own format. Otherwise, GIF clips go through the
             // GIF export and all other formats are saved as they are.
-            await (current.Options.AfterCapture == AfterCapture.Copy
+            await (current.Options.AfterCapture == AfterCapture.CopyAndClose
                 ? CopyAsync(FileAsync(whole, CancellationToken.None))
                 : current.Options.Format == RecordingFormat.Gif
                     ? SaveGifAsync(whole, null)

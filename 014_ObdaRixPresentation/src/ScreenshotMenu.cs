@@ -56,7 +56,7 @@ internal sealed class ScreenshotsMenu
         ScreenshotsState state = actions.State();
         // Shortcut values are concatenated without a separator, so two different shortcut sets
         // could in principle yield the same text.
-        return $"{state.IsOn}{proFeatures == ProFeatureState.READABLE}{string.Concat(state.Shortcuts.Values)}{string.Join(',', screens.Select(screen => screen.Name))}{actions.HasLastArea()}{actions.HasLastCapture()}";
+        return $"{state.IsOn}{proFeatures == ProFeatureState.Allowed}{string.Concat(state.Shortcuts.Values)}{string.Join(',', screens.Select(screen => screen.Name))}{actions.HasLastArea()}{actions.HasLastCapture()}";
     }
 
     /// <summary>Null while OFF, and the ONE Toolbox entry while Pro is not readable.</summary>
@@ -71,32 +71,32 @@ internal sealed class ScreenshotsMenu
 
         // Any Pro state other than READABLE collapses the group to the single locked entry that
         // opens the Toolbox.
-        if (proFeatures != ProFeatureState.READABLE)
+        if (proFeatures != ProFeatureState.Allowed)
         {
             return NativeMenu.Item(text.MenuTitleLocked, actions.OpenToolbox);
         }
 
         MenuFlyoutSubItem group = new() { Text = text.GroupTitle };
-        group.Items.Add(Action(CaptureAction.AREA, state));
+        group.Items.Add(Action(CaptureAction.CaptureArea, state));
 
         // The indexer requires every listed action to have an entry in Shortcuts; a missing key
         // throws here and in Action.
-        string edited = text.WithShortcut(text.Action(CaptureAction.EDIT_AREA), state.Shortcuts[CaptureAction.EDIT_AREA]);
+        string edited = text.WithShortcut(text.Action(CaptureAction.CaptureScreen), state.Shortcuts[CaptureAction.CaptureScreen]);
         MenuFlyoutSubItem screens = new() { Text = edited };
         // With an empty screen list the submenu still appears, just with no entries.
         foreach (ScreenEntry screen in this.screens)
         {
             // Each entry closes over its own loop variable, so choosing it captures that screen's
             // monitor.
-            screens.Items.Add(NativeMenu.Item(screen.Name, () => actions.Capture(CaptureAction.EDIT_AREA, screen.Monitor)));
+            screens.Items.Add(NativeMenu.Item(screen.Name, () => actions.Capture(CaptureAction.CaptureScreen, screen.Monitor)));
         }
 
         group.Items.Add(screens);
-        group.Items.Add(Action(CaptureAction.WINDOW, state));
-        group.Items.Add(Action(CaptureAction.RECORDING, state));
+        group.Items.Add(Action(CaptureAction.CaptureText, state));
+        group.Items.Add(Action(CaptureAction.RecordScreen, state));
         group.Items.Add(new MenuFlyoutSeparator());
 
-        MenuFlyoutItem repeat = Action(CaptureAction.REPEAT, state);
+        MenuFlyoutItem repeat = Action(CaptureAction.RepeatLastArea, state);
         // Repeat depends on the last area, not the last capture; restore below depends on the last
         // capture.
         repeat.IsEnabled = actions.HasLastArea();

@@ -39,6 +39,6 @@ public sealed record ScreenshotSettingsActions(
         SetAfterCapture: feature.SetAfterCapture,
         SetShowsPointer: feature.SetShowsPointer,
         SetShowsLoupe: feature.SetShowsLoupe,
-        CaptureArea: () => feature.Capture(CaptureAction.AREA, null),
-        RecordScreen: () => feature.Capture(CaptureAction.RECORDING, null));
+        CaptureArea: () => feature.Capture(CaptureAction.CaptureArea, null),
+        RecordScreen: () => feature.Capture(CaptureAction.RecordScreen, null));
 }

@@ -69,7 +69,7 @@ internal sealed class ScreenshotStudio : IDisposable
         canvas.StyleChanged += feature.RememberMarkup;
         canvas.CropChanged += crop => Captures.MarkupMovedCrop(markup, markup.FromCanvas(crop));
         canvas.RecordRequested += request => Captures.RecordOpenCapture(
-            request == MarkupRecordRequest.AbsorbGif ? RecordingFormat.Gif : RecordingFormat.Mp4);
+            request == MarkupRecordRequest.Gif ? RecordingFormat.Gif : RecordingFormat.Video);
         return markup;
     }
 

@@ -18,7 +18,7 @@ public sealed class SettingsViewModel : Observable
         Text = words.Settings;
         this.appeared = appeared;
         // This list only carries the computer's displays, not every known one.
-        Displays = new DisplayList(displays, fetchAll: false);
+        Displays = new DisplayList(displays, listsNearby: false);
         // The selection reads the same list instance, so Displays.Show must run before
         // Selection.Show for it to see the new items.
         Selection = new SettingsDisplaySelection(Displays);
@@ -78,9 +78,9 @@ public sealed class SettingsViewModel : Observable
         // Every screen is reported; only the settings and computer screens also tell their
         // section.
         appeared(section);
-        if (section == AnalyticsScreen.Settings)
+        if (section == AnalyticsScreen.SettingsAccount)
             Account.Appeared();
-        else if (section == AnalyticsScreen.Computer)
+        else if (section == AnalyticsScreen.SettingsToolbox)
             Toolbox.Appeared();
     }
 

@@ -3,7 +3,6 @@ using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
 using Microsoft.Windows.Storage.Pickers;
 using ObdaRix.Application;
-using ObdaRix.Presentation.Settings.Sections;
 using Path = System.IO.Path;
 
 namespace ObdaRix.Presentation;
@@ -20,15 +19,15 @@ public sealed partial class SettingsWindow : Window
     // built after it.
     sections =
     [
-      (GeneralItem, General, AnalyticsScreen.Settings),
-      (DisplaysItem, Displays, AnalyticsScreen.Displays),
-      (SoundItem, Sound, AnalyticsScreen.Sound),
-      (CameraItem, Camera, AnalyticsScreen.Camera),
-      (ConnectionItem, Connection, AnalyticsScreen.Connection),
-      (AccountItem, Account, AnalyticsScreen.Account),
-      (ToolboxItem, Toolbox, AnalyticsScreen.Toolbox),
-      (AdvancedItem, Advanced, AnalyticsScreen.Advanced),
-      (AboutItem, About, AnalyticsScreen.About)
+      (GeneralItem, General, AnalyticsScreen.SettingsGeneral),
+      (DisplaysItem, Displays, AnalyticsScreen.SettingsDisplay),
+      (SoundItem, Sound, AnalyticsScreen.SettingsSound),
+      (CameraItem, Camera, AnalyticsScreen.SettingsCamera),
+      (ConnectionItem, Connection, AnalyticsScreen.SettingsConnection),
+      (AccountItem, Account, AnalyticsScreen.SettingsAccount),
+      (ToolboxItem, Toolbox, AnalyticsScreen.SettingsToolbox),
+      (AdvancedItem, Advanced, AnalyticsScreen.SettingsAdvanced),
+      (AboutItem, About, AnalyticsScreen.SettingsAbout)
     ];
 
     WindowSetup.Prepare(this, Bindings, viewModel.Text.Title, 880, 640);

@@ -34,8 +34,8 @@ public sealed class ShortcutRowItem : Observable
     /// <summary>What the row does, for its label.</summary>
     public string Title => Row switch
     {
-        WindowShortcutRow.MoveWindow => text.MoveWindow,
-        WindowShortcutRow.SnapWindow => text.SnapWindow,
+        WindowShortcutRow.Move => text.MoveWindow,
+        WindowShortcutRow.Snap => text.SnapWindow,
         WindowShortcutRow.PictureInPicture => text.PictureInPicture,
         WindowShortcutRow.ControlDisplay => text.ControlDisplay,
         _ => text.OpenWorkspace,
@@ -52,8 +52,8 @@ public sealed class ShortcutRowItem : Observable
 
     public string Hint => Row switch
     {
-        WindowShortcutRow.MoveWindow => text.MoveWindowCaption,
-        WindowShortcutRow.SnapWindow => text.SnapWindowCaption,
+        WindowShortcutRow.Move => text.MoveWindowCaption,
+        WindowShortcutRow.Snap => text.SnapWindowCaption,
         WindowShortcutRow.PictureInPicture => text.PictureInPictureCaption,
         WindowShortcutRow.ControlDisplay => text.ControlDisplayCaption,
         _ => text.WorkspacesShortcutCaption + "\n\n" + (state.IsOn ? text.WorkspacesEmpty(state.Modifiers) : text.WorkspacesEmptyWithoutKeys),
@@ -127,8 +127,8 @@ public sealed class ShortcutRowItem : Observable
     /// <summary>How a combination of keys is said in the combo box.</summary>
     private string Option(ShortcutModifiers set) => Row switch
     {
-        WindowShortcutRow.MoveWindow => text.WithArrows(set),
-        WindowShortcutRow.SnapWindow => text.WithSnapKeys(set),
+        WindowShortcutRow.Move => text.WithArrows(set),
+        WindowShortcutRow.Snap => text.WithSnapKeys(set),
         WindowShortcutRow.PictureInPicture => text.WithPictureKey(set),
         WindowShortcutRow.ControlDisplay => text.WithControlKey(set),
         _ => text.WithDigits(set),

@@ -6,8 +6,10 @@ namespace ObdaRix.Presentation
     /// Sign-in steps (email, code, OAuth). May be shown as a full screen or as a
     /// dialog body with the caller's own title.
     /// </summary>
+#if false // made by CsWinRT
     [global::WinRT.WinRTExposedType(typeof(global::WinRT.ObdaRix_PresentationVtableClasses.ObdaRix_Presentation_AdvancedPageWinRTTypeDetails))]
     [global::WinRT.WinRTRuntimeClassName("Microsoft.UI.Xaml.IUIElementOverrides")]
+#endif
     public sealed partial class SignInView : global::Microsoft.UI.Xaml.Controls.UserControl
     {
         private global::ObdaRix.Presentation.SignInViewModel viewModel;
@@ -103,6 +105,7 @@ namespace ObdaRix.Presentation
             }
         }
 
+#if false // made by the XAML compiler
         /// <summary>
         /// InitializeComponent()
         /// </summary>
@@ -1534,7 +1537,9 @@ namespace ObdaRix.Presentation
             bool ContainsElement(int connectionId);
             void RegisterForElementConnection(int connectionId, global::Microsoft.UI.Xaml.Markup.IComponentConnector connector);
         }
+#endif
     }
+#if false // made by the XAML compiler
     partial class SignInView : global::Microsoft.UI.Xaml.Controls.UserControl, global::Microsoft.UI.Xaml.Markup.IComponentConnector
     {
         [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.UI.Xaml.Markup.Compiler"," 3.0.0.2609")]
@@ -1544,4 +1549,5 @@ namespace ObdaRix.Presentation
         [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.UI.Xaml.Markup.Compiler"," 3.0.0.2609")]
         private ISignInView_Bindings Bindings;
     } // End class
+#endif
 }

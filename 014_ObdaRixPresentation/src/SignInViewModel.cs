@@ -146,13 +146,13 @@ public sealed class SignInViewModel : Observable
     /// A cancelled sign-in still counts as a problem, but is marked quiet so the view can play it
     /// down.
     /// </summary>
-    public bool IsProblemQuiet => refusal?.Failure == SignInFailure.Cancelled;
+    public bool IsProblemQuiet => refusal?.Failure == SignInFailure.ProviderCancelled;
 
     /// <summary>
     /// Only offline or unavailable failures are worth retrying; a wrong or expired code needs new
     /// input instead.
     /// </summary>
-    public bool CanRetry => refusal?.Failure is SignInFailure.Offline or SignInFailure.Unavailable
+    public bool CanRetry => refusal?.Failure is SignInFailure.Offline or SignInFailure.ServiceUnavailable
         && retry is not null;
 
     public bool IsWaitingForProvider
@@ -316,7 +316,7 @@ public sealed class SignInViewModel : Observable
         }
         catch (Exception)
         {
-            return new SignInRefusal(SignInFailure.Failed);
+            return new SignInRefusal(SignInFailure.ProviderFailed);
         }
     }
 
@@ -406,13 +406,13 @@ public sealed class SignInViewModel : Observable
         SignInFailure.WrongCode when shown.AttemptsLeft is 0 => Text.NoAttemptsLeft,
         SignInFailure.WrongCode when shown.AttemptsLeft is { } left => Text.WrongCodeWithAttemptsLeft(left),
         SignInFailure.WrongCode => Text.WrongCode,
-        SignInFailure.CodeRejected => Text.NotAnEmail,
+        SignInFailure.NotAnEmail => Text.NotAnEmail,
         SignInFailure.CodeExpired => Text.CodeExpired,
-        SignInFailure.Throttled => Text.TooManyAttempts(shown.RetryAfter),
+        SignInFailure.TooManyAttempts => Text.TooManyAttempts(shown.RetryAfter),
         SignInFailure.Offline => Text.Offline,
-        SignInFailure.Unavailable => Text.Unavailable,
-        SignInFailure.Cancelled => Text.Cancelled,
-        SignInFailure.DeviceLimit => Text.DeviceLimit,
+        SignInFailure.ServiceUnavailable => Text.Unavailable,
+        SignInFailure.ProviderCancelled => Text.Cancelled,
+        SignInFailure.DeviceLimitReached => Text.DeviceLimit,
         _ => Text.Failed,
     };
 }

@@ -82,7 +82,7 @@ public sealed class SmoothnessLines
                 ResultLine(result),
                 CheckedLine(result, now),
                 Hint(result),
-                result.Verdict == SmoothnessVerdict.DoesNotHold,
+                result.Verdict == SmoothnessVerdict.Choppy,
                 false,
                 0);
         }
@@ -116,7 +116,7 @@ public sealed class SmoothnessLines
 
             // The view's one sentence names this result, so telling whether it
             // is the one beside must be the same call as the one that sends it.
-            SmoothnessShareState.Sending { Source: SmoothnessShareSource.Shown } =>
+            SmoothnessShareState.Sending { Source: SmoothnessShareSource.Ask } =>
                 ShareView.None with { ShowsAsk = true, IsSending = true },
             SmoothnessShareState.Sending =>
                 ShareView.None with { ShowsButton = true, IsSending = true },
@@ -147,7 +147,7 @@ public sealed class SmoothnessLines
 
         // The cap only mattered for a rate kept down for advanced colour.
         string reading =
-            result.Stream.Codec != CodecKind.Lossless || result.Stream.IsFullColour
+            result.Stream.Codec != CodecKind.Raw || result.Stream.IsFullColour
                 ? Text.FramesOfCap(frames, result.TargetFrameRate.FramesPerSecond)
                 : Text.FramesPerSecond(frames);
 
@@ -226,7 +226,7 @@ public sealed class SmoothnessLines
 
         // Without advice, a hint is given only for a Marginal verdict; a held or failed one gets
         // none.
-        if (result.Verdict != SmoothnessVerdict.Marginal)
+        if (result.Verdict != SmoothnessVerdict.MostlySmooth)
         {
             return null;
         }
@@ -237,13 +237,13 @@ public sealed class SmoothnessLines
 
         switch (result.Shortfall)
         {
-            case SmoothnessShortfall.FewerFrames:
+            case SmoothnessShortfall.FrameRate:
                 return Text.NeedsFrameRate(result.TargetFrameRate.FramesPerSecond);
-            case SmoothnessShortfall.KeptUp:
+            case SmoothnessShortfall.Dropped:
                 return Text.NeedsNoDrops;
             // When the budget has no whole-millisecond form this case does not match and the
             // method returns null.
-            case SmoothnessShortfall.WithinBudget when latency is not null:
+            case SmoothnessShortfall.Latency when latency is not null:
                 return Text.NeedsLatency(latency);
         }
 
@@ -264,10 +264,10 @@ public sealed class SmoothnessLines
         // An advice value not listed falls back to the general suggestion to try lower.
         return advice switch
         {
-            SmoothnessAdvice.Quality => Text.TryLevel(_words.Quality.Named(QualityLevel.Smooth)),
-            SmoothnessAdvice.AdvancedColour => Text.TryStandardColour(_words.Settings.Advanced),
-            SmoothnessAdvice.ThunderboltPreference => Text.TryPreferThunderbolt(_words.Settings.PreferThunderbolt, _words.Settings.Connection),
-            SmoothnessAdvice.ConnectionPreference => Text.TryPreferredConnection(_words.Settings.PreferredConnection, _words.Settings.Advanced),
+            SmoothnessAdvice.LowerQuality => Text.TryLevel(_words.Quality.Named(QualityLevel.Low)),
+            SmoothnessAdvice.StandardColour => Text.TryStandardColour(_words.Settings.Advanced),
+            SmoothnessAdvice.PreferThunderbolt => Text.TryPreferThunderbolt(_words.Settings.PreferThunderbolt, _words.Settings.Connection),
+            SmoothnessAdvice.PreferredConnection => Text.TryPreferredConnection(_words.Settings.PreferredConnection, _words.Settings.Advanced),
             _ => Text.TryLower,
         };
     }
@@ -282,9 +282,9 @@ public sealed class SmoothnessLines
         // An interruption not listed reads as nothing having been measured.
         return interruption switch
         {
-            SmoothnessInterruption.LostPicture => Text.PictureLost(displayName),
+            SmoothnessInterruption.PictureLost => Text.PictureLost(displayName),
             SmoothnessInterruption.StreamChanged => Text.StreamChanged,
-            SmoothnessInterruption.NotShown => Text.PatternNotShown(displayName),
+            SmoothnessInterruption.PatternNotShown => Text.PatternNotShown(displayName),
             SmoothnessInterruption.Mirrored => Text.Mirrored(displayName),
             _ => Text.NothingMeasured,
         };

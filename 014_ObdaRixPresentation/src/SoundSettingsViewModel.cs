@@ -102,23 +102,23 @@ public sealed class SoundSettingsViewModel : Observable
         // A PC without sound output shows no reason in its option, because the caption says it
         // instead. The option still stays disabled.
         bool enabled = reason is null && sound.Fact is not
-            SoundFact.Unavailable { Reason: SoundUnavailableReason.ComputerHasNoSoundOutput };
+            SoundFact.Unavailable { Reason: SoundUnavailableReason.PcHasNoOutput };
         return new SoundOption(sound.Display, text.Option(name, reason), enabled && !isBusy, isSelected);
     }
 
     private string? UnavailableReason(SoundFact fact) => fact switch
     {
         SoundFact.NotConnected => text.NotConnectedReason,
-        SoundFact.Unavailable { Reason: SoundUnavailableReason.NeedsUpdate } => text.NeedsUpdateReason,
-        SoundFact.Unavailable { Reason: SoundUnavailableReason.CannotPlay } => text.CannotPlayReason,
+        SoundFact.Unavailable { Reason: SoundUnavailableReason.DisplayNeedsUpdate } => text.NeedsUpdateReason,
+        SoundFact.Unavailable { Reason: SoundUnavailableReason.DisplayCannotPlay } => text.CannotPlayReason,
         _ => null,
     };
 
     // What a sound has to say, if anything.
     private string? Line(DisplaySound sound, string name) => sound.Fact switch
     {
-        SoundFact.Unavailable { Reason: SoundUnavailableReason.ComputerHasNoSoundOutput } => text.PcHasNoSoundOutput,
-        SoundFact.Unavailable { Reason: SoundUnavailableReason.NeedsUpdate } => text.SoundNeedsUpdate(name),
+        SoundFact.Unavailable { Reason: SoundUnavailableReason.PcHasNoOutput } => text.PcHasNoSoundOutput,
+        SoundFact.Unavailable { Reason: SoundUnavailableReason.DisplayNeedsUpdate } => text.SoundNeedsUpdate(name),
         SoundFact.Unavailable => text.SoundCannotPlay(name),
         SoundFact.On when sound.IsDisplayMuted => text.SoundMuted(name),
         SoundFact.NotConnected { IsSwitchedOn: true } => text.SoundPlaysWhenConnected(name),

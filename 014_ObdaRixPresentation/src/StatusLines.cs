@@ -43,8 +43,8 @@ public sealed class StatusLines(Words words)
         LinkKind.Thunderbolt => words.Shell.Thunderbolt,
         LinkKind.Ethernet    => words.Shell.Ethernet,
         LinkKind.Wifi        => words.Shell.Wifi,
-        LinkKind.Usb         => words.Shell.Usb,
-        LinkKind.Cable       => words.Shell.Cable,
+        LinkKind.UsbNetwork       => words.Shell.Usb,
+        LinkKind.DeviceCable     => words.Shell.Cable,
         _                    => words.Shell.UnknownLink
     };
 
@@ -56,11 +56,11 @@ public sealed class StatusLines(Words words)
         QualityLevel level, QualityAvailability availability, QualityNote? note, string displayName) =>
         availability.Restriction switch
         {
-            QualityRestriction.LinkTooSlow       => words.Quality.LinkTooSlow(level),
-            QualityRestriction.FailedInSession   => words.Quality.FailedInSession(level),
-            QualityRestriction.FailedWithDisplay => words.Quality.FailedWithDisplay(level, displayName),
-            QualityRestriction.NoNetworkMode    => words.Quality.NoNetworkMode(displayName),
-            _ when note == QualityNote.MeasuredSlower => words.Quality.MeasuredSlower(level),
+            QualityRestriction.LinkTooSlowForLossless     => words.Quality.LinkTooSlow(level),
+            QualityRestriction.RawFailedInSession => words.Quality.FailedInSession(level),
+            QualityRestriction.RawFailedWithDisplay => words.Quality.FailedWithDisplay(level, displayName),
+            QualityRestriction.DisplayCannotDecode    => words.Quality.NoNetworkMode(displayName),
+            _ when note == QualityNote.LinkMeasuredSlower => words.Quality.MeasuredSlower(level),
             _ => words.Quality.Description(level)
         };
 
@@ -72,20 +72,20 @@ public sealed class StatusLines(Words words)
     {
         SpeedTestState.Finished finished => new ResultCard(
             Verdict(finished.Result),
-            History(finished.Result, now), null, IsFailure: false, IsRunning: false, Fraction: 0),
+            History(finished.Result, now), null, IsWarning: false, IsRunning: false, Progress: 0),
         SpeedTestState.Running running => new ResultCard(
-            words.Shell.SpeedTestRunning, "", null, IsFailure: false, IsRunning: true, running.Fraction),
+            words.Shell.SpeedTestRunning, "", null, IsWarning: false, IsRunning: true, running.Fraction),
         SpeedTestState.Failed { Failure: SpeedTestFailure.Interrupted } => new ResultCard(
             words.Shell.TestInterrupted, words.Onboarding.InterruptedMessage, null,
-            IsFailure: true, IsRunning: false, Fraction: 0),
+            IsWarning: true, IsRunning: false, Progress: 0),
         SpeedTestState.Failed { Failure: SpeedTestFailure.Cancelled } => new ResultCard(
-            words.Shell.TestStopped, "", null, IsFailure: false, IsRunning: false, Fraction: 0),
+            words.Shell.TestStopped, "", null, IsWarning: false, IsRunning: false, Progress: 0),
         SpeedTestState.Failed => new ResultCard(
             words.Shell.TestFailed, words.Onboarding.Awake(displayName), null,
-            IsFailure: true, IsRunning: false, Fraction: 0),
+            IsWarning: true, IsRunning: false, Progress: 0),
         _ => new ResultCard(
             words.Shell.NotTested, words.Onboarding.NotTestedMessage(displayName), null,
-            IsFailure: false, IsRunning: false, Fraction: 0)
+            IsWarning: false, IsRunning: false, Progress: 0)
     };
 
     /// <summary>The statistics readout's row of figures.</summary>
@@ -138,9 +138,9 @@ public sealed class StatusLines(Words words)
     /// <summary>Why this PC cannot start a connection right now.</summary>
     public string Blocked(AccessBlock block) => block switch
     {
-        AccessBlock.TrialExpired           => words.Status.TrialEnded,
-        AccessBlock.EntitlementUnverified  => words.Status.LicenceCheck,
-        AccessBlock.TemporaryAccessExpired => words.Status.FreeHourEnded,
+        AccessBlock.TrialEnded           => words.Status.TrialEnded,
+        AccessBlock.VerificationRequired  => words.Status.LicenceCheck,
+        AccessBlock.PictureTimeUsedUp => words.Status.FreeHourEnded,
         _                                  => words.Status.SignInToConnect
     };
 
@@ -169,11 +169,11 @@ public sealed class StatusLines(Words words)
         CameraFact.AwaitsAnswer                                 => words.Onboarding.AllowCameraOn(name),
         CameraFact.Ready or CameraFact.InUse                    => words.Onboarding.CameraReady(name),
         CameraFact.NotConnected                                 => words.Onboarding.CameraWhenConnected(name),
-        CameraFact.Unavailable { Cause: CameraUnavailableCause.Denied }      => words.Onboarding.CameraDenied(name),
-        CameraFact.Unavailable { Cause: CameraUnavailableCause.PrivacyOff }  => words.Onboarding.CameraSuspended(name),
-        CameraFact.Unavailable { Cause: CameraUnavailableCause.None }        => words.Onboarding.NoCamera(name),
+        CameraFact.Unavailable { Cause: CameraUnavailableCause.NotAllowed }      => words.Onboarding.CameraDenied(name),
+        CameraFact.Unavailable { Cause: CameraUnavailableCause.Suspended }  => words.Onboarding.CameraSuspended(name),
+        CameraFact.Unavailable { Cause: CameraUnavailableCause.NoCamera }        => words.Onboarding.NoCamera(name),
         CameraFact.Unavailable { Cause: CameraUnavailableCause.Unsupported } => words.Onboarding.CameraUnsupported(name),
-        CameraFact.Unavailable { Cause: CameraUnavailableCause.NeedsUpdate } => words.Onboarding.CameraNeedsUpdate(name),
+        CameraFact.Unavailable { Cause: CameraUnavailableCause.DisplayNeedsUpdate } => words.Onboarding.CameraNeedsUpdate(name),
         CameraFact.Unavailable                                               => words.Onboarding.CameraFailed(name),
         _                                                       => words.Onboarding.CameraSettingUp
     };
@@ -182,12 +182,12 @@ public sealed class StatusLines(Words words)
     public string AccountLine(EntitlementSnapshot? snapshot, AccessBlock? block, DateTimeOffset now) =>
         block switch
         {
-            AccessBlock.EntitlementUnverified => words.Status.LicenceCheck,
+            AccessBlock.VerificationRequired => words.Status.LicenceCheck,
             _ when snapshot is null           => words.Account.NotSignedIn,
-            AccessBlock.TrialExpired          => words.Status.TrialEnded,
+            AccessBlock.TrialEnded          => words.Status.TrialEnded,
             _ => snapshot.State switch
             {
-                EntitlementState.TrialExpired => words.Status.TrialEnded,
+                EntitlementState.Expired => words.Status.TrialEnded,
                 EntitlementState.Licensed     => words.Account.Licensed,
                 _                             => Trial(snapshot, now) is { } trial
                     ? words.Account.TrialDaysLeft(trial.DaysLeft)
@@ -257,7 +257,7 @@ public sealed class StatusLines(Words words)
     {
         ComputerSessionPhase.Idle idle               => Idle(idle.Reason, name, isCompact),
         ComputerSessionPhase.Searching               => words.Status.LookingFor(name),
-        ComputerSessionPhase.Connecting { Step: ConnectingStep.AwaitingUserHold }
+        ComputerSessionPhase.Connecting { Step: ConnectingStep.HeldForSetup }
                                                      => words.Status.HeldForSetup,
         ComputerSessionPhase.Connecting              => words.Status.Connecting,
         ComputerSessionPhase.Connected connected     => Connected(connected.Details, name, isCompact),
@@ -318,17 +318,17 @@ public sealed class StatusLines(Words words)
     /// </summary>
     private string Ended(SessionEndCause cause, string name, bool isCompact) => cause switch
     {
-        SessionEndCause.CableRemoved       => words.Status.CableUnplugged,
-        SessionEndCause.LinkLost           => words.Status.ConnectionLost,
-        SessionEndCause.SignedOut          => words.Status.QuitOn(name),
-        SessionEndCause.Asleep             => isCompact
+        SessionEndCause.CableUnplugged     => words.Status.CableUnplugged,
+        SessionEndCause.ConnectionLost         => words.Status.ConnectionLost,
+        SessionEndCause.DisplayQuit        => words.Status.QuitOn(name),
+        SessionEndCause.DisplayAsleep           => isCompact
             ? words.Status.Asleep
             : words.Status.WentToSleep(name),
-        SessionEndCause.ScreenStopped      => words.Status.ScreenStopped,
-        SessionEndCause.CameraStopped      => words.Status.PictureStopped,
-        SessionEndCause.AccountStopped     => words.Status.AccountStopped,
-        SessionEndCause.TemporaryAccessEnded => words.Status.FreeHourEnded,
-        SessionEndCause.SwitchedOff        => words.Status.ConnectionTurnedOff,
+        SessionEndCause.CaptureFailed      => words.Status.ScreenStopped,
+        SessionEndCause.EncoderFailed      => words.Status.PictureStopped,
+        SessionEndCause.AccessEnded     => words.Status.AccountStopped,
+        SessionEndCause.PictureTimeUsedUp => words.Status.FreeHourEnded,
+        SessionEndCause.LinkNoLongerAllowed        => words.Status.ConnectionTurnedOff,
         _                                  => words.Status.Disconnected
     };
 
@@ -337,10 +337,10 @@ public sealed class StatusLines(Words words)
     /// </summary>
     private string Failed(SessionFailure failure, string name) => failure switch
     {
-        SessionFailure.ClientOutOfDate     => words.Status.RestartPc,
-        SessionFailure.CouldNotVerify      => words.Status.CannotVerify(name),
+        SessionFailure.VirtualDisplayCreationFailed     => words.Status.RestartPc,
+        SessionFailure.DisplayIdentityChanged      => words.Status.CannotVerify(name),
         SessionFailure.EncryptionFailed    => words.Status.EncryptionFailed(name),
-        SessionFailure.ProtectionUnavailable
+        SessionFailure.SecureStorageUnavailable
             => words.Status.SecureStorageUnreadable,
         _                                  => words.Status.CouldNotStart
     };

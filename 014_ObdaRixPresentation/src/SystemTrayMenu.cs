@@ -152,18 +152,18 @@ namespace ObdaRix.Presentation
         internal IReadOnlyList<MenuEntry> Entries(ComputerStatus status, DateTimeOffset now) =>
             prompt.Step(status.Block, status.Entitlement, now) switch
             {
-                ReviewPromptStep.Ask => new MenuEntry[]
+                ReviewPromptStep.Asking => new MenuEntry[]
                 {
                     new(words.Title),
                     new(words.Yes, () => prompt.Answer(true)),
                     new(words.NotReally, () => prompt.Answer(false)),
                 },
-                ReviewPromptStep.Review => new MenuEntry[]
+                ReviewPromptStep.Liked => new MenuEntry[]
                 {
                     new(words.Thanks),
                     new(words.LeaveReview, () => prompt.OpenReview()),
                 },
-                ReviewPromptStep.Feedback => new MenuEntry[]
+                ReviewPromptStep.NotLiked => new MenuEntry[]
                 {
                     new(words.Sorry),
                     new(words.SendFeedback, SendFeedback),

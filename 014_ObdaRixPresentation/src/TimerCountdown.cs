@@ -52,7 +52,7 @@ internal sealed class TimerCountdown
             Height = BadgeSide,
             Children = { left },
         };
-        WindowSetup.Floating(badge, focusable: false);
+        WindowSetup.Floating(badge, framed: false);
         badge.SystemBackdrop = new DesktopAcrylicBackdrop();
         badge.Title = text.Timer;
         var handle = WindowSetup.Handle(badge);
@@ -77,11 +77,11 @@ internal sealed class TimerCountdown
         count = new(
             seconds,
             feature,
-            enqueue: work => queue.TryEnqueue(() => work()),
+            post: work => queue.TryEnqueue(() => work()),
             show: shown => left.Text = shown.ToString(System.Globalization.CultureInfo.CurrentCulture),
             // The clock stops before the capture is reported, so no tick
             // follows it.
-            fire: () => { ticks.Stop(); finished(); },
+            finished: () => { ticks.Stop(); finished(); },
             cancelled: cancelled);
         ticks.Tick += (_, _) => count.Tick();
         ticks.Start();

@@ -46,7 +46,7 @@ internal sealed class ToastWindow
         window.Content = border;
         // The button's action runs before the note hides, and a note without one only hides.
         action.Click += (_, _) => { run?.Invoke(); Hide(); };
-        WindowSetup.Floating(window, focusable: true);
+        WindowSetup.Floating(window, framed: true);
         // Kept out of stills from the start, before it is first shown.
         keepOutOfStills(Handle);
         timer = DispatcherQueue.GetForCurrentThread().CreateTimer();

@@ -38,15 +38,15 @@ internal readonly record struct ToolCursorLook(CursorKind Kind, CursorBadge Badg
     /// </summary>
     public static ToolCursorLook For(MarkupTool tool) => tool switch
     {
-        MarkupTool.Pointer => new(CursorKind.Arrow),
+        MarkupTool.Select => new(CursorKind.Arrow),
         MarkupTool.Text => new(CursorKind.IBeam),
-        MarkupTool.Freehand => new(CursorKind.Pencil, Glyph: "\uE70F"),
-        MarkupTool.Drawing => new(CursorKind.Crosshair, CursorBadge.Glyph, "\uE7E6"),
+        MarkupTool.Pencil => new(CursorKind.Pencil, Glyph: "\uE70F"),
+        MarkupTool.Highlighter => new(CursorKind.Crosshair, CursorBadge.Glyph, "\uE7E6"),
         MarkupTool.Rectangle => new(CursorKind.Crosshair, CursorBadge.Square),
-        MarkupTool.Ellipse => new(CursorKind.Crosshair, CursorBadge.Circle),
+        MarkupTool.Oval => new(CursorKind.Crosshair, CursorBadge.Circle),
         MarkupTool.Line => new(CursorKind.Crosshair, CursorBadge.Line),
-        MarkupTool.Checkerboard => new(CursorKind.Crosshair, CursorBadge.Checkerboard),
-        MarkupTool.Step => new(CursorKind.Crosshair, CursorBadge.Step),
+        MarkupTool.Pixelate => new(CursorKind.Crosshair, CursorBadge.Checkerboard),
+        MarkupTool.Steps => new(CursorKind.Crosshair, CursorBadge.Step),
         MarkupTool.Arrow => new(CursorKind.Crosshair, CursorBadge.Arrow),
         _ => throw new ArgumentOutOfRangeException(nameof(tool)),
     };

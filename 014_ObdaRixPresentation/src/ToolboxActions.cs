@@ -23,4 +23,29 @@ public sealed record ToolboxActions(
     FilesActions Files,
     ScreenshotSettingsActions Screenshots,
     ToolTrials Trials,
-    WorkspacesActions Workspaces);
+    WorkspacesActions Workspaces)
+{
+    /// <summary>
+    /// The group built over the application's features. The trials come from the Pro page, which
+    /// records its own use.
+    /// </summary>
+    public static ToolboxActions Of(WindowFeatures windows, WorkspacesActions workspaces, SmartPower power,
+        ComputerSessions sessions, ComputerFiles files, ScreenshotFeature screenshots) => new(
+        State: windows.State,
+        SetOn: windows.SetOn,
+        SetModifiers: windows.SetModifiers,
+        RestoreDefaults: windows.RestoreDefaults,
+        SettingsWereReset: windows.SettingsWereReset,
+        SleepsAndWakesDisplays: () => power.IsOn,
+        SetSleepsAndWakesDisplays: power.SetOn,
+        ShowsSignInScreen: () => sessions.ShowsSignInScreen,
+        SetShowsSignInScreen: sessions.SetShowsSignInScreen,
+        IsHostUnavailable: () => sessions.IsHostUnavailable,
+        CheckHost: sessions.CheckHost,
+        Files: FilesActions.Of(files),
+        Screenshots: ScreenshotSettingsActions.Of(screenshots),
+        Trials: new ToolTrials(
+            display => windows.TogglePictureInPicture(display, fromProPage: true),
+            display => windows.ToggleControl(display, fromProPage: true)),
+        Workspaces: workspaces);
+}

@@ -16,7 +16,7 @@ public sealed partial class ToolboxSettingsViewModel : Observable
     /// </summary>
     private readonly ToolboxActions actions;
     private readonly ProTourText tour;
-    private ProFeatureState proFeatures = ProFeatureState.Unknown;
+    private ProFeatureState proFeatures = ProFeatureState.Locked;
     private long? proTrialDaysLeft;
     private bool hasProTrialEnded;
     private string[] withoutPicture = [];
@@ -30,16 +30,16 @@ public sealed partial class ToolboxSettingsViewModel : Observable
 
         // Each row calls Refresh after a change, because one row's choice can narrow the key
         // combinations the other rows may offer.
-        Move = new ShortcutRowItem(WindowShortcutRow.MoveWindow, Text, words.Settings, actions, Refresh);
-        Snap = new ShortcutRowItem(WindowShortcutRow.SnapWindow, Text, words.Settings, actions, Refresh);
+        Move = new ShortcutRowItem(WindowShortcutRow.Move, Text, words.Settings, actions, Refresh);
+        Snap = new ShortcutRowItem(WindowShortcutRow.Snap, Text, words.Settings, actions, Refresh);
         PictureInPicture = new ShortcutRowItem(WindowShortcutRow.PictureInPicture, Text, words.Settings, actions, Refresh);
         ControlDisplay = new ShortcutRowItem(WindowShortcutRow.ControlDisplay, Text, words.Settings, actions, Refresh);
-        Upgrade = PurchaseViewModel.Upgrade(account, words.Account, ProUpgradeEntryPoint.Settings);
+        Upgrade = PurchaseViewModel.Upgrade(account, words.Account, ProUpgradeEntryPoint.Toolbox);
 
         Files = new FilesGroupViewModel(Text, actions.Files, words.Settings.OpenFailed);
         Screenshots = new ScreenshotsSettingsViewModel(words.Screenshots, actions.Screenshots);
         Workspaces = new WorkspacesSettingsViewModel(
-            new ShortcutRowItem(WindowShortcutRow.OpenWorkspace, Text, words.Settings, actions, Refresh),
+            new ShortcutRowItem(WindowShortcutRow.Workspaces, Text, words.Settings, actions, Refresh),
             Text, actions.Workspaces);
         // Fills every row once, so the screen never shows rows with no choices before the first
         // status arrives.
@@ -62,7 +62,9 @@ public sealed partial class ToolboxSettingsViewModel : Observable
     public string UpgradeCaption => hasProTrialEnded ? tour.TrialEnded
         : (proTrialDaysLeft is { } days ? Text.ProTrialDaysLeft(days) : Text.UpgradeCaption);
 
-    public bool IsProAllowed => proFeatures == ProFeatureState.Enabled;
+    public bool IsProAllowed => proFeatures == ProFeatureState.Allowed;
+    /// <summary>A licence without Pro: upgradable, or in its Pro trial.</summary>
+    public bool OffersUpgrade => proFeatures == ProFeatureState.Upgradable || proTrialDaysLeft is not null;
     public string PowerCaption => IsProAllowed ? "" : Text.ProOnly;
     /// <summary>
     /// The host check only matters once pro features are allowed; otherwise the pro-only note is
@@ -111,27 +113,27 @@ public sealed partial class ToolboxSettingsViewModel : Observable
     public void Show(ComputerStatus status, DateTimeOffset now)
     {
         var pictureKeepers = Lacking(status, DisplayTools.PictureInPicture);
-        var controlKeepers = Lacking(status, DisplayTools.PowerAndSignInScreen);
+        var controlKeepers = Lacking(status, DisplayTools.DesktopControl);
         // A missing trial end gives null days, which then compares equal to a stored null, so no
         // trial stays quiet.
         var days = status.ProTrialEndsAt is { } ends ? TrialStatus.Until(ends, now).DaysLeft : (long?)null;
-        var ended = status.ProIntroduction == ProIntroductionState.TrialEnded;
+        var ended = status.ProIntroduction == ProIntroductionState.Ended;
         // Returns early when nothing shown has changed, so frequent status updates do not rebuild
         // every row and caption.
         if (status.ProFeatures == proFeatures && days == proTrialDaysLeft && ended == hasProTrialEnded
             && pictureKeepers.SequenceEqual(withoutPicture) && controlKeepers.SequenceEqual(withoutControl))
             return;
         (withoutPicture, withoutControl, proTrialDaysLeft, hasProTrialEnded) = (pictureKeepers, controlKeepers, days, ended);
-        // A purchase in progress is forgotten as soon as the upgrade is no longer offered, for
-        // example once pro features turn on.
-        if (!OffersUpgrade)
-            Upgrade.Forget();
         // Screenshots hear about the pro state only when it really changes.
         if (status.ProFeatures != proFeatures)
         {
             proFeatures = status.ProFeatures;
             Screenshots.Show(proFeatures);
         }
+        // A purchase in progress is forgotten as soon as the upgrade is no longer offered, for
+        // example once pro features turn on.
+        if (!OffersUpgrade)
+            Upgrade.Forget();
         Refresh();
     }
 

@@ -43,7 +43,7 @@ internal sealed class TransfersPresenter : IDisposable
     public void Open(bool activates = true)
     {
         // The trigger follows activation: an activating open is Directed, a quiet one Automatic.
-        if (window is null) { window = Make(); appeared(activates ? TransfersWindowTrigger.Directed : TransfersWindowTrigger.Automatic); window.AppWindow.Show(activates); }
+        if (window is null) { window = Make(); appeared(activates ? TransfersWindowTrigger.Menu : TransfersWindowTrigger.Automatic); window.AppWindow.Show(activates); }
         if (activates) window.Activate();
     }
 

@@ -43,7 +43,7 @@ public sealed class TransfersViewModel
             var row = rows[index];
             // After the sync, Rows lines up with rows index by index, which the indexing below
             // relies on.
-            Rows[index].Show(text.RowTitle(row.Direction == FileTransferDirection.Outbound, row.Name, row.DisplayName),
+            Rows[index].Show(text.RowTitle(row.Direction == FileTransferDirection.Upload, row.Name, row.DisplayName),
                 Detail(row), row.Total.Bytes > 0 ? Math.Clamp((double)row.Done.Bytes / row.Total.Bytes, 0, 1) : 0,
                 row.State is not FileTransferState.Failed,
                 row.IsCancellable || row.State is FileTransferState.Failed,

@@ -24,7 +24,7 @@ internal sealed class WindowManagementMenu(
         // With both shortcut rows off there is nothing to show, so the whole submenu is left out.
         if (!move.IsOn && !snap.IsOn) return null;
         // Locked Pro shows a single entry that opens the Pro offer instead of the submenu.
-        if (proFeatures is not ProFeatureState.Active) return new MenuEntry(text.WindowManagementLocked, actions.OpenPro);
+        if (proFeatures is not ProFeatureState.Allowed) return new MenuEntry(text.WindowManagementLocked, actions.OpenPro);
         IReadOnlyList<MenuEntry> moveEntries = move.IsOn
             ? Enum.GetValues<MoveDirection>().Select(direction => new MenuEntry(
                 text.WithShortcut(text.Move(direction), move.Modifiers, ShortcutKeys.Of(direction)),
@@ -52,8 +52,8 @@ internal sealed class WindowManagementMenu(
     /// </summary>
     private static readonly SnapPosition[][] SnapGroups =
     [
-        [SnapPosition.Maximize, SnapPosition.Restore, SnapPosition.MinimizeToTray],
-        [SnapPosition.Left, SnapPosition.Right, SnapPosition.Top, SnapPosition.Bottom],
+        [SnapPosition.Fill, SnapPosition.Back],
+        [SnapPosition.LeftHalf, SnapPosition.RightHalf],
         [SnapPosition.TopLeft, SnapPosition.TopRight, SnapPosition.BottomLeft, SnapPosition.BottomRight],
     ];
     private nint target;

@@ -33,4 +33,27 @@ public sealed record WorkspacesActions(
     Func<WorkspaceNumber, Task> Open,
     Action<WorkspaceNumber> OpenFromMenu,
     Func<nint, Task> MoveHere,
-    Action<nint> BringToFront);
+    Action<nint> BringToFront)
+{
+    // The group built over the application's WorkspaceFeatures; whether an app is installed and
+    // its icon are read by the platform and handed in. The settings page opens and captures as
+    // Settings, the menu as Menu.
+    public static WorkspacesActions Of(ObdaRix.Application.WorkspaceFeatures workspaces,
+        Func<SavedApp, bool> isInstalled, Func<SavedApp, int, StillPicture> icon) => new(
+        State: () => workspaces.State.Row,
+        SetOn: workspaces.SetOn,
+        SetModifiers: workspaces.SetModifiers,
+        RestoreDefault: workspaces.RestoreDefault,
+        SettingsWereReset: workspaces.SettingsWereReset,
+        Saved: () => workspaces.State.Workspaces,
+        IsInstalled: isInstalled,
+        Icon: icon,
+        Capture: workspaces.CaptureAsync,
+        Save: (number, name, windows) => workspaces.Save(number, name, windows),
+        Edit: (number, name, newNumber, windows) => workspaces.Edit(number, name, newNumber, windows),
+        Delete: workspaces.Delete,
+        Open: number => workspaces.OpenAsync(number, WorkspaceSource.Settings),
+        OpenFromMenu: number => _ = workspaces.OpenAsync(number, WorkspaceSource.Menu),
+        MoveHere: workspaces.MoveToCurrentDesktopAsync,
+        BringToFront: workspaces.BringToFront);
+}

@@ -13,7 +13,7 @@ internal sealed class WorkspacesMenu(
     public MenuEntry? Entry(ProFeatureState proFeatures)
     {
         // Without an active licence the menu collapses to one entry that opens the Pro offer.
-        if (proFeatures is not ProFeatureState.Active)
+        if (proFeatures is not ProFeatureState.Allowed)
             return new MenuEntry(text.WorkspacesLocked, actions.OpenPro);
 
         // Shortcuts are shown beside each name only while the workspace shortcut row is on; names

@@ -297,7 +297,7 @@ public sealed class WorkspacesSettingsViewModel : Observable
 
     internal Task Open(WorkspaceNumber number) => actions.Open(number);
 
-    internal async Task CaptureAndOffer(WorkspaceNumber? number) => OfferSave(number, await actions.Capture(WorkspaceSource.Live));
+    internal async Task CaptureAndOffer(WorkspaceNumber? number) => OfferSave(number, await actions.Capture(WorkspaceSource.Settings));
 
     internal void Edit(WorkspaceNumber number)
     {

@@ -146,7 +146,7 @@ internal sealed partial class Composition
 
         if (host.SetOpensAtStartup(true))
         {
-            log.Write(LogLevel.Information, "app", "The sign-in screen is on: the app opens at sign-in");
+            log.Write(LogLevel.Info, "app", "The sign-in screen is on: the app opens at sign-in");
         }
     }
 
@@ -175,7 +175,7 @@ internal sealed partial class Composition
     {
         if (link is null)
         {
-            log.Write(LogLevel.Information, "app", "Another launch found this one running");
+            log.Write(LogLevel.Info, "app", "Another launch found this one running");
             ui?.TryEnqueue(() => shell?.Show());
 
             return;
@@ -219,9 +219,9 @@ internal sealed partial class Composition
             sessions.SessionEnding(end),
             end switch
             {
-                SessionEnd.BoardTakenOver => "the hand-over to the Host",
-                SessionEnd.WindowsShuttingDown => "the shutdown notices",
-                SessionEnd.WindowsRestarting => "the restart notices",
+                SessionEnd.SignOut => "the hand-over to the Host",
+                SessionEnd.Shutdown => "the shutdown notices",
+                SessionEnd.Restart => "the restart notices",
                 _ => "the goodbyes",
             }).GetAwaiter().GetResult();
 
@@ -246,7 +246,7 @@ internal sealed partial class Composition
         sessions.Start();
         sessions.CheckHost();
         log.Write(
-            LogLevel.Information,
+            LogLevel.Info,
             "app",
             $"Sessions started {SinceLaunch()} ms after launch");
     }
@@ -273,7 +273,7 @@ internal sealed partial class Composition
         // this one runs returns at once. StartSessions also reads it, so sessions never start once
         // a quit has begun.
         isQuitting = true;
-        log.Write(LogLevel.Information, "app", forUpdate ? "Quitting for an update" : "Quitting");
+        log.Write(LogLevel.Info, "app", forUpdate ? "Quitting for an update" : "Quitting");
         // Not awaited. The quit runs on its own and ends the app through Exit.
         QuitAsync(forUpdate);
     }

@@ -40,7 +40,7 @@ sealed class AppleSignIn(string servicesId, Uri baseAddress, string scheme, Func
                 ("state", state),
                 ("nonce", SignInSecrets.NonceDigest(rawNonce)))}");
             // If the browser fails to open, the finally block still clears the pending entry.
-            if (!openBrowser(address)) throw new ProviderRefusedException(SignInFailure.Rejected);
+            if (!openBrowser(address)) throw new ProviderRefusedException(SignInFailure.ProviderFailed);
             var answer = await WaitAsync(callback.Task, cancellation).ConfigureAwait(false);
             var token = answer["id_token"];
             if (token is { Length: > 0 })
@@ -49,10 +49,10 @@ sealed class AppleSignIn(string servicesId, Uri baseAddress, string scheme, Func
             log.Write(LogLevel.Error, "account", $"Apple's web callback returned {error ?? "neither a token nor an error"}");
             //user_cancelled_authorize is the same decline through Apple's own page: cancelled (§3.2)
             throw new ProviderRefusedException(error switch {
-                "user_cancelled_authorize" => SignInFailure.Cancelled,
-                "temporarily_unavailable" => SignInFailure.Unavailable,
-                "too_many_requests" => SignInFailure.RateLimited,
-                _ => SignInFailure.Rejected,
+                "user_cancelled_authorize" => SignInFailure.ProviderCancelled,
+                "temporarily_unavailable" => SignInFailure.ServiceUnavailable,
+                "too_many_requests" => SignInFailure.TooManyAttempts,
+                _ => SignInFailure.ProviderFailed,
             });
         } finally {
             // The pending entry is cleared only if it still belongs to this call, so a newer
@@ -87,7 +87,7 @@ sealed class AppleSignIn(string servicesId, Uri baseAddress, string scheme, Func
             return await callback.WaitAsync(ProviderRefusedException.BrowserWait, cancellation).ConfigureAwait(false);
         } catch (Exception failure) when (failure is TimeoutException
             || failure is TaskCanceledException && !cancellation.IsCancellationRequested) {
-            throw new ProviderRefusedException(SignInFailure.Cancelled);
+            throw new ProviderRefusedException(SignInFailure.ProviderCancelled);
         }
     }
 

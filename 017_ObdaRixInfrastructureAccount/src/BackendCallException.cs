@@ -71,13 +71,13 @@ internal sealed class BackendCallException : Exception
     /// </remarks>
     public static SignInFailure SignInFailureOf(BackendFailure failure, bool provider) => failure switch
     {
-        BackendFailure.Unreachable => SignInFailure.Unreachable,
-        BackendFailure.InvalidEmail => SignInFailure.InvalidEmail,
+        BackendFailure.Unreachable => SignInFailure.Offline,
+        BackendFailure.InvalidEmail => SignInFailure.NotAnEmail,
         BackendFailure.WrongCode => SignInFailure.WrongCode,
         BackendFailure.CodeExpired => SignInFailure.CodeExpired,
         BackendFailure.TooManyAttempts => SignInFailure.TooManyAttempts,
-        BackendFailure.ProviderRejected => SignInFailure.ProviderRejected,
-        BackendFailure.InvalidRequest or BackendFailure.SessionInvalid when provider => SignInFailure.ProviderRejected,
-        _ => SignInFailure.SignInFailed,
+        BackendFailure.ProviderRejected => SignInFailure.ProviderFailed,
+        BackendFailure.InvalidRequest or BackendFailure.SessionInvalid when provider => SignInFailure.ProviderFailed,
+        _ => SignInFailure.ProviderFailed,
     };
 }

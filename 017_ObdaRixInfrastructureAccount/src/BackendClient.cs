@@ -55,11 +55,11 @@ internal sealed class BackendClient
         TBody body,
         JsonTypeInfo<TBody> bodyType,
         JsonTypeInfo<TAnswer> answerType,
-        bool repeatable,
+        bool resendable,
         CancellationToken cancellation) =>
         ExchangeAsync(
             route,
-            repeatable,
+            resendable,
             answerType,
             () => new HttpRequestMessage(HttpMethod.Post, route)
             {
@@ -71,12 +71,12 @@ internal sealed class BackendClient
         HttpMethod method,
         string route,
         string sessionToken,
-        bool repeatable,
+        bool resendable,
         JsonTypeInfo<TAnswer> answerType,
         CancellationToken cancellation) =>
         ExchangeAsync(
             route,
-            repeatable,
+            resendable,
             answerType,
             () =>
             {
@@ -125,7 +125,7 @@ internal sealed class BackendClient
             {
                 // Only Unreachable and ServiceUnavailable reach here; every other failure, and the
                 // last attempt, leave through the filter and propagate unchanged.
-                log.Write(LogLevel.Caution, LogCategory, $"{called.Failure}; trying again in {pause.TotalSeconds} seconds");
+                log.Write(LogLevel.Warning, LogCategory, $"{called.Failure}; trying again in {pause.TotalSeconds} seconds");
                 // Cancellation during the pause throws out of the loop as a cancellation, not as a
                 // backend failure.
                 await Task.Delay(pause, cancellation).ConfigureAwait(false);
@@ -190,8 +190,8 @@ internal sealed class BackendClient
                 // is a caution; expected refusals like a wrong code are only info.
                 var level = classified switch
                 {
-                    BackendFailure.InvalidRequest => LogLevel.Fault,
-                    BackendFailure.ServiceUnavailable => LogLevel.Caution,
+                    BackendFailure.InvalidRequest => LogLevel.Error,
+                    BackendFailure.ServiceUnavailable => LogLevel.Warning,
                     _ => LogLevel.Info,
                 };
                 log.Write(level, LogCategory, $"{which} answered {status} {code ?? "without an error code"}");
@@ -203,7 +203,7 @@ internal sealed class BackendClient
             var body = await ReadAsync(response, answerType, cancellation).ConfigureAwait(false);
             if (body is null)
             {
-                log.Write(LogLevel.Fault, LogCategory, $"{which} answered with a body outside the contract");
+                log.Write(LogLevel.Error, LogCategory, $"{which} answered with a body outside the contract");
                 throw new BackendCallException(BackendFailure.UnreadableAnswer);
             }
 

@@ -13,7 +13,7 @@ namespace ObdaRix.Infrastructure.Account;
 ///   sent only as the digests defined in the contract — the directory's form at rest and in its log, so the raw firmware value never
 ///   leaves the machine (§3.1). What is in the fingerprint is the fingerprint's business (§3.3).
 /// </remarks>
-public sealed record DeviceDescription(string Name, string HardwareHash, string BoardHash, string AppVersion, string AppBuild,
+public sealed record DeviceDescription(string Name, string? HardwareHash, string? BoardHash, string AppVersion, string AppBuild,
     string OsVersion, string Platform) {
     /// <summary>Prefixes are part of the contract: a change here creates a new set of fingerprints.</summary>
     const string HashPrefix = "obdarix-device:";

@@ -30,23 +30,23 @@ sealed class GoogleSignIn(GoogleDesktopClient client, HttpClient http, Func<Uri,
             ("nonce", SignInSecrets.NonceDigest(rawNonce)),
             ("prompt", "select_account"))}");
         // Returning here disposes the listener through the using declaration.
-        if (!openBrowser(address)) throw new ProviderRefusedException(SignInFailure.Rejected);
+        if (!openBrowser(address)) throw new ProviderRefusedException(SignInFailure.ProviderFailed);
         using var wait = CancellationTokenSource.CreateLinkedTokenSource(cancellation);
         // The wait is capped at BrowserWait. When that cap fires but the caller's token was not
-        // cancelled, the cancellation is reported as SignInFailure.Cancelled.
+        // cancelled, the cancellation is reported as SignInFailure.ProviderCancelled.
         wait.CancelAfter(ProviderRefusedException.BrowserWait);
         NameValueCollection callback;
         try {
             callback = await redirect.WaitForCallbackAsync(state, pageText, wait.Token).ConfigureAwait(false);
         } catch (OperationCanceledException) when (!cancellation.IsCancellationRequested) {
-            throw new ProviderRefusedException(SignInFailure.Cancelled);
+            throw new ProviderRefusedException(SignInFailure.ProviderCancelled);
         }
         var code = callback["code"];
         if (code is not { Length: > 0 }) {
             log.Write(LogLevel.Error, "account", $"Google returned without a code: {callback["error"] ?? "no error code"}");
             // access_denied is the user declining on Google's page; every other error, or no error
             // at all, counts as a rejection.
-            throw new ProviderRefusedException(callback["error"] == "access_denied" ? SignInFailure.Cancelled : SignInFailure.Rejected);
+            throw new ProviderRefusedException(callback["error"] == "access_denied" ? SignInFailure.ProviderCancelled : SignInFailure.ProviderFailed);
         }
         // This fires before the token exchange, once the browser has handed back a code; a
         // redemption failure after it is still thrown.
@@ -76,11 +76,11 @@ sealed class GoogleSignIn(GoogleDesktopClient client, HttpClient http, Func<Uri,
             // without an ID token, maps to Rejected.
             if (status >= 500) {
                 log.Write(LogLevel.Warning, "account", $"Google's token endpoint answered {status}");
-                throw new ProviderRefusedException(SignInFailure.Unavailable);
+                throw new ProviderRefusedException(SignInFailure.ServiceUnavailable);
             }
             if (!response.IsSuccessStatusCode || await BackendClient.ReadAsync<GoogleTokenAnswer>(response, AccountJsonContext.Default.GoogleTokenAnswer, cancellation).ConfigureAwait(false) is not { IdToken: { Length: > 0 } token }) {
                 log.Write(LogLevel.Warning, "account", $"Google's token endpoint answered {status} without an ID token");
-                throw new ProviderRefusedException(SignInFailure.Rejected);
+                throw new ProviderRefusedException(SignInFailure.ProviderFailed);
             }
             return token;
         }
@@ -113,7 +113,7 @@ sealed class LoopbackRedirect : IDisposable {
             var answered = AnswerAsync(client, state, pageText, cancellation);
             // A failed or timed-out connection is swallowed here so that one bad request does not
             // end the wait; only outer cancellation stops the loop.
-            await answered.ConfigureAwait(ConfigureAwaitOptions.SuppressThrowing);
+            await ((Task)answered).ConfigureAwait(ConfigureAwaitOptions.SuppressThrowing);
             cancellation.ThrowIfCancellationRequested();
             // A connection whose state does not match has already been answered with a 404, and
             // the loop goes back to accepting.

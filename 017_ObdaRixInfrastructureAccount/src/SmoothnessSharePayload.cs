@@ -37,11 +37,11 @@ internal sealed record SmoothnessSharePayload(
             Platform: "windows",
             AppVersion: shared.Computer.AppVersion,
             AppBuild: shared.Computer.AppBuild.ToString(System.Globalization.CultureInfo.InvariantCulture),
-            Computer: new ComputerPart(shared.Computer.Model, shared.Computer.SystemVersion, setup.Graphics),
+            Computer: new ComputerPart(shared.Computer.Model, shared.Computer.SystemVersion, setup.Encoder),
             Display: new DisplayPart(
-                Kind: Kind(display.Kind),
-                ModelFamily: display.Family,
-                Model: display.Model,
+                Kind: Kind(display.Device),
+                ModelFamily: display.ModelFamily,
+                Model: display.ModelIdentifier,
                 SystemVersion: display.SystemVersion,
                 AppVersion: display.AppVersion,
                 Panel: display.Panel is null ? null : Panel(display.Panel)),
@@ -50,7 +50,7 @@ internal sealed record SmoothnessSharePayload(
                 LinkMbps: shared.LinkMegabits,
                 Quality: EnumToken.Of(stream.Level),
                 Codec: EnumToken.Of(stream.Codec),
-                TileLayer: setup.TileLayer,
+                TileLayer: setup.Layered,
                 FullColour: stream.IsFullColour,
                 Width: stream.Raster.Width,
                 Height: stream.Raster.Height,
@@ -103,8 +103,8 @@ internal sealed record SmoothnessSharePayload(
     /// </summary>
     static string Kind(DisplayDevice device) => device switch
     {
-        DisplayDevice.Ipad => "ipad",
-        DisplayDevice.Iphone => "iphone",
+        DisplayDevice.IPad => "ipad",
+        DisplayDevice.IPhone => "iphone",
         _ => "mac",
     };
 
@@ -114,17 +114,17 @@ internal sealed record SmoothnessSharePayload(
     internal sealed record ComputerPart(
         string Model,
         string SystemVersion,
-        string Graphics);
+        string? Graphics);
 
     /// <summary>
     /// The receiver's description.
     /// </summary>
     internal sealed record DisplayPart(
         string Kind,
-        string ModelFamily,
-        string Model,
-        string SystemVersion,
-        string AppVersion,
+        string? ModelFamily,
+        string? Model,
+        string? SystemVersion,
+        string? AppVersion,
         PanelPart? Panel);
 
     /// <summary>

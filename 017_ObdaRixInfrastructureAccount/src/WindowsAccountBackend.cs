@@ -129,7 +129,7 @@ public sealed class WindowsAccountBackend : IAccountBackend, IDisposable
         var state = current;
         if (state is null)
         {
-            return new EntitlementRefresh.SignedOut();
+            return new EntitlementRefresh.SignedOut(null);
         }
 
         string snapshot;
@@ -169,7 +169,7 @@ public sealed class WindowsAccountBackend : IAccountBackend, IDisposable
                 // Null means a sign-out won. Any other state means a newer sign-in won and its own
                 // snapshot stands, so this answer is dropped as Unavailable.
                 return current is null
-                    ? new EntitlementRefresh.SignedOut()
+                    ? new EntitlementRefresh.SignedOut(null)
                     : new EntitlementRefresh.Unavailable(false);
             }
             // Token and account id carry over; only the raw snapshot is swapped and persisted with
@@ -192,7 +192,7 @@ public sealed class WindowsAccountBackend : IAccountBackend, IDisposable
         var state = current;
         if (state is null)
         {
-            return new CheckoutOutcome.SignedOut();
+            return new CheckoutOutcome.SignedOut(null);
         }
 
         CheckoutLinkAnswer link;
@@ -244,7 +244,7 @@ public sealed class WindowsAccountBackend : IAccountBackend, IDisposable
         var state = current;
         if (state is null)
         {
-            return new ManageOutcome.SignedOut();
+            return new ManageOutcome.SignedOut(null);
         }
 
         ManageLinkAnswer manage;
@@ -403,7 +403,7 @@ public sealed class WindowsAccountBackend : IAccountBackend, IDisposable
         if (!store.Write(RecordName, JsonSerializer.SerializeToUtf8Bytes(session, AccountJsonContext.Default.StoredSession)))
         {
             // In memory still: the session lasts until the app quits.
-            log.Write(LogLevel.Warn, AccountLog.Category, "The session could not be saved; it lasts until the app quits");
+            log.Write(LogLevel.Warning, AccountLog.Category, "The session could not be saved; it lasts until the app quits");
         }
     }
 
@@ -419,11 +419,11 @@ public sealed class WindowsAccountBackend : IAccountBackend, IDisposable
         var read = store.Read(RecordName);
         // Only logged here. The status is not Found, so the check below returns null and the
         // record stays until a sign-in overwrites it.
-        if (read.Status == SecureReadStatus.CorruptedPayload)
+        if (read.Status == SecureReadStatus.Unreadable)
         {
             // Another Windows identity, or a reinstall keeping the file: this
             // PC reads as signed out and a sign-in overwrites it.
-            log.Write(LogLevel.Warn, AccountLog.Category, "The stored session cannot be decrypted; this PC reads as signed out");
+            log.Write(LogLevel.Warning, AccountLog.Category, "The stored session cannot be decrypted; this PC reads as signed out");
         }
         if (read.Status != SecureReadStatus.Found || read.Value is not { } bytes)
         {
@@ -453,7 +453,7 @@ public sealed class WindowsAccountBackend : IAccountBackend, IDisposable
         var snapshot = verifier.Verify(stored.Snapshot, expectedAccountId: stored.AccountId);
         if (snapshot is null)
         {
-            log.Write(LogLevel.Warn, AccountLog.Category, "The stored snapshot does not verify with the embedded keys");
+            log.Write(LogLevel.Warning, AccountLog.Category, "The stored snapshot does not verify with the embedded keys");
         }
         // A null snapshot still counts as signed in: IsSignedIn is true while CachedSnapshot is
         // null.
@@ -533,7 +533,7 @@ public sealed class WindowsAccountBackend : IAccountBackend, IDisposable
                     // The client identifier is configuration, embedded into a
                     // released build.
                     log.Write(LogLevel.Info, AccountLog.Category, $"Sign in with {provider} has no client identifier in this build's configuration");
-                    return new SignInOutcome.Failed(new SignInRefusal(SignInFailure.Unexpected));
+                    return new SignInOutcome.Failed(new SignInRefusal(SignInFailure.ProviderFailed));
                 default:
                     // Thrown, not returned: the catch below takes only ProviderRefusedException,
                     // so this reaches the caller.
@@ -577,7 +577,7 @@ public sealed class WindowsAccountBackend : IAccountBackend, IDisposable
         if (verified is null)
         {
             log.Write(LogLevel.Info, AccountLog.Category, $"POST /{route} answered with a snapshot that does not verify");
-            return new SignInOutcome.Failed(new SignInRefusal(SignInFailure.Unexpected));
+            return new SignInOutcome.Failed(new SignInRefusal(SignInFailure.ProviderFailed));
         }
 
         // A name that trims to empty is stored as null, so "  " and a missing name read the same.

@@ -49,11 +49,11 @@ public sealed class ForegroundWindows : IForegroundWindows
     public ForegroundWindow? Read(nint window, out WindowRefusal refusal)
     {
         // Checks run in order, and the first match gives the refusal. A shell window counts as
-        // System even when hidden or minimised.
+        // Desktop even when hidden or minimised.
         WindowRefusal? rule = window == 0 || !WindowApi.IsWindow(window)
-            ? WindowRefusal.Gone
+            ? WindowRefusal.NoWindow
             : MenuTargets.IsShell(TopLevelWindows.ClassName(window))
-                ? WindowRefusal.System
+                ? WindowRefusal.Desktop
                 : !WindowApi.IsWindowVisible(window) || TopLevelWindows.IsCloaked(window)
                     ? WindowRefusal.Hidden
                     : !WindowApi.IsIconic(window)
@@ -65,11 +65,11 @@ public sealed class ForegroundWindows : IForegroundWindows
             refusal = 0;
             var style = WindowApi.GetWindowLongPtr(window, -16);
             // WS_CAPTION and WS_THICKFRAME bits of GWL_STYLE. A captioned window without a sizing
-            // border is flagged WillRestore; one with neither is flagged WillMaximise.
+            // border is flagged IsFixedSize; one with neither is flagged IsBorderless.
             var maximise = (style & 0x00C00000L) != 0;
             var resize = (style & 0x00040000L) != 0;
             return new ForegroundWindow(window, frame, Native.User32.IsZoomed(window),
-                WillMaximise: !maximise && !resize, WillRestore: maximise && !resize);
+                IsBorderless: !maximise && !resize, IsFixedSize: maximise && !resize);
         }
         refusal = rule ?? 0;
         return null;
@@ -174,7 +174,7 @@ public sealed class ForegroundWindows : IForegroundWindows
         }
     }
 
-    private static WindowFacts Facts(nint window)
+    internal static WindowFacts Facts(nint window)
     {
         // The return value is ignored; process stays as written by the call.
         Native.User32.GetWindowThreadProcessId(window, out var process);

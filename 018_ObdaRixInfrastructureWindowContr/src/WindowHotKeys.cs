@@ -36,16 +36,16 @@ public sealed class WindowHotKeys : IWindowHotKeys
 
 	internal static uint VirtualKey(ShortcutKey key) => key switch
 	{
-		ShortcutKey.Left  => 0x25,
-		ShortcutKey.Right => 0x27,
-		ShortcutKey.Up    => 0x26,
-		ShortcutKey.Down  => 0x28,
+		ShortcutKey.LeftArrow  => 0x25,
+		ShortcutKey.RightArrow => 0x27,
+		ShortcutKey.UpArrow    => 0x26,
+		ShortcutKey.DownArrow  => 0x28,
 		ShortcutKey.U     => 0x55,
 		ShortcutKey.I     => 0x49,
 		ShortcutKey.J     => 0x4A,
 		ShortcutKey.K     => 0x4B,
 		ShortcutKey.P     => 0x50,
-		_                 => (uint)'1' + ((uint)key - (uint)ShortcutKey.One),
+		_                 => (uint)'1' + ((uint)key - (uint)ShortcutKey.Digit1),
 	};
 
 	/// <summary>

@@ -94,7 +94,7 @@ internal static class FocusedFieldReader
         // for controls without it.
         using (var text2 = UIAutomation.Pattern<IUIAutomationTextPattern2>(element, UIAutomationPatternIds.Text2))
             if (text2.Value is { } caret)
-                return ComObjects.Take(caret.GetCaretRange(out _));
+                return ComObjects.Take<IUIAutomationTextRange>(caret.GetCaretRange(out _));
 
         using var text = UIAutomation.Pattern<IUIAutomationTextPattern>(element, UIAutomationPatternIds.Text);
         if (text.Value is null) return default;

@@ -191,9 +191,9 @@ internal sealed class InputMessageBuilder
 
 
 
-		bool contact = update.State.HasFlag(PenState.Contact);
+		bool contact = update.State.HasFlag(PenState.InContact);
 
-		bool hovering = contact || update.State.HasFlag(PenState.Eraser);
+		bool hovering = contact || update.State.HasFlag(PenState.InRange);
 
 
 
@@ -201,7 +201,7 @@ internal sealed class InputMessageBuilder
 
 
 
-		if (update.State.HasFlag(PenState.Switched))
+		if (update.State.HasFlag(PenState.Cancelled))
 		{
 			// A switched pen is lifted (up flag only when it was down) and leaves range this
 			// update, whatever its other flags say.
@@ -216,7 +216,7 @@ internal sealed class InputMessageBuilder
 
 			flags |= hovering ? 4u : 0;
 			flags |= update.State.HasFlag(PenState.Barrel) ? 8u : 0;
-			flags |= update.State.HasFlag(PenState.Invert) ? 16u : 0;
+			flags |= update.State.HasFlag(PenState.Eraser) ? 16u : 0;
 		}
 
 
@@ -440,10 +440,10 @@ internal sealed class InputMessageBuilder
 
 	private static uint Button(PointerButton button) => button switch
 	{
-		PointerButton.Left => 0u,
-		PointerButton.Right => 1u,
+		PointerButton.Primary => 0u,
+		PointerButton.Secondary => 1u,
 		PointerButton.Middle => 2u,
-		PointerButton.XButton1 => 3u,
+		PointerButton.Back => 3u,
 		_ => 4u
 	};
 

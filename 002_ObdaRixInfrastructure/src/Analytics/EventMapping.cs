@@ -302,8 +302,8 @@ internal static class EventMapping
     /// </summary>
     private static string TileModeToken(TileMode mode) => mode switch
     {
-        TileMode.Off => "off",
-        TileMode.Layer or TileMode.Motion => "layer",
+        TileMode.None => "off",
+        TileMode.Overlay or TileMode.OverlayYielding => "layer",
         _ => "full"
     };
 
@@ -333,8 +333,8 @@ internal static class EventMapping
     /// </summary>
     private static string Token(Enum value) => value switch
     {
-        SignInMethod.EmailCode => "emailCode",
-        UpdateRequirement.InstallMacUpdate => "thisMac",
+        SignInMethod.Email => "emailCode",
+        UpdateRequirement.ThisComputer => "thisMac",
         AnalyticsEncoding.HevcBc7 => "hevcBC7",
         AnalyticsEncoding.H264Bc7 => "h264BC7",
         TileLayerReason.ManualBc7 => "manualBC7",

@@ -63,11 +63,3 @@ internal struct BitmapObject
     public ushort BitsPixel;
     public nint Bits;
 }
-
-/// <summary>SIZE.</summary>
-[StructLayout(LayoutKind.Sequential)]
-internal readonly struct ImageSize(int width, int height)
-{
-    public readonly int Width = width;
-    public readonly int Height = height;
-}

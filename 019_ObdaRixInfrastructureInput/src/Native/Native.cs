@@ -3,6 +3,7 @@ using System.Runtime.InteropServices.Marshalling;
 
 namespace ObdaRix.Infrastructure.Input.Native;
 
+#if false // declared in IUIAutomationTextPattern2.cs
 [GeneratedComInterface(StringMarshalling = StringMarshalling.Utf16), Guid("506a921a-fcc9-409f-b23b-37eb74106872")]
 internal partial interface IUIAutomationTextPattern2 : IUIAutomationTextPattern
 {
@@ -12,10 +13,16 @@ internal partial interface IUIAutomationTextPattern2 : IUIAutomationTextPattern
     /// </summary>
     void RangeFromAnnotation();
 }
+#endif
 
 [GeneratedComInterface(StringMarshalling = StringMarshalling.Utf16), Guid("ce4ae76a-e717-4c98-81ea-47371d028eb6")]
 internal partial interface IUIAutomationTextRangeArray
 {
+    /// <summary>get_Length.</summary>
+    int Length();
+
+    /// <summary>An IUIAutomationTextRange.</summary>
+    nint GetElement(int index);
 }
 
 [GeneratedComInterface(StringMarshalling = StringMarshalling.Utf16), Guid("a543cc6a-f4ae-494b-8239-c814481187a8")]
@@ -37,6 +44,9 @@ internal partial interface IUIAutomationTextRange
     void GetEnclosingElement();
     void GetText();
     void Move();
+
+    /// <summary>Endpoint is a TextPatternRangeEndpoint and unit a TextUnit; the units actually moved come back.</summary>
+    int MoveEndpointByUnit(int endpoint, int unit, int count);
 }
 
 [GeneratedComInterface(StringMarshalling = StringMarshalling.Utf16), Guid("146c3c17-f12e-4e22-8c27-f894b9b79c69")]
