@@ -16,7 +16,7 @@ internal sealed class GifEncoder(Stream stream, int width, int height)
     private (byte[] Indices, byte[] Palette, int Delay)? held;
     private bool started;
 
-    public bool HasFrames => held is not null;
+    public bool HasFrames => started || held is not null;
 
     /// <summary>Adds a picture of 32-bit pixels (blue, green, red, unused) shown for <paramref name="delay"/> hundredths of a second.</summary>
     public void Add(byte[] pixels, int delay)

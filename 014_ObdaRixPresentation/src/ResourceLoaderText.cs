@@ -26,9 +26,10 @@ public sealed class ResourceLoaderText : ITextSource
 
     /// <summary>
     /// Ordinal prefix test. The prefix stays in the key, so "win.a.b" is read as "win/a/b" from
-    /// Windows. A missing entry yields null.
+    /// Windows. A missing entry yields null. A resource name ends at '#', so a plural form
+    /// "a.b#one" is named "a.b_one" in the maps and read as "a/b_one".
     /// </summary>
     public string? Find(string key) =>
         (key.StartsWith(WindowsPrefix, StringComparison.Ordinal) ? windows : generated)
-            .TryGetValue(key.Replace('.', '/'))?.ValueAsString;
+            .TryGetValue(key.Replace('.', '/').Replace('#', '_'))?.ValueAsString;
 }

@@ -3,7 +3,7 @@ using Microsoft.UI.Xaml;
 namespace ObdaRix.App;
 
 /// <summary>The ObdaRix application.</summary>
-public sealed partial class App : Application
+public sealed partial class App : Microsoft.UI.Xaml.Application
 {
     private readonly Composition composition;
 

@@ -15,7 +15,7 @@ internal static class FocusedFieldReader
     /// </summary>
     public static FocusedTextField? Read(IUIAutomation automation)
     {
-        using var focused = ComObjects.Take(automation.GetFocusedElement());
+        using var focused = ComObjects.Take<IUIAutomationElement>(automation.GetFocusedElement());
         var element = focused.Value;
         if (element is null || !IsEditableText(element))
             return null;
@@ -59,7 +59,7 @@ internal static class FocusedFieldReader
         if (!IsTextKind(controlType))
             return false;
 
-        using var values = UIAutomation.Pattern<IUIAutomationValuePattern>(element, UIAutomationPatternIds.Value);
+        using var values = UIAutomation.Pattern<IUIAutomationValuePattern>(element, UIAutomation.ValuePattern);
         var readOnly = values.Value?.CurrentIsReadOnly();
         // The text-edit pattern is only queried when the control has no value pattern, since a
         // value pattern decides on its own.
@@ -67,13 +67,13 @@ internal static class FocusedFieldReader
     }
 
     private static bool IsTextKind(int controlType)
-        => controlType is UIAutomationControlTypeIds.Edit or UIAutomationControlTypeIds.Document
-            or UIAutomationControlTypeIds.ComboBox;
+        => controlType is UIAutomation.EditControl or UIAutomation.DocumentControl
+            or UIAutomation.ComboBoxControl;
 
     // Only asks whether the text-edit pattern is present; the reference it hands back is released at once.
     private static bool HasTextEdit(IUIAutomationElement element)
     {
-        var raw = element.GetCurrentPattern(UIAutomationPatternIds.TextEdit);
+        var raw = element.GetCurrentPattern(UIAutomation.TextEditPattern);
         // Released at once because the pattern itself is never used, so nothing else would free
         // the reference.
         if (raw != nint.Zero)
@@ -92,26 +92,26 @@ internal static class FocusedFieldReader
     {
         // The caret range from TextPattern2 comes first; the first selection range is the fallback
         // for controls without it.
-        using (var text2 = UIAutomation.Pattern<IUIAutomationTextPattern2>(element, UIAutomationPatternIds.Text2))
+        using (var text2 = UIAutomation.Pattern<IUIAutomationTextPattern2>(element, UIAutomation.TextPattern2))
             if (text2.Value is { } caret)
                 return ComObjects.Take<IUIAutomationTextRange>(caret.GetCaretRange(out _));
 
-        using var text = UIAutomation.Pattern<IUIAutomationTextPattern>(element, UIAutomationPatternIds.Text);
+        using var text = UIAutomation.Pattern<IUIAutomationTextPattern>(element, UIAutomation.TextPattern);
         if (text.Value is null) return default;
 
-        using var selection = ComObjects.Take(text.Value.GetSelection());
+        using var selection = ComObjects.Take<IUIAutomationTextRangeArray>(text.Value.GetSelection());
         var ranges = selection.Value;
         // An empty selection array gives no caret rather than an error.
-        return ranges is not null && ranges.Length() > 0 ? ComObjects.Take(ranges.GetElement(0)) : default;
+        return ranges is not null && ranges.Length() > 0 ? ComObjects.Take<IUIAutomationTextRange>(ranges.GetElement(0)) : default;
     }
 
     // A collapsed range has no rectangles of its own, so it is widened by one character: forward, taking the
     // leading edge, or else backward, taking the trailing edge.
     private static DesktopFrame? CaretOf(IUIAutomationTextRange range)
         => CaretEdge(UIAutomation.TakeDoubles(range.GetBoundingRectangles()), trailing: true)
-           ?? (range.MoveEndpointByUnit(TextPatternRangeEndpoints.End, TextUnits.Character, 1) is 1
+           ?? (range.MoveEndpointByUnit(UIAutomation.EndEndpoint, UIAutomation.CharacterUnit, 1) is 1
                 ? CaretEdge(UIAutomation.TakeDoubles(range.GetBoundingRectangles()), trailing: false)
-                : range.MoveEndpointByUnit(TextPatternRangeEndpoints.Start, TextUnits.Character, -1) is (not -1)
+                : range.MoveEndpointByUnit(UIAutomation.StartEndpoint, UIAutomation.CharacterUnit, -1) is (not -1)
                     ? null
                     : CaretEdge(UIAutomation.TakeDoubles(range.GetBoundingRectangles()), trailing: true));
 }

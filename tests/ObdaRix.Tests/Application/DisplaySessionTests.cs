@@ -217,9 +217,7 @@ public sealed class DisplaySessionTests
     [Fact]
     public void Job6_a_smoothness_check_measures_the_shown_pattern_and_its_result_can_be_shared()
     {
-        var rig = new Rig();
-        var sharing = new Sharing();
-        rig.Start(sharing: new SmoothnessSharingService(sharing, sharing, Rig.Computer, rig.Settings, rig.Analytics, rig.Log)).Stream();
+        var rig = new Rig().Start().Stream();
 
         rig.Sessions.CheckSmoothness(Rig.Studio);
         rig.Sessions.SmoothnessPatternShown(Rig.Studio, rig.Board.Current.Pattern!.Run);
@@ -228,7 +226,7 @@ public sealed class DisplaySessionTests
 
         var finished = Assert.IsType<SmoothnessCheckState.Finished>(rig.Row.Smoothness!.State);
         Assert.Null(rig.Board.Current.Pattern);
-        Assert.Equal(finished.ResultId, Assert.Single(sharing.Shared).Finished.Id);
+        Assert.Equal(finished.ResultId, Assert.Single(rig.Sharing.Shared).Finished.Id);
         Assert.Equal(SmoothnessShareState.Shared, rig.Row.Smoothness.Share);
     }
 
@@ -249,5 +247,18 @@ public sealed class DisplaySessionTests
         Assert.Contains(rig.Engine.Dials[0].Session, rig.Engine.Closed);
         Assert.Equal(LinkKind.Wifi, ((ComputerSessionPhase.Connected)rig.Row.Session.Phase).Details.Link);
         Assert.Equal(PreferredLinkClass.Wifi, rig.Settings.Read(ComputerSettings.PreferredConnection(Rig.Studio)));
+    }
+
+    [Fact]
+    public void Job9_the_chosen_graphics_card_renders_the_next_display_and_stays_chosen()
+    {
+        var rig = new Rig().Start();
+        Assert.Equal(["Built-in GPU", "Discrete GPU"], rig.Sessions.GraphicsCards.Listing().Select(card => card.Name));
+
+        rig.Sessions.GraphicsCards.Choose("PCI\\VEN_5678");
+        rig.Stream();
+
+        Assert.Equal(Engine.OtherGpu, rig.Picture.Output.Adapter);
+        Assert.Equal("PCI\\VEN_5678", rig.Settings.Read(ComputerSettings.GraphicsCard));
     }
 }

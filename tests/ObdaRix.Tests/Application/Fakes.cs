@@ -255,7 +255,7 @@ internal static class Fakes
             error = 0;
             var id = new VirtualMonitorId(next++);
             Monitors[id] = (request, request.Modes[0].Size);
-            return new VirtualMonitor(id, new MonitorOutput(Gpu, id.Value));
+            return new VirtualMonitor(id, new MonitorOutput(RenderAdapter!.Value, id.Value));
         }
 
         public bool Prefer(VirtualMonitorId monitor, MonitorMode mode)
@@ -268,16 +268,22 @@ internal static class Fakes
         public int? Connector(InstallationId display) => Monitors.Values.Any(added => added.Request.Display == display) ? 0 : null;
         public List<InstallationId> ForgottenConnectors { get; } = [];
         public void ForgetConnector(InstallationId display) => ForgottenConnectors.Add(display);
-        public IReadOnlyList<VirtualMonitor> Current => [.. Monitors.Keys.Select(id => new VirtualMonitor(id, new MonitorOutput(Gpu, id.Value)))];
-        public GpuAdapter? RenderAdapter => Gpu;
-        public bool RenderOn(GpuAdapter adapter) => true;
+        public IReadOnlyList<VirtualMonitor> Current => [.. Monitors.Keys.Select(id => new VirtualMonitor(id, new MonitorOutput(RenderAdapter!.Value, id.Value)))];
+        public GpuAdapter? RenderAdapter { get; private set; } = Gpu;
+
+        public bool RenderOn(GpuAdapter adapter)
+        {
+            RenderAdapter = adapter;
+            return true;
+        }
         public event Action? MonitorsLost;
         public void LoseMonitors() => MonitorsLost?.Invoke();
 
-        public IReadOnlyList<Gpu> Gpus() => [new(Gpu, "Test GPU", "PCI\\VEN_1234")];
-        public EncoderCapabilities Query() => new(new PixelSize(4096, 4096), new PixelSize(4096, 4096), Gpu);
-        public EncoderCapabilities Query(GpuAdapter preferred) => Query();
-        public EncoderCapabilities QueryOnly(GpuAdapter adapter, bool onDesktop) => Query();
+        public static readonly GpuAdapter OtherGpu = new(0x5678);
+        public IReadOnlyList<Gpu> Gpus() => [new(Gpu, "Built-in GPU", "PCI\\VEN_1234"), new(OtherGpu, "Discrete GPU", "PCI\\VEN_5678")];
+        public EncoderCapabilities Query() => QueryOnly(RenderAdapter!.Value, false);
+        public EncoderCapabilities Query(GpuAdapter preferred) => QueryOnly(preferred, false);
+        public EncoderCapabilities QueryOnly(GpuAdapter adapter, bool onDesktop) => new(new PixelSize(4096, 4096), new PixelSize(4096, 4096), adapter);
         public TileEncoderProbeAnswer ProbeTiles() => new TileEncoderProbeAnswer.Unsupported();
         public ScaledEncodeCost ScaleCost(ScaledEncodeProbe probe) => null!;
 
@@ -315,18 +321,337 @@ internal static class Fakes
         public void Close(EngineMedia media) => Media.Remove(media);
     }
 
+    public sealed class Volume : IOutputVolume
+    {
+        public VolumeReading? Reading { get; set; } = new(new VolumeState(0.5, false), 1);
+        public List<VolumeState> Written { get; } = [];
+        public VolumeReading? Read() => Reading;
+        public bool Write(VolumeState state) { Written.Add(state); return true; }
+        public IDisposable Watch(IOutputVolumeListener listener) => new Nothing();
+    }
+
+    /// <summary>Windows' virtual cameras: the ones listed, and who is told when an app uses one.</summary>
+    public sealed class Cameras : IVirtualCameras
+    {
+        public Dictionary<InstallationId, (string Name, PixelSize Largest, ICameraDemandListener Listener)> Listed { get; } = [];
+
+        public IVirtualCamera Create(InstallationId display, string name, PixelSize largest, ICameraDemandListener listener)
+        {
+            Listed[display] = (name, largest, listener);
+            return new Camera(() => Listed.Remove(display));
+        }
+
+        private sealed class Camera(Action removed) : IVirtualCamera
+        {
+            public void Dispose() => removed();
+        }
+    }
+
+    /// <summary>The engine's files channels: what was opened and what went out on them.</summary>
+    public sealed class FilesChannels : IFilesChannels
+    {
+        public List<(FilesDial Dial, IFilesChannelListener Listener)> Opened { get; } = [];
+        public List<object> Sent { get; } = [];
+
+        public EngineFiles? Open(EngineSession session, FilesDial dial, IFilesChannelListener listener)
+        {
+            Opened.Add((dial, listener));
+            return new EngineFiles((uint)Opened.Count);
+        }
+
+        public FilesSendResult Send(EngineFiles files, ushort kind, ReadOnlySpan<byte> body)
+        {
+            Sent.Add(((ParsedControl.Decoded)ControlMessages.Parse(kind, body, false)).Message);
+            return FilesSendResult.Sent;
+        }
+
+        public FilesSendResult SendContent(EngineFiles files, uint request, ulong offset, ReadOnlySpan<byte> chunk) => FilesSendResult.Sent;
+        public void Close(EngineFiles files) { }
+        public ConnectionIdentity IdentityKey(ReadOnlySpan<byte> seed) => new(seed);
+
+        /// <summary>The display answers on the latest files channel.</summary>
+        public void Say(IControlMessage message) => Opened[^1].Listener.Received(ControlMessages.KindOf(message), ControlMessages.Serialize(message));
+    }
+
+    /// <summary>Windows' synced file roots, the places File Explorer shows.</summary>
+    public sealed class Roots : IFileSyncRoots
+    {
+        public Dictionary<InstallationId, (string Name, IFileSyncRootListener Listener)> Connected { get; } = [];
+        public Dictionary<InstallationId, IReadOnlyList<FileRootFolder>> Shown { get; } = [];
+        public IReadOnlyList<FileSyncRootEntry> Registered() => [];
+        public bool Connect(InstallationId display, string name, IFileSyncRootListener listener) { Connected[display] = (name, listener); return true; }
+        public void Remove(InstallationId display) => Connected.Remove(display);
+        public void ShowRoots(InstallationId display, IReadOnlyList<FileRootFolder> roots) => Shown[display] = roots;
+        public FileLocation ShownFolder(InstallationId display, uint root, IReadOnlyList<string> path) => new(root, path, 0);
+        public IReadOnlyList<FileLocation> ShownFolders(InstallationId display) => [];
+        public void Refresh(InstallationId display, FileLocation folder, IReadOnlyList<FileEntry> entries) { }
+        public void LookAgain(InstallationId display) { }
+        public Task<ulong?> LocalSize(InstallationId display, FileLocation folder) => Task.FromResult<ulong?>(null);
+        public Task<bool> Reveal(InstallationId display) => Task.FromResult(Connected.ContainsKey(display));
+    }
+
+    /// <summary>This PC's keyboard and mouse, taken while a display is controlled.</summary>
+    public sealed class Capture : IDesktopInputCapture
+    {
+        public IDesktopInputListener? Taker { get; private set; }
+        public DesktopPoint? Pointer() => new DesktopPoint(-100, 100);
+        public CaptureOrigin? Start(IDesktopInputListener taker) { Taker = taker; return new CaptureOrigin(new DesktopPoint(0, 0), 96, false, 0, false); }
+        public void Stop() => Taker = null;
+    }
+
+    public sealed class Sounds : IErrorSound, IScreenWaker, IWakePacketSender
+    {
+        public int Errors { get; private set; }
+        public int ScreensLit { get; private set; }
+        public List<(byte[] Datagram, int Port)> Packets { get; } = [];
+        public void Play() => Errors++;
+        public void LightScreens() => ScreensLit++;
+        public int Send(byte[] datagram, int port) { Packets.Add((datagram, port)); return 0; }
+    }
+
+    /// <summary>Windows' hot keys for the window rows: what is registered, and a key pressed.</summary>
+    public sealed class WindowKeys : IWindowHotKeys
+    {
+        public Dictionary<WindowShortcutRow, ShortcutModifiers> Registered { get; } = [];
+        public HashSet<ShortcutKey> HeldElsewhere { get; } = [];
+        public event Action<WindowShortcutRow, ShortcutKey>? Pressed;
+        public void Press(WindowShortcutRow row, ShortcutKey key) => Pressed?.Invoke(row, key);
+
+        public IReadOnlyDictionary<ShortcutKey, HotKeyRegistration> Register(WindowShortcutRow row, ShortcutModifiers modifiers,
+            IReadOnlyCollection<ShortcutKey> keys)
+        {
+            Registered[row] = modifiers;
+            return keys.ToDictionary(key => key, key => HeldElsewhere.Contains(key) ? HotKeyRegistration.Taken : HotKeyRegistration.Succeeded);
+        }
+
+        public void Unregister(WindowShortcutRow row) => Registered.Remove(row);
+    }
+
     /// <summary>
-    /// The App's display side joined as the program joins it: <see cref="ComputerSessions"/> over real
-    /// Application classes, with one display ("Studio") that discovery finds over Ethernet.
+    /// The desktop's windows and monitors: a 1920x1080 monitor with a 40-pixel taskbar and a 2560x1440 one to its right.
+    /// The focused window takes whatever frame it is given.
+    /// </summary>
+    public sealed class Desk : IForegroundWindows, IMonitorAreas
+    {
+        public static readonly MonitorArea Left = new(new(0, 0, 1920, 1080), new(0, 0, 1920, 1040), 96);
+        public static readonly MonitorArea Right = new(new(1920, 0, 2560, 1440), new(1920, 0, 2560, 1400), 144);
+        public ForegroundWindow? Window { get; set; } = new(7, new DesktopRect(100, 100, 800, 600), false, false);
+        public List<DesktopRect> Frames { get; } = [];
+
+        public ForegroundWindow Focused(out WindowRefusal refusal)
+        {
+            refusal = WindowRefusal.NoWindow;
+            return Window!;
+        }
+
+        public nint MenuTarget() => Window?.Handle ?? 0;
+        public ForegroundWindow Read(nint window, out WindowRefusal refusal) => Focused(out refusal);
+
+        public DesktopRect? SetFrame(nint window, DesktopRect frame)
+        {
+            Frames.Add(frame);
+            Window = Window! with { Frame = frame, IsMaximised = false };
+            return frame;
+        }
+
+        public DesktopRect? Restore(nint window) => Window!.Frame;
+        public bool Maximise(nint window) => true;
+        public IReadOnlyList<MonitorArea> Read() => [Left, Right];
+    }
+
+    /// <summary>The windows open on the desktop and the apps that start, for workspaces. A started app opens its window at once.</summary>
+    public sealed class WorkspaceDesk : IWorkspaceWindows, IAppLauncher
+    {
+        public List<OpenWindow> Open { get; } = [];
+        public List<WorkspaceScreen> Monitors { get; } = [new(Desk.Left, null, @"\\?\DISPLAY#1", "Built-in"), new(Desk.Right, null, @"\\?\DISPLAY#2", "Dell")];
+        public Dictionary<nint, (DesktopRect Frame, bool Maximised)> Placed { get; } = [];
+        public List<SavedApp> Launched { get; } = [];
+        public IReadOnlyList<OpenWindow> Read() => [.. Open];
+        public IReadOnlyList<WorkspaceScreen> Screens() => Monitors;
+        public bool Place(nint window, DesktopRect normalFrame, bool maximised) { Placed[window] = (normalFrame, maximised); return true; }
+        public void Raise(nint window) { }
+        public bool Focus(nint window) => true;
+        public void MoveToCurrentDesktop(nint ownWindow) { }
+
+        public bool Launch(SavedApp app)
+        {
+            Launched.Add(app);
+            Open.Add(new OpenWindow(100 + Open.Count, app, app.Name ?? "", Guid.Empty, true, false, false, new DesktopRect(0, 0, 640, 480)));
+            return true;
+        }
+    }
+
+    /// <summary>Screenshots' Windows ends: capture hot keys, the screen freezer, window chrome, OCR and the PNG writer.</summary>
+    public sealed class Stills : ICaptureHotKeys, IScreenFreezer, IChromeWindows, ITextRecognizer, IPictureWriter
+    {
+        public Dictionary<CaptureAction, CaptureShortcut>? Registered { get; private set; }
+        public List<ScreenEntry> Monitors { get; } = [new(1, "Built-in", Desk.Left.Bounds)];
+        public HashSet<nint> KeptOut { get; } = [];
+        public HashSet<string> Folders { get; } = [];
+        public List<(string Folder, string Name)> Written { get; } = [];
+        public event Action<CaptureAction>? Pressed;
+        public void Press(CaptureAction action) => Pressed?.Invoke(action);
+
+        public IReadOnlyDictionary<CaptureAction, HotKeyRegistration> Register(IReadOnlyDictionary<CaptureAction, CaptureShortcut> shortcuts)
+        {
+            Registered = new(shortcuts);
+            return shortcuts.ToDictionary(entry => entry.Key, _ => HotKeyRegistration.Succeeded);
+        }
+
+        public void Unregister() => Registered = null;
+        public IReadOnlyList<ScreenEntry> Screens() => Monitors;
+
+        public Task<FrozenDesktop> FreezeAsync() => Task.FromResult(new FrozenDesktop(
+            [.. Monitors.Select(screen => new FrozenScreen(screen, 1, new StillPicture(screen.Bounds.Width, screen.Bounds.Height, [])))],
+            [], new DesktopPoint(10, 10)));
+
+        public void KeepOutOfStills(nint window) => KeptOut.Add(window);
+        public void ExcludeFromCaptures(nint window, bool excluded) { if (excluded) KeptOut.Add(window); else KeptOut.Remove(window); }
+        public void MakeFrameless(nint window, bool rounded) { }
+        public void KeepInactive(nint window) { }
+        public void PassClicksThrough(nint window) { }
+        public bool BringToFront(nint window) => true;
+        public Task<string> RecognizeAsync(StillPicture picture) => Task.FromResult("Quarterly figures");
+        ScreenshotFolders IPictureWriter.Folders => new(@"C:\Pictures\Screenshots", @"C:\Desktop", @"C:\Temp\Export");
+        public bool FolderExists(string folder) => Folders.Contains(folder);
+
+        public Task<string> WriteNewAsync(StillPicture picture, double scale, string folder, string baseName)
+        {
+            Written.Add((folder, baseName));
+            return Task.FromResult(folder + @"\" + baseName + ".png");
+        }
+
+        public Task WriteAsync(StillPicture picture, double scale, string path)
+        {
+            Written.Add((Path.GetDirectoryName(path)!, Path.GetFileNameWithoutExtension(path)));
+            return Task.CompletedTask;
+        }
+    }
+
+    /// <summary>Recording's Windows ends: the area recorder, the exporter, the recording files and the microphones.</summary>
+    public sealed class Recorder : IAreaRecorder, IRecordingExporter, IRecordingFiles, IMicrophoneList
+    {
+        public RecordingRequest? Started { get; private set; }
+        public List<string> Steps { get; } = [];
+        public HashSet<string> Folders { get; } = [];
+        public List<string> Deleted { get; } = [];
+        public TimeSpan Length { get; set; } = TimeSpan.FromSeconds(12);
+        public event Action<string>? Stopped;
+        public event Action? Changed;
+        public void StopBySystem(string reason) => Stopped?.Invoke(reason);
+        public bool IsMicrophoneAllowed() => true;
+        public Task StartAsync(RecordingRequest request, CancellationToken cancellation) { Started = request; return Task.CompletedTask; }
+        public void Pause() => Steps.Add("pause");
+        public void Resume() => Steps.Add("resume");
+        public Task<RecordingResult> StopAsync() => Task.FromResult(new RecordingResult(Started!.File, Length, new ByteCount(1_000_000), null));
+
+        public Task ExportGifAsync(string source, ClipRange range, string destination, IProgress<double> progress, CancellationToken cancellation)
+        {
+            Steps.Add($"gif {source} {range.Start.TotalSeconds}-{range.End.TotalSeconds} {destination}");
+            return Task.CompletedTask;
+        }
+
+        public Task TrimAsync(string source, ClipRange range, string destination, CancellationToken cancellation)
+        {
+            Steps.Add($"trim {source} {range.Start.TotalSeconds}-{range.End.TotalSeconds} {destination}");
+            return Task.CompletedTask;
+        }
+
+        public string Scratch(string name) => @"C:\Temp\" + name;
+        public bool FolderExists(string folder) => Folders.Contains(folder);
+        public string FreePath(string folder, string baseName, string extension) => folder + @"\" + baseName + extension;
+        public void Move(string source, string destination) => Steps.Add($"move {source} {destination}");
+        public void Copy(string source, string destination) => Steps.Add($"copy {source} {destination}");
+        public void Delete(string file) => Deleted.Add(file);
+        public void Clear() => Steps.Add("clear");
+        public IReadOnlyList<MicrophoneSource> Sources() => [new("mic-1", "Headset")];
+    }
+
+    public sealed class HostService : IHostService
+    {
+        public HostServiceState State { get; set; } = HostServiceState.Stopped;
+        public bool Starts { get; set; } = true;
+        public bool Start() { if (Starts) State = HostServiceState.Running; return Starts; }
+    }
+
+    /// <summary>The account's backend: it answers unpaid (an expired account) unless the test says otherwise.</summary>
+    public sealed class Backend : IAccountBackend
+    {
+        public static readonly DateTimeOffset Issued = DateTimeOffset.UnixEpoch;
+        public static readonly EntitlementSnapshot Unpaid = new(EntitlementState.Expired, null, Issued);
+        public static readonly EntitlementSnapshot Licensed = new(EntitlementState.Licensed, null, Issued, Issued);
+        public static readonly EntitlementSnapshot Pro = new(EntitlementState.Licensed, null, Issued, Issued, LicenceTier.Pro);
+
+        public bool IsSignedIn { get; set; } = true;
+        public EntitlementSnapshot? CachedSnapshot { get; set; } = Unpaid;
+        /// <summary>What the account answers the next refresh with.</summary>
+        public EntitlementSnapshot Answer { get; set; } = Unpaid;
+        public AccountIdentity? Identity => IsSignedIn ? new("anna@example.com", "Anna") : null;
+        public List<EntitlementRequest> Refreshes { get; } = [];
+        public List<CheckoutProduct> Checkouts { get; } = [];
+        public CheckoutOutcome Checkout { get; set; } = new CheckoutOutcome.Opened();
+        public ManageOutcome Manage { get; set; } = new ManageOutcome.Opened();
+
+        public Task<CodeRequestOutcome> RequestCodeAsync(string email, CancellationToken cancellation) =>
+            Task.FromResult(email.Contains('@') ? new CodeRequestOutcome(null, TimeSpan.FromSeconds(30))
+                : new CodeRequestOutcome(new SignInRefusal(SignInFailure.NotAnEmail), TimeSpan.Zero));
+
+        public Task<SignInOutcome> VerifyCodeAsync(string email, string code, CancellationToken cancellation) =>
+            Task.FromResult(code == "424242" ? SignIn(false) : new SignInOutcome.Failed(new SignInRefusal(SignInFailure.WrongCode, 2)));
+
+        public Task<SignInOutcome> SignInWithProviderAsync(SignInMethod provider, Action browserAnswered, CancellationToken cancellation)
+        {
+            browserAnswered();
+            return Task.FromResult(SignIn(true));
+        }
+
+        private SignInOutcome SignIn(bool isNew)
+        {
+            IsSignedIn = true;
+            CachedSnapshot = Answer;
+            return new SignInOutcome.SignedIn(Answer, isNew);
+        }
+
+        public Task<EntitlementRefresh> RefreshAsync(EntitlementRequest request, CancellationToken cancellation)
+        {
+            Refreshes.Add(request);
+            CachedSnapshot = Answer;
+            return Task.FromResult<EntitlementRefresh>(new EntitlementRefresh.Refreshed(Answer));
+        }
+
+        public Task<CheckoutOutcome> OpenCheckoutAsync(CheckoutProduct product, CancellationToken cancellation)
+        {
+            Checkouts.Add(product);
+            return Task.FromResult(Checkout);
+        }
+
+        public Task<ManageOutcome> OpenManagePageAsync(CancellationToken cancellation) => Task.FromResult(Manage);
+
+        public void SignOut()
+        {
+            IsSignedIn = false;
+            CachedSnapshot = null;
+        }
+    }
+
+    /// <summary>
+    /// The App joined as Composition joins it: <see cref="ComputerSessions"/> with sound, camera, smart power,
+    /// desktop tools, files and smoothness sharing, and the account telling the sessions what it allows. One
+    /// display, "Studio", is found over Ethernet (and Wi-Fi when asked). The account holds a licence without
+    /// Pro unless the test gives it another answer.
     /// </summary>
     public sealed class Rig
     {
         public static readonly InstallationId Studio = new(Guid.Parse("5f0c3a52-8d1e-4f0b-9a39-1f4b2c6d7e8a"));
         public static readonly LinkInterface Ethernet = new(new LinkInterfaceId("eth0"), LinkKind.Ethernet);
+        public static readonly LinkInterface Wifi = new(new LinkInterfaceId("wlan0"), LinkKind.Wifi);
 
         public static readonly LinkMeasurement Fast = new(LinkKind.Ethernet, BitRate.MegabitsPerSecond(900),
             BitRate.MegabitsPerSecond(940), new DelaySummary(TimeSpan.FromMilliseconds(2), TimeSpan.FromMilliseconds(4),
                 TimeSpan.FromMilliseconds(9)), 0, false, TimeSpan.FromSeconds(5), DateTimeOffset.UnixEpoch);
+
+        public static ComputerIdentity Computer { get; } = new(new InstallationId(Guid.Parse("0d6a1c1e-3c2b-4a55-8f35-2b9b8f1f6a10")),
+            "Desk PC", "10.0.26100", "1.0", 1);
 
         public Clock Clock { get; } = new();
         public Settings Settings { get; } = new();
@@ -338,60 +663,85 @@ internal static class Fakes
         public Engine Engine { get; } = new();
         public Discovery Discovery { get; } = new();
         public Links Links { get; } = new() { Current = new LinkFactsSnapshot([Ethernet, Wifi]) };
-
-        public void MeasureLink(double megabits = 900) => Engine.AnswerSpeedTests(Clock, megabits);
+        public Volume Volume { get; } = new();
+        public Cameras Cameras { get; } = new();
+        public FilesChannels FilesChannels { get; } = new();
+        public Roots Roots { get; } = new();
+        public Capture DesktopInput { get; } = new();
+        public Sounds Sounds { get; } = new();
+        public HostService Host { get; } = new();
+        public Sharing Sharing { get; } = new();
+        public Backend Backend { get; } = new() { Answer = Backend.Licensed, CachedSnapshot = Backend.Licensed };
         public ComputerStatusBoard Board { get; } = new();
         public ComputerPorts Ports { get; }
-        public ComputerSessions Sessions { get; private set; } = null!;
+        public ComputerSound Sound { get; }
+        public ComputerCamera Camera { get; }
+        public ComputerFiles Files { get; }
+        public ComputerDesktop Desktop { get; }
+        public SmartPower Power { get; }
+        public WindowKeys WindowKeys { get; } = new();
+        public Desk Desk { get; } = new();
+        public WindowFeatures Windows { get; }
+        public WindowKeys WorkspaceKeys { get; } = new();
+        public WorkspaceDesk WorkspaceDesk { get; } = new();
+        public WorkspaceFeatures Workspaces { get; }
+        public Stills Stills { get; } = new();
+        public ScreenshotFeature Screenshots { get; }
+        public ComputerSessions Sessions { get; }
+        public AccountUseCases Account { get; private set; } = null!;
 
         /// <param name="measured">Whether Studio is known with a fresh Ethernet measurement, so it connects on sight.</param>
-        public Rig(bool measured = true, Func<ComputerPorts, ComputerPorts>? adjust = null)
+        public Rig(bool measured = true)
         {
             if (measured) Known.Save(new KnownDisplay(Studio, "Studio", false, [Fast]));
             Engine.Clock = Clock;
             Ports = new ComputerPorts(Clock, Engine, Engine, Engine, Engine, Engine, Engine, Discovery, Links, Settings,
-                Secrets, Known, Analytics, Log, Input, Engine, Null<IProcessUsage>());
-            if (adjust is not null) Ports = adjust(Ports);
+                Secrets, Known, Analytics, Log, Input, Engine, Null<IProcessUsage>(), ScreenWaker: Sounds, HostService: Host);
+            Sound = new ComputerSound(Ports, Engine, Volume);
+            Camera = new ComputerCamera(Ports, Engine, Cameras);
+            Files = new ComputerFiles(Ports, FilesChannels, Roots, Board, Computer.Name);
+            Desktop = new ComputerDesktop(Ports, DesktopInput, Sounds);
+            Power = new SmartPower(Ports, Sounds, Board, Computer.Installation);
+            Sessions = new ComputerSessions(Ports, Computer, Board, Sound, Camera, Power, Desktop, Files,
+                new SmoothnessSharingService(Sharing, Sharing, Computer, Settings, Analytics, Log));
+            Windows = new WindowFeatures(new WindowControlPorts(WindowKeys, Desk, Desk, Sounds, Settings, Clock, Analytics, Log),
+                Board, Desktop);
+            Workspaces = new WorkspaceFeatures(new WorkspacePorts(WorkspaceKeys, WorkspaceDesk, WorkspaceDesk, Sessions.DisplayOn,
+                Sounds, Settings, Clock, Analytics, Log), Board);
+            Screenshots = new ScreenshotFeature(new ScreenshotPorts(Stills, Stills, Stills, Stills, Stills, Null<IPointerCursors>(),
+                Null<IEscapeKey>(), Sessions.DisplayScreens, Settings, Clock, Analytics, Log), Board);
         }
 
-        /// <summary>Builds the sessions with the given parts, as Composition does, and starts them.</summary>
-        public Rig Start(ComputerSound? sound = null, ComputerCamera? camera = null, SmartPower? power = null,
-            ComputerDesktop? desktop = null, ComputerFiles? files = null, SmoothnessSharingService? sharing = null)
+        /// <summary>Starts what Composition starts, and the console is seen unlocked.</summary>
+        public Rig Start()
         {
-            Sessions = new ComputerSessions(Ports, Computer, Board, sound, camera, power, desktop, files, sharing);
+            Account = new AccountUseCases(Backend, Secrets, Settings, Clock, Analytics, Log, Board, Sessions.AccountChanged);
+            Sound.Start();
+            Files.Start();
+            Power.Start();
+            Windows.Start();
+            Workspaces.Start();
+            Screenshots.Start();
+            Sessions.GraphicsCards.Launch();
             Sessions.Start();
-            // The first lock-state observation, as the program's console notifications make it.
+            Sessions.CheckHost();
             Sessions.ConsoleChanged(new ConsoleState(false, false, false, 1));
             return this;
         }
 
-        public static ComputerIdentity Computer { get; } = new(new InstallationId(Guid.Parse("0d6a1c1e-3c2b-4a55-8f35-2b9b8f1f6a10")),
-            "Desk PC", "10.0.26100", "1.0", 1);
-
-        public static readonly LinkInterface Wifi = new(new LinkInterfaceId("wlan0"), LinkKind.Wifi);
+        /// <summary>The account now answers with Pro.</summary>
+        public Rig Pro()
+        {
+            Backend.Answer = Backend.Pro;
+            Account.RefreshAsync(CancellationToken.None).Wait();
+            return this;
+        }
 
         public DiscoveredDisplay Seen(string? deviceKind = null, bool overWifi = false) => new(Studio, "Studio", 3, deviceKind,
             [new DisplayEndpoint(Ethernet.Id, new IPEndPoint(IPAddress.Parse("fe80::2"), 47000)),
                 .. overWifi ? [new DisplayEndpoint(Wifi.Id, new IPEndPoint(IPAddress.Parse("fe80::3"), 47001))] : Array.Empty<DisplayEndpoint>()]);
 
         public void Find(string? deviceKind = null, bool overWifi = false) => Discovery.Listener!.DisplaysChanged([Seen(deviceKind, overWifi)]);
-
-        /// <summary>Seconds of picture: the engine counts 60 frames a second and the display reports them.</summary>
-        public void Play(int seconds)
-        {
-            for (var second = 0; second < seconds; second++)
-            {
-                frames += 60;
-                Engine.Statistics = Counted(frames);
-                Engine.Say(new StatisticsReport(Window: 1_000_000, Frames: 60));
-                Clock.Advance(TimeSpan.FromSeconds(1));
-            }
-        }
-
-        private long frames;
-
-        public static StreamStatistics Counted(long frames) => new(frames, frames, 0, 0, 0, frames * 100_000, TimeSpan.FromSeconds(1),
-            TimeSpan.FromMilliseconds(8), TimeSpan.FromMilliseconds(12), TimeSpan.Zero, TimeSpan.Zero, TimeSpan.FromMilliseconds(4), TimeSpan.FromMilliseconds(6));
 
         public static DisplayGreeting Greeting(string link, params string[] features) => new(Studio.Value.ToString(), "Studio", "Mac15,3",
             "14.5", "1.4", 140, 3, 1, link, new Panel(2560, 1600, 1280, 800, 2000, 60, true, 0),
@@ -422,6 +772,25 @@ internal static class Fakes
             Accept();
             return this;
         }
+
+        public void MeasureLink(double megabits = 900) => Engine.AnswerSpeedTests(Clock, megabits);
+
+        /// <summary>Seconds of picture: the engine counts 60 frames a second and the display reports them.</summary>
+        public void Play(int seconds)
+        {
+            for (var second = 0; second < seconds; second++)
+            {
+                frames += 60;
+                Engine.Statistics = Counted(frames);
+                Engine.Say(new StatisticsReport(Window: 1_000_000, Frames: 60));
+                Clock.Advance(TimeSpan.FromSeconds(1));
+            }
+        }
+
+        private long frames;
+
+        public static StreamStatistics Counted(long frames) => new(frames, frames, 0, 0, 0, frames * 100_000, TimeSpan.FromSeconds(1),
+            TimeSpan.FromMilliseconds(8), TimeSpan.FromMilliseconds(12), TimeSpan.Zero, TimeSpan.Zero, TimeSpan.FromMilliseconds(4), TimeSpan.FromMilliseconds(6));
 
         public DisplayStatus Row => Board.Current.Displays.Single(row => row.Id == Studio);
         public StreamConfig Picture => Engine.Streams.Values.Single();

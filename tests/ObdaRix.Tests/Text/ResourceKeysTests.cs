@@ -8,7 +8,7 @@ namespace ObdaRix.Tests.Text;
 /// The words live in 014_ObdaRixPresentation/Strings/en-US: keys starting "win." in Windows.resw, the rest in
 /// Resources.resw, each under its dotted key as the data name. The keys asked for are read off the source: every
 /// dotted key literal in the Text classes, catalogue lookups and x:Uid in Presentation and App, plural keys as
-/// "#one"/"#other", acknowledgement notices, and keys built from a Domain enum or the swatch names.
+/// "_one"/"_other", acknowledgement notices, and keys built from a Domain enum or the swatch names.
 /// </summary>
 public sealed class ResourceKeysTests
 {
@@ -80,11 +80,13 @@ public sealed class ResourceKeysTests
                 asked.UnionWith(Names(source, built.Groups[2].Value).Select(name => built.Groups[1].Value + name));
         }
 
+        // A plural form "key#one" is named "key_one" in the maps, since a resource name ends at '#'
+        // (ResourceLoaderText reads it so).
         foreach (var key in plurals)
         {
             asked.Remove(key);
-            asked.UnionWith([key + "#one", key + "#other"]);
-            if (arguments.Remove(key, out var counts)) arguments[key + "#one"] = arguments[key + "#other"] = counts;
+            asked.UnionWith([key + "_one", key + "_other"]);
+            if (arguments.Remove(key, out var counts)) arguments[key + "_one"] = arguments[key + "_other"] = counts;
         }
 
         return (asked, arguments);

@@ -1,14 +1,13 @@
 using ObdaRix.Application;
 using ObdaRix.Domain;
-using ObdaRix.Infrastructure.Engine;
 
-namespace ObdaRix.Host;
+namespace ObdaRix.Infrastructure.Engine;
 
 /// <summary>
-/// The Host's time: the engine's monotonic clock, so the sessions' instants and the engine's events
-/// are read on one clock, and the thread pool for waits and work.
+/// The use cases' time in the App and the Host: the engine's monotonic clock, so the sessions'
+/// instants and the engine's events are read on one clock, and the thread pool for waits and work.
 /// </summary>
-internal sealed class EngineClock : IClock
+public sealed class EngineClock : IClock
 {
     public MonotonicInstant Now => EngineHost.Now;
 

@@ -1,10 +1,13 @@
 using System.Runtime.InteropServices;
 using ObdaRix.Application;
 
-namespace ObdaRix.Host;
+namespace ObdaRix.Infrastructure.Engine;
 
-/// <summary>Lights this PC's screens when a display asks: the display-required request Windows answers by turning them on.</summary>
-internal sealed partial class ScreenWaker(ILog log) : IScreenWaker
+/// <summary>
+/// Lights this PC's screens when a display asks (the App's and the Host's sessions): the
+/// display-required request Windows answers by turning them on.
+/// </summary>
+public sealed partial class ScreenWaker(ILog log) : IScreenWaker
 {
     private const uint DisplayRequired = 0x00000002;   // ES_DISPLAY_REQUIRED
 
