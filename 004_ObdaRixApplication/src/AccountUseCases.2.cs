@@ -95,6 +95,8 @@ public sealed partial class AccountUseCases
     /// </summary>
     private void SchedulePurchasePoll()
     {
+        // A purchase the account already holds is confirmed here, before the watch can end unseen.
+        FollowPurchase(this.backend.CachedSnapshot);
         if (this.purchaseWatchEnds is { } ends && this.clock.Now < ends
             && this.backend.IsSignedIn && !Holds(this.backend.CachedSnapshot, this.watchedProduct))
         {

@@ -18,9 +18,6 @@ namespace ObdaRix.Host;
 /// </summary>
 internal sealed partial class HostPipeServer(ILog log) : IConsoleClients
 {
-    /// <summary>The pipe's name, \\.\pipe\ObdaRix.Host, the same for every session.</summary>
-    public const string PipeName = "ObdaRix.Host";
-
     private const string Category = "console";
 
     /// <summary>How long the loop waits before making the pipe again when it could not.</summary>
@@ -178,7 +175,7 @@ internal sealed partial class HostPipeServer(ILog log) : IConsoleClients
             PipeAccessRights.ReadWrite, AccessControlType.Allow));
 
         return NamedPipeServerStreamAcl.Create(
-            PipeName,
+            ConsoleWireFormat.PipeName,
             PipeDirection.InOut,
             NamedPipeServerStream.MaxAllowedServerInstances,
             PipeTransmissionMode.Byte,

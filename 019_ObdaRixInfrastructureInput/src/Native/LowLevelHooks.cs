@@ -17,6 +17,12 @@ internal static partial class LowLevelHooks
     /// <summary>Negative while the key is down.</summary>
     [LibraryImport("user32.dll")]
     public static partial short GetAsyncKeyState(int virtualKey);
+
+    [LibraryImport("user32.dll")]
+    public static partial nint CallNextHookEx(nint hook, int code, nuint wParam, nint lParam);
+
+    [LibraryImport("kernel32.dll")]
+    public static partial uint GetCurrentThreadId();
 }
 
 /// <summary>MSLLHOOKSTRUCT, what a WH_MOUSE_LL hook is handed: the wheel delta or X button is MouseData's high word.</summary>
@@ -39,6 +45,7 @@ internal enum VirtualKey
     /// <summary>VK_MENU.</summary>
     Alt = 0x12,
     CapsLock = 0x14,
+    Escape = 0x1B,
     LeftWindows = 0x5B,
     RightWindows = 0x5C,
 }

@@ -24,7 +24,7 @@ public sealed class DisplaySessionTests
         Assert.Empty(rig.Engine.Streams);
         Assert.Empty(rig.Engine.Monitors);
         Assert.Equal("disconnect", rig.Engine.SentOf<GoodbyeNotice>().Single().Reason);
-        Assert.Equal(new IdleReason.Ended(SessionEndCause.DisconnectedByUser), ((ComputerSessionPhase.Idle)rig.Row.Session.Phase).Reason);
+        Assert.Equal(new IdleReason.Ended(SessionEndCause.DisconnectedByUser), rig.Idle);
     }
 
     [Fact]
@@ -62,6 +62,21 @@ public sealed class DisplaySessionTests
         Assert.Equal(QualityLevel.Low, rig.Settings.Read(ComputerSettings.Quality(Rig.Studio, LinkKind.Ethernet)));
     }
 
+    [Theory]
+    [InlineData("low", "low")]
+    [InlineData("highest", "high")]
+    public void Job4_a_touch_display_may_ask_for_a_level_only_where_it_is_available(string asked, string shown)
+    {
+        var rig = new Rig().Start();
+        rig.Find("iPad");
+        rig.Answer(true, 1, "touch");
+        rig.Accept();
+
+        rig.Engine.Say(new DisplayRequest("quality", asked));
+
+        Assert.Equal(shown, rig.Engine.SentOf<StreamAnnouncement>().Last().Quality);
+    }
+
     [Fact]
     public void Job5_testing_the_connection_shows_the_measured_speed_and_keeps_it_with_the_display()
     {
@@ -73,145 +88,6 @@ public sealed class DisplaySessionTests
         var shown = Assert.IsType<SpeedTestState.Finished>(rig.Row.SpeedTest).Result.Measurement;
         Assert.InRange(shown.SustainedRate!.Value.BitsPerSecond, 380e6, 420e6);
         Assert.Equal(shown, rig.Known.Saved[Rig.Studio].Measurement(LinkKind.Ethernet));
-    }
-
-    [Fact]
-    public void Job8_an_encoding_setting_retunes_the_running_picture_and_resetting_puts_the_defaults_back()
-    {
-        var rig = new Rig().Start().Stream();
-
-        rig.Sessions.ChooseFrameRateCap(Rig.Studio, FrameRateCap.Thirty);
-        Assert.Equal(30, rig.Picture.FrameRateCap!.Value.FramesPerSecond);
-
-        rig.Sessions.ResetAdvanced(Rig.Studio).Wait();
-        Assert.Equal(60, rig.Picture.FrameRateCap!.Value.FramesPerSecond);
-        Assert.Equal(FrameRateCap.Sixty, rig.Settings.Read(ComputerSettings.FrameRateCap(Rig.Studio)));
-    }
-
-    [Fact]
-    public void Job10_a_chosen_brightness_reaches_a_panel_that_reported_its_own()
-    {
-        var rig = new Rig().Start().Stream();
-        rig.Sessions.ChooseBrightness(Rig.Studio, new PanelBrightness(500_000));
-        Assert.Empty(rig.Engine.SentOf<BrightnessRequest>());
-
-        rig.Engine.Say(new BrightnessState(800_000));
-        rig.Sessions.ChooseBrightness(Rig.Studio, new PanelBrightness(300_000));
-
-        Assert.Equal(300_000, rig.Engine.SentOf<BrightnessRequest>().Single().LevelMillionths);
-        Assert.Equal(new PanelBrightness(300_000), rig.Row.Brightness);
-    }
-
-    [Fact]
-    public void Job12_forgetting_a_display_ends_it_and_erases_what_was_remembered_of_it()
-    {
-        var rig = new Rig().Start().Stream();
-        rig.Sessions.ChooseFrameRateCap(Rig.Studio, FrameRateCap.Thirty);
-
-        rig.Sessions.Forget(Rig.Studio);
-
-        Assert.Empty(rig.Known.Saved);
-        Assert.DoesNotContain(rig.Settings.Values.Keys, key => key.Contains(Rig.Studio.ToString()));
-        Assert.Equal([Rig.Studio], rig.Engine.ForgottenConnectors);
-        Assert.Empty(rig.Engine.Monitors);
-        Assert.Empty(rig.Board.Current.Displays);
-        Assert.Equal(Rig.Studio, Assert.Single(rig.Board.Current.Nearby).Id);
-    }
-
-    [Fact]
-    public void Job13_a_display_whose_identity_changed_is_refused_until_trusted_again_and_encryption_seals_every_dial()
-    {
-        var rig = new Rig().Start();
-        rig.Find();
-        rig.Answer(true, 1);
-        rig.Engine.Listener.Closed(new ConnectionClose(ConnectionCloseReason.PeerClosed));
-        rig.Clock.Advance(TimeSpan.FromSeconds(1));
-        Assert.Equal(Rig.Key(1), rig.Engine.Dials[^1].Dial.PinnedIdentity);
-
-        rig.Engine.Listener.Closed(new ConnectionClose(ConnectionCloseReason.Untrusted));
-        Assert.Equal(new IdleReason.StartFailed(SessionFailure.DisplayIdentityChanged), ((ComputerSessionPhase.Idle)rig.Row.Session.Phase).Reason);
-
-        rig.Sessions.TrustAgain(Rig.Studio);
-        Assert.Null(rig.Engine.Dials[^1].Dial.PinnedIdentity);
-
-        rig.Sessions.ChangeEncryption(true).Wait();
-        rig.Clock.Advance(TimeSpan.FromSeconds(1));
-        Assert.Equal(SealMode.All, rig.Engine.Dials[^1].Dial.Seal);
-    }
-
-    [Fact]
-    public void Job11_a_touch_on_a_sealed_pinned_display_lands_on_its_monitor_and_its_keyboard_is_let_go_when_switched_off()
-    {
-        var rig = new Rig().Start();
-        rig.Find("iPad");
-        rig.Answer(true, 1, "touch", "keyboardMouse");
-        rig.Accept();
-
-        rig.Engine.Say(new PointerEvents([new PointerSample("press", "primary", 500_000, 250_000, 0)]));
-        rig.Sessions.ChooseKeyboardMouse(Rig.Studio, false);
-
-        var monitor = rig.Engine.Bounds(rig.Picture.Output)!.Value;
-        var press = rig.Input.Pointers[0];
-        Assert.Equal((monitor.Left + monitor.Width / 2, monitor.Height / 4, ObdaRix.Application.PointerButton.Primary), (press.X, press.Y, press.Pressed));
-        Assert.Equal(["ready", "turnedOff"], rig.Engine.SentOf<KeyboardMouseState>().Select(state => state.State));
-    }
-
-    [Fact]
-    public void Job14_the_statistics_overlay_follows_the_switch_and_readouts_come_every_second_while_connected()
-    {
-        var rig = new Rig().Start().Stream();
-        IReadOnlyDictionary<InstallationId, StreamReadout>? readouts = null;
-        rig.Sessions.ReadoutsChanged += latest => readouts = latest;
-        rig.Engine.Statistics = Rig.Counted(60);
-
-        rig.Sessions.ShowStatisticsOverlay(true);
-        rig.Clock.Advance(TimeSpan.FromSeconds(1));
-
-        Assert.True(rig.Engine.SentOf<OverlayState>().Last().Visible);
-        Assert.Equal(CodecKind.Hevc, readouts![Rig.Studio].Codec);
-    }
-
-    [Fact]
-    public void Job18_sleep_tells_the_display_and_the_board_and_waking_tells_them_back()
-    {
-        var rig = new Rig().Start().Stream();
-
-        rig.Sessions.SystemWillSleep().Wait();
-        Assert.True(rig.Board.Current.IsAsleep);
-        Assert.Equal("systemSleep", rig.Engine.SentOf<SleepNotice>().Single().Reason);
-
-        rig.Sessions.SystemDidWake();
-        Assert.False(rig.Board.Current.IsAsleep);
-        Assert.Single(rig.Engine.SentOf<WakeNotice>());
-        Assert.IsType<ComputerSessionPhase.Connected>(rig.Row.Session.Phase);
-    }
-
-    [Theory]
-    [InlineData(false, "quit", SessionEndCause.AppQuit)]
-    [InlineData(true, "update", SessionEndCause.AppUpdating)]
-    public void Job43_and_55_quitting_says_goodbye_to_every_display_and_takes_its_monitor_away(bool forUpdate, string farewell, SessionEndCause cause)
-    {
-        var rig = new Rig().Start().Stream();
-
-        rig.Sessions.Quit(forUpdate).Wait();
-        rig.Find();
-
-        Assert.Equal(farewell, rig.Engine.SentOf<GoodbyeNotice>().Single().Reason);
-        Assert.Empty(rig.Engine.Monitors);
-        Assert.Single(rig.Engine.Dials);
-        Assert.Equal(new IdleReason.Ended(cause), ((ComputerSessionPhase.Idle)rig.Row.Session.Phase).Reason);
-    }
-
-    [Fact]
-    public void Job46_a_session_is_counted_when_its_picture_starts_and_when_it_ends()
-    {
-        var rig = new Rig().Start().Stream();
-        rig.Sessions.Disconnect(Rig.Studio);
-
-        var started = rig.Analytics.Events.OfType<AnalyticsEvent.ComputerSessionStarted>().Single();
-        var ended = rig.Analytics.Events.OfType<AnalyticsEvent.ComputerSessionEnded>().Single();
-        Assert.Equal((LinkKind.Ethernet, QualityLevel.High), (started.Link, started.Quality));
-        Assert.Equal((LinkKind.Ethernet, SessionEndCause.DisconnectedByUser), (ended.Link, ended.EndCause));
     }
 
     [Fact]
@@ -250,6 +126,19 @@ public sealed class DisplaySessionTests
     }
 
     [Fact]
+    public void Job8_an_encoding_setting_retunes_the_running_picture_and_resetting_puts_the_defaults_back()
+    {
+        var rig = new Rig().Start().Stream();
+
+        rig.Sessions.ChooseFrameRateCap(Rig.Studio, FrameRateCap.Thirty);
+        Assert.Equal(30, rig.Picture.FrameRateCap!.Value.FramesPerSecond);
+
+        rig.Sessions.ResetAdvanced(Rig.Studio).Wait();
+        Assert.Equal(60, rig.Picture.FrameRateCap!.Value.FramesPerSecond);
+        Assert.Equal(FrameRateCap.Sixty, rig.Settings.Read(ComputerSettings.FrameRateCap(Rig.Studio)));
+    }
+
+    [Fact]
     public void Job9_the_chosen_graphics_card_renders_the_next_display_and_stays_chosen()
     {
         var rig = new Rig().Start();
@@ -260,5 +149,177 @@ public sealed class DisplaySessionTests
 
         Assert.Equal(Engine.OtherGpu, rig.Picture.Output.Adapter);
         Assert.Equal("PCI\\VEN_5678", rig.Settings.Read(ComputerSettings.GraphicsCard));
+    }
+
+    [Fact]
+    public void Job10_a_chosen_brightness_reaches_a_panel_that_reported_its_own()
+    {
+        var rig = new Rig().Start().Stream();
+        rig.Sessions.ChooseBrightness(Rig.Studio, new PanelBrightness(500_000));
+        Assert.Empty(rig.Engine.SentOf<BrightnessRequest>());
+
+        rig.Engine.Say(new BrightnessState(800_000));
+        rig.Sessions.ChooseBrightness(Rig.Studio, new PanelBrightness(300_000));
+
+        Assert.Equal(300_000, rig.Engine.SentOf<BrightnessRequest>().Single().LevelMillionths);
+        Assert.Equal(new PanelBrightness(300_000), rig.Row.Brightness);
+    }
+
+    [Fact]
+    public void Job11_a_touch_on_a_sealed_pinned_display_lands_on_its_monitor_and_its_keyboard_is_let_go_when_switched_off()
+    {
+        var rig = new Rig().Start();
+        rig.Find("iPad");
+        rig.Answer(true, 1, "touch", "keyboardMouse");
+        rig.Accept();
+
+        rig.Engine.Say(new PointerEvents([new PointerSample("press", "primary", 500_000, 250_000, 0)]));
+        rig.Sessions.ChooseKeyboardMouse(Rig.Studio, false);
+
+        var monitor = rig.Engine.Bounds(rig.Picture.Output)!.Value;
+        var press = rig.Input.Pointers[0];
+        Assert.Equal((monitor.Left + monitor.Width / 2, monitor.Height / 4, ObdaRix.Application.PointerButton.Primary), (press.X, press.Y, press.Pressed));
+        Assert.Equal(["ready", "turnedOff"], rig.Engine.SentOf<KeyboardMouseState>().Select(state => state.State));
+    }
+
+    [Fact]
+    public void Job12_forgetting_a_display_ends_it_and_erases_what_was_remembered_of_it()
+    {
+        var rig = new Rig().Start().Stream();
+        rig.Sessions.ChooseFrameRateCap(Rig.Studio, FrameRateCap.Thirty);
+
+        rig.Sessions.Forget(Rig.Studio);
+
+        Assert.Empty(rig.Known.Saved);
+        Assert.DoesNotContain(rig.Settings.Values.Keys, key => key.Contains(Rig.Studio.ToString()));
+        Assert.Equal([Rig.Studio], rig.Engine.ForgottenConnectors);
+        Assert.Empty(rig.Engine.Monitors);
+        Assert.Empty(rig.Board.Current.Displays);
+        Assert.Equal(Rig.Studio, Assert.Single(rig.Board.Current.Nearby).Id);
+    }
+
+    [Fact]
+    public void Job13_a_display_whose_identity_changed_is_refused_until_trusted_again_and_encryption_seals_every_dial()
+    {
+        var rig = new Rig().Start();
+        rig.Find();
+        rig.Answer(true, 1);
+        rig.Engine.Listener.Closed(new ConnectionClose(ConnectionCloseReason.PeerClosed));
+        rig.Clock.Advance(TimeSpan.FromSeconds(1));
+        Assert.Equal(Rig.Key(1), rig.Engine.Dials[^1].Dial.PinnedIdentity);
+
+        rig.Engine.Listener.Closed(new ConnectionClose(ConnectionCloseReason.Untrusted));
+        Assert.Equal(new IdleReason.StartFailed(SessionFailure.DisplayIdentityChanged), rig.Idle);
+
+        rig.Sessions.TrustAgain(Rig.Studio);
+        Assert.Null(rig.Engine.Dials[^1].Dial.PinnedIdentity);
+
+        rig.Sessions.ChangeEncryption(true).Wait();
+        rig.Clock.Advance(TimeSpan.FromSeconds(1));
+        Assert.Equal(SealMode.All, rig.Engine.Dials[^1].Dial.Seal);
+    }
+
+    [Fact]
+    public void Job14_the_statistics_overlay_follows_the_switch_and_readouts_come_every_second_while_connected()
+    {
+        var rig = new Rig().Start().Stream();
+        IReadOnlyDictionary<InstallationId, StreamReadout>? readouts = null;
+        rig.Sessions.ReadoutsChanged += latest => readouts = latest;
+        rig.Engine.Statistics = Rig.Counted(60);
+
+        rig.Sessions.ShowStatisticsOverlay(true);
+        rig.Clock.Advance(TimeSpan.FromSeconds(1));
+
+        Assert.True(rig.Engine.SentOf<OverlayState>().Last().Visible);
+        Assert.Equal(CodecKind.Hevc, readouts![Rig.Studio].Codec);
+    }
+
+    [Fact]
+    public void Job18_sleep_tells_the_display_and_the_board_and_waking_tells_them_back()
+    {
+        var rig = new Rig().Start().Stream();
+
+        rig.Sessions.SystemWillSleep().Wait();
+        Assert.True(rig.Board.Current.IsAsleep);
+        Assert.Equal("systemSleep", rig.Engine.SentOf<SleepNotice>().Single().Reason);
+
+        rig.Sessions.SystemDidWake();
+        Assert.False(rig.Board.Current.IsAsleep);
+        Assert.Single(rig.Engine.SentOf<WakeNotice>());
+        Assert.IsType<ComputerSessionPhase.Connected>(rig.Row.Session.Phase);
+    }
+
+    [Fact]
+    public void Job18_a_display_put_in_the_background_keeps_its_session_and_comes_back_without_dialling_again()
+    {
+        var rig = new Rig().Start().Stream();
+
+        rig.Engine.Say(new SleepNotice("away"));
+        Assert.True(((ComputerSessionPhase.Connected)rig.Row.Session.Phase).Details.IsInBackground);
+        rig.Clock.Advance(TimeSpan.FromSeconds(20));
+        rig.Engine.Say(new WakeNotice());
+
+        Assert.False(((ComputerSessionPhase.Connected)rig.Row.Session.Phase).Details.IsInBackground);
+        Assert.Single(rig.Engine.Dials);
+        Assert.Single(rig.Engine.Streams);
+    }
+
+    [Theory]
+    [InlineData(SessionEnd.Shutdown, new[] { "shutDown" })]
+    [InlineData(SessionEnd.AppClosed, new string[0])]
+    public void Job18_when_Windows_shuts_down_a_display_sharing_power_is_asked_to_shut_down_too(SessionEnd end, string[] asked)
+    {
+        var rig = new Rig().Start().Pro().Stream("power");
+
+        rig.Sessions.SessionEnding(end).Wait();
+
+        Assert.Equal(asked, rig.Engine.SentOf<PowerRequest>().Select(request => request.Cause));
+        Assert.Equal("quit", rig.Engine.SentOf<GoodbyeNotice>().Single().Reason);
+    }
+
+    [Theory]
+    [InlineData(false, "quit", SessionEndCause.AppQuit)]
+    [InlineData(true, "update", SessionEndCause.AppUpdating)]
+    public void Job43_and_55_quitting_says_goodbye_to_every_display_and_takes_its_monitor_away(bool forUpdate, string farewell, SessionEndCause cause)
+    {
+        var rig = new Rig().Start().Stream();
+
+        rig.Sessions.Quit(forUpdate).Wait();
+        rig.Find();
+
+        Assert.Equal(farewell, rig.Engine.SentOf<GoodbyeNotice>().Single().Reason);
+        Assert.Empty(rig.Engine.Monitors);
+        Assert.Single(rig.Engine.Dials);
+        Assert.Equal(new IdleReason.Ended(cause), rig.Idle);
+    }
+
+    [Fact]
+    public void Job46_a_session_is_counted_when_its_picture_starts_and_when_it_ends()
+    {
+        var rig = new Rig().Start().Stream();
+        rig.Sessions.Disconnect(Rig.Studio);
+
+        var started = rig.Analytics.Events.OfType<AnalyticsEvent.ComputerSessionStarted>().Single();
+        var ended = rig.Analytics.Events.OfType<AnalyticsEvent.ComputerSessionEnded>().Single();
+        Assert.Equal((LinkKind.Ethernet, QualityLevel.High), (started.Link, started.Quality));
+        Assert.Equal((LinkKind.Ethernet, SessionEndCause.DisconnectedByUser), (ended.Link, ended.EndCause));
+    }
+
+    [Fact]
+    public void Job50_while_another_session_holds_the_console_the_displays_go_to_the_Host_and_come_back_after()
+    {
+        var host = new ConsoleHost();
+        var rig = new Rig(console: host).Start();
+        host.Listener!.Attached(new ConsoleAttached(4, [], ConsoleCounters.None, true));
+        rig.Stream();
+        Assert.Contains(host.Published, published => published.Displays.Any(display => display.Id == Rig.Studio));
+
+        rig.Sessions.ConsoleChanged(new ConsoleState(false, true, false, 2));
+        Assert.Equal([Rig.Studio], Assert.Single(host.Handed).Displays);
+        Assert.Equal(new IdleReason.Ended(SessionEndCause.PeerHandedOver), rig.Idle);
+
+        rig.Sessions.ConsoleChanged(new ConsoleState(false, false, false, 1));
+
+        Assert.Equal(2, rig.Engine.Dials.Count);
     }
 }

@@ -147,11 +147,9 @@ internal static class Fakes
         public HashSet<EngineSession> Closed { get; } = [];
         public Dictionary<EngineStream, StreamConfig> Streams { get; } = [];
         private readonly Dictionary<EngineStream, EngineSession> streamSessions = [];
-        public Dictionary<EngineStream, bool> Held { get; } = [];
         public List<(EngineSession Session, SpeedTestPlan Plan)> SpeedTests { get; } = [];
         public Dictionary<VirtualMonitorId, (MonitorRequest Request, PixelSize Size)> Monitors { get; } = [];
         public Dictionary<EngineMedia, (MediaChannel Channel, InstallationId Display)> Media { get; } = [];
-        public Dictionary<EngineMedia, SoundLevel> SoundLevels { get; } = [];
         public StreamStatistics Statistics { get; set; } = null!;
 
         public Clock? Clock { get; set; }
@@ -187,10 +185,11 @@ internal static class Fakes
             Listener.Received(ControlMessages.KindOf(message), ControlMessages.Serialize(message), At);
 
         /// <summary>
-        /// The display's half of a speed test over a link of <paramref name="megabits"/>: it echoes every clock
-        /// probe and reports every burst phase, while time passes, until nothing is left to answer for 1.5 s.
+        /// The display's half of a speed test over a link of <paramref name="megabits"/>: it echoes every clock probe (every
+        /// <paramref name="stallEvery"/>th one 50 ms late) and reports every burst phase with <paramref name="outcome"/>, while
+        /// time passes, until nothing is left to answer for 1.5 s.
         /// </summary>
-        public void AnswerSpeedTests(Clock clock, double megabits)
+        public void AnswerSpeedTests(Clock clock, double megabits, int stallEvery = 0, string outcome = "completed")
         {
             var answered = 0;
             var phases = 0;
@@ -199,8 +198,9 @@ internal static class Fakes
                 if (SentOf<TimeProbe>().Count() > answered || SpeedTests.Count > phases) idle = 0;
                 foreach (var probe in SentOf<TimeProbe>().Skip(answered).ToList())
                 {
-                    answered++;
-                    Say(new TimeReply(probe.Probe, probe.Sent, probe.Sent, probe.Sent));
+                    var late = stallEvery > 0 && ++answered % stallEvery == 0 ? 50_000_000 : 0;
+                    if (stallEvery == 0) answered++;
+                    Say(new TimeReply(probe.Probe, probe.Sent, probe.Sent + late, probe.Sent + late));
                 }
 
                 foreach (var (session, plan) in SpeedTests.Skip(phases).ToList())
@@ -211,7 +211,7 @@ internal static class Fakes
                         .Select(index => At + TimeSpan.FromTicks(index * Math.Max(burst, (long)plan.Spacing.TotalNanoseconds) / 100)).ToList();
                     var listener = Dials.Single(dial => dial.Session == session).Listener;
                     listener.SpeedTestSent(new SpeedTestSent(plan.Test, SpeedTestSendOutcome.Sent, starts));
-                    var report = new SpeedTestReport(plan.Test, "completed",
+                    var report = new SpeedTestReport(plan.Test, outcome,
                         [.. starts.Select((start, index) => new long[] { index, start.Nanoseconds + 1_000_000, start.Nanoseconds + 1_000_000 + burst })]);
                     listener.Received(SpeedTestReport.Kind, ControlMessages.Serialize(report), At);
                 }
@@ -220,9 +220,13 @@ internal static class Fakes
             }
         }
 
+        /// <summary>Codecs whose streams the engine cannot start.</summary>
+        public HashSet<CodecKind> Refused { get; } = [];
+
         public EngineStream? Start(EngineSession session, StreamConfig config, out bool sessionClosed)
         {
             sessionClosed = false;
+            if (Refused.Contains(config.Codec)) return null;
             var stream = new EngineStream(next++);
             Streams[stream] = config;
             streamSessions[stream] = session;
@@ -238,7 +242,7 @@ internal static class Fakes
         public void RequestPicture(EngineStream stream) { }
         public void TilesReceived(EngineStream stream, uint generation, ulong sequence) { }
         public void WithdrawTiles(EngineStream stream) { }
-        public void Hold(EngineStream stream, bool held) => Held[stream] = held;
+        public void Hold(EngineStream stream, bool held) { }
         public StreamStatistics ReadStatistics(EngineStream stream) => Statistics;
         public void Stop(EngineStream stream) => Streams.Remove(stream);
 
@@ -276,15 +280,15 @@ internal static class Fakes
             RenderAdapter = adapter;
             return true;
         }
-        public event Action? MonitorsLost;
-        public void LoseMonitors() => MonitorsLost?.Invoke();
+        public event Action? MonitorsLost { add { } remove { } }
 
         public static readonly GpuAdapter OtherGpu = new(0x5678);
         public IReadOnlyList<Gpu> Gpus() => [new(Gpu, "Built-in GPU", "PCI\\VEN_1234"), new(OtherGpu, "Discrete GPU", "PCI\\VEN_5678")];
         public EncoderCapabilities Query() => QueryOnly(RenderAdapter!.Value, false);
         public EncoderCapabilities Query(GpuAdapter preferred) => QueryOnly(preferred, false);
         public EncoderCapabilities QueryOnly(GpuAdapter adapter, bool onDesktop) => new(new PixelSize(4096, 4096), new PixelSize(4096, 4096), adapter);
-        public TileEncoderProbeAnswer ProbeTiles() => new TileEncoderProbeAnswer.Unsupported();
+        public TileEncoderProbeAnswer Probe { get; set; } = new TileEncoderProbeAnswer.Unsupported();
+        public TileEncoderProbeAnswer ProbeTiles() => Probe;
         public ScaledEncodeCost ScaleCost(ScaledEncodeProbe probe) => null!;
 
         public IDisposable? Watch(VirtualMonitorId monitor, ICursorListener listener) => new Nothing();
@@ -316,7 +320,7 @@ internal static class Fakes
         }
 
         public MediaStatistics ReadStatistics(EngineMedia media) => new(0, 0, TimeSpan.Zero, TimeSpan.Zero, TimeSpan.Zero);
-        public void SetSoundLevel(EngineMedia media, SoundLevel level) => SoundLevels[media] = level;
+        public void SetSoundLevel(EngineMedia media, SoundLevel level) { }
         public void SetCameraClockOffset(EngineMedia media, long displayToComputerNanoseconds) { }
         public void Close(EngineMedia media) => Media.Remove(media);
     }
@@ -470,11 +474,21 @@ internal static class Fakes
         public IReadOnlyList<WorkspaceScreen> Screens() => Monitors;
         public bool Place(nint window, DesktopRect normalFrame, bool maximised) { Placed[window] = (normalFrame, maximised); return true; }
         public void Raise(nint window) { }
-        public bool Focus(nint window) => true;
         public void MoveToCurrentDesktop(nint ownWindow) { }
+
+        /// <summary>Focusing a window on another virtual desktop switches to that desktop.</summary>
+        public bool Focus(nint window)
+        {
+            if (Open.Find(open => open.Handle == window) is { IsOnCurrentDesktop: false, Desktop: var desktop })
+                for (var index = 0; index < Open.Count; index++) Open[index] = Open[index] with { IsOnCurrentDesktop = Open[index].Desktop == desktop };
+            return true;
+        }
+
+        public HashSet<string> NotInstalled { get; } = [];
 
         public bool Launch(SavedApp app)
         {
+            if (NotInstalled.Contains(app.ExeFileName!)) return false;
             Launched.Add(app);
             Open.Add(new OpenWindow(100 + Open.Count, app, app.Name ?? "", Guid.Empty, true, false, false, new DesktopRect(0, 0, 640, 480)));
             return true;
@@ -536,9 +550,8 @@ internal static class Fakes
         public HashSet<string> Folders { get; } = [];
         public List<string> Deleted { get; } = [];
         public TimeSpan Length { get; set; } = TimeSpan.FromSeconds(12);
-        public event Action<string>? Stopped;
-        public event Action? Changed;
-        public void StopBySystem(string reason) => Stopped?.Invoke(reason);
+        public event Action<string>? Stopped { add { } remove { } }
+        public event Action? Changed { add { } remove { } }
         public bool IsMicrophoneAllowed() => true;
         public Task StartAsync(RecordingRequest request, CancellationToken cancellation) { Started = request; return Task.CompletedTask; }
         public void Pause() => Steps.Add("pause");
@@ -565,6 +578,34 @@ internal static class Fakes
         public void Delete(string file) => Deleted.Add(file);
         public void Clear() => Steps.Add("clear");
         public IReadOnlyList<MicrophoneSource> Sources() => [new("mic-1", "Headset")];
+    }
+
+    public sealed class Opener : IAddressOpener
+    {
+        public List<string> Opened { get; } = [];
+        public bool Open(string address) { Opened.Add(address); return true; }
+    }
+
+    public sealed class Updater : IUpdater
+    {
+        public List<string> Asked { get; } = [];
+        public event Action<UpdateStatus, string>? CheckEnded;
+        public void CheckNow() => Asked.Add("check");
+        public void InstallNow() => Asked.Add("install");
+        public void End(UpdateStatus status, string version) => CheckEnded?.Invoke(status, version);
+    }
+
+    /// <summary>The App's pipe to the Host service: what it publishes, takes and hands, and the Host's side of the talk.</summary>
+    public sealed class ConsoleHost : IConsoleHost
+    {
+        public IConsoleHostListener? Listener { get; private set; }
+        public List<ConsolePublish> Published { get; } = [];
+        public List<ConsoleHand> Handed { get; } = [];
+        public IDisposable Attach(IConsoleHostListener listener) { Listener = listener; return new Nothing(); }
+        public void Publish(ConsolePublish publish) => Published.Add(publish);
+        public void Take(ConsoleTake take) { }
+        public Task Hand(ConsoleHand hand) { Handed.Add(hand); return Task.CompletedTask; }
+        public void ShutDown() { }
     }
 
     public sealed class HostService : IHostService
@@ -691,12 +732,14 @@ internal static class Fakes
         public AccountUseCases Account { get; private set; } = null!;
 
         /// <param name="measured">Whether Studio is known with a fresh Ethernet measurement, so it connects on sight.</param>
-        public Rig(bool measured = true)
+        /// <param name="console">The pipe to the Host service, when the test has one.</param>
+        public Rig(bool measured = true, IConsoleHost? console = null)
         {
             if (measured) Known.Save(new KnownDisplay(Studio, "Studio", false, [Fast]));
             Engine.Clock = Clock;
             Ports = new ComputerPorts(Clock, Engine, Engine, Engine, Engine, Engine, Engine, Discovery, Links, Settings,
-                Secrets, Known, Analytics, Log, Input, Engine, Null<IProcessUsage>(), ScreenWaker: Sounds, HostService: Host);
+                Secrets, Known, Analytics, Log, Input, Engine, Null<IProcessUsage>(), ConsoleHost: console, ScreenWaker: Sounds,
+                HostService: Host);
             Sound = new ComputerSound(Ports, Engine, Volume);
             Camera = new ComputerCamera(Ports, Engine, Cameras);
             Files = new ComputerFiles(Ports, FilesChannels, Roots, Board, Computer.Name);
@@ -743,10 +786,12 @@ internal static class Fakes
 
         public void Find(string? deviceKind = null, bool overWifi = false) => Discovery.Listener!.DisplaysChanged([Seen(deviceKind, overWifi)]);
 
-        public static DisplayGreeting Greeting(string link, params string[] features) => new(Studio.Value.ToString(), "Studio", "Mac15,3",
+        /// <summary>The formats Studio greets with.</summary>
+        public FormatOffer[] Offers { get; set; } = [new FormatOffer("hevc", "bgra", HardwareDecode: true)];
+
+        public DisplayGreeting Greeting(string link, params string[] features) => new(Studio.Value.ToString(), "Studio", "Mac15,3",
             "14.5", "1.4", 140, 3, 1, link, new Panel(2560, 1600, 1280, 800, 2000, 60, true, 0),
-            new Surface(2560, 1600, 1280, 800), [new FormatOffer("hevc", "bgra", HardwareDecode: true)],
-            OfferedFeatures: features);
+            new Surface(2560, 1600, 1280, 800), Offers, OfferedFeatures: features);
 
         /// <summary>The latest dial answers and the display greets with the given features.</summary>
         public void Answer(params string[] features) => Answer(false, 1, features);
@@ -773,7 +818,8 @@ internal static class Fakes
             return this;
         }
 
-        public void MeasureLink(double megabits = 900) => Engine.AnswerSpeedTests(Clock, megabits);
+        public void MeasureLink(double megabits = 900, int stallEvery = 0, string outcome = "completed") =>
+            Engine.AnswerSpeedTests(Clock, megabits, stallEvery, outcome);
 
         /// <summary>Seconds of picture: the engine counts 60 frames a second and the display reports them.</summary>
         public void Play(int seconds)
@@ -793,6 +839,7 @@ internal static class Fakes
             TimeSpan.FromMilliseconds(8), TimeSpan.FromMilliseconds(12), TimeSpan.Zero, TimeSpan.Zero, TimeSpan.FromMilliseconds(4), TimeSpan.FromMilliseconds(6));
 
         public DisplayStatus Row => Board.Current.Displays.Single(row => row.Id == Studio);
+        public IdleReason? Idle => (Row.Session.Phase as ComputerSessionPhase.Idle)?.Reason;
         public StreamConfig Picture => Engine.Streams.Values.Single();
     }
 }

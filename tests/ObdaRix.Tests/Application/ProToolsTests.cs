@@ -131,4 +131,18 @@ public sealed class ProToolsTests
         Assert.Equal(AfterCapture.SaveAndClose, rig.Screenshots.AfterCapture);
         Assert.Equal(screen.Stored, rig.Settings.Read(ScreenshotSettings.Shortcut(CaptureAction.CaptureScreen)));
     }
+
+    [Theory]
+    [InlineData("", "A", CaptureShortcutRefusal.NoModifierKeys)]
+    [InlineData("", "PrintScreen", null)]
+    [InlineData("control_option_command", "S", CaptureShortcutRefusal.SameAsOther)]
+    [InlineData("control_option_command", "P", CaptureShortcutRefusal.SameAsOther)]
+    public void A_capture_shortcut_needs_a_modifier_and_a_combination_no_other_shortcut_holds(string modifiers, string key, CaptureShortcutRefusal? refusal)
+    {
+        var rig = new Rig().Start().Pro();
+        var shortcut = CaptureShortcut.Parse(modifiers + ":" + key)!.Value;
+
+        Assert.Equal(refusal, rig.Screenshots.SetShortcut(CaptureAction.CaptureText, shortcut));
+        Assert.Equal(refusal is null, rig.Stills.Registered!.TryGetValue(CaptureAction.CaptureText, out var registered) && registered == shortcut);
+    }
 }

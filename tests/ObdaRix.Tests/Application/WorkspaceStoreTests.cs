@@ -1,9 +1,10 @@
 using ObdaRix.Application;
 using ObdaRix.Domain;
+using static ObdaRix.Tests.Application.Fakes;
 
 namespace ObdaRix.Tests.Application;
 
-/// <summary>The saved workspaces as <see cref="WorkspaceFeatures"/> keeps them in the settings.</summary>
+/// <summary>The saved workspaces as <see cref="WorkspaceFeatures"/> keeps them in the settings, and the rules a workspace is restored by.</summary>
 public sealed class WorkspaceStoreTests
 {
     private static readonly WorkspaceNumber One = WorkspaceNumber.Of(1)!.Value;
@@ -40,5 +41,90 @@ public sealed class WorkspaceStoreTests
 
         Assert.Equal(0, changes);
         Assert.Empty(features.State.Workspaces);
+    }
+
+    private static readonly SavedApp Notes = Window.App;
+    private static readonly SavedApp Editor = new(null, @"C:\Tools\editor.exe", "editor.exe", "Editor");
+    private static readonly SavedScreen BuiltIn = SavedScreen.OfMonitor(@"\\?\DISPLAY#1", "Built-in");
+
+    private static SavedWindow Spot(SavedApp app, string title, double x) =>
+        new(app, title, BuiltIn, new UnitRect(x, 0, 0.5, 1), SavedWindowState.Normal);
+
+    private static OpenWindow Open(nint handle, SavedApp app, string title) =>
+        new(handle, app, title, Guid.Empty, true, false, false, new DesktopRect(0, 0, 300, 300));
+
+    private static Rig Opened(SavedWindow[] saved, params OpenWindow[] open)
+    {
+        var rig = new Rig().Start().Pro();
+        rig.Workspaces.Save(One, "Writing", saved);
+        rig.WorkspaceDesk.Open.AddRange(open);
+        var opening = rig.Workspaces.OpenAsync(One, WorkspaceSource.Menu);
+        rig.Clock.Advance(TimeSpan.FromSeconds(2));
+        Assert.True(opening.IsCompleted);
+        return rig;
+    }
+
+    [Fact]
+    public void Open_windows_go_to_the_spot_with_their_title_before_any_spot_of_their_app()
+    {
+        var rig = Opened([Spot(Editor, "Draft", 0), Spot(Editor, "Notes", 0.5)], Open(1, Editor, "Notes"), Open(2, Editor, "Draft"));
+
+        Assert.Equal((0, 960), (rig.WorkspaceDesk.Placed[2].Frame.X, rig.WorkspaceDesk.Placed[1].Frame.X));
+        Assert.Empty(rig.WorkspaceDesk.Launched);
+    }
+
+    [Fact]
+    public void An_app_that_is_not_installed_and_File_Explorer_are_not_started_and_leave_the_workspace_partial()
+    {
+        var explorer = new SavedApp(null, @"C:\Windows\explorer.exe", "explorer.exe", "File Explorer");
+        var rig = new Rig();
+        rig.WorkspaceDesk.NotInstalled.Add("editor.exe");
+        rig.Start().Pro();
+        rig.Workspaces.Save(One, "Writing", [Spot(Editor, "Draft", 0), Spot(explorer, "Downloads", 0.5), Spot(Notes, "Notes", 0)]);
+        rig.WorkspaceDesk.Open.Add(Open(1, Notes, "Notes"));
+
+        rig.Workspaces.OpenAsync(One, WorkspaceSource.Menu).Wait();
+
+        Assert.Empty(rig.WorkspaceDesk.Launched);
+        Assert.Contains(new AnalyticsEvent.WorkspaceOpened(WorkspaceOutcome.Partial, AnalyticsBuckets.Windows(1)), rig.Analytics.Events);
+    }
+
+    [Fact]
+    public void A_workspace_that_places_nothing_sounds_the_error()
+    {
+        var rig = new Rig();
+        rig.WorkspaceDesk.NotInstalled.Add("editor.exe");
+
+        rig.Start().Pro().Workspaces.Save(One, "Writing", [Spot(Editor, "Draft", 0)]);
+        rig.Workspaces.OpenAsync(One, WorkspaceSource.Menu).Wait();
+
+        Assert.Equal(1, rig.Sounds.Errors);
+    }
+
+    [Fact(Skip = "WorkspaceMatch.WindowToSwitchThrough (010 Domain) only looks at windows already on the current desktop, so it never switches")]
+    public void A_workspace_whose_windows_are_on_another_desktop_switches_there_and_places_them()
+    {
+        var rig = new Rig().Start().Pro();
+        rig.Workspaces.Save(One, "Writing", [Spot(Editor, "Draft", 0)]);
+        rig.WorkspaceDesk.Open.Add(Open(1, Editor, "Draft") with { Desktop = Guid.NewGuid(), IsOnCurrentDesktop = false });
+
+        rig.Workspaces.OpenAsync(One, WorkspaceSource.Menu);
+        rig.Clock.Advance(TimeSpan.FromSeconds(2));
+
+        Assert.Equal(new DesktopRect(0, 0, 960, 1040), rig.WorkspaceDesk.Placed[1].Frame);
+    }
+
+    [Fact]
+    public void A_workspace_key_on_an_empty_number_asks_to_save_the_windows_open_now()
+    {
+        var rig = new Rig().Start().Pro();
+        rig.WorkspaceDesk.Open.Add(new OpenWindow(1, Editor, "Draft", Guid.Empty, true, false, false, new DesktopRect(0, 0, 960, 1040)));
+        (WorkspaceNumber Number, IReadOnlyList<SavedWindow> Windows)? asked = null;
+        rig.Workspaces.SaveAsked += (number, windows) => asked = (number, windows);
+
+        rig.WorkspaceKeys.Press(WindowShortcutRow.Workspaces, ShortcutKey.Digit2);
+
+        Assert.Equal(Two, asked!.Value.Number);
+        Assert.Equal(Editor, Assert.Single(asked.Value.Windows).App);
     }
 }

@@ -1,6 +1,5 @@
 using ObdaRix.Application;
 using ObdaRix.Domain;
-using ObdaRix.Host;
 
 namespace ObdaRix.Tests.Host;
 

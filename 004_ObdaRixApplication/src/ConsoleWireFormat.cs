@@ -1,21 +1,24 @@
 using System.Text.Json;
 using System.Text.Json.Serialization;
 using System.Text.Json.Serialization.Metadata;
-using ObdaRix.Application;
 
-namespace ObdaRix.Host;
+namespace ObdaRix.Application;
 
 /// <summary>
 /// How the console messages between the users' apps and the Host travel over the pipe, and how the
 /// console record is kept on disk: JSON, one message to a line, each message named by its "kind".
+/// Both ends speak it: the Host's pipe server and the apps' link to it.
 /// </summary>
 /// <remarks>
 /// Plain values only: computed members (a record's <see cref="Domain.ConsoleRecord.Problem"/>) are left
 /// out, and a value that lacks a member its constructor needs, or holds null where none may stand, does
 /// not read.
 /// </remarks>
-internal static class ConsoleWireFormat
+public static class ConsoleWireFormat
 {
+    /// <summary>The Host's pipe, \\.\pipe\ObdaRix.Host, the same for every session.</summary>
+    public const string PipeName = "ObdaRix.Host";
+
     public static JsonSerializerOptions Options { get; } = new()
     {
         Converters = { new JsonStringEnumConverter() },

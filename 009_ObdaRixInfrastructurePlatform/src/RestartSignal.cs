@@ -1,14 +1,14 @@
 using System.Diagnostics.Eventing.Reader;
 using ObdaRix.Application;
 
-namespace ObdaRix.Host;
+namespace ObdaRix.Infrastructure.Platform;
 
 /// <summary>
 /// Whether Windows, now shutting down, is going to restart. Windows tells a service only that it
 /// shuts down; which kind of shutdown is in the System log, where User32 writes event 1074 each time
 /// one is started, naming its type ("restart" or "power off").
 /// </summary>
-internal sealed class RestartSignal(ILog log) : IRestartSignal
+public sealed class RestartSignal(ILog log) : IRestartSignal
 {
     private const string Notices = "*[System[Provider[@Name='User32'] and EventID=1074]]";
 
@@ -30,7 +30,7 @@ internal sealed class RestartSignal(ILog log) : IRestartSignal
         }
         catch (Exception failure) when (failure is EventLogException or UnauthorizedAccessException)
         {
-            log.Write(LogLevel.Warning, "host", $"Whether Windows restarts could not be read: {failure.Message}");
+            log.Write(LogLevel.Warning, "power", $"Whether Windows restarts could not be read: {failure.Message}");
             return false;
         }
     }
