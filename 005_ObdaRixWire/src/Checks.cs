@@ -130,7 +130,7 @@ public sealed partial record FormatOffer
         Tile = check.Clamp(Tile, 1, long.MaxValue, "tile", where),
         Compression = check.Recognised(Compression, TileCompression.All, TileCompression.Unrecognised, "compression", where),
         ComposeRate = Layer is true && Full is true
-            ? check.Clamp(ComposeRate, 1, 1000, "composeRate", where)
+            ? check.Clamp(ComposeRate, 1, long.MaxValue, "composeRate", where)
             : check.Dropped(ComposeRate, "composeRate", where),
     };
 }

@@ -27,7 +27,7 @@ public static class WorkspaceMatch
         var here = open.Where(window => window.IsOnCurrentDesktop).ToList();
         int covered = Spots(saved, here.Where(window => window.IsOnCurrentDesktop));
         OpenWindow? pick = null;
-        foreach (var on in here.Where(window => !window.IsOnCurrentDesktop).GroupBy(window => window.Desktop))
+        foreach (var on in open.Where(window => !window.IsOnCurrentDesktop).GroupBy(window => window.Desktop))
         {
             int fits = Spots(saved, on);
             if (fits > covered)

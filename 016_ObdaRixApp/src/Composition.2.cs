@@ -80,6 +80,8 @@ internal sealed partial class Composition
         camera = new ComputerCamera(ports, media, cameras);
         fileRoots = new FileSyncRoots(log, ExecutablePath, settings);
         files = new ComputerFiles(ports, new EngineFilesChannels(engine, log), fileRoots, board, computer.Name);
+        // The greeting presents this PC's files identity, which the displays pin their files trust to.
+        computer = computer with { IdentityKey = files.IdentityKey() };
         var errorSound = new ErrorSound();
         desktop = new ComputerDesktop(ports, new LowLevelInputCapture(log), errorSound);
         smartPower = new SmartPower(ports, new WakeDatagrams(), board, computer.Installation);

@@ -98,7 +98,7 @@ public sealed class StreamPlanningTests
         Assert.Equal(reason, rig.Row.EncoderOutcome!.Reason);
     }
 
-    [Fact(Skip = "Wire's FormatOffer check (005 Checks.cs) clamps composeRate to 1..1000, while TileLayerPolicy reads it as bytes a second")]
+    [Fact]
     public void A_display_without_hardware_video_decode_that_composes_a_full_change_in_time_gets_the_full_tile_layer()
     {
         var rig = Streaming([new FormatOffer("hevc", "bgra"), Tiles with { ComposeRate = 400_000_000 }], rig => rig.Engine.Probe = Quick);

@@ -101,7 +101,7 @@ public sealed class WorkspaceStoreTests
         Assert.Equal(1, rig.Sounds.Errors);
     }
 
-    [Fact(Skip = "WorkspaceMatch.WindowToSwitchThrough (010 Domain) only looks at windows already on the current desktop, so it never switches")]
+    [Fact]
     public void A_workspace_whose_windows_are_on_another_desktop_switches_there_and_places_them()
     {
         var rig = new Rig().Start().Pro();
