@@ -1,3 +1,5 @@
+using System.Text.Json.Serialization;
+
 namespace ObdaRix.Wire;
 
 /// <summary>The computer's answer to a <see cref="DisplayGreeting"/>: who it is, what it runs and
@@ -10,7 +12,7 @@ namespace ObdaRix.Wire;
 /// <param name="IdentityKey">The computer's connection identity, base64, when it has one.</param>
 public sealed record ComputerGreeting(
     string Installation,
-    string Name,
+    [property: JsonPropertyName("host.name")] string Name,
     string SystemVersion,
     string AppVersion,
     long Build,
@@ -28,7 +30,7 @@ public sealed record ComputerGreeting(
 /// <summary>The display will not take the computer's greeting: why, and the protocol range it
 /// speaks, so a version refusal says which side has to update.</summary>
 /// <param name="Reason">One of <see cref="RefusalReason"/>.</param>
-public sealed record Refusal(string Reason, long ProtocolVersion, long OldestProtocolVersion) : IControlMessage
+public sealed record Refusal([property: JsonPropertyName("refusal.reason")] string Reason, long ProtocolVersion, long OldestProtocolVersion) : IControlMessage
 {
     public static ushort Kind => 3;
 }

@@ -83,6 +83,7 @@ public sealed class ControlMessagesTests
     [InlineData(typeof(TimeReply), """{"probe":7,"probeSent":100,"received":250,"sent":260}""")]
     [InlineData(typeof(KeyEvents), """{"keyboardEvents":[{"event":"text","text":"a","time":5}]}""")]
     [InlineData(typeof(SleepNotice), """{}""")]
+    [InlineData(typeof(Refusal), """{"refusal.reason":"incompatibleVersion","protocolVersion":5,"oldestProtocolVersion":4}""")]
     public void KeysGoOutAsTheDisplayReadsThem(Type type, string json)
     {
         IControlMessage message = type.Name switch
@@ -90,11 +91,17 @@ public sealed class ControlMessagesTests
             nameof(StatisticsReport) => new StatisticsReport(RoundTrip: 1800),
             nameof(TimeReply) => new TimeReply(7, 100, 250, 260),
             nameof(KeyEvents) => new KeyEvents([new KeySample("text", null, null, "a", 5)]),
+            nameof(Refusal) => new Refusal("incompatibleVersion", 5, 4),
             _ => new SleepNotice(),
         };
 
         Assert.Equal(json, Encoding.UTF8.GetString(ControlMessages.Serialize(message)));
     }
+
+    [Fact]
+    public void TheGreetingNamesTheComputerUnderHostName() =>
+        Assert.Contains("\"host.name\":\"DESK\"", Encoding.UTF8.GetString(ControlMessages.Serialize(
+            new ComputerGreeting("i", "DESK", "10.0", "3.2.0", 3200, 3, 1, "ethernet"))));
 
     /// <summary>What the sessions skip (an unknown kind) and what ends the connection (anything
     /// else refused).</summary>
