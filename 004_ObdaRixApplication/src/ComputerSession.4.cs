@@ -298,7 +298,7 @@ internal sealed partial class ComputerSession
     {
         // A pulled cable while away does not end the session; the display is expected to be gone
         // then.
-        if (stage != SessionStage.Idle)
+        if (stage != SessionStage.Idle && !isAway)
         {
             ports.Log.Write(LogLevel.Info, "session", $"The cable to {id} was pulled");
             End(SessionEndCause.CableUnplugged);

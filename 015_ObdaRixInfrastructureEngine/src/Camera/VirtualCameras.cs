@@ -17,7 +17,7 @@ public sealed partial class VirtualCameras : IVirtualCameras, IDisposable
     private const int SoftwareCameraSource = 0, SessionLifetime = 0, CurrentUser = 0;
 
     // IMFVirtualCamera: IUnknown (3) and IMFAttributes (30) come first.
-    private const int StartSlot = 36, RemoveSlot = 38, ShutdownSlot = 42;
+    private const int StartSlot = 36, RemoveSlot = 38, ShutdownSlot = 43;
 
     private readonly ILog log;
     private readonly Lock gate = new();
