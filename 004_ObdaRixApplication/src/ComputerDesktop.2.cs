@@ -14,6 +14,7 @@ public sealed partial class ComputerDesktop
         Tell(false);
         capture.Stop();
         router = null;
+        // With router null and the queue empty, any Drain already posted finds nothing to route.
         captured.Clear();
         waiting.Clear();
         step = ControlStep.Idle;

@@ -280,13 +280,8 @@ public sealed partial class ComputerDesktop : IDesktopInputListener, IAsyncDispo
 
     private void End(DesktopControlEndReason reason)
     {
-        Tell(false);
-        capture.Stop();
-        router = null;
-        // With router null and the queue empty, any Drain already posted finds nothing to route.
-        captured.Clear();
-        waiting.Clear();
-        step = ControlStep.Idle;
+        // The answer deadline is already cancelled once a start is answered, so this only resets.
+        Withdraw();
 
         PublishTargets();
         ports.Analytics.Record(new AnalyticsEvent.DesktopControlEnded(reason));

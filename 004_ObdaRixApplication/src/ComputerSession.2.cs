@@ -86,7 +86,7 @@ internal sealed partial class ComputerSession
         forgotten();
     });
 
-    public void RouteChanged(DisplayRoute newRoute) => Post(() => OnRouteChanged(newRoute));
+    public void RouteChanged(DisplayRoute? newRoute) => Post(() => OnRouteChanged(newRoute));
 
     public void AccessChanged(bool blocked) => Post(() => OnAccessChanged(blocked));
 

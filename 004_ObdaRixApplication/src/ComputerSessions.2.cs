@@ -140,7 +140,7 @@ public sealed partial class ComputerSessions
     {
         if (routes.Remove(id))
         {
-            sessions.GetValueOrDefault(id)?.RouteChanged(null!);
+            sessions.GetValueOrDefault(id)?.RouteChanged(null);
         }
     }
 

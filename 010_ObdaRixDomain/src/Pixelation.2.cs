@@ -12,8 +12,6 @@ public static partial class Pixelation
     {
         long blue = 0, green = 0, red = 0;
         long count = (long)block.Width * block.Height;
-        if (count <= 0)
-            return;
         for (var y = block.Top; y < block.Bottom; y++)
         {
             var row = pixels.Slice(y * stride + block.Left * BytesPerPixel, block.Width * BytesPerPixel);
