@@ -46,8 +46,9 @@ internal sealed class SkippedUploads(ISettingsStore settings)
         var prefix = Path.TrimEndingDirectorySeparator(folder) + Path.DirectorySeparatorChar;
         lock (gate)
         {
-            var kept = settings.Read(Key).Where(skipped => !skipped.Path.StartsWith(prefix, StringComparison.OrdinalIgnoreCase)).ToList();
-            if (kept.Count != settings.Read(Key).Count)
+            var all = settings.Read(Key);
+            var kept = all.Where(skipped => !skipped.Path.StartsWith(prefix, StringComparison.OrdinalIgnoreCase)).ToList();
+            if (kept.Count != all.Count)
             {
                 settings.Write(Key, kept);
             }

@@ -1,6 +1,7 @@
 using System.Text.Json;
 using ObdaRix.Application;
 using ObdaRix.Domain;
+using ObdaRix.Infrastructure.Platform;
 
 namespace ObdaRix.Host;
 
@@ -46,19 +47,9 @@ internal sealed class ConsoleRecordStore(string path, ILog log) : IConsoleRecord
 
         try
         {
-            if (Path.GetDirectoryName(path) is { Length: > 0 } folder)
-                Directory.CreateDirectory(folder);
-
             // Written beside the record and moved over it, so a crash leaves the old record or the
             // new one, never half of one.
-            var sibling = path + ".new";
-            using (var stream = new FileStream(sibling, FileMode.Create, FileAccess.Write, FileShare.None))
-            {
-                JsonSerializer.Serialize(stream, record, ConsoleWireFormat.Options);
-                stream.Flush(flushToDisk: true);
-            }
-
-            File.Move(sibling, path, overwrite: true);
+            AtomicFile.Write(path, JsonSerializer.SerializeToUtf8Bytes(record, ConsoleWireFormat.Options));
             return true;
         }
         catch (Exception failure) when (failure is IOException or UnauthorizedAccessException)

@@ -29,9 +29,9 @@ internal static partial class TopLevelWindows
     /// <summary>The frame the window manager draws the window in, without its invisible resize borders.</summary>
     public static unsafe DesktopRect? Frame(nint window)
     {
-        Bounds bounds;
-        return DwmGetWindowAttribute(window, ExtendedFrameBounds, &bounds, (uint)sizeof(Bounds)) == 0
-            ? new DesktopRect(bounds.Left, bounds.Top, bounds.Right - bounds.Left, bounds.Bottom - bounds.Top)
+        WindowApi.Rect bounds;
+        return DwmGetWindowAttribute(window, ExtendedFrameBounds, &bounds, (uint)sizeof(WindowApi.Rect)) == 0
+            ? bounds.Desktop
             : null;
     }
 
@@ -54,12 +54,6 @@ internal static partial class TopLevelWindows
     {
         ((List<nint>)GCHandle.FromIntPtr(list).Target!).Add(window);
         return 1;
-    }
-
-    /// <summary>RECT.</summary>
-    private struct Bounds
-    {
-        public int Left, Top, Right, Bottom;
     }
 
     [LibraryImport("user32.dll")]
