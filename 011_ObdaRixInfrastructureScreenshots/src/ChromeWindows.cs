@@ -1,5 +1,6 @@
 using System.Runtime.InteropServices;
 using ObdaRix.Application;
+using ObdaRix.Infrastructure.Interop;
 
 namespace ObdaRix.Infrastructure.Screenshots;
 
@@ -40,21 +41,21 @@ public sealed partial class ChromeWindows(ILog log) : IChromeWindows
 
     public unsafe void MakeFrameless(nint window, bool rounded)
     {
-        long style = GetWindowLongPtrW(window, Style);
-        SetWindowLongPtrW(window, Style, (nint)((style & ~Frame) | Popup));
+        long style = WindowApi.GetWindowLongPtr(window, Style);
+        WindowApi.SetWindowLongPtr(window, Style, (nint)((style & ~Frame) | Popup));
         int corners = rounded ? RoundCorners : SquareCorners;
         _ = DwmSetWindowAttribute(window, CornerPreference, &corners, sizeof(int));
         // The frame is only recomputed once the window is told its styles changed.
-        SetWindowPos(window, 0, 0, 0, 0, 0, RestyleOnly);
+        WindowApi.SetWindowPos(window, 0, 0, 0, 0, 0, RestyleOnly);
     }
 
     public void KeepInactive(nint window) =>
-        SetWindowLongPtrW(window, ExtendedStyle, (nint)(GetWindowLongPtrW(window, ExtendedStyle) | NoActivate));
+        WindowApi.SetWindowLongPtr(window, ExtendedStyle, (nint)(WindowApi.GetWindowLongPtr(window, ExtendedStyle) | NoActivate));
 
     public void PassClicksThrough(nint window)
     {
-        SetWindowLongPtrW(window, ExtendedStyle,
-            (nint)(GetWindowLongPtrW(window, ExtendedStyle) | Transparent | Layered));
+        WindowApi.SetWindowLongPtr(window, ExtendedStyle,
+            (nint)(WindowApi.GetWindowLongPtr(window, ExtendedStyle) | Transparent | Layered));
         // A layered window shows nothing until it is given its opacity: fully opaque.
         SetLayeredWindowAttributes(window, 0, 255, Alpha);
     }
@@ -64,16 +65,6 @@ public sealed partial class ChromeWindows(ILog log) : IChromeWindows
     [LibraryImport("user32.dll", SetLastError = true)]
     [return: MarshalAs(UnmanagedType.Bool)]
     private static partial bool SetWindowDisplayAffinity(nint window, uint affinity);
-
-    [LibraryImport("user32.dll")]
-    private static partial nint GetWindowLongPtrW(nint window, int index);
-
-    [LibraryImport("user32.dll")]
-    private static partial nint SetWindowLongPtrW(nint window, int index, nint value);
-
-    [LibraryImport("user32.dll")]
-    [return: MarshalAs(UnmanagedType.Bool)]
-    private static partial bool SetWindowPos(nint window, nint insertAfter, int x, int y, int width, int height, uint flags);
 
     [LibraryImport("user32.dll")]
     [return: MarshalAs(UnmanagedType.Bool)]

@@ -81,7 +81,7 @@ public sealed partial class WorkspaceWindows(IElevatedWindowPlacer elevated, Fun
     }
 
     /// <summary>To the top of the z-order, without taking the keyboard.</summary>
-    public void Raise(nint window) => SetWindowPos(window, 0, 0, 0, 0, 0, ZOrderOnly);
+    public void Raise(nint window) => WindowApi.SetWindowPos(window, 0, 0, 0, 0, 0, ZOrderOnly);
 
     /// <summary>False when Windows kept another window in front; a window on another desktop switches to it.</summary>
     public bool Focus(nint window) => SetForegroundWindow(window);
@@ -166,10 +166,6 @@ public sealed partial class WorkspaceWindows(IElevatedWindowPlacer elevated, Fun
 
     [LibraryImport("user32.dll")]
     private static unsafe partial int GetWindowTextW(nint window, char* text, int maxCount);
-
-    [LibraryImport("user32.dll")]
-    [return: MarshalAs(UnmanagedType.Bool)]
-    private static partial bool SetWindowPos(nint window, nint insertAfter, int x, int y, int width, int height, uint flags);
 
     [LibraryImport("user32.dll")]
     [return: MarshalAs(UnmanagedType.Bool)]

@@ -44,7 +44,7 @@ public sealed partial class KeyInjector : IKeyInjector
         return KeyRepeatSchedule.FromSystemSteps(delay, speed);
     }
 
-    public bool IsCapsLockOn() => (GetKeyState(CapsLock) & 1) != 0;
+    public bool IsCapsLockOn() => (User32.GetKeyState(CapsLock) & 1) != 0;
 
     public void Press(ScanCode key) => Send(key, down: true);
 
@@ -107,9 +107,6 @@ public sealed partial class KeyInjector : IKeyInjector
         Flags = flags,
         Time = (uint)Environment.TickCount64,
     };
-
-    [LibraryImport("user32.dll")]
-    private static partial short GetKeyState(int virtualKey);
 
     private enum Route
     {
