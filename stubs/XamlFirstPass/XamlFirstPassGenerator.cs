@@ -3,9 +3,8 @@
 // writes into <Name>.g.i.cs: the partial class deriving from the root element's type, with
 // InitializeComponent(), a field per x:Name typed as its element, and the Bindings member that x:Bind
 // code-behind calls. Nothing is loaded: WinUI does not run here, so InitializeComponent loads no markup.
-// Like the real compiler it fails on markup that is not XML or names unknown types; what the real
-// compiler's second pass would also reject (unknown members, x:Bind paths, event handlers) is reported
-// as warnings. On Windows the real XAML compiler runs instead and this generator is not referenced.
+// Like the real compiler it fails on markup that is not XML or names unknown types. On Windows the
+// real XAML compiler runs instead and this generator is not referenced.
 using System;
 using System.Collections.Generic;
 using System.Collections.Immutable;
@@ -46,18 +45,6 @@ internal static class Rules
 
     public static readonly DiagnosticDescriptor DuplicateClass = new("XFP0004", "Duplicate x:Class",
         "The class '{0}' is already defined by another XAML file", Category, DiagnosticSeverity.Error, true);
-
-    public static readonly DiagnosticDescriptor UnknownMember = new("XFP0101", "Unknown XAML member",
-        "The member '{0}' is not found on type '{1}'", Category, DiagnosticSeverity.Warning, true);
-
-    public static readonly DiagnosticDescriptor BadBindPath = new("XFP0102", "x:Bind path not found",
-        "x:Bind path '{0}': '{1}' is not a member of '{2}'", Category, DiagnosticSeverity.Warning, true);
-
-    public static readonly DiagnosticDescriptor NoDataType = new("XFP0103", "x:Bind without x:DataType",
-        "x:Bind '{0}' is inside a template that has no x:DataType", Category, DiagnosticSeverity.Warning, true);
-
-    public static readonly DiagnosticDescriptor NoHandler = new("XFP0104", "Event handler not found",
-        "Event '{0}' names the handler '{1}', which '{2}' does not declare", Category, DiagnosticSeverity.Warning, true);
 }
 
 /// <summary>A type named in XAML: a compiled type, or an x:Class that no code declares yet.</summary>
@@ -294,31 +281,6 @@ internal sealed class Pass
             ? xamlBase
             : type.BaseType;
 
-    /// <summary>Members of a type by name, with those of its base types and interfaces.</summary>
-    public IEnumerable<ISymbol> Members(ITypeSymbol type, string name)
-    {
-        var faces = new List<INamedTypeSymbol>(type.AllInterfaces);
-        var seen = 0;
-        for (var current = type; current is not null && seen++ < 64; current = BaseOf(current))
-        {
-            faces.AddRange(current.AllInterfaces);
-            foreach (var member in current.GetMembers(name))
-            {
-                yield return member;
-            }
-        }
-
-        foreach (var face in faces)
-        {
-            foreach (var member in face.GetMembers(name))
-            {
-                yield return member;
-            }
-        }
-    }
-
-    public INamedTypeSymbol? ClassSymbol(string name) => compilation.GetTypeByMetadataName(name);
-
     public void Report(DiagnosticDescriptor rule, IXmlLineInfo at, params object[] arguments) =>
         Report(rule, at.HasLineInfo() ? at.LineNumber : 1, at.HasLineInfo() ? at.LinePosition : 1, arguments);
 
@@ -366,7 +328,6 @@ internal sealed class Page
     private readonly Pass pass;
     private readonly XElement root;
     private readonly string className;
-    private readonly INamedTypeSymbol? classSymbol;
     private readonly List<(string Name, XamlType? Type, string Modifier)> fields = new();
     private readonly Dictionary<string, XamlType?> names = new(StringComparer.Ordinal);
     private bool bindsAtRoot;
@@ -376,7 +337,6 @@ internal sealed class Page
         this.pass = pass;
         this.root = root;
         this.className = className;
-        classSymbol = pass.ClassSymbol(className);
     }
 
     public void Emit()
@@ -388,7 +348,7 @@ internal sealed class Page
         }
 
         CollectNames(root, rootType, inTemplate: false);
-        Walk(root, rootType, inTemplate: false, dataType: null);
+        Walk(root, rootType, inTemplate: false);
 
         var dot = className.LastIndexOf('.');
         var ns = dot < 0 ? null : className.Substring(0, dot);
@@ -552,7 +512,7 @@ internal sealed class Page
         }
     }
 
-    private void Walk(XElement element, XamlType? type, bool inTemplate, XamlType? dataType)
+    private void Walk(XElement element, XamlType? type, bool inTemplate)
     {
         if (Pass.IsIgnorable(element, element.Name.Namespace))
         {
@@ -569,14 +529,10 @@ internal sealed class Page
                 var ownerName = element.Name.Namespace + element.Name.LocalName.Substring(0, split);
                 pass.ReportUnknownType(element, ownerName.LocalName, ownerName);
             }
-            else
-            {
-                CheckMember(element, owner, element.Name.LocalName.Substring(split + 1), attached: true);
-            }
 
             foreach (var child in element.Elements())
             {
-                Walk(child, pass.Resolve(child.Name), inTemplate, dataType);
+                Walk(child, pass.Resolve(child.Name), inTemplate);
             }
 
             return;
@@ -590,16 +546,11 @@ internal sealed class Page
         var isTemplate = pass.IsTemplate(type);
         if (isTemplate)
         {
-            dataType = null;
             var written = (string?)element.Attributes().FirstOrDefault(attribute =>
                 attribute.Name.LocalName == "DataType" && Pass.IsLanguage(attribute.Name.Namespace));
-            if (written is not null)
+            if (written is not null && pass.ResolveWritten(element, written, out var dataTypeName) is null)
             {
-                dataType = pass.ResolveWritten(element, written, out var dataTypeName);
-                if (dataType is null)
-                {
-                    pass.ReportUnknownType(element, written, dataTypeName);
-                }
+                pass.ReportUnknownType(element, written, dataTypeName);
             }
         }
 
@@ -610,46 +561,26 @@ internal sealed class Page
                 continue;
             }
 
-            var value = attribute.Value.Trim();
-            var bind = BindPath(element, value);
-            var inScope = !(inTemplate || isTemplate);
-            if (bind is not null)
+            if (!(inTemplate || isTemplate) && IsBind(element, attribute.Value.Trim()))
             {
-                if (inScope)
-                {
-                    bindsAtRoot = true;
-                    new BindPath(pass, element, value, classSymbol, names).Check(bind);
-                }
-                else if (dataType is null)
-                {
-                    pass.Report(Rules.NoDataType, attribute, value);
-                }
-                else
-                {
-                    new BindPath(pass, element, value, dataType.Symbol, null).Check(bind);
-                }
+                bindsAtRoot = true;
             }
 
-            var member = CheckAttribute(element, type, attribute);
-            if (member is IEventSymbol && bind is null && !value.StartsWith("{", StringComparison.Ordinal) && classSymbol is not null
-                && !pass.Members(classSymbol, value).Any(found => found is IMethodSymbol))
-            {
-                pass.Report(Rules.NoHandler, attribute, attribute.Name.LocalName, value, className);
-            }
+            CheckOwner(element, attribute);
         }
 
         foreach (var child in element.Elements())
         {
-            Walk(child, pass.Resolve(child.Name), inTemplate || isTemplate, dataType);
+            Walk(child, pass.Resolve(child.Name), inTemplate || isTemplate);
         }
     }
 
-    /// <summary>The path of an {x:Bind ...} value, or null when the value is no x:Bind.</summary>
-    private static string? BindPath(XElement element, string value)
+    /// <summary>Whether the value is an {x:Bind ...}.</summary>
+    private static bool IsBind(XElement element, string value)
     {
         if (!value.StartsWith("{", StringComparison.Ordinal) || !value.EndsWith("}", StringComparison.Ordinal))
         {
-            return null;
+            return false;
         }
 
         var body = value.Substring(1, value.Length - 2).Trim();
@@ -661,292 +592,25 @@ internal sealed class Page
 
         var extension = body.Substring(0, end);
         var colon = extension.IndexOf(':');
-        if (colon < 0 || extension.Substring(colon + 1) != "Bind"
-            || !Pass.IsLanguage(element.GetNamespaceOfPrefix(extension.Substring(0, colon)) ?? XNamespace.None))
-        {
-            return null;
-        }
-
-        foreach (var argument in SplitTopLevel(body.Substring(end), ','))
-        {
-            var text = argument.Trim();
-            var equals = TopLevelEquals(text);
-            if (equals < 0)
-            {
-                return text;
-            }
-
-            if (text.Substring(0, equals).Trim() == "Path")
-            {
-                return text.Substring(equals + 1).Trim();
-            }
-        }
-
-        return "";
+        return colon >= 0 && extension.Substring(colon + 1) == "Bind"
+            && Pass.IsLanguage(element.GetNamespaceOfPrefix(extension.Substring(0, colon)) ?? XNamespace.None);
     }
 
-    private static int TopLevelEquals(string text)
-    {
-        var depth = 0;
-        for (var i = 0; i < text.Length; i++)
-        {
-            switch (text[i])
-            {
-                case '(' or '{' or '[': depth++; break;
-                case ')' or '}' or ']': depth--; break;
-                case '\'': i = text.IndexOf('\'', i + 1) is var close and >= 0 ? close : text.Length; break;
-                case '=' when depth == 0: return i;
-            }
-        }
-
-        return -1;
-    }
-
-    public static IEnumerable<string> SplitTopLevel(string text, char separator)
-    {
-        var depth = 0;
-        var start = 0;
-        for (var i = 0; i < text.Length; i++)
-        {
-            switch (text[i])
-            {
-                case '(' or '{' or '[': depth++; break;
-                case ')' or '}' or ']': depth--; break;
-                case '\'': i = text.IndexOf('\'', i + 1) is var close and >= 0 ? close : text.Length; break;
-                default:
-                    if (text[i] == separator && depth == 0)
-                    {
-                        if (i > start)
-                        {
-                            yield return text.Substring(start, i - start);
-                        }
-
-                        start = i + 1;
-                    }
-
-                    break;
-            }
-        }
-
-        if (start < text.Length && text.Substring(start).Trim().Length > 0)
-        {
-            yield return text.Substring(start);
-        }
-    }
-
-    /// <summary>Checks that an attribute names a member of its element (or an attached member).</summary>
-    private ISymbol? CheckAttribute(XElement element, XamlType? type, XAttribute attribute)
+    /// <summary>Checks that an attached member's owner (Grid.Row's Grid) is a known type.</summary>
+    private void CheckOwner(XElement element, XAttribute attribute)
     {
         var local = attribute.Name.LocalName;
         var dot = local.LastIndexOf('.');
         if (dot < 0)
         {
-            return type is null ? null : CheckMember(attribute, type, local, attached: false);
+            return;
         }
 
         var ownerNs = attribute.Name.Namespace == XNamespace.None ? element.GetDefaultNamespace() : attribute.Name.Namespace;
         var ownerName = ownerNs + local.Substring(0, dot);
-        var owner = pass.Resolve(ownerName);
-        if (owner is null)
+        if (pass.Resolve(ownerName) is null)
         {
             pass.ReportUnknownType(attribute, ownerName.LocalName, ownerName);
-            return null;
         }
-
-        return CheckMember(attribute, owner, local.Substring(dot + 1), attached: true);
-    }
-
-    private ISymbol? CheckMember(IXmlLineInfo at, XamlType type, string member, bool attached)
-    {
-        if (type.Symbol is null)
-        {
-            return null;
-        }
-
-        // An attached member has a static Set method, or only a Get method when it is a collection
-        // (VisualStateManager.VisualStateGroups).
-        var found = pass.Members(type.Symbol, member).FirstOrDefault(symbol => symbol is IPropertySymbol or IEventSymbol)
-            ?? (attached ? pass.Members(type.Symbol, "Set" + member).Concat(pass.Members(type.Symbol, "Get" + member))
-                .FirstOrDefault(symbol => symbol is IMethodSymbol { IsStatic: true })
-                ?? pass.Members(type.Symbol, member + "Property").FirstOrDefault() : null);
-        if (found is null)
-        {
-            pass.Report(Rules.UnknownMember, at, member, type.FullName);
-        }
-
-        return found;
-    }
-}
-
-/// <summary>Follows an x:Bind path through the types the code declares, as the real compiler's second pass does.</summary>
-internal sealed class BindPath
-{
-    private readonly Pass pass;
-    private readonly XElement at;
-    private readonly string whole;
-    private readonly ITypeSymbol? start;
-    private readonly Dictionary<string, XamlType?>? names;
-
-    public BindPath(Pass pass, XElement at, string whole, ITypeSymbol? start, Dictionary<string, XamlType?>? names)
-    {
-        this.pass = pass;
-        this.at = at;
-        this.whole = whole;
-        this.start = start;
-        this.names = names;
-    }
-
-    public void Check(string path)
-    {
-        if (start is null || path.Length == 0)
-        {
-            return;
-        }
-
-        Follow(path.Trim());
-    }
-
-    /// <summary>Follows one path from the binding's root and gives the type it ends in (null when unknown).</summary>
-    private ITypeSymbol? Follow(string path)
-    {
-        ITypeSymbol? type = start;
-        var first = true;
-        var steps = SplitSteps(path);
-        for (var index = 0; index < steps.Count; index++)
-        {
-            var step = steps[index].Trim();
-            if (step.StartsWith("(", StringComparison.Ordinal))
-            {
-                // Casts "(local:Type)Member" and attached members "(Grid.Row)" are not followed.
-                return null;
-            }
-
-            if (first && step.Contains(':') && index + 1 < steps.Count)
-            {
-                // A static member: "local:Type.Member".
-                var owner = pass.ResolveWritten(at, step, out _);
-                type = owner?.Symbol;
-                first = false;
-                continue;
-            }
-
-            if (type is null)
-            {
-                return null;
-            }
-
-            var call = step.IndexOf('(');
-            var bracket = step.IndexOf('[');
-            var name = step;
-            if (call >= 0)
-            {
-                name = step.Substring(0, call).Trim();
-            }
-            else if (bracket >= 0)
-            {
-                name = step.Substring(0, bracket).Trim();
-            }
-
-            if (first && names is not null && names.TryGetValue(name, out var named))
-            {
-                type = named?.Symbol;
-                first = false;
-                if (bracket >= 0)
-                {
-                    return null;
-                }
-
-                continue;
-            }
-
-            var member = pass.Members(Unwrap(type), name).FirstOrDefault(symbol =>
-                symbol is IPropertySymbol or IFieldSymbol or IEventSymbol || (symbol is IMethodSymbol method && method.MethodKind == MethodKind.Ordinary));
-            first = false;
-            if (member is null)
-            {
-                pass.Report(Rules.BadBindPath, at, whole, name, type.WithNullableAnnotation(NullableAnnotation.NotAnnotated).ToDisplayString());
-                return null;
-            }
-
-            if (call >= 0)
-            {
-                var end = Matching(step, call);
-                foreach (var argument in Page.SplitTopLevel(step.Substring(call + 1, end - call - 1), ','))
-                {
-                    var text = argument.Trim();
-                    if (!IsLiteral(text))
-                    {
-                        Follow(text);
-                    }
-                }
-            }
-
-            type = member switch
-            {
-                IPropertySymbol property => property.Type,
-                IFieldSymbol field => field.Type,
-                IMethodSymbol method => method.ReturnType,
-                _ => null,
-            };
-            if (bracket >= 0)
-            {
-                return null;
-            }
-        }
-
-        return type;
-    }
-
-    private static ITypeSymbol Unwrap(ITypeSymbol type) =>
-        type is INamedTypeSymbol { OriginalDefinition.SpecialType: SpecialType.System_Nullable_T } nullable ? nullable.TypeArguments[0] : type;
-
-    private static bool IsLiteral(string text) =>
-        text.StartsWith("'", StringComparison.Ordinal) || text.Length == 0 || char.IsDigit(text[0]) || text[0] == '-'
-        || text is "x:True" or "x:False" or "x:Null" or "True" or "False";
-
-    private static int Matching(string text, int open)
-    {
-        var depth = 0;
-        for (var i = open; i < text.Length; i++)
-        {
-            switch (text[i])
-            {
-                case '(' or '[': depth++; break;
-                case ')' or ']':
-                    if (--depth == 0)
-                    {
-                        return i;
-                    }
-
-                    break;
-                case '\'': i = text.IndexOf('\'', i + 1) is var close and >= 0 ? close : text.Length; break;
-            }
-        }
-
-        return text.Length - 1;
-    }
-
-    /// <summary>The steps of a path: split at dots outside brackets, quotes and parentheses.</summary>
-    private static List<string> SplitSteps(string path)
-    {
-        var steps = new List<string>();
-        var depth = 0;
-        var start = 0;
-        for (var i = 0; i < path.Length; i++)
-        {
-            switch (path[i])
-            {
-                case '(' or '[': depth++; break;
-                case ')' or ']': depth--; break;
-                case '\'': i = path.IndexOf('\'', i + 1) is var close and >= 0 ? close : path.Length; break;
-                case '.' when depth == 0:
-                    steps.Add(path.Substring(start, i - start));
-                    start = i + 1;
-                    break;
-            }
-        }
-
-        steps.Add(path.Substring(start));
-        return steps;
     }
 }

@@ -2,6 +2,7 @@ using System.Net;
 using System.Reflection;
 using ObdaRix.Application;
 using ObdaRix.Domain;
+using ObdaRix.Tests.Infrastructure;
 using ObdaRix.Wire;
 
 namespace ObdaRix.Tests.Application;
@@ -119,12 +120,6 @@ internal static class Fakes
             Shared.Add(result);
             return Task.FromResult<SmoothnessShareFailure?>(null);
         }
-    }
-
-    public sealed class Log : ILog
-    {
-        public List<string> Lines { get; } = [];
-        public void Write(LogLevel level, string category, string message) => Lines.Add($"{level} {category}: {message}");
     }
 
     public sealed class Nothing : IDisposable
@@ -699,7 +694,7 @@ internal static class Fakes
         public SecureStore Secrets { get; } = new();
         public KnownDisplays Known { get; } = new();
         public Analytics Analytics { get; } = new();
-        public Log Log { get; } = new();
+        public TestLog Log { get; } = new();
         public Input Input { get; } = new();
         public Engine Engine { get; } = new();
         public Discovery Discovery { get; } = new();

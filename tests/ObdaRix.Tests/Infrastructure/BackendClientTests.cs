@@ -1,6 +1,7 @@
 using System.Text;
 using ObdaRix.Application;
 using ObdaRix.Infrastructure.Account;
+using ObdaRix.Tests.Application;
 
 namespace ObdaRix.Tests.Infrastructure;
 
@@ -15,7 +16,7 @@ public sealed class BackendClientTests
     public async Task AnErrorAnswerBecomesTheRefusalTheSignInScreenShows(int status, string answer, SignInFailure failure, int retryAfter)
     {
         using var server = new LocalServer((status, answer));
-        using var backend = Backend(server, new MemoryStore());
+        using var backend = Backend(server, new Fakes.SecureStore());
 
         var outcome = await backend.RequestCodeAsync(" person@example.com ", CancellationToken.None);
 
@@ -29,7 +30,7 @@ public sealed class BackendClientTests
     public async Task AnInvalidSessionOnRefreshSignsOutWithTheDeviceLimit()
     {
         using var server = new LocalServer((401, """{"error":"session_invalid","reason":"device_limit","limit":3}"""));
-        var store = new MemoryStore();
+        var store = new Fakes.SecureStore();
         store.Write(WindowsAccountBackend.RecordName,
             Encoding.UTF8.GetBytes("""{"sessionToken":"token","accountId":"account-1","snapshot":"not.a.snapshot"}"""));
         using var backend = Backend(server, store);
@@ -50,19 +51,4 @@ public sealed class BackendClientTests
         Device,
         _ => false,
         TimeSpan.FromMilliseconds(10));
-
-    private sealed class MemoryStore : ISecureStore
-    {
-        private readonly Dictionary<string, byte[]> records = [];
-
-        public SecureRead Read(string name) => records.TryGetValue(name, out var value) ? SecureRead.Found(value) : SecureRead.Absent;
-
-        public bool Write(string name, ReadOnlySpan<byte> value)
-        {
-            records[name] = value.ToArray();
-            return true;
-        }
-
-        public void Delete(string name) => records.Remove(name);
-    }
 }
