@@ -7,9 +7,9 @@ using ObdaRix.Wire;
 public sealed record ConsoleShowing(IReadOnlyList<ConsoleDisplay> Streaming, bool ShowsConsole, InstallationId? Computer = null) : ConsoleMessage;
 
 /// <summary>
-/// Publishes a computer's displays, its primary display, its entitlement and whether it shows the sign-in screen.
+/// Publishes a computer's displays, its primary display, its entitlement (none while signed out or unverified) and whether it shows the sign-in screen.
 /// </summary>
-public sealed record ConsolePublish(InstallationId Computer, IReadOnlyList<ConsoleDisplay> Displays, InstallationId? PrimaryDisplay, SignedEntitlement Entitlement, bool ShowsSignInScreen) : ConsoleMessage
+public sealed record ConsolePublish(InstallationId Computer, IReadOnlyList<ConsoleDisplay> Displays, InstallationId? PrimaryDisplay, SignedEntitlement? Entitlement, bool ShowsSignInScreen) : ConsoleMessage
 {
     /// <summary>Builds the record for the given owner; the recorded computer defaults to this one.</summary>
     public ConsoleRecord RecordOf(string ownerSid, InstallationId? recorded = null)

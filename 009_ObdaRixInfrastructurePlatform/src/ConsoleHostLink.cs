@@ -1,5 +1,6 @@
 using System.IO.Pipes;
 using System.Text;
+using System.Text.Json;
 using System.Threading.Channels;
 using ObdaRix.Application;
 
@@ -145,7 +146,7 @@ public sealed class ConsoleHostLink(ILog log) : IConsoleHost
         return !stopping.IsCancellationRequested;
     }
 
-    private static async Task WriteAsync(NamedPipeClientStream pipe, ChannelReader<Outgoing> queue, CancellationToken stopping)
+    private async Task WriteAsync(NamedPipeClientStream pipe, ChannelReader<Outgoing> queue, CancellationToken stopping)
     {
         try
         {
@@ -157,6 +158,11 @@ public sealed class ConsoleHostLink(ILog log) : IConsoleHost
                     // A hand is done once the Host has read it, not when it was written.
                     if (had is not null)
                         pipe.WaitForPipeDrain();
+                }
+                catch (Exception failure) when (failure is JsonException or NotSupportedException)
+                {
+                    // A message the format cannot carry is dropped; the link goes on.
+                    log.Write(LogLevel.Warning, Category, $"A {message.GetType().Name} could not be sent to the Host: {failure.Message}");
                 }
                 finally
                 {

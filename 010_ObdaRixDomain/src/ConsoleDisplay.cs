@@ -12,8 +12,8 @@ public sealed record ConsoleDisplay(
     InstallationId Id,
     // what the owner called it; at most ConsoleRecord.MaxNameLength characters
     string Name,
-    // what kind of device it is
-    string DeviceKind,
+    // what kind of device it is; absent for a PC or Mac that names none
+    string? DeviceKind,
     // the most recent measurement of each link kind
     IReadOnlyList<LinkMeasurement> Measurements,
     // the quality level for each link kind

@@ -52,7 +52,7 @@ internal sealed class ConsoleRecordStore(string path, ILog log) : IConsoleRecord
             AtomicFile.Write(path, JsonSerializer.SerializeToUtf8Bytes(record, ConsoleWireFormat.Options));
             return true;
         }
-        catch (Exception failure) when (failure is IOException or UnauthorizedAccessException)
+        catch (Exception failure) when (failure is IOException or UnauthorizedAccessException or JsonException or NotSupportedException)
         {
             log.Write(LogLevel.Warning, Category, $"The console record could not be written: {failure.Message}");
             return false;

@@ -4,6 +4,7 @@ using System.Runtime.InteropServices;
 using System.Security.AccessControl;
 using System.Security.Principal;
 using System.Text;
+using System.Text.Json;
 using System.Threading.Channels;
 using Microsoft.Win32.SafeHandles;
 using ObdaRix.Application;
@@ -155,8 +156,16 @@ internal sealed partial class HostPipeServer(ILog log) : IConsoleClients
         {
             await foreach (var message in queue.ReadAllAsync(stopping).ConfigureAwait(false))
             {
-                await pipe.WriteAsync(Utf8.GetBytes(ConsoleWireFormat.Write(message) + "\n"), stopping).ConfigureAwait(false);
-                await pipe.FlushAsync(stopping).ConfigureAwait(false);
+                try
+                {
+                    await pipe.WriteAsync(Utf8.GetBytes(ConsoleWireFormat.Write(message) + "\n"), stopping).ConfigureAwait(false);
+                    await pipe.FlushAsync(stopping).ConfigureAwait(false);
+                }
+                catch (Exception failure) when (failure is JsonException or NotSupportedException)
+                {
+                    // A message the format cannot carry is dropped; the app stays attached.
+                    log.Write(LogLevel.Warning, Category, $"A {message.GetType().Name} could not be sent to an app: {failure.Message}");
+                }
             }
         }
         catch (Exception failure) when (failure is IOException or OperationCanceledException or ObjectDisposedException)

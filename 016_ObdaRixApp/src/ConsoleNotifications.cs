@@ -187,8 +187,9 @@ internal sealed unsafe partial class ConsoleNotifications : IDisposable
 
         try
         {
-            // WTSINFOEXW: Level, then WTSINFOEX_LEVEL1_W's SessionId, SessionState and SessionFlags.
-            return bytes >= 16 && Marshal.ReadInt32(buffer, 12) == SessionStateLock;
+            // WTSINFOEXW: Level, then WTSINFOEX_LEVEL1_W at offset 8 (it holds LARGE_INTEGERs): SessionId
+            // at 8, SessionState at 12 and SessionFlags, which tells the lock, at 16.
+            return bytes >= 20 && Marshal.ReadInt32(buffer, 16) == SessionStateLock;
         }
         finally
         {

@@ -2,7 +2,9 @@ using System.IO.Pipes;
 using System.Threading.Channels;
 using ObdaRix.Application;
 using ObdaRix.Domain;
+using ObdaRix.Host;
 using ObdaRix.Infrastructure.Platform;
+using ObdaRix.Tests.Host;
 using ObdaRix.Tests.Infrastructure;
 
 namespace ObdaRix.Tests.Platform;
@@ -36,6 +38,31 @@ public sealed class ConsoleHostLinkTests
         Assert.Equal(new ConsoleReleased(display), released);
         Assert.Equal(new ConsoleTake(display, GivesBack: true), taken);
         Assert.Equal("detached", await heard.Next());
+    }
+
+    [Fact]
+    public async Task A_PC_display_published_while_signed_out_reaches_the_Hosts_record()
+    {
+        var kept = ConsoleRecordStoreTests.Record();
+        var pc = kept.Displays.Single() with { DeviceKind = null };
+        var link = new ConsoleHostLink(new TestLog());
+        var host = new NamedPipeServerStream(ConsoleWireFormat.PipeName, PipeDirection.InOut, 1,
+            PipeTransmissionMode.Byte, PipeOptions.Asynchronous);
+        using var attached = link.Attach(new Listener());
+        await host.WaitForConnectionAsync().WaitAsync(Patience);
+        var reader = new StreamReader(host);
+        await reader.ReadLineAsync().WaitAsync(Patience);
+
+        link.Publish(new ConsolePublish(kept.OwnerComputer, [pc], pc.Id, Entitlement: null, true));
+        var read = Assert.IsType<ConsolePublish>(ConsoleWireFormat.Read((await reader.ReadLineAsync().WaitAsync(Patience))!));
+        await host.DisposeAsync();
+        using var folder = new TempFolder();
+        var store = new ConsoleRecordStore(folder.File("record.json"), new TestLog());
+
+        Assert.True(store.Save(read.RecordOf(kept.OwnerSid)));
+        var record = store.Load();
+        Assert.Null(record!.Entitlement);
+        Assert.Null(record.Displays.Single().DeviceKind);
     }
 
     [Fact]
