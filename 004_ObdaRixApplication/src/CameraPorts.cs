@@ -10,7 +10,8 @@ public interface IVirtualCamera : IDisposable
 /// <summary>Whether an app on this computer wants the camera's picture, and in which format.</summary>
 public interface ICameraDemandListener
 {
-    void DemandChanged(CameraDemand demand);
+    /// <summary>Null when no app takes the camera's picture any more.</summary>
+    void DemandChanged(CameraDemand? demand);
 }
 
 /// <summary>A camera stream from a display.</summary>

@@ -399,7 +399,7 @@ public sealed class ComputerCamera : IAsyncDisposable
 			this.display = display;
 		}
 
-		public void DemandChanged(CameraDemand demand)
+		public void DemandChanged(CameraDemand? demand)
 		{
 			// Listener callbacks may come from any thread, so they are posted onto the mailbox.
 			camera.Post(() => camera.OnDemandChanged(display, this, demand));

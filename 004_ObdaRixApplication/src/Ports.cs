@@ -437,7 +437,8 @@ public interface IUpdater
 
 public interface IVirtualCameras
 {
-    IVirtualCamera Create(InstallationId display, string name, PixelSize largest, ICameraDemandListener listener);
+    /// <summary>Null when Windows refuses the camera.</summary>
+    IVirtualCamera? Create(InstallationId display, string name, PixelSize largest, ICameraDemandListener listener);
 }
 
 public interface IVirtualMonitors

@@ -334,7 +334,7 @@ internal static class Fakes
     {
         public Dictionary<InstallationId, (string Name, PixelSize Largest, ICameraDemandListener Listener)> Listed { get; } = [];
 
-        public IVirtualCamera Create(InstallationId display, string name, PixelSize largest, ICameraDemandListener listener)
+        public IVirtualCamera? Create(InstallationId display, string name, PixelSize largest, ICameraDemandListener listener)
         {
             Listed[display] = (name, largest, listener);
             return new Camera(() => Listed.Remove(display));
