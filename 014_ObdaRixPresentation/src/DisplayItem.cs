@@ -292,11 +292,11 @@ public sealed class DisplayItem : Observable
     }
 
     /// <summary>
-    /// A connection still sharing its first frames counts as linked, so the speed test can start
-    /// before IsConnected is true.
+    /// A connection still starting its picture, or held for setup, counts as linked, so the speed
+    /// test can start before IsConnected is true.
     /// </summary>
     private bool IsLinked => IsConnected
-        || phase is ComputerSessionPhase.Connecting { Step: ConnectingStep.HeldForSetup };
+        || phase is ComputerSessionPhase.Connecting { Step: ConnectingStep.StartingPicture or ConnectingStep.HeldForSetup };
 
     private void ShowSpeedTest(SpeedTestState state, DateTimeOffset now)
     {

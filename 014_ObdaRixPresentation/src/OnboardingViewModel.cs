@@ -132,7 +132,7 @@ public sealed class OnboardingViewModel : Observable
     // A person whose free hour has ended is asked to sign in again from the page they are on,
     // while looking for a display or testing its link.
     public bool AsksToSignIn =>
-        current.Block == AccessBlock.TrialEnded
+        current.Block == AccessBlock.PictureTimeUsedUp
         && step is OnboardingStep.Connect or OnboardingStep.SpeedTest;
 
     public bool IsConnect => step == OnboardingStep.Connect && !AsksToSignIn;
@@ -443,7 +443,7 @@ public sealed class OnboardingViewModel : Observable
     // The camera step is offered only for a display that does not use a camera yet and has
     // one that is off or unavailable for a reason the person can fix.
     private bool CameraApplies() =>
-        current.Block != AccessBlock.TrialEnded
+        current.Block != AccessBlock.PictureTimeUsedUp
         && linkedId is { } display
         && !settings.Read(ComputerCamera.UsesCamera(display))
         && media.Cameras.Any(camera => camera.Display == display && !camera.IsTurnedOffOnDisplay

@@ -6,7 +6,8 @@ public sealed partial class PresentationShell
 {
 	/// <summary>
 	/// Opens the guided walk for a flow. Finishing it finishes setup; closing it, finished or not,
-	/// lets go of the held picture and ends any Pro tried during setup.
+	/// cancels a provider sign-in still waiting, lets go of the held picture and ends any Pro tried
+	/// during setup.
 	/// </summary>
 	private void OpenOnboarding(OnboardingFlow flow)
 	{
@@ -20,6 +21,7 @@ public sealed partial class PresentationShell
 		};
 		WindowSetup.WhenClosed(window, () =>
 		{
+			model.SignIn.CancelProvider();
 			model.ReleasePicture();
 			this.services.Account.OnboardingClosed();
 			this.onboarding = null;
