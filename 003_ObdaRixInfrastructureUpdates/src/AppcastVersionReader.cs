@@ -12,7 +12,7 @@ internal sealed class AppcastVersionReader(string appcastUrl, HttpClient http)
 {
     private static readonly XNamespace Sparkle = "http://www.andymatuschak.org/xml-namespaces/sparkle";
 
-    /// <summary>The newest Windows item's version as shown to people, or null when the feed cannot be read.</summary>
+    /// <summary>The newest Windows item's version as shown to people, or null when the feed cannot be read or has no Windows item.</summary>
     public string? Read()
     {
         try
@@ -39,6 +39,7 @@ internal sealed class AppcastVersionReader(string appcastUrl, HttpClient http)
             Version: (string?)entry.Item.Element(Sparkle + "version") ?? (string?)entry.Enclosure?.Attribute(Sparkle + "version"),
             Shown: (string?)entry.Item.Element(Sparkle + "shortVersionString") ?? (string?)entry.Enclosure?.Attribute(Sparkle + "shortVersionString")))
         .Where(entry => entry.Version is not null)
+        .DefaultIfEmpty()
         .MaxBy(entry => Version.TryParse(entry.Version, out var version) ? version : new Version()) is { Version: { } newest } found
             ? found.Shown ?? newest
             : null;

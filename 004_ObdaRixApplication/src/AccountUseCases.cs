@@ -132,8 +132,8 @@ public sealed partial class AccountUseCases : IAsyncDisposable
         ComputerStatusBoard board,
         Action<AccessBlock?, EntitlementSnapshot?, ProFeatureState> accountChanged)
     {
-        // The first evaluation is posted rather than run, so it happens on the mailbox thread
-        // after construction finishes.
+        // The first evaluation, and the background refresh of an account restored signed in, are
+        // posted rather than run, so they happen on the mailbox thread after construction finishes.
         this.mailbox = new SerialMailbox(log, null);
         this.timers = new MailboxTimers<AccountTimer>(clock, this.mailbox.Post);
         this.backend = backend;
@@ -147,6 +147,7 @@ public sealed partial class AccountUseCases : IAsyncDisposable
         // mailbox rather than handled on the raising thread.
         board.Changed += OnStatusChanged;
         this.mailbox.Post(Evaluate);
+        this.mailbox.Post(ScheduleRefresh);
     }
 
     /// <summary>The device limit behind the last sign-out, or <c>null</c> when none caused it.</summary>

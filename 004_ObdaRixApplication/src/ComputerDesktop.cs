@@ -119,7 +119,7 @@ public sealed partial class ComputerDesktop : IDesktopInputListener, IAsyncDispo
         lastUsed = chosen;
 
         // The request is sent before the deadline is armed. If the target is no longer in peers,
-        // nothing is sent and the timer alone ends the attempt as NoAnswer.
+        // nothing is sent and the timer alone ends the attempt as NotFound.
         Tell(true);
         timers.Arm(DesktopTimer.Answer, AnswerDeadline, () => Refused(DesktopControlStartOutcome.NotFound, "no answer"));
     });

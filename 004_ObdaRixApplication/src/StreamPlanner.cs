@@ -127,8 +127,8 @@ internal static class StreamPlanner
         {
             return null;
         }
-        // Full colour tries the 10-bit layout first and falls back to 8-bit BGRA; without full
-        // colour only BGRA is tried.
+        // Raw frames go as 8-bit BGRA, with full colour or without: there is no 10-bit layout to
+        // try first.
         var format = (inputs.FullColour
                 ? inputs.Display.Format(CodecKind.Raw, PixelLayout.Bgra)
                 : null)

@@ -2,22 +2,25 @@ using ObdaRix.Domain;
 
 namespace ObdaRix.Application;
 
-/// <summary>The saved workspaces, kept in the settings under <see cref="Saved"/>, at most one per number.</summary>
+/// <summary>
+/// The saved workspaces, at most one per number, kept in the settings under <see cref="Saved"/> in
+/// their saved form, <see cref="SavedWorkspaces"/>: a damaged file, or one of another schema, holds none.
+/// </summary>
 internal sealed class WorkspaceStore(ISettingsStore settings)
 {
-    public static readonly SettingKey<List<Workspace>> Saved = new("workspaces.saved", []);
+    public static readonly SettingKey<string> Saved = new("workspaces.saved", SavedWorkspaces.None.ToJson());
 
     /// <summary>Every saved workspace, in number order.</summary>
-    public IReadOnlyList<Workspace> All => [.. settings.Read(Saved).OrderBy(workspace => workspace.Number.Value)];
+    public IReadOnlyList<Workspace> All => [.. Kept().OrderBy(workspace => workspace.Number.Value)];
 
-    public Workspace? Find(WorkspaceNumber number) => settings.Read(Saved).FirstOrDefault(workspace => workspace.Number == number);
+    public Workspace? Find(WorkspaceNumber number) => Kept().FirstOrDefault(workspace => workspace.Number == number);
 
     /// <summary>Saves the workspace under its number, replacing any there; true when the number was free.</summary>
     public bool Save(Workspace workspace)
     {
-        var saved = settings.Read(Saved);
+        var saved = Kept();
         var isNew = saved.All(kept => kept.Number != workspace.Number);
-        settings.Write(Saved, [.. saved.Where(kept => kept.Number != workspace.Number), workspace]);
+        Keep([.. saved.Where(kept => kept.Number != workspace.Number), workspace]);
         return isNew;
     }
 
@@ -27,9 +30,9 @@ internal sealed class WorkspaceStore(ISettingsStore settings)
     /// </summary>
     public bool Edit(WorkspaceNumber number, string name, WorkspaceNumber newNumber, IReadOnlyList<SavedWindow> windows)
     {
-        var saved = settings.Read(Saved);
+        var saved = Kept();
         if (saved.All(kept => kept.Number != number)) return false;
-        settings.Write(Saved, [.. saved.Select(kept =>
+        Keep([.. saved.Select(kept =>
             kept.Number == number ? new Workspace(newNumber, name, windows)
             : kept.Number == newNumber ? kept with { Number = number }
             : kept)]);
@@ -39,9 +42,14 @@ internal sealed class WorkspaceStore(ISettingsStore settings)
     /// <summary>False when nothing was saved at <paramref name="number"/>.</summary>
     public bool Delete(WorkspaceNumber number)
     {
-        var saved = settings.Read(Saved);
+        var saved = Kept();
         if (saved.All(kept => kept.Number != number)) return false;
-        settings.Write(Saved, [.. saved.Where(kept => kept.Number != number)]);
+        Keep([.. saved.Where(kept => kept.Number != number)]);
         return true;
     }
+
+    private IReadOnlyList<Workspace> Kept() => SavedWorkspaces.Read(settings.Read(Saved)).Workspaces;
+
+    private void Keep(IReadOnlyList<Workspace> workspaces) =>
+        settings.Write(Saved, new SavedWorkspaces(SavedWorkspaces.CurrentSchema, workspaces).ToJson());
 }

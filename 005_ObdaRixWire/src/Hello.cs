@@ -20,7 +20,7 @@ namespace ObdaRix.Wire;
 /// <param name="Compression">On a tiled format, the compression retained tiles need; absent means none.</param>
 /// <param name="Layer">On a layer format only, true when the display also holds the rest of the frame.</param>
 /// <param name="Full">True when the display also holds the layer the frames are relative to.</param>
-/// <param name="ComposeRate">On a layer-and-full pairing only, the frame rate the full member steps at while
+/// <param name="ComposeRate">On a layer-and-full pairing only, how fast the full member composes tiles while
 /// its layer is open, in bytes a second.</param>
 public sealed partial record FormatOffer(string Codec, string Layout, long? MaximumWidth = null,
   long? MaximumHeight = null, long? MaximumFrameRate = null, long? MaximumPixelRate = null,

@@ -43,7 +43,7 @@ public sealed class AccessViewModel : Observable
     public bool IsPaywall => block == AccessBlock.TrialEnded;
     public bool IsLicenceCheck => block == AccessBlock.VerificationRequired;
     /// <summary>
-    /// Any other block, including NoHourLeft and SignInRequired, shows sign-in.
+    /// Any other block, including PictureTimeUsedUp and SignedOut, shows sign-in.
     /// </summary>
     public bool IsSignIn => !IsPaywall && !IsLicenceCheck;
 

@@ -150,6 +150,7 @@ public sealed partial class ToolboxSettingsViewModel : Observable
     public void SettingsWereReset()
     {
         actions.SettingsWereReset();
+        actions.Workspaces.SettingsWereReset();
         Files.SettingsWereReset();
         Screenshots.SettingsWereReset();
         Refresh();

@@ -157,5 +157,7 @@ internal sealed partial class Composition
         power = new PowerNotifications(OnSleep, OnWake, OnSessionEnding, new RestartSignal(log), log);
         consoleNotifications = new ConsoleNotifications(sessions.ConsoleChanged, clock, log);
         network = new NetworkReturns(account.RefreshIfStale);
+        // A snapshot restored from an earlier run is asked about again when it is already stale.
+        account.RefreshIfStale();
     }
 }

@@ -76,6 +76,7 @@ internal sealed class BackendCallException : Exception
         BackendFailure.WrongCode => SignInFailure.WrongCode,
         BackendFailure.CodeExpired => SignInFailure.CodeExpired,
         BackendFailure.TooManyAttempts => SignInFailure.TooManyAttempts,
+        BackendFailure.ServiceUnavailable => SignInFailure.ServiceUnavailable,
         BackendFailure.ProviderRejected => SignInFailure.ProviderFailed,
         BackendFailure.InvalidRequest or BackendFailure.SessionInvalid when provider => SignInFailure.ProviderFailed,
         _ => SignInFailure.ProviderFailed,

@@ -7,6 +7,7 @@ namespace ObdaRix.Infrastructure.Driver.Native;
 /// </summary>
 static class DriverContract
 {
+    /// <summary>A placeholder: replace it with the interface class GUID the real driver registers.</summary>
     public static readonly Guid InterfaceGuid = new("5B8D4E9A-3C21-4F6B-9E7D-0A1C2B3D4E5F");
 
     /// <summary>Major version in the upper 16 bits, minor in the lower.</summary>

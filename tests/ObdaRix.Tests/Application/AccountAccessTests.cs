@@ -73,6 +73,18 @@ public sealed class AccountAccessTests
         Assert.Equal(asks ? [EntitlementRequest.Fetch] : [], account.Backend.Refreshes);
     }
 
+    [Theory]
+    [InlineData(true)]
+    [InlineData(false)]
+    public void Job36_an_account_restored_signed_in_is_asked_again_a_day_after_launch(bool signedIn)
+    {
+        var account = new Account(backend => backend.IsSignedIn = signedIn);
+
+        account.Clock.Advance(AccountUseCases.BackgroundRefreshInterval);
+
+        Assert.Equal(signedIn ? [EntitlementRequest.Fetch] : [], account.Backend.Refreshes);
+    }
+
     [Fact]
     public void Job33_signing_in_with_an_emailed_code_lifts_the_sign_in_block_and_signing_out_brings_it_back()
     {

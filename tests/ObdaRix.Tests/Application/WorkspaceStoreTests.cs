@@ -12,9 +12,9 @@ public sealed class WorkspaceStoreTests
     private static readonly SavedWindow Window = new(new SavedApp(null, @"C:\Tools\notes.exe", "notes.exe", "Notes"),
         "Notes", new SavedScreen("1", "Built-in"), new UnitRect(0, 0, 0.5, 1), SavedWindowState.Normal);
 
-    private static WorkspaceFeatures Features() => new(new WorkspacePorts(Fakes.Null<IWindowHotKeys>(),
+    private static WorkspaceFeatures Features(Fakes.Settings? settings = null) => new(new WorkspacePorts(Fakes.Null<IWindowHotKeys>(),
         Fakes.Null<IWorkspaceWindows>(), Fakes.Null<IAppLauncher>(), _ => null, Fakes.Null<IErrorSound>(),
-        new Fakes.Settings(), new Fakes.Clock(), Fakes.Null<IAnalyticsRecorder>(), Fakes.Null<ILog>()), new ComputerStatusBoard());
+        settings ?? new Fakes.Settings(), new Fakes.Clock(), Fakes.Null<IAnalyticsRecorder>(), Fakes.Null<ILog>()), new ComputerStatusBoard());
 
     [Fact]
     public void Editing_onto_a_taken_number_swaps_the_two_and_keeps_number_order()
@@ -27,6 +27,20 @@ public sealed class WorkspaceStoreTests
 
         Assert.Equal([(1, "Writing", 2), (2, "Mail", 1)],
             features.State.Workspaces.Select(saved => (saved.Number.Value, saved.Name, saved.Windows.Count)));
+    }
+
+    [Fact]
+    public void Job31_a_saved_file_of_another_schema_reads_as_no_workspaces()
+    {
+        var settings = new Fakes.Settings();
+        var features = Features(settings);
+        features.Save(One, "Mail", [Window]);
+        Assert.Single(features.State.Workspaces);
+
+        var saved = (string)settings.Values["workspaces.saved"]!;
+        settings.Values["workspaces.saved"] = saved.Replace($"\"schemaVersion\":{SavedWorkspaces.CurrentSchema}", "\"schemaVersion\":99");
+
+        Assert.Empty(features.State.Workspaces);
     }
 
     [Fact]

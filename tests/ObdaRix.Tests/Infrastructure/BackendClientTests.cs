@@ -13,6 +13,7 @@ public sealed class BackendClientTests
     [InlineData(400, """{"error":"invalid_email"}""", SignInFailure.NotAnEmail, 0)]
     [InlineData(429, """{"error":"too_many_requests","retryAfterSeconds":30}""", SignInFailure.TooManyAttempts, 30)]
     [InlineData(401, """{"error":"code_invalid"}""", SignInFailure.WrongCode, 0)]
+    [InlineData(503, """{"error":"service_unavailable"}""", SignInFailure.ServiceUnavailable, 0)]
     public async Task AnErrorAnswerBecomesTheRefusalTheSignInScreenShows(int status, string answer, SignInFailure failure, int retryAfter)
     {
         using var server = new LocalServer((status, answer));
