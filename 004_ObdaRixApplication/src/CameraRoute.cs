@@ -174,7 +174,7 @@ public abstract record CameraFact
     /// </summary>
     internal static CameraFact? Of(CameraRoute? route, bool isOn) => (route, isOn) switch
     {
-        ({ Connection: null }, _) => new NotConnected(),
+        (null or { Connection: null }, _) => new NotConnected(),
         ({ UnavailableCause: { } cause }, _) => new Unavailable(cause),
         ({ State: null }, _) => null,
         (_, false) => new Off(),
