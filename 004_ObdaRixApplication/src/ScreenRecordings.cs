@@ -126,6 +126,12 @@ public sealed class ScreenRecordings
             log.Write(LogLevel.Warning, LogCategory, "recording did not start: " + e.Message);
             return false;
         }
+        catch
+        {
+            IsRecording = false;
+            files.Delete(scratch);
+            throw;
+        }
 
         log.Write(LogLevel.Info, LogCategory,
             $"recording {(window.HasValue ? "a window" : "an area")} at {request.Plan.Output.Width}x{request.Plan.Output.Height} up to {request.Plan.Rate.FramesPerSecond} fps, {options.Format}, sound {audio}" + (microphoneId == null ? "" : " from a chosen microphone"));

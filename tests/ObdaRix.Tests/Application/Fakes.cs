@@ -548,7 +548,8 @@ internal static class Fakes
         public event Action<string>? Stopped { add { } remove { } }
         public event Action? Changed { add { } remove { } }
         public bool IsMicrophoneAllowed() => true;
-        public Task StartAsync(RecordingRequest request, CancellationToken cancellation) { Started = request; return Task.CompletedTask; }
+        public Exception? StartFailure { get; set; }
+        public Task StartAsync(RecordingRequest request, CancellationToken cancellation) { Started = request; return StartFailure is null ? Task.CompletedTask : Task.FromException(StartFailure); }
         public void Pause() => Steps.Add("pause");
         public void Resume() => Steps.Add("resume");
         public Task<RecordingResult> StopAsync() => Task.FromResult(new RecordingResult(Started!.File, Length, new ByteCount(1_000_000), null));

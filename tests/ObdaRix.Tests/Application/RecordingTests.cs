@@ -35,6 +35,19 @@ public sealed class RecordingTests
         Assert.False(recordings.IsRecording);
     }
 
+    [Fact]
+    public void Job26_a_recorder_that_fails_to_start_leaves_no_scratch_file_and_a_later_start_goes_ahead()
+    {
+        var (recordings, recorder) = Recordings();
+        recorder.StartFailure = new IOException("the file is locked");
+
+        Assert.Throws<IOException>(() => recordings.StartAsync(Area, WithSound).GetAwaiter().GetResult());
+        recorder.StartFailure = null;
+
+        Assert.Equal([recorder.Started!.File], recorder.Deleted);
+        Assert.True(recordings.StartAsync(Area, WithSound).Result);
+    }
+
     [Theory]
     [InlineData(0, 12, Videos, false, @"move C:\Temp\take.mp4 C:\Videos\Clip.mp4")]
     [InlineData(2, 10, Videos, false, @"trim C:\Temp\take.mp4 2-10 C:\Videos\Clip.mp4")]
