@@ -18,16 +18,16 @@ internal sealed partial class FieldCheck
     public string Unrecognised(string key, string stated)
         => throw new FieldFault(ControlFault.UnsupportedValue, stated);
 
-    /// <summary>Lists a field the event calls for when the sample lacks it.</summary>
+    /// <summary>Lists a field the event does not carry when the sample has it.</summary>
     public void Absent<T>(T? value, string key, string stated)
     {
-        if (value is null)
+        if (value is not null)
             Listed.Add($"{key} ({stated})");
     }
 
     /// <summary><see cref="ControlFault.InvalidField"/> when a field the event calls for is
     /// missing.</summary>
-    public static void Required(string? value, string key, string stated)
+    public static void Required<T>(T? value, string key, string stated)
     {
         if (value is null)
             throw new FieldFault(ControlFault.InvalidField, $"{key} ({stated})");

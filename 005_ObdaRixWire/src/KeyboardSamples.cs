@@ -33,7 +33,7 @@ public sealed partial record KeySample(string Event, long? Usage, string[]? Modi
         {
             case KeyEvent.Down:
             case KeyEvent.Up:
-                check.Absent(Usage, $"{prefix}usage", $"{prefix}event is {Event}");
+                FieldCheck.Required(Usage, $"{prefix}usage", $"{prefix}event is {Event}");
                 break;
 
             // Only "text" reaches here, as unknown events returned above.

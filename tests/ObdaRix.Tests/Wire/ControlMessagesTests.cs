@@ -117,6 +117,7 @@ public sealed class ControlMessagesTests
     [InlineData(47, """{"addresses":["AA:BB:CC:DD:EE:FF"]}""", ControlFault.OutOfRange)]
     [InlineData(48, """{}""", ControlFault.InvalidField)]
     [InlineData(44, """{"keyboardEvents":[{"event":"tap","time":1}]}""", ControlFault.UnsupportedValue)]
+    [InlineData(44, """{"keyboardEvents":[{"event":"down","time":1}]}""", ControlFault.InvalidField)]
     [InlineData(260, """{"access":"allowed"}""", ControlFault.InvalidField)]
     public void AMessageThatCannotBeReadIsRefused(int kind, string body, ControlFault fault)
     {
