@@ -103,6 +103,11 @@ public sealed class DriverConnection : IDisposable
     // Unregistering first makes Free the last word: no arrival can be in flight or begin afterwards.
     public void Dispose()
     {
+        lock (gate)
+        {
+            if (disposed) return;
+            disposed = true;
+        }
         if (arrivalNotification != 0)
         {
             Win32.UnregisterNotification(arrivalNotification);
