@@ -100,7 +100,7 @@ public sealed class DesktopInputRouter
         return forwardedKeys.Add(usage) ? Press(new DesktopInputEvent.KeyDown(usage, Forwarded())) : DesktopRoute.Dropped;
     }
 
-    /// <returns>Forwarded only when the key was swallowed here and its down event crossed.</returns>
+    /// <returns>Forwarded only when the key's down event crossed.</returns>
     private DesktopRoute KeyUp(ushort usage, bool isSwallowed)
     {
         if (usage is CapsLockUsage)
@@ -120,9 +120,9 @@ public sealed class DesktopInputRouter
             heldAtStart &= ~Bits(usage).Shortcut;
         }
 
-        // A release crosses only if its down crossed; an unswallowed release is dropped but the
-        // key stays in the forwarded set.
-        return isSwallowed && forwardedKeys.Remove(usage) ? Forward(new DesktopInputEvent.KeyUp(usage, Forwarded())) : DesktopRoute.Dropped;
+        // A release crosses only if its down crossed, swallowed or not, and it always leaves the
+        // forwarded set.
+        return forwardedKeys.Remove(usage) ? Forward(new DesktopInputEvent.KeyUp(usage, Forwarded())) : DesktopRoute.Dropped;
     }
 
     private DesktopRoute Moved(DesktopPoint point)
