@@ -45,7 +45,7 @@ public readonly record struct MarkMetrics(
             : (Anchors[1], Anchors[2]);
         // For stroke 5: t = (5 - 4) / (7 - 4) = 1/3, so text = round(20 + 12/3) = 24 and block =
         // round(18 + 8/3) = 21.
-        var t = (stroke - lower.Stroke) / (upper.Stroke - lower.Stroke);
+        var t = Math.Clamp((stroke - lower.Stroke) / (upper.Stroke - lower.Stroke), 0.0, 1.0);
 
         // Rounding uses banker's rounding, so a midpoint such as 22.5 goes to 22.
         double Along(double from, double to) => Math.Round(from + (to - from) * t);
