@@ -23,8 +23,8 @@ public sealed record SavedApp(
             return string.Equals(identity, other.AppUserModelId, StringComparison.OrdinalIgnoreCase);
 
         // Either the full path or the file name alone matching is enough, so the same exe in two
-        // folders counts as the same app; two nulls also compare equal.
-        return string.Equals(ExePath, other.ExePath, StringComparison.OrdinalIgnoreCase)
+        // folders counts as the same app; a missing path matches nothing, while two null file names compare equal.
+        return (ExePath is not null && string.Equals(ExePath, other.ExePath, StringComparison.OrdinalIgnoreCase))
             || string.Equals(ExeFileName, other.ExeFileName, StringComparison.OrdinalIgnoreCase);
     }
 

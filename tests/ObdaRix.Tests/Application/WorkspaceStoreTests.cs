@@ -88,6 +88,16 @@ public sealed class WorkspaceStoreTests
     }
 
     [Fact]
+    public void A_window_of_another_app_whose_path_is_unknown_as_well_is_not_taken_for_the_saved_app()
+    {
+        var mail = new SavedApp(null, null, "mail.exe", "Mail");
+        var rig = Opened([Spot(mail, "Inbox", 0)], Open(1, new SavedApp(null, null, "game.exe", "Game"), "Inbox"));
+
+        Assert.Equal([mail], rig.WorkspaceDesk.Launched);
+        Assert.DoesNotContain(1, rig.WorkspaceDesk.Placed.Keys);
+    }
+
+    [Fact]
     public void An_app_that_is_not_installed_and_File_Explorer_are_not_started_and_leave_the_workspace_partial()
     {
         var explorer = new SavedApp(null, @"C:\Windows\explorer.exe", "explorer.exe", "File Explorer");
