@@ -102,7 +102,7 @@ public sealed class DisplayItem : Observable
     public bool IsConnected { get => isConnected; private set => Set(ref isConnected, value); }
     public bool IsTrying { get => isTrying; private set => Set(ref isTrying, value); }
     public bool CanConnect { get => canConnect; private set => Set(ref canConnect, value); }
-    public bool IsStartFailed { get; private set; }
+    public bool IsStartFailed { get => isStartFailed; private set => Set(ref isStartFailed, value); }
     public bool NeedsTrust { get => needsTrust; private set => Set(ref needsTrust, value); }
     public bool OffersContinueOverNetwork
     {
@@ -423,7 +423,7 @@ public sealed class DisplayItem : Observable
     bool isConnected, isTrying, needsTrust, needsAttention, offersSignIn;
     bool offersContinueOverNetwork, showsProgress, hasQuality, hasTestResult;
     DisplayDevice device;
-    bool canChangeBrightness;
+    bool canChangeBrightness, isStartFailed;
     bool wifiStutters, offersCable;
     double brightness;
     string compactLine = "", statisticsLine = "";
