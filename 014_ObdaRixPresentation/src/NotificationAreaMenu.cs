@@ -355,7 +355,7 @@ namespace ObdaRix.Presentation
                 }
                 // Only tests started here are remembered, so verdicts of tests started elsewhere
                 // never appear in this menu.
-                menu.Items.Add(this.Live(NativeMenu.Item(this.words.Shell.TestConnection, () => { this.testedFromMenu.Add(display.Id); display.TestConnection(); }), item => item.IsEnabled = display.CanTest));
+                menu.Items.Add(this.Live(NativeMenu.Item(this.words.Shell.TestConnection, () => { this.testedFromMenu.Add(display.Id); this.verdictsShown.Remove(display.Id); display.TestConnection(); }), item => item.IsEnabled = display.CanTest));
             }
             return menu;
         }
