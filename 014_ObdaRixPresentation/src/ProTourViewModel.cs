@@ -85,7 +85,7 @@ public sealed partial class ProTourViewModel : Observable
             if (Set(ref filesOn, value))
             {
                 actions.Files.SetOn(value);
-                Raise(nameof(OffersFilesTurnOn));
+                Raise(nameof(FilesChoice), nameof(OffersFilesTurnOn));
                 ShowFilesLines();
             }
         }
@@ -203,7 +203,7 @@ public sealed partial class ProTourViewModel : Observable
         // The backing field is set directly so the action layer is not written back. The stored
         // switch state is only mirrored.
         Set(ref filesOn, actions.Files.IsOn(), nameof(FilesOn));
-        Raise(nameof(OffersFilesTurnOn));
+        Raise(nameof(FilesChoice), nameof(OffersFilesTurnOn));
         ShowFilesLines();
     }
 
