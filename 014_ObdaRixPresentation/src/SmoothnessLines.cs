@@ -72,7 +72,7 @@ public sealed class SmoothnessLines
 
         // Drawn only from the stored result and the given `now`, so redrawing the same state gives
         // the same card; only the warning flag depends on the verdict, set only for DoesNotHold.
-        if (state is SmoothnessCheckState.Finished { Result: var result })
+        if (state is SmoothnessCheckState.Finished { Result: var result } && checkingOther is null)
         {
             // Always on its showing, so each check's is what is read: the
             // verdict is not re-made at the time the card is drawn from, which
