@@ -101,8 +101,15 @@ public sealed partial class TransfersWindow : Window
     /// <summary>
     /// Adjusts the size as rows come and go.
     /// </summary>
-    private void OnRowsChanged(object? sender, NotifyCollectionChangedEventArgs args) =>
-        Place();
+    private void OnRowsChanged(object? sender, NotifyCollectionChangedEventArgs args)
+    {
+        // Before the content has loaded, the Loaded handler places the window for the rows there
+        // are by then.
+        if (isPlaced)
+        {
+            Place();
+        }
+    }
 
     /// <summary>
     /// Sizes the window for its rows and, the first time, moves it to its
