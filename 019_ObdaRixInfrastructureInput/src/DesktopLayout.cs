@@ -92,7 +92,7 @@ public sealed partial class DesktopLayout : IDesktopLayout, IMonitorBounds
                     || Extend(output, tried, (all, _) => Joined(all, output), paths => OnDesktop(output));
             }
 
-            return false;
+            return true;
         }
     }
 
