@@ -5,7 +5,7 @@ using System.Xml.Linq;
 namespace ObdaRix.Tests.Text;
 
 /// <summary>
-/// The words live in 014_ObdaRixPresentation/Strings/en-US: keys starting "win." in Windows.resw, the rest in
+/// The words live in ObdaRix.Presentation/Strings/en-US: keys starting "win." in Windows.resw, the rest in
 /// Resources.resw, each under its dotted key as the data name. The keys asked for are read off the source: every
 /// dotted key literal in the Text classes, catalogue lookups and x:Uid in Presentation and App, plural keys as
 /// "_one"/"_other", acknowledgement notices, and keys built from a Domain enum or the swatch names.
@@ -14,8 +14,8 @@ public sealed class ResourceKeysTests
 {
     private static readonly string Root = FindRoot(AppContext.BaseDirectory);
     private static readonly Regex Key = new(@"""([a-z][A-Za-z0-9]*(?:\.[A-Za-z0-9]+)+)""");
-    private static readonly string[] TextFiles = Sources("012_ObdaRixText", "*.cs");
-    private static readonly string[] UiFiles = [.. Sources("014_ObdaRixPresentation", "*.cs"), .. Sources("016_ObdaRixApp", "*.cs")];
+    private static readonly string[] TextFiles = Sources("ObdaRix.Text", "*.cs");
+    private static readonly string[] UiFiles = [.. Sources("ObdaRix.Presentation", "*.cs"), .. Sources("ObdaRix.App", "*.cs")];
     private static readonly Dictionary<string, string> Words = Resw("Resources").Concat(Resw("Windows"))
         .ToDictionary(pair => pair.Key, pair => pair.Value, StringComparer.OrdinalIgnoreCase);
 
@@ -23,7 +23,7 @@ public sealed class ResourceKeysTests
     public void EveryAskedKeyIsThereAndInTheRightFile()
     {
         var (asked, _) = Asked();
-        var uids = Sources("014_ObdaRixPresentation", "*.xaml").Concat(Sources("016_ObdaRixApp", "*.xaml"))
+        var uids = Sources("ObdaRix.Presentation", "*.xaml").Concat(Sources("ObdaRix.App", "*.xaml"))
             .SelectMany(xaml => Regex.Matches(xaml, @"x:Uid=""/?([^""]+)""").Select(match => match.Groups[1].Value));
 
         var missing = asked.Where(key => !Words.ContainsKey(key)).Order().ToList();
@@ -96,7 +96,7 @@ public sealed class ResourceKeysTests
     /// the Domain enum that the hole's parameter is declared as.</summary>
     private static IEnumerable<string> Names(string source, string hole)
     {
-        var domain = string.Join("\n", Sources("010_ObdaRixDomain", "*.cs"));
+        var domain = string.Join("\n", Sources("ObdaRix.Domain", "*.cs"));
         if (hole.StartsWith("MarkColour.SwatchName(", StringComparison.Ordinal))
             return Regex.Matches(domain, @"\(\s*""([a-z]+)"",\s*new\(").Select(match => CultureInfo.InvariantCulture.TextInfo.ToTitleCase(match.Groups[1].Value));
         var type = Regex.Match(source, @"\b(\w+)\s+" + Regex.Escape(hole) + @"\s*[,)]").Groups[1].Value;
@@ -127,7 +127,7 @@ public sealed class ResourceKeysTests
     }
 
     private static Dictionary<string, string> Resw(string map) =>
-        XDocument.Load(Path.Combine(Root, "014_ObdaRixPresentation", "Strings", "en-US", map + ".resw")).Root!
+        XDocument.Load(Path.Combine(Root, "ObdaRix.Presentation", "Strings", "en-US", map + ".resw")).Root!
             .Elements("data").ToDictionary(data => (string)data.Attribute("name")!, data => (string?)data.Element("value") ?? "");
 
     /// <summary>The files of a folder's src, with comments and #if false blocks taken out.</summary>
