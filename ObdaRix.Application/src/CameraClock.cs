@@ -5,7 +5,7 @@ using ObdaRix.Wire;
 namespace ObdaRix.Application;
 
 /// <summary>
-/// The camera's clock, kept by whatever is following one (§10.5).
+/// The camera's clock, kept by whatever is following one.
 /// </summary>
 internal sealed class CameraClock
 {
@@ -28,7 +28,7 @@ internal sealed class CameraClock
     /// The next question to send this link, concerning the instant it is sent at. The
     /// number is how its answer is recognised when it comes back; <see cref="Echoed"/>
     /// refuses anything this no longer holds rather than guessing, because a guess here
-    /// is a mix of two clocks (§10.5).
+    /// is a mix of two clocks.
     /// </summary>
     public TimeProbe Probe(MonotonicInstant now)
     {
@@ -44,7 +44,7 @@ internal sealed class CameraClock
     }
 
     /// <summary>Was this reply to ours made of moments we can still hold? Only then may it
-    /// change the estimate (§10.5).</summary>
+    /// change the estimate.</summary>
     public bool Echoed(TimeReply reply, MonotonicInstant receivedAt)
     {
         // A reply counts only if both its number and its send time match a probe still held;

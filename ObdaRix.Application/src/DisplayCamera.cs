@@ -5,7 +5,7 @@ namespace ObdaRix.Application;
 /// <summary>
 /// The camera a display session results from, its settings, and whether it is turned off on the display.
 ///
-/// Display is which display (§10.1) the result belongs to — the camera's session is whoever
+/// Display is which display the result belongs to — the camera's session is whoever
 /// it is following, which on an in-place recording is not the display the result should be
 /// judged against.
 /// </summary>

@@ -15,7 +15,7 @@ namespace ObdaRix.Application;
 /// recorder left it until something saves or discards it.
 ///
 /// A chosen folder, a name and a shorter length each cost no more than a move or a cut
-/// at that moment (#107). Leaving the folder asked for is said so (#204), where hiding it
+/// at that moment. Leaving the folder asked for is said so, where hiding it
 /// would put the file somewhere unexpected.
 /// </summary>
 public sealed class ScreenRecordings
@@ -39,7 +39,7 @@ public sealed class ScreenRecordings
         this.defaultFolder = defaultFolder;
         this.log = log;
 
-        // #226 — the recorder can end a recording before the user pressed stop; the
+        // The recorder can end a recording before the user pressed stop; the
         // reason is logged and subscribers are told.
         recorder.Stopped += reason =>
         {
@@ -50,18 +50,18 @@ public sealed class ScreenRecordings
     }
 
     /// <summary>
-    /// A recording that ended on its own rather than being stopped (#226). From the
+    /// A recording that ended on its own rather than being stopped. From the
     /// recorder's own thread, so a subscriber hands the work to the UI thread itself.
     /// </summary>
     public event Action? EndedBySystem;
 
-    /// <summary>Whether a recording may use the microphone (#268).</summary>
+    /// <summary>Whether a recording may use the microphone.</summary>
     public bool MicrophoneAllowed() => recorder.IsMicrophoneAllowed();
 
-    /// <summary>The microphones there are to choose from (#268).</summary>
+    /// <summary>The microphones there are to choose from.</summary>
     public IReadOnlyList<MicrophoneSource> Microphones() => microphones.Sources();
 
-    /// <summary>Fires when the set of microphones changes (#268).</summary>
+    /// <summary>Fires when the set of microphones changes.</summary>
     public event Action? MicrophonesChanged
     {
         // Handlers are attached straight to the microphone list, so they fire on whatever thread
@@ -75,7 +75,7 @@ public sealed class ScreenRecordings
 
     /// <summary>
     /// Starts recording <paramref name="area"/> — or <paramref name="window"/>'s own
-    /// surface (#97) — at the resolution <see cref="RecordingPlan"/> picks for it.
+    /// surface — at the resolution <see cref="RecordingPlan"/> picks for it.
     /// </summary>
     public async Task<bool> StartAsync(DesktopRect area, RecordingOptions options, nint? window = null)
     {
@@ -90,7 +90,7 @@ public sealed class ScreenRecordings
         // its own scratch name, and a leftover file is never overwritten.
         var scratch = files.Scratch($"{Guid.NewGuid():N}.mp4");
 
-        // Which sound goes into the file — the machine's, the user's own, or both (#16).
+        // Which sound goes into the file — the machine's, the user's own, or both.
         var audio = options.Audio;
         var micWanted = audio is RecordingAudio.Microphone or RecordingAudio.Both;
         // A microphone id is passed on only when sound from the microphone is wanted and the id is
@@ -118,7 +118,7 @@ public sealed class ScreenRecordings
         }
         catch (InvalidOperationException e)
         {
-            // #121 — an area that has nothing behind it.
+            // An area that has nothing behind it.
             IsRecording = false;
             // A start that failed leaves no recording to save or discard, so its scratch file is
             // removed here rather than left behind.
@@ -138,7 +138,7 @@ public sealed class ScreenRecordings
         return true;
     }
 
-    /// <summary>Stops for a while without ending the recording (#86).</summary>
+    /// <summary>Stops for a while without ending the recording.</summary>
     public void Pause()
     {
         // Pausing when nothing is recording, or pausing twice, does nothing and writes no log
@@ -207,7 +207,7 @@ public sealed class ScreenRecordings
 
     /// <summary>
     /// Saves the part the user kept, as an animated GIF, with a progress fraction for the
-    /// save's own window (#206/#207).
+    /// save's own window.
     /// </summary>
     public async Task<SavedRecording> SaveGifAsync(RecordingResult recording, ClipRange range,
         string? folder, string? name, IProgress<double>? progress, CancellationToken cancellation)
@@ -221,7 +221,7 @@ public sealed class ScreenRecordings
 
     /// <summary>
     /// Writes the part the user kept to a scratch file in the chosen format, for a
-    /// preview or a clipboard copy (#95). <see cref="DeleteCopy"/> throws it away.
+    /// preview or a clipboard copy. <see cref="DeleteCopy"/> throws it away.
     /// </summary>
     public async Task<string> CopyAsync(RecordingResult recording, ClipRange range, RecordingFormat format,
         string name, CancellationToken cancellation)
@@ -253,7 +253,7 @@ public sealed class ScreenRecordings
 
     /// <summary>
     /// Stops and saves the recording somewhere that outlives the process, for a quit that
-    /// does not stop for questions — a shortcut or a close button (#160).
+    /// does not stop for questions — a shortcut or a close button.
     ///
     /// When nothing was recording this is a no-op. The file lands in the given folder
     /// rather than being left in the scratch directory.
@@ -290,7 +290,7 @@ public sealed class ScreenRecordings
     public void Discard(RecordingResult recording) => files.Delete(recording.File);
 
     /// <summary>
-    /// Throws away the file a preview or a clipboard copy wrote (#95) — once it has been
+    /// Throws away the file a preview or a clipboard copy wrote — once it has been
     /// played back, and once it has been placed on the clipboard.
     /// </summary>
     public void DeleteCopy(string file) => files.Delete(file);
@@ -315,7 +315,7 @@ public sealed class ScreenRecordings
 public static class SaveLocation
 {
     /// <summary>
-    /// The folder a save uses, and whether it is not the one that was asked for (#204).
+    /// The folder a save uses, and whether it is not the one that was asked for.
     ///
     /// The save still happens in the fallback folder — abandoning a recording the user
     /// asked for would be the larger failure.

@@ -1,7 +1,7 @@
 namespace ObdaRix.Domain;
 
 /// <summary>
-/// Whether a link of a given kind may carry IPv4 (PLAN.md §Production hardening — IPv6, item 2).
+/// Whether a link of a given kind may carry IPv4.
 ///
 /// Only Wi-Fi and Ethernet links carry IPv4; every other kind, including an unknown one, does not.
 /// </summary>

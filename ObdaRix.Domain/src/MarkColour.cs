@@ -25,5 +25,5 @@ public readonly record struct MarkRgb(byte R, byte G, byte B)
     }
 }
 
-/// <summary>One body's colour and how much of it a mark draws with (IDEA.md: "Colour").</summary>
+/// <summary>One body's colour and how much of it a mark draws with.</summary>
 public readonly record struct MarkContrast(MarkRgb Colour, double Opacity);

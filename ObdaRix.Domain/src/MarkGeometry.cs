@@ -14,7 +14,7 @@ public static class MarkGeometry
     /// <summary>How close, in image pixels, a pointer must come to a mark's outline to pick it.</summary>
     public const float HitTolerance = 4;
 
-    /// <summary>The interval between pencil points, in image pixels (IDEA.md: "smoothed so it does not trail the pointer").</summary>
+    /// <summary>The interval between pencil points, in image pixels.</summary>
     public const float PencilSpacing = 2;
 
     /// <summary>
@@ -204,7 +204,7 @@ public static class MarkGeometry
         }
     }
 
-    /// <summary>The mark a click lands on, the topmost being the last drawn (IDEA.md: newest on top).</summary>
+    /// <summary>The mark a click lands on, the topmost being the last drawn.</summary>
     public static Mark? TopmostAt(IReadOnlyList<Mark> marks, Vector2 point) =>
         marks.LastOrDefault(mark => Hits(mark, point));
 
@@ -245,7 +245,7 @@ public static class MarkGeometry
     /// <summary>The mark <paramref name="mark"/> becomes while its <paramref name="handle"/> is dragged to <paramref name="to"/>.</summary>
     /// <remarks>
     /// An endpoint drags alone, the other staying put, with shift holding the
-    /// 45 degree axis off it (IDEA.md: "drag a handle"); a corner holds the
+    /// 45 degree axis off it; a corner holds the
     /// opposite one, with shift holding its square.
     /// </remarks>
     public static Mark DragHandle(Mark mark, int handle, Vector2 to, bool constrained)

@@ -1,6 +1,6 @@
 namespace ObdaRix.Domain;
 
-/// <summary>The undo/redo record of a markup document (IDEA.md: "Undo/redo").</summary>
+/// <summary>The undo/redo record of a markup document.</summary>
 /// <remarks>
 /// Each snapshot is the whole document, recorded before the change that will
 /// replace it. Undo and redo are a handoff between the two stacks, which is what

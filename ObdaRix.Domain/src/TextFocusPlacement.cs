@@ -2,17 +2,17 @@ using System.Text.Json.Serialization;
 
 namespace ObdaRix.Domain;
 
-/// <summary>A rectangle inside the mirrored image: from its left edge, from its top edge (PLAN.md §Stage 21).</summary>
+/// <summary>A rectangle inside the mirrored image: from its left edge, from its top edge.</summary>
 public readonly record struct PictureRect(double X, double Y, double Width, double Height);
 
 /// <summary>
 /// Where the thing being typed into sits, where its caret is, and whether its contents should not be
-/// shown (PLAN.md §Stage 21).
+/// shown.
 /// </summary>
 [JsonUnmappedMemberHandling(JsonUnmappedMemberHandling.Disallow)]
 public sealed record FocusedTextField(DesktopFrame Frame, DesktopFrame? Caret, bool IsSecure);
 
-/// <summary>What the desktop has to say about the field being typed into — server to phone (PLAN.md §Stage 21).</summary>
+/// <summary>What the desktop has to say about the field being typed into — server to phone.</summary>
 [JsonUnmappedMemberHandling(JsonUnmappedMemberHandling.Disallow)]
 public sealed record TextFocusReport(PictureRect Frame, PictureRect? Caret, bool IsSecure, bool Reveals);
 
@@ -20,8 +20,7 @@ public sealed record TextFocusReport(PictureRect Frame, PictureRect? Caret, bool
 /// From the places on the desktop to the places in the mirrored image.
 ///
 /// A place is reported as where it is on the mirrored monitor — a fraction of it — so two devices whose
-/// images differ in size agree about it, because a fraction of one is the same place on the other
-/// (PLAN.md §Stage 21).
+/// images differ in size agree about it, because a fraction of one is the same place on the other.
 /// </summary>
 public static class TextFocusPlacement
 {
@@ -59,7 +58,7 @@ public static class TextFocusPlacement
 }
 
 /// <summary>
-/// What to put on the wire now, given what was last sent and what is being asked about (PLAN.md §Stage 21).
+/// What to put on the wire now, given what was last sent and what is being asked about.
 /// </summary>
 public abstract record TextFocusStep
 {

@@ -6,17 +6,17 @@ using ObdaRix.Application;
 
 namespace ObdaRix.Infrastructure.Account;
 
-/// <summary>Apple's half of §3.2: Apple's own page, opened in the browser, answering on a web callback the backend receives.</summary>
+/// <summary>Apple's half of the sign-in: Apple's own page, opened in the browser, answering on a web callback the backend receives.</summary>
 /// <remarks>
 ///   The ASWebAuthenticationSession route is barred to a signed build (the URL-scheme facade needs an entitlement a signed build cannot
-///   grant), so the page is sent to sign in where everyone else is looked after: here (§3.2). Apple then POSTs back to the directory
+///   grant), so the page is sent to sign in where everyone else is looked after: here. Apple then POSTs back to the directory
 ///   and the directory hands the answer — token and name — to the private scheme. That scheme is nothing a person can open and that no
-///   other program may claim, and the key agreement is the defence the address-bar route leaves it (§3.2).
+///   other program may claim, and the key agreement is the defence the address-bar route leaves it.
 /// </remarks>
 sealed class AppleSignIn(string servicesId, Uri baseAddress, string scheme, Func<Uri, bool> openBrowser, ILog log) {
     public static readonly Uri AuthorizeAddress = new("https://appleid.apple.com/auth/authorize");
 
-    /// <summary>The ceremony in flight (§3.2): the state it arrived with, and where the directory's answer must land.</summary>
+    /// <summary>The ceremony in flight: the state it arrived with, and where the directory's answer must land.</summary>
     readonly Lock gate = new();
     (string State, TaskCompletionSource<NameValueCollection> Callback)? pending;
 
@@ -27,7 +27,7 @@ sealed class AppleSignIn(string servicesId, Uri baseAddress, string scheme, Func
         lock (gate) {
             // The earlier ceremony's waiter is cancelled, so its AuthorizeAsync ends as Cancelled,
             // and only the newest state can be matched from now on.
-            pending?.Callback.TrySetCanceled();         //a second sign-in passes the first by (§3.2)
+            pending?.Callback.TrySetCanceled();         //a second sign-in passes the first by
             pending = (state, callback);
         }
         try {
@@ -47,7 +47,7 @@ sealed class AppleSignIn(string servicesId, Uri baseAddress, string scheme, Func
                 return new(token, rawNonce, NameOf(answer["user"]));
             var error = answer["error"];
             log.Write(LogLevel.Error, "account", $"Apple's web callback returned {error ?? "neither a token nor an error"}");
-            //user_cancelled_authorize is the same decline through Apple's own page: cancelled (§3.2)
+            //user_cancelled_authorize is the same decline through Apple's own page: cancelled
             throw new ProviderRefusedException(error switch {
                 "user_cancelled_authorize" => SignInFailure.ProviderCancelled,
                 "temporarily_unavailable" => SignInFailure.ServiceUnavailable,
@@ -62,7 +62,7 @@ sealed class AppleSignIn(string servicesId, Uri baseAddress, string scheme, Func
         }
     }
 
-    /// <summary>Hands the link the directory shared with this machine — or declines it (§3.2).</summary>
+    /// <summary>Hands the link the directory shared with this machine — or declines it.</summary>
     public bool Accept(Uri link) {
         // Any link on the private scheme other than auth/apple is returned as not handled, so the
         // caller can route it elsewhere.
@@ -71,7 +71,7 @@ sealed class AppleSignIn(string servicesId, Uri baseAddress, string scheme, Func
             || link.AbsolutePath != "/apple") return false;
         var query = HttpUtility.ParseQueryString(link.Query);
         lock (gate) {
-            // The state is the handoff's own defence (§3.2): the scheme is acted on nowhere else, and only a ceremony begun here may finish.
+            // The state is the handoff's own defence: the scheme is acted on nowhere else, and only a ceremony begun here may finish.
             if (pending is { } ceremony && query["state"] == ceremony.State) ceremony.Callback.TrySetResult(query);
         }
         // True means the link was recognised, even when its state matched nothing and it was
@@ -79,7 +79,7 @@ sealed class AppleSignIn(string servicesId, Uri baseAddress, string scheme, Func
         return true;
     }
 
-    /// <summary>Waits as long as the account goes uncollected — and no longer, so that a ceremony abandoned is never waited on "at least as long as it takes" (§3.2).</summary>
+    /// <summary>Waits as long as the account goes uncollected — and no longer, so that a ceremony abandoned is never waited on "at least as long as it takes".</summary>
     static async Task<NameValueCollection> WaitAsync(Task<NameValueCollection> callback, CancellationToken cancellation) {
         try {
             // A timeout, or a cancellation from a newer sign-in, is reported as the user
@@ -91,7 +91,7 @@ sealed class AppleSignIn(string servicesId, Uri baseAddress, string scheme, Func
         }
     }
 
-    /// <summary>"given family" when Apple names its form (§4.6): the most the account ever has to say was typed, and only the first time (§4.1).</summary>
+    /// <summary>"given family" when Apple names its form: the most the account ever has to say was typed, and only the first time.</summary>
     static string? NameOf(string? user) {
         if (user is null) return null;
         try {

@@ -11,27 +11,27 @@ namespace ObdaRix.Infrastructure.Account;
 /// <remarks>
 ///   That is when the name is ineffective and the two identities are learned: what the machine and the board are. The identities are
 ///   sent only as the digests defined in the contract — the directory's form at rest and in its log, so the raw firmware value never
-///   leaves the machine (§3.1). What is in the fingerprint is the fingerprint's business (§3.3).
+///   leaves the machine. What is in the fingerprint is the fingerprint's business.
 /// </remarks>
 public sealed record DeviceDescription(string Name, string? HardwareHash, string? BoardHash, string AppVersion, string AppBuild,
     string OsVersion, string Platform) {
     /// <summary>Prefixes are part of the contract: a change here creates a new set of fingerprints.</summary>
     const string HashPrefix = "obdarix-device:";
 
-    /// <remarks>Apart from the prefix, the directory computes this form on both sides and refuses anything else: a rule changed here unchanged there turns every sign-in into a refusal (§3).</remarks>
+    /// <remarks>Apart from the prefix, the directory computes this form on both sides and refuses anything else: a rule changed here unchanged there turns every sign-in into a refusal.</remarks>
     const string BoardHashPrefix = "obdarix-board:";
 
-    /// <summary>The directory's ceiling for a computer's name (§3.1).</summary>
+    /// <summary>The directory's ceiling for a computer's name.</summary>
     const int LongestName = 200;
 
-    /// <summary>What a computer is called before it answers to a name: the directory requires one and never accepts an empty string (§3.1).</summary>
+    /// <summary>What a computer is called before it answers to a name: the directory requires one and never accepts an empty string.</summary>
     const string FallbackName = "Computer";
 
     public static DeviceDescription Of(ComputerIdentity computer, ILog log) {
         // When the machine identifier cannot be read, the board UUID is never even read, so a
         // board hash is only ever sent alongside a hardware hash.
         var hardwareHash = MachineGuid(log) is { } identifier ? HardwareHashOf(identifier) : null;
-        // Asymmetric by the contract (§3.1): the backend refuses a board without a hardware hash but tolerates a hardware hash without a board.
+        // Asymmetric by the contract: the backend refuses a board without a hardware hash but tolerates a hardware hash without a board.
         if (hardwareHash is null)
             log.Write(LogLevel.Warning, "account", "Signing in without a hardware hash: this PC has no readable machine identifier");
         // The SMBIOS UUID is read only after a hardware hash exists; a failed or empty read leaves
@@ -47,7 +47,7 @@ public sealed record DeviceDescription(string Name, string? HardwareHash, string
             computer.SystemVersion, "windows");
     }
 
-    /// <summary>SHA-256 of the prefixed machine identifier (§3.3): what is sent — and thereafter the directory's form of it — instead of the identifier itself.</summary>
+    /// <summary>SHA-256 of the prefixed machine identifier: what is sent — and thereafter the directory's form of it — instead of the identifier itself.</summary>
     public static string HardwareHashOf(string identifier) => Digest(HashPrefix + identifier);
 
     /// <summary>
@@ -56,12 +56,12 @@ public sealed record DeviceDescription(string Name, string? HardwareHash, string
     /// </summary>
     public static string BoardHashOf(string uuid) => Digest(BoardHashPrefix + uuid);
 
-    /// <summary>The name a computer is called by, in the form the directory accepts (§3.1): at most 200 characters once trimmed.</summary>
+    /// <summary>The name a computer is called by, in the form the directory accepts: at most 200 characters once trimmed.</summary>
     /// <remarks>
     ///   The limit is on visible characters, not on the cuts having made one: a cut between two bytes of a character, or before a
-    ///   combining character that then stands alone in its place, would travel as something the directory refuses to read (§3.1) — so
+    ///   combining character that then stands alone in its place, would travel as something the directory refuses to read — so
     ///   the cut falls on a text element's boundary. A name that is empty once cleaned up is no poorer a description than one that is
-    ///   absent, and the argument in [§3.1] says it should be able to be believed too: it is given one.
+    ///   absent, and the directory's rules say it should be able to be believed too: it is given one.
     /// </remarks>
     public static string Label(string computerName) {
         // Control characters are dropped before trimming, so a name made of nothing but line
@@ -86,7 +86,7 @@ public sealed record DeviceDescription(string Name, string? HardwareHash, string
     /// </summary>
     static string Digest(string text) => Convert.ToHexStringLower(SHA256.HashData(Encoding.UTF8.GetBytes(text)));
 
-    /// <summary>The stable anonymous identifier Windows generated when this PC was installed (§3.3), or nothing when it cannot be read.</summary>
+    /// <summary>The stable anonymous identifier Windows generated when this PC was installed, or nothing when it cannot be read.</summary>
     static string? MachineGuid(ILog log) {
         try {
             // The 64-bit view is forced so that a 32-bit process reads the same MachineGuid as a

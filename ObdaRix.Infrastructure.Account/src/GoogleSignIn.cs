@@ -5,8 +5,8 @@ using ObdaRix.Application;
 
 namespace ObdaRix.Infrastructure.Account;
 
-/// <summary>Google's half of §3.2: the system browser, PKCE, and a redirect caught on a loopback address this machine opens and reads.</summary>
-/// <remarks>The exchange at Google's token endpoint is the flow's own half, under the same client rules as its authorization request (§3.2).</remarks>
+/// <summary>Google's half of the sign-in: the system browser, PKCE, and a redirect caught on a loopback address this machine opens and reads.</summary>
+/// <remarks>The exchange at Google's token endpoint is the flow's own half, under the same client rules as its authorization request.</remarks>
 sealed class GoogleSignIn(GoogleDesktopClient client, HttpClient http, Func<Uri, bool> openBrowser, string pageText, ILog log) {
     public static readonly Uri AuthorizeAddress = new("https://accounts.google.com/o/oauth2/v2/auth");
     public static readonly Uri TokenAddress = new("https://oauth2.googleapis.com/token");
@@ -18,14 +18,14 @@ sealed class GoogleSignIn(GoogleDesktopClient client, HttpClient http, Func<Uri,
         // The listener is bound before the authorize URL is built, because that URL's redirect_uri
         // must carry the port the system assigned.
         using var redirect = new LoopbackRedirect();
-        /// Surfacing the redirect is done with it (§4.2): whatever happens to the request from here is the surface's business, not a second refusal the pane must also decide.
+        /// Surfacing the redirect is done with it: whatever happens to the request from here is the surface's business, not a second refusal the pane must also decide.
         var address = new Uri($"{AuthorizeAddress}?{QueryString.Of(
             ("client_id", client.Id),
             ("redirect_uri", redirect.Address.AbsoluteUri),
             ("response_type", "code"),
             ("scope", "openid email profile"),
             ("code_challenge", SignInSecrets.CodeChallenge(verifier)),
-            ("code_challenge_method", "S256"),                  //PKCE §4.1
+            ("code_challenge_method", "S256"),                  //PKCE
             ("state", state),
             ("nonce", SignInSecrets.NonceDigest(rawNonce)),
             ("prompt", "select_account"))}");
@@ -87,7 +87,7 @@ sealed class GoogleSignIn(GoogleDesktopClient client, HttpClient http, Func<Uri,
     }
 }
 
-/// <summary>The local redirect a loopback client receives its code on (§3.2): 127.0.0.1 on a port the system chooses.</summary>
+/// <summary>The local redirect a loopback client receives its code on: 127.0.0.1 on a port the system chooses.</summary>
 sealed class LoopbackRedirect : IDisposable {
     const int LongestRequestHead = 8 * 1024;
     static readonly TimeSpan RequestTimeout = TimeSpan.FromSeconds(5);
@@ -106,7 +106,7 @@ sealed class LoopbackRedirect : IDisposable {
 
     public Uri Address { get; }
 
-    /// <summary>The answer the brief page was served for (§3.2): a browser's own strays — a favicon, a probe — are never the attempt's (§4.2).</summary>
+    /// <summary>The answer the brief page was served for: a browser's own strays — a favicon, a probe — are never the attempt's.</summary>
     public async Task<NameValueCollection> WaitForCallbackAsync(string state, string pageText, CancellationToken cancellation) {
         while (true) {
             using var client = await listener.AcceptTcpClientAsync(cancellation).ConfigureAwait(false);
@@ -126,7 +126,7 @@ sealed class LoopbackRedirect : IDisposable {
     static async Task<NameValueCollection?> AnswerAsync(System.Net.Sockets.TcpClient client, string state, string pageText, CancellationToken cancellation) {
         using var request = CancellationTokenSource.CreateLinkedTokenSource(cancellation);
         // The 5-second limit applies to both reading the request and writing the reply.
-        request.CancelAfter(RequestTimeout);            //a connection that sends nothing must not hold the sign-in to the minutes' outer cut (§4.2)
+        request.CancelAfter(RequestTimeout);            //a connection that sends nothing must not hold the sign-in to the minutes' outer cut
         var stream = client.GetStream();
         await using var _ = stream.ConfigureAwait(false);
         var query = await ReadQueryAsync(stream, request.Token).ConfigureAwait(false);
@@ -137,7 +137,7 @@ sealed class LoopbackRedirect : IDisposable {
         return matches ? query : null;
     }
 
-    /// <summary>A brief answer for the browser tab's character: the contents are inside the backend, whose surface names what they are (§3.2).</summary>
+    /// <summary>A brief answer for the browser tab's character: the contents are inside the backend, whose surface names what they are.</summary>
     static byte[] Page(string text) {
         // The text is HTML-encoded in both the title and the body, so any markup in pageText is
         // shown literally.

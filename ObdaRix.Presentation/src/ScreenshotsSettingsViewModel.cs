@@ -45,7 +45,7 @@ public sealed class ScreenshotsSettingsViewModel : Observable
     public IReadOnlyList<CaptureShortcutRowItem> Rows { get; }
 
     // Asking for a folder is Storage's job and the Presentation cannot reach
-    // a picker, so the View fills this in (ADR-0019 §8) — the same late wiring
+    // a picker, so the View fills this in — the same late wiring
     // the background picker uses, for the same reason.
     public Func<Task<string?>>? ChooseFolder { get; set; }
 

@@ -5,13 +5,13 @@ using ObdaRix.Domain;
 namespace ObdaRix.Infrastructure.Analytics;
 
 /// <summary>
-/// The one place that turns a typed event into the relay's attribute set (§5.6, §5.7). The
+/// The one place that turns a typed event into the relay's attribute set. The
 /// relay lists names and fixes its parameter types, so a value that escaped this table would
 /// be a value with no definition on the other side.
 /// </summary>
 internal static class EventMapping
 {
-    /// <summary>Maps an event, exhaustively (§5.7 D3).</summary>
+    /// <summary>Maps an event, exhaustively.</summary>
     public static RelayedEvent Map(AnalyticsEvent analyticsEvent) => analyticsEvent switch
     {
         AnalyticsEvent.ScreenAppeared { Screen: var screen } => Screen(screen),
@@ -297,7 +297,7 @@ internal static class EventMapping
     };
 
     /// <summary>
-    /// Tile mode is stored as an integer (§11.8). The relay's vocabulary names what the
+    /// Tile mode is stored as an integer. The relay's vocabulary names what the
     /// filter does, not where the mode is stored.
     /// </summary>
     private static string TileModeToken(TileMode mode) => mode switch
@@ -328,7 +328,7 @@ internal static class EventMapping
             .ToDictionary(pair => pair.Name, pair => pair.Value!));
 
     /// <summary>
-    /// The lower-camel token a value is reported under (§5.6, AnalyticsClient segment 2).
+    /// The lower-camel token a value is reported under.
     /// Replace only the values whose name is reported differently.
     /// </summary>
     private static string Token(Enum value) => value switch
