@@ -39,7 +39,7 @@ public abstract partial record AnalyticsEvent
 
     public sealed record CableOfferAccepted : AnalyticsEvent;
 
-#if false // declared in AnalyticsEvent.4.cs
+#if false // declared in AnalyticsEvent.Measurements.cs
     /// <summary>
     /// Carries only the link kind and a fixed fallback reason, so the event records that the older
     /// protocol was used without any address or network detail.

@@ -51,7 +51,7 @@ public abstract partial record AnalyticsEvent
     /// </summary>
     public sealed record ConsoleScreenFailed(ConsoleFailureCause Cause) : AnalyticsEvent;
 
-#if false // declared in AnalyticsEvent.3.cs
+#if false // declared in AnalyticsEvent.Failures.cs
     /// <summary>
     /// A session begin that could not reach the stream.
     /// </summary>

@@ -4,7 +4,7 @@ namespace ObdaRix.Application;
 
 public abstract partial record AnalyticsEvent {
 
-#if false // declared in AnalyticsEvent.4.cs
+#if false // declared in AnalyticsEvent.Measurements.cs
     public sealed partial record SmoothnessCheckFinished : AnalyticsEvent {
         public FrameRateBucket FrameRate { get => ayk; init => ayk = value; }
 

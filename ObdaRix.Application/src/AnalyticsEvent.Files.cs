@@ -18,7 +18,7 @@ using ObdaRix.Domain;
 /// </remarks>
 public abstract partial record AnalyticsEvent
 {
-#if false // declared in AnalyticsEvent.10.cs
+#if false // declared in AnalyticsEvent.Encoding.cs
     /// <summary>
     /// The user flipped the Low-latency toggle. <c>IsOn</c> is the
     /// new value.
@@ -71,7 +71,7 @@ public abstract partial record AnalyticsEvent
     public sealed record FilesTransferCancelled(FileTransferDirection Direction, bool IsFolder)
         : AnalyticsEvent;
 
-#if false // declared in AnalyticsEvent.12.cs
+#if false // declared in AnalyticsEvent.Capture.cs
     /// <summary>
     /// The user toggled the per-row Prioritize affordance.
     /// <c>On</c> is the new state.

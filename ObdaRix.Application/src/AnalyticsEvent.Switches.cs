@@ -8,7 +8,7 @@ namespace ObdaRix.Application;
 /// </summary>
 public abstract partial record AnalyticsEvent
 {
-#if false // declared in AnalyticsEvent.7.cs
+#if false // declared in AnalyticsEvent.Pro.cs
     /// <summary>
     /// Nested sealed records close the set of events: only types declared here derive from
     /// AnalyticsEvent, so a switch over them can cover every case.
@@ -39,7 +39,7 @@ public abstract partial record AnalyticsEvent
     /// </summary>
     public sealed record DisplaySleepRequested(DisplaySleepCause Cause) : AnalyticsEvent;
 
-#if false // declared in AnalyticsEvent.9.cs
+#if false // declared in AnalyticsEvent.DesktopControl.cs
     public sealed record DisplayWakeFinished(DisplayWakeOutcome Outcome) : AnalyticsEvent;
 #endif
 }
