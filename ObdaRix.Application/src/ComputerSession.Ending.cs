@@ -358,7 +358,7 @@ internal sealed partial class ComputerSession
     // Republishes the picture whenever what it is computed from moves.
     private void FollowFilesPicture()
     {
-        if (connection is not { } live || display is not { } facts) return;
+        if (connection is null || display is not { } facts) return;
         bool holds = stage is SessionStage.Streaming or SessionStage.Held
                      || (stage == SessionStage.StartingPicture && filesPicture is { IsLinked: true });
         bool asking = stage != SessionStage.Streaming || speedTest != null || smoothness.IsRunning;

@@ -619,7 +619,7 @@ internal sealed partial class ComputerSession
     private void OnTilesStopped(EngineStream stopped)
     {
         // A stop from a replaced stream, or from a stream that carries no tiles, is ignored.
-        if (stopped != stream || profile is not { Tiles: not TileMode.None } running)
+        if (stopped != stream || profile is not { Tiles: not TileMode.None })
         {
             return;
         }

@@ -495,7 +495,7 @@ internal sealed partial class ComputerSession
     /// </summary>
     private void OnBeat()
     {
-        if (connection is not { } beatConnection) return;
+        if (connection is null) return;
 
         // A sleeping Display is not judged silent and gets no health beat, but the beat keeps
         // running for when it wakes.

@@ -1350,7 +1350,7 @@ public sealed partial class ComputerSessions : IConsoleHostListener, IDiscoveryL
         // A primary pointing at an erased display is cleared, so no wait starts for it.
         if (ports.Settings.Read(ComputerSettings.PrimaryDisplay) == display)
         {
-            ports.Settings.Write(ComputerSettings.PrimaryDisplay, null as InstallationId?);
+            ports.Settings.Write(ComputerSettings.PrimaryDisplay, null);
         }
 
         ports.Monitors.ForgetConnector(display);
@@ -1367,7 +1367,7 @@ public sealed partial class ComputerSessions : IConsoleHostListener, IDiscoveryL
     public IReadOnlyList<DisplayScreen> DisplayScreens()
     {
         var screens = new List<DisplayScreen>();
-        foreach (var (display, name, monitor) in displayMonitors)
+        foreach (var (_, name, monitor) in displayMonitors)
         {
             if (ports.Layout?.Bounds(monitor.Output) is { } bounds)
             {

@@ -192,7 +192,7 @@ public sealed partial class ComputerSound : IOutputVolumeListener, IAsyncDisposa
                 && PcHasOutput
                 && route is { SharesSound: true, ShowsPicture: true }
                     and { CanPlay: true, HasFailed: false }
-                    and { Connection: { } connection };
+                    and { Connection: not null };
             if (!wanted)
             {
                 Close(display, route);

@@ -246,7 +246,7 @@ internal sealed class FilesConnection
     private void Remember(uint root, FileItem item) => versions[(root, item.Id)] = item.Version;
 
     private static FilesRequest Addressed(long id, string op, FileLocation location) => new(id, op,
-        (long)location.Root, location.Path.ToArray(), location.Item);
+        location.Root, location.Path.ToArray(), location.Item);
 
     internal static FileEntry Entry(FileItem item) =>
         new(item.Id, item.Name, item.Kind == "folder", item.Size ?? 0, Time(item.Modified),

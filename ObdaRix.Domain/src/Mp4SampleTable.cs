@@ -258,7 +258,7 @@ public sealed class Mp4SampleTable
         uint count = Read32(data, at, end);
         // The entry bytes must fit between the count field and the box's end; the long cast stops
         // the product overflowing.
-        if (count > MostSamples || (long)count * entrySize > end - (at + 4))
+        if (count > MostSamples || count * entrySize > end - (at + 4))
             throw new FormatException("A sample table is shorter than its entry count.");
         return (int)count;
     }

@@ -74,7 +74,7 @@ internal static class EdidBuilder
 
         BitConverter.TryWriteBytes(block[..2], (ushort)Math.Clamp(clock, 1, ushort.MaxValue));
         block[2] = (byte)width;
-        block[3] = (byte)HorizontalBlank;
+        block[3] = HorizontalBlank;
         block[4] = (byte)((width >> 8) << 4 | HorizontalBlank >> 8);
         block[5] = (byte)height;
         block[6] = (byte)verticalBlank;

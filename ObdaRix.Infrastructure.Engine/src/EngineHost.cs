@@ -93,7 +93,7 @@ public sealed unsafe class EngineHost : IDisposable
       facts.Session == uint.MaxValue ? null : facts.Session,
       facts.Locked != 0,
       sid.Length == 0 ? null : sid,
-      DateTimeOffset.FromFileTime((long)facts.LogonTime));
+      DateTimeOffset.FromFileTime(facts.LogonTime));
     }
 
   public void Dispose()

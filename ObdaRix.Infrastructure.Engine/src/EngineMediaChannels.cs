@@ -84,9 +84,9 @@ public sealed class EngineMediaChannels : IMediaChannels
     SdMediaParams native = new()
       {
       StructSize = EngineNative.SizeOf<SdMediaParams>(),
-      Channel = (uint)(channel == MediaChannel.Sound
+      Channel = channel == MediaChannel.Sound
         ? EngineNative.Media.Sound
-        : EngineNative.Media.Camera)
+        : EngineNative.Media.Camera
       };
     // The installation ID goes over in RFC 4122 byte order, filling all 16 bytes.
     display.ToRfc4122Bytes().CopyTo(

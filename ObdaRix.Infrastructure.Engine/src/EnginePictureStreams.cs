@@ -61,7 +61,7 @@ public sealed class EnginePictureStreams : IPictureStreams
     {
         // StructSize is filled before the call so the engine can tell which layout of the stats
         // struct it is writing.
-        var native = new SdStreamStats { StructSize = (uint)EngineNative.SizeOf<SdStreamStats>() };
+        var native = new SdStreamStats { StructSize = EngineNative.SizeOf<SdStreamStats>() };
         return _host.Call(engine => EngineNative.StreamReadStats(
             engine, stream.Value, ref native))
             ? StreamConfigMapper.ToStatistics(in native) : null;

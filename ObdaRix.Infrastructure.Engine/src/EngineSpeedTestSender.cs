@@ -9,7 +9,7 @@ public sealed class EngineSpeedTestSender(EngineHost host) : ISpeedTestSender
     {
         var native = new SdSpeedTestParams
         {
-            StructSize = (uint)EngineNative.SizeOf<SdSpeedTestParams>(),
+            StructSize = EngineNative.SizeOf<SdSpeedTestParams>(),
             TestNumber = (uint)plan.Test,
             BurstCount = (uint)plan.Bursts,
             BurstBytes = (uint)plan.BurstBytes,

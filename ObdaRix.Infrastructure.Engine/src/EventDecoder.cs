@@ -48,7 +48,7 @@ internal static class EventDecoder
             // The body is copied out because the native buffer is only valid during the event
             // callback.
             return new ControlMessageEvent(session, native.Kind,
-                new ReadOnlySpan<byte>((void*)native.Body, (int)native.Length).ToArray(),
+                new ReadOnlySpan<byte>(native.Body, (int)native.Length).ToArray(),
                 new MonotonicInstant((long)native.ReceivedNs));
         }
     }
@@ -59,7 +59,7 @@ internal static class EventDecoder
         unsafe
         {
             return new FilesMessageEvent(session, files, native.Kind,
-                new ReadOnlySpan<byte>((void*)native.Body, (int)native.Length).ToArray());
+                new ReadOnlySpan<byte>(native.Body, (int)native.Length).ToArray());
         }
     }
 
@@ -69,7 +69,7 @@ internal static class EventDecoder
         {
             return new FileContentEvent(
                 session, files, native.Request, native.Offset,
-                new ReadOnlySpan<byte>((void*)native.Data, (int)native.Length).ToArray());
+                new ReadOnlySpan<byte>(native.Data, (int)native.Length).ToArray());
         }
     }
 

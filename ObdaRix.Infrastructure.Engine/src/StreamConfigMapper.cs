@@ -26,7 +26,7 @@ internal static class StreamConfigMapper
         var refinement = config.Refinement;
         return new SdStreamConfig
         {
-            StructSize = (uint)EngineNative.SizeOf<SdStreamConfig>(),
+            StructSize = EngineNative.SizeOf<SdStreamConfig>(),
             Adapter = SdLuid.From(config.Output.Adapter),
             TargetId = config.Output.TargetId,
             Generation = config.Generation,

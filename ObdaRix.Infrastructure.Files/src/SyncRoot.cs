@@ -950,7 +950,7 @@ internal sealed unsafe partial class SyncRoot : IDisposable
             // write of 6000 bytes at 0 answers 4096 and holds 1904 from 4096. A later write of
             // 4000 bytes at 6000 is joined to them into 5904 bytes at 4096, and since 4096 + 5904
             // reaches 10000, all of it goes.
-            int transferable = (ulong)(at + (ulong)bytes.Length) >= fileSize ? bytes.Length : bytes.Length / Page * Page;
+            int transferable = at + (ulong)bytes.Length >= fileSize ? bytes.Length : bytes.Length / Page * Page;
 
             if (transferable > 0 && !owner.TransferData(keys, at, (ulong)transferable, bytes[..transferable], 0))
             {

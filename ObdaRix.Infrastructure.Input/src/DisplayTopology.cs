@@ -35,7 +35,7 @@ public static class DisplayTopology
             // int.MaxValue or past the mode list is reported as inactive.
             var position = active is { } shown &&
                 shown.Source.ModeInfoIndex is <= int.MaxValue and var mode &&
-                (long)mode < query.Modes.Length
+                mode < query.Modes.Length
                     ? $"active at {query.Modes[(int)mode].PositionX},{query.Modes[(int)mode].PositionY} " +
                         $"{query.Modes[(int)mode].Width}x{query.Modes[(int)mode].Height}"
                     : "inactive";

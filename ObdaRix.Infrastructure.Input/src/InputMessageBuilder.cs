@@ -249,7 +249,7 @@ internal sealed class InputMessageBuilder
 
 
 		// Pressure is zeroed while hovering, even when the pose reports some.
-		batch[0].Pressure = contact ? (uint)injection.Pressure : 0;
+		batch[0].Pressure = contact ? injection.Pressure : 0;
 
 		batch[0].TiltX = injection.TiltX;
 

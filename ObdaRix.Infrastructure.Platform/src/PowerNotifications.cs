@@ -184,7 +184,7 @@ public sealed unsafe partial class PowerNotifications : IDisposable
 
     private void WatchSessionEnd()
     {
-        var window = IsClassRegistered.Value ? HiddenWindow.Create(WindowClassName, 0) : (nint)0;
+        var window = IsClassRegistered.Value ? HiddenWindow.Create(WindowClassName, 0) : 0;
 
         if (window is 0)
         {

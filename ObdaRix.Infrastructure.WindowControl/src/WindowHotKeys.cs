@@ -45,7 +45,7 @@ public sealed class WindowHotKeys : IWindowHotKeys
 		ShortcutKey.J     => 0x4A,
 		ShortcutKey.K     => 0x4B,
 		ShortcutKey.P     => 0x50,
-		_                 => (uint)'1' + ((uint)key - (uint)ShortcutKey.Digit1),
+		_                 => '1' + ((uint)key - (uint)ShortcutKey.Digit1),
 	};
 
 	/// <summary>

@@ -187,7 +187,7 @@ public sealed record FilesReply(
         {
             // A listing batch holds at most 1000 items; a longer listing continues through the
             // Next cursor.
-            _ = FieldCheck.Within((long)Items.Length, 0L,
+            _ = FieldCheck.Within(Items.Length, 0L,
                 1000L, "items");
             // Each item is replaced in place by its checked copy, with its index in the fault
             // prefix, such as "items[3].".

@@ -26,7 +26,7 @@ public sealed class DomainRulesTests
         var resolved = QualitySelectionPolicy.Select(new(QualityChoice.Recommended, Level.High, raw, decodesRaw, true));
 
         Assert.Equal(restriction, resolved.LosslessAvailability.Restriction);
-        Assert.Equal(slowerNote ? QualityNote.LinkMeasuredSlower : (QualityNote?)null, resolved.LosslessNote);
+        Assert.Equal(slowerNote ? QualityNote.LinkMeasuredSlower : null, resolved.LosslessNote);
     }
 
     [Theory]
@@ -158,7 +158,7 @@ public sealed class DomainRulesTests
     {
         var refinement = StillRefinement.Of(level, codec, fullRaster, BitRate.MegabitsPerSecond(10), BitRate.MegabitsPerSecond(limitMbit));
 
-        Assert.Equal(pauseMs == 0 ? null : (TimeSpan?)TimeSpan.FromMilliseconds(pauseMs), refinement?.Stillness);
-        Assert.Equal(rateMbit == 0 ? null : (BitRate?)BitRate.MegabitsPerSecond(rateMbit), refinement?.BitRate);
+        Assert.Equal(pauseMs == 0 ? null : TimeSpan.FromMilliseconds(pauseMs), refinement?.Stillness);
+        Assert.Equal(rateMbit == 0 ? null : BitRate.MegabitsPerSecond(rateMbit), refinement?.BitRate);
     }
 }

@@ -177,7 +177,7 @@ public sealed class ControlMessagesTests
         var read = Assert.IsType<DisplayGreeting>(decoded.Message);
         Assert.Equal(["linkClass", "formats[0]", "formats[1].maximumWidth", "formats[2].compression"], decoded.Listed);
         Assert.Equal("unknown", read.LinkClass);
-        Assert.Equal([("hevc", 16_384L, (string?)null), ("bc7", null, "unrecognised")],
+        Assert.Equal([("hevc", 16_384L, null), ("bc7", null, "unrecognised")],
             read.Formats!.Select(offer => (offer.Codec, offer.MaximumWidth, offer.Compression)));
     }
 
