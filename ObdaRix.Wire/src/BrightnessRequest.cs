@@ -18,7 +18,7 @@ public sealed record BrightnessRequest(long LevelMillionths) : IControlMessage
     /// </summary>
     IControlMessage IControlMessage.Checked(FieldCheck check)
     {
-        FieldCheck.Within(LevelMillionths, 0, 1000000,
+        FieldCheck.Within(LevelMillionths, 0, Millionths.Whole,
                           "levelMillionths", SoundFields.ClampedRecorded);
 
         return this;

@@ -52,7 +52,7 @@ public sealed record SoundVolumeState(long? LevelMillionths,
     {
         // The bounds 0 and 1 000 000 match the scale used for every millionths level in these
         // messages.
-        FieldCheck.Within(LevelMillionths, 0, 1000000,
+        FieldCheck.Within(LevelMillionths, 0, Millionths.Whole,
                           "levelMillionths", SoundFields.ClampedRecorded);
 
         return this;
@@ -73,7 +73,7 @@ public sealed record SoundVolumeRequest(long LevelMillionths,
     /// </summary>
     IControlMessage IControlMessage.Checked(FieldCheck check)
     {
-        FieldCheck.Within(LevelMillionths, 0, 1000000,
+        FieldCheck.Within(LevelMillionths, 0, Millionths.Whole,
                           "levelMillionths", SoundFields.ClampedRecorded);
 
         return this;

@@ -10,10 +10,10 @@ public sealed record MillionthsRect(long X, long Y, long Width, long Height)
     /// Each side is clamped on its own, so X plus Width may still pass 1_000_000.
     /// </summary>
     internal MillionthsRect Checked(FieldCheck check, string prefix) => new(
-        check.Clamp(X, 0, 1_000_000, "x", prefix),
-        check.Clamp(Y, 0, 1_000_000, "y", prefix),
-        check.Clamp(Width, 0, 1_000_000, "width", prefix),
-        check.Clamp(Height, 0, 1_000_000, "height", prefix));
+        check.Clamp(X, 0, Millionths.Whole, "x", prefix),
+        check.Clamp(Y, 0, Millionths.Whole, "y", prefix),
+        check.Clamp(Width, 0, Millionths.Whole, "width", prefix),
+        check.Clamp(Height, 0, Millionths.Whole, "height", prefix));
 }
 
 /// <summary>

@@ -10,7 +10,7 @@ internal static class TouchPoint
 
         // Out-of-range values are pulled to the edge rather than rejected, e.g. 1_200_000 becomes
         // 1_000_000.
-        return (check.Clamp(x, 0, 1_000_000, "x"),
-                check.Clamp(y, 0, 1_000_000, "y"));
+        return (check.Clamp(x, 0, Millionths.Whole, "x"),
+                check.Clamp(y, 0, Millionths.Whole, "y"));
     }
 }
