@@ -40,7 +40,7 @@ public sealed class AccountAccessTests
 
     [Theory]
     [MemberData(nameof(Answers))]
-    public void Job36_the_account_answer_decides_the_block_and_Pro(bool signedIn, EntitlementSnapshot? snapshot, AccessBlock? block, ProFeatureState pro)
+    public void The_account_answer_decides_the_block_and_Pro(bool signedIn, EntitlementSnapshot? snapshot, AccessBlock? block, ProFeatureState pro)
     {
         var account = new Account(backend => (backend.IsSignedIn, backend.CachedSnapshot) = (signedIn, snapshot));
 
@@ -48,7 +48,7 @@ public sealed class AccountAccessTests
     }
 
     [Fact]
-    public void Job36_a_trial_blocks_by_itself_the_moment_it_ends()
+    public void A_trial_blocks_by_itself_the_moment_it_ends()
     {
         var trial = new EntitlementSnapshot(EntitlementState.Trial, Now + TimeSpan.FromDays(2), Now);
         var account = new Account(backend => backend.CachedSnapshot = trial);
@@ -63,7 +63,7 @@ public sealed class AccountAccessTests
     [InlineData(null, true)]
     [InlineData(25, true)]
     [InlineData(1, false)]
-    public void Job36_a_missing_or_day_old_answer_is_asked_for_again_on_wake(int? hoursOld, bool asks)
+    public void A_missing_or_day_old_answer_is_asked_for_again_on_wake(int? hoursOld, bool asks)
     {
         var account = new Account(backend => backend.CachedSnapshot = hoursOld is { } age
             ? Backend.Licensed with { IssuedAt = Now - TimeSpan.FromHours(age) } : null);
@@ -76,7 +76,7 @@ public sealed class AccountAccessTests
     [Theory]
     [InlineData(true)]
     [InlineData(false)]
-    public void Job36_an_account_restored_signed_in_is_asked_again_a_day_after_launch(bool signedIn)
+    public void An_account_restored_signed_in_is_asked_again_a_day_after_launch(bool signedIn)
     {
         var account = new Account(backend => backend.IsSignedIn = signedIn);
 
@@ -86,7 +86,7 @@ public sealed class AccountAccessTests
     }
 
     [Fact]
-    public void Job33_signing_in_with_an_emailed_code_lifts_the_sign_in_block_and_signing_out_brings_it_back()
+    public void Signing_in_with_an_emailed_code_lifts_the_sign_in_block_and_signing_out_brings_it_back()
     {
         var account = new Account(backend => (backend.IsSignedIn, backend.CachedSnapshot, backend.Answer) = (false, null, Backend.Licensed));
         Assert.Equal(AccessBlock.SignedOut, account.Told.Block);
@@ -104,7 +104,7 @@ public sealed class AccountAccessTests
     }
 
     [Fact]
-    public void Job34_buying_opens_checkout_and_the_block_lifts_once_the_account_holds_the_licence()
+    public void Buying_opens_checkout_and_the_block_lifts_once_the_account_holds_the_licence()
     {
         var account = new Account();
         Assert.Equal(AccessBlock.TrialEnded, account.Told.Block);
@@ -123,7 +123,7 @@ public sealed class AccountAccessTests
     }
 
     [Fact]
-    public void Job35_a_manage_page_that_finds_the_session_gone_signs_the_app_out()
+    public void A_manage_page_that_finds_the_session_gone_signs_the_app_out()
     {
         var account = new Account(backend => (backend.CachedSnapshot, backend.Manage) = (Backend.Licensed, new ManageOutcome.SignedOut(3)));
         Assert.Null(account.Told.Block);
@@ -136,7 +136,7 @@ public sealed class AccountAccessTests
     }
 
     [Fact]
-    public void Job37_setup_shows_Pro_before_any_account_and_finishing_it_is_remembered()
+    public void Setup_shows_Pro_before_any_account_and_finishing_it_is_remembered()
     {
         var account = new Account(backend => (backend.IsSignedIn, backend.CachedSnapshot) = (false, null), onboarded: false);
         Assert.Equal((null, ProFeatureState.Locked), account.Told);

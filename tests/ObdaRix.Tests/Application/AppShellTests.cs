@@ -11,7 +11,7 @@ public sealed class AppShellTests
     private static readonly DateTimeOffset Now = DateTimeOffset.UnixEpoch;
 
     [Fact]
-    public void Job38_a_buyer_is_asked_for_a_review_after_two_weeks_and_the_review_page_opens_once()
+    public void A_buyer_is_asked_for_a_review_after_two_weeks_and_the_review_page_opens_once()
     {
         var settings = new Settings();
         var opener = new Opener();
@@ -32,7 +32,7 @@ public sealed class AppShellTests
     }
 
     [Fact]
-    public void Job39_a_check_shows_the_version_found_until_an_install_is_asked_for()
+    public void A_check_shows_the_version_found_until_an_install_is_asked_for()
     {
         var updater = new Updater();
         var updates = new UpdateUseCases(updater, new Analytics());
@@ -49,7 +49,7 @@ public sealed class AppShellTests
     }
 
     [Fact]
-    public void Job47_the_sign_in_screen_starts_the_Host_service_and_says_so_when_it_cannot()
+    public void The_sign_in_screen_starts_the_Host_service_and_says_so_when_it_cannot()
     {
         var rig = new Rig();
         rig.Host.Starts = false;
@@ -71,7 +71,7 @@ public sealed class AppShellTests
     }
 
     [Fact]
-    public void Job42_resetting_all_settings_turns_the_features_off_and_streams_on_the_defaults()
+    public void Resetting_all_settings_turns_the_features_off_and_streams_on_the_defaults()
     {
         var rig = new Rig().Start().Pro().Stream("sound", "camera");
         rig.Engine.Say(new SoundState("ready", "builtIn", false));

@@ -3,7 +3,7 @@ using ObdaRix.Domain;
 
 namespace ObdaRix.Tests.Application;
 
-/// <summary>Job 1, finding displays: what discovery reports reaches <see cref="ComputerStatusBoard"/> through
+/// <summary>Finding displays: what discovery reports reaches <see cref="ComputerStatusBoard"/> through
 /// <see cref="ComputerSessions"/>, with every port faked.</summary>
 public sealed class DisplayDiscoveryTests
 {

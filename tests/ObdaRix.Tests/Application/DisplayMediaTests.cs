@@ -9,7 +9,7 @@ namespace ObdaRix.Tests.Application;
 public sealed class DisplayMediaTests
 {
     [Fact]
-    public void Job15_the_chosen_display_plays_this_PC_sound_and_its_volume_reaches_the_PC()
+    public void The_chosen_display_plays_this_PC_sound_and_its_volume_reaches_the_PC()
     {
         var rig = new Rig().Start().Stream("sound");
         rig.Engine.Say(new SoundState("ready", "builtIn", false));
@@ -23,7 +23,7 @@ public sealed class DisplayMediaTests
     }
 
     [Fact]
-    public void Job16_a_chosen_camera_is_listed_in_Windows_and_streams_while_an_app_uses_it()
+    public void A_chosen_camera_is_listed_in_Windows_and_streams_while_an_app_uses_it()
     {
         var rig = new Rig().Start().Stream("camera");
         rig.Engine.Say(new CameraState("ready", 1920, 1440, 30));
@@ -40,7 +40,7 @@ public sealed class DisplayMediaTests
     }
 
     [Fact]
-    public void Job17_with_Pro_a_display_sleeps_with_the_PC_is_woken_with_it_and_can_light_its_screens()
+    public void With_Pro_a_display_sleeps_with_the_PC_is_woken_with_it_and_can_light_its_screens()
     {
         var rig = new Rig().Start().Pro().Stream("power", "secureScreen");
         rig.Engine.Say(new WakeAddresses(["a4:83:e7:01:02:03"]));

@@ -11,7 +11,7 @@ namespace ObdaRix.Tests.Application;
 public sealed class DisplaySessionTests
 {
     [Fact]
-    public void Job2_a_known_display_in_sight_extends_the_desktop_and_disconnecting_takes_it_back()
+    public void A_known_display_in_sight_extends_the_desktop_and_disconnecting_takes_it_back()
     {
         var rig = new Rig().Start().Stream();
 
@@ -28,7 +28,7 @@ public sealed class DisplaySessionTests
     }
 
     [Fact]
-    public void Job3_a_new_display_added_in_setup_is_measured_and_remembered_and_shows_once_the_setup_lets_go()
+    public void A_new_display_added_in_setup_is_measured_and_remembered_and_shows_once_the_setup_lets_go()
     {
         var rig = new Rig(measured: false).Start();
         rig.Sessions.HoldPictureForSetup(true);
@@ -48,7 +48,7 @@ public sealed class DisplaySessionTests
     }
 
     [Fact]
-    public void Job4_a_chosen_quality_restarts_the_picture_at_that_level_and_is_remembered_for_the_link()
+    public void A_chosen_quality_restarts_the_picture_at_that_level_and_is_remembered_for_the_link()
     {
         var rig = new Rig().Start().Stream();
         var before = rig.Picture.BitRate;
@@ -65,7 +65,7 @@ public sealed class DisplaySessionTests
     [Theory]
     [InlineData("low", "low")]
     [InlineData("highest", "high")]
-    public void Job4_a_touch_display_may_ask_for_a_level_only_where_it_is_available(string asked, string shown)
+    public void A_touch_display_may_ask_for_a_level_only_where_it_is_available(string asked, string shown)
     {
         var rig = new Rig().Start();
         rig.Find("iPad");
@@ -78,7 +78,7 @@ public sealed class DisplaySessionTests
     }
 
     [Fact]
-    public void Job5_testing_the_connection_shows_the_measured_speed_and_keeps_it_with_the_display()
+    public void Testing_the_connection_shows_the_measured_speed_and_keeps_it_with_the_display()
     {
         var rig = new Rig().Start().Stream();
 
@@ -91,7 +91,7 @@ public sealed class DisplaySessionTests
     }
 
     [Fact]
-    public void Job6_a_smoothness_check_measures_the_shown_pattern_and_its_result_can_be_shared()
+    public void A_smoothness_check_measures_the_shown_pattern_and_its_result_can_be_shared()
     {
         var rig = new Rig().Start().Stream();
 
@@ -107,7 +107,7 @@ public sealed class DisplaySessionTests
     }
 
     [Fact]
-    public void Job7_naming_Wifi_as_the_preferred_link_moves_a_picture_running_over_Ethernet_onto_Wifi()
+    public void Naming_Wifi_as_the_preferred_link_moves_a_picture_running_over_Ethernet_onto_Wifi()
     {
         var rig = new Rig().Start();
         rig.Find(overWifi: true);
@@ -126,7 +126,7 @@ public sealed class DisplaySessionTests
     }
 
     [Fact]
-    public void Job8_an_encoding_setting_retunes_the_running_picture_and_resetting_puts_the_defaults_back()
+    public void An_encoding_setting_retunes_the_running_picture_and_resetting_puts_the_defaults_back()
     {
         var rig = new Rig().Start().Stream();
 
@@ -139,7 +139,7 @@ public sealed class DisplaySessionTests
     }
 
     [Fact]
-    public void Job9_the_chosen_graphics_card_renders_the_next_display_and_stays_chosen()
+    public void The_chosen_graphics_card_renders_the_next_display_and_stays_chosen()
     {
         var rig = new Rig().Start();
         Assert.Equal(["Built-in GPU", "Discrete GPU"], rig.Sessions.GraphicsCards.Listing().Select(card => card.Name));
@@ -152,7 +152,7 @@ public sealed class DisplaySessionTests
     }
 
     [Fact]
-    public void Job10_a_chosen_brightness_reaches_a_panel_that_reported_its_own()
+    public void A_chosen_brightness_reaches_a_panel_that_reported_its_own()
     {
         var rig = new Rig().Start().Stream();
         rig.Sessions.ChooseBrightness(Rig.Studio, new PanelBrightness(500_000));
@@ -166,7 +166,7 @@ public sealed class DisplaySessionTests
     }
 
     [Fact]
-    public void Job11_a_touch_on_a_sealed_pinned_display_lands_on_its_monitor_and_its_keyboard_is_let_go_when_switched_off()
+    public void A_touch_on_a_sealed_pinned_display_lands_on_its_monitor_and_its_keyboard_is_let_go_when_switched_off()
     {
         var rig = new Rig().Start();
         rig.Find("iPad");
@@ -183,7 +183,7 @@ public sealed class DisplaySessionTests
     }
 
     [Fact]
-    public void Job12_forgetting_a_display_ends_it_and_erases_what_was_remembered_of_it()
+    public void Forgetting_a_display_ends_it_and_erases_what_was_remembered_of_it()
     {
         var rig = new Rig().Start().Stream();
         rig.Sessions.ChooseFrameRateCap(Rig.Studio, FrameRateCap.Thirty);
@@ -199,7 +199,7 @@ public sealed class DisplaySessionTests
     }
 
     [Fact]
-    public void Job13_a_display_whose_identity_changed_is_refused_until_trusted_again_and_encryption_seals_every_dial()
+    public void A_display_whose_identity_changed_is_refused_until_trusted_again_and_encryption_seals_every_dial()
     {
         var rig = new Rig().Start();
         rig.Find();
@@ -220,7 +220,7 @@ public sealed class DisplaySessionTests
     }
 
     [Fact]
-    public void Job14_the_statistics_overlay_follows_the_switch_and_readouts_come_every_second_while_connected()
+    public void The_statistics_overlay_follows_the_switch_and_readouts_come_every_second_while_connected()
     {
         var rig = new Rig().Start().Stream();
         IReadOnlyDictionary<InstallationId, StreamReadout>? readouts = null;
@@ -235,7 +235,7 @@ public sealed class DisplaySessionTests
     }
 
     [Fact]
-    public void Job18_sleep_tells_the_display_and_the_board_and_waking_tells_them_back()
+    public void Sleep_tells_the_display_and_the_board_and_waking_tells_them_back()
     {
         var rig = new Rig().Start().Stream();
 
@@ -250,7 +250,7 @@ public sealed class DisplaySessionTests
     }
 
     [Fact]
-    public void Job18_a_display_put_in_the_background_keeps_its_session_and_comes_back_without_dialling_again()
+    public void A_display_put_in_the_background_keeps_its_session_and_comes_back_without_dialling_again()
     {
         var rig = new Rig().Start().Stream();
 
@@ -267,7 +267,7 @@ public sealed class DisplaySessionTests
     [Theory]
     [InlineData(SessionEnd.Shutdown, new[] { "shutDown" })]
     [InlineData(SessionEnd.AppClosed, new string[0])]
-    public void Job18_when_Windows_shuts_down_a_display_sharing_power_is_asked_to_shut_down_too(SessionEnd end, string[] asked)
+    public void When_Windows_shuts_down_a_display_sharing_power_is_asked_to_shut_down_too(SessionEnd end, string[] asked)
     {
         var rig = new Rig().Start().Pro().Stream("power");
 
@@ -280,7 +280,7 @@ public sealed class DisplaySessionTests
     [Theory]
     [InlineData(false, "quit", SessionEndCause.AppQuit)]
     [InlineData(true, "update", SessionEndCause.AppUpdating)]
-    public void Job43_and_55_quitting_says_goodbye_to_every_display_and_takes_its_monitor_away(bool forUpdate, string farewell, SessionEndCause cause)
+    public void And_55_quitting_says_goodbye_to_every_display_and_takes_its_monitor_away(bool forUpdate, string farewell, SessionEndCause cause)
     {
         var rig = new Rig().Start().Stream();
 
@@ -294,7 +294,7 @@ public sealed class DisplaySessionTests
     }
 
     [Fact]
-    public void Job46_a_session_is_counted_when_its_picture_starts_and_when_it_ends()
+    public void A_session_is_counted_when_its_picture_starts_and_when_it_ends()
     {
         var rig = new Rig().Start().Stream();
         rig.Sessions.Disconnect(Rig.Studio);
@@ -306,7 +306,7 @@ public sealed class DisplaySessionTests
     }
 
     [Fact]
-    public void Job50_while_another_session_holds_the_console_the_displays_go_to_the_Host_and_come_back_after()
+    public void While_another_session_holds_the_console_the_displays_go_to_the_Host_and_come_back_after()
     {
         var host = new ConsoleHost();
         var rig = new Rig(console: host).Start();

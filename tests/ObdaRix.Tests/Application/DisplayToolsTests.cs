@@ -23,7 +23,7 @@ public sealed class DisplayToolsTests
     }
 
     [Fact]
-    public void Job19_a_sharing_display_appears_in_File_Explorer_with_its_folders_listed_from_it()
+    public void A_sharing_display_appears_in_File_Explorer_with_its_folders_listed_from_it()
     {
         var rig = SharingFiles();
         var listing = new Listing(FileLocation.RootFolder(1));
@@ -40,7 +40,7 @@ public sealed class DisplayToolsTests
     }
 
     [Fact]
-    public void Job20_an_upload_waiting_for_its_display_shows_as_a_transfer_until_it_is_cancelled()
+    public void An_upload_waiting_for_its_display_shows_as_a_transfer_until_it_is_cancelled()
     {
         var rig = SharingFiles();
         IReadOnlyList<FileTransferRow> rows = [];
@@ -63,7 +63,7 @@ public sealed class DisplayToolsTests
     }
 
     [Fact]
-    public void Job21_the_shortcut_toggles_a_display_between_full_screen_and_picture_in_picture()
+    public void The_shortcut_toggles_a_display_between_full_screen_and_picture_in_picture()
     {
         var rig = new Rig().Start().Pro().Stream("pictureInPicture");
 
@@ -76,7 +76,7 @@ public sealed class DisplayToolsTests
     }
 
     [Fact]
-    public void Job22_controlling_a_display_takes_this_PC_keyboard_and_mouse_until_toggled_off()
+    public void Controlling_a_display_takes_this_PC_keyboard_and_mouse_until_toggled_off()
     {
         var rig = new Rig().Start().Pro().Stream("desktopControl");
 

@@ -24,7 +24,7 @@ public sealed class HostConsoleTests
 
     [Theory]
     [MemberData(nameof(Entitlements))]
-    public void Job49_and_51_the_Host_shows_a_locked_console_only_with_an_entitlement_that_allows_it(EntitlementSnapshot? verified, bool shows)
+    public void And_51_the_Host_shows_a_locked_console_only_with_an_entitlement_that_allows_it(EntitlementSnapshot? verified, bool shows)
     {
         var record = new ConsoleRecord(Owner, new InstallationId(Guid.NewGuid()), [], null, new SignedEntitlement("token"));
         var streamsMade = 0;
@@ -84,7 +84,7 @@ public sealed class HostConsoleTests
     }
 
     [Fact]
-    public void Job52_a_touch_on_the_sign_in_screen_reaches_the_secure_desktop()
+    public void A_touch_on_the_sign_in_screen_reaches_the_secure_desktop()
     {
         var host = new Host().Show();
 
@@ -97,7 +97,7 @@ public sealed class HostConsoleTests
     }
 
     [Fact]
-    public void Job48_the_Host_tells_its_displays_of_a_wake_and_says_goodbye_when_the_service_stops_for_an_update()
+    public void The_Host_tells_its_displays_of_a_wake_and_says_goodbye_when_the_service_stops_for_an_update()
     {
         var host = new Host().Show();
 

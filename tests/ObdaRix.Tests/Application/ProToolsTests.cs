@@ -17,7 +17,7 @@ public sealed class ProToolsTests
         bool here = true) => new(handle, app, app.Name!, Guid.Empty, here, minimised, maximised, frame);
 
     [Fact]
-    public void Job29_the_move_shortcut_carries_the_window_to_the_next_monitor_and_a_snap_fills_half_of_it()
+    public void The_move_shortcut_carries_the_window_to_the_next_monitor_and_a_snap_fills_half_of_it()
     {
         var rig = new Rig().Start().Pro();
 
@@ -31,7 +31,7 @@ public sealed class ProToolsTests
     }
 
     [Fact]
-    public void Job30_a_row_registers_its_chosen_modifiers_goes_when_switched_off_and_restores_its_default()
+    public void A_row_registers_its_chosen_modifiers_goes_when_switched_off_and_restores_its_default()
     {
         var rig = new Rig().Start().Pro();
         var chosen = ShortcutModifiers.Alt | ShortcutModifiers.Shift | ShortcutModifiers.Win;
@@ -48,7 +48,7 @@ public sealed class ProToolsTests
     }
 
     [Fact]
-    public void Job31_saving_the_windows_keeps_the_visible_ones_as_shares_of_their_screens()
+    public void Saving_the_windows_keeps_the_visible_ones_as_shares_of_their_screens()
     {
         var rig = new Rig().Start().Pro();
         rig.WorkspaceDesk.Open.AddRange([Window(1, Notes, new(0, 0, 960, 1040)), Window(2, Mail, new(1920, 0, 2560, 1400), maximised: true),
@@ -64,7 +64,7 @@ public sealed class ProToolsTests
     }
 
     [Fact]
-    public void Job32_opening_a_workspace_places_the_open_windows_and_starts_the_missing_apps()
+    public void Opening_a_workspace_places_the_open_windows_and_starts_the_missing_apps()
     {
         var rig = new Rig().Start().Pro();
         rig.Workspaces.Save(One, "Writing", [new SavedWindow(Notes, "Notes", BuiltIn, new UnitRect(0.5, 0, 0.5, 1), SavedWindowState.Normal),
@@ -81,7 +81,7 @@ public sealed class ProToolsTests
     }
 
     [Fact]
-    public void Job23_a_screen_capture_names_the_display_it_froze_and_saving_falls_back_to_the_default_folder()
+    public void A_screen_capture_names_the_display_it_froze_and_saving_falls_back_to_the_default_folder()
     {
         var rig = new Rig().Start().Pro().Stream();
         rig.Stills.Monitors.Add(new ScreenEntry(2, "Generic PnP Monitor", new DesktopRect(-2560, 0, 2560, 1600)));
@@ -97,7 +97,7 @@ public sealed class ProToolsTests
     }
 
     [Fact]
-    public void Job24_copying_text_reads_it_off_the_capture()
+    public void Copying_text_reads_it_off_the_capture()
     {
         var rig = new Rig().Start().Pro();
 
@@ -106,7 +106,7 @@ public sealed class ProToolsTests
     }
 
     [Fact]
-    public void Job25_a_pinned_capture_stays_out_of_later_captures()
+    public void A_pinned_capture_stays_out_of_later_captures()
     {
         var rig = new Rig().Start().Pro();
 
@@ -117,7 +117,7 @@ public sealed class ProToolsTests
     }
 
     [Fact]
-    public void Job28_a_chosen_capture_shortcut_is_registered_while_screenshots_are_on()
+    public void A_chosen_capture_shortcut_is_registered_while_screenshots_are_on()
     {
         var rig = new Rig().Start().Pro();
         var screen = new CaptureShortcut(ShortcutModifiers.Control | ShortcutModifiers.Shift, "5");

@@ -18,7 +18,7 @@ public sealed class RecordingTests
     }
 
     [Fact]
-    public void Job26_a_recording_of_an_area_takes_both_sounds_pauses_resumes_and_stops_into_its_scratch_file()
+    public void A_recording_of_an_area_takes_both_sounds_pauses_resumes_and_stops_into_its_scratch_file()
     {
         var (recordings, recorder) = Recordings();
 
@@ -36,7 +36,7 @@ public sealed class RecordingTests
     }
 
     [Fact]
-    public void Job26_a_recorder_that_fails_to_start_leaves_no_scratch_file_and_a_later_start_goes_ahead()
+    public void A_recorder_that_fails_to_start_leaves_no_scratch_file_and_a_later_start_goes_ahead()
     {
         var (recordings, recorder) = Recordings();
         recorder.StartFailure = new IOException("the file is locked");
@@ -52,7 +52,7 @@ public sealed class RecordingTests
     [InlineData(0, 12, Videos, false, @"move C:\Temp\take.mp4 C:\Videos\Clip.mp4")]
     [InlineData(2, 10, Videos, false, @"trim C:\Temp\take.mp4 2-10 C:\Videos\Clip.mp4")]
     [InlineData(0, 12, @"D:\Gone", true, @"move C:\Temp\take.mp4 C:\Videos\Clip.mp4")]
-    public void Job27_a_kept_recording_is_moved_whole_or_trimmed_into_its_folder_or_the_default_one(int start, int end, string folder, bool fellBack, string step)
+    public void A_kept_recording_is_moved_whole_or_trimmed_into_its_folder_or_the_default_one(int start, int end, string folder, bool fellBack, string step)
     {
         var (recordings, recorder) = Recordings();
         recorder.Folders.Add(Videos);
@@ -65,7 +65,7 @@ public sealed class RecordingTests
     }
 
     [Fact]
-    public void Job27_a_recording_kept_as_a_gif_is_exported_and_a_discarded_one_deleted()
+    public void A_recording_kept_as_a_gif_is_exported_and_a_discarded_one_deleted()
     {
         var (recordings, recorder) = Recordings();
         var taken = new RecordingResult(@"C:\Temp\take.mp4", TimeSpan.FromSeconds(12), new ByteCount(1), null);
@@ -79,7 +79,7 @@ public sealed class RecordingTests
     }
 
     [Fact]
-    public void Job43_a_recording_running_at_quit_is_stopped_and_kept()
+    public void A_recording_running_at_quit_is_stopped_and_kept()
     {
         var (recordings, recorder) = Recordings();
         recordings.StartAsync(Area, WithSound).Wait();

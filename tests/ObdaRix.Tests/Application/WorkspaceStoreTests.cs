@@ -30,7 +30,7 @@ public sealed class WorkspaceStoreTests
     }
 
     [Fact]
-    public void Job31_a_saved_file_of_another_schema_reads_as_no_workspaces()
+    public void A_saved_file_of_another_schema_reads_as_no_workspaces()
     {
         var settings = new Fakes.Settings();
         var features = Features(settings);

@@ -5,7 +5,7 @@ using ObdaRix.Tests.Infrastructure;
 
 namespace ObdaRix.Tests.Host;
 
-/// <summary>Job 49: the console record the Host keeps between runs.</summary>
+/// <summary>The console record the Host keeps between runs.</summary>
 public sealed class ConsoleRecordStoreTests
 {
     private const string Owner = "S-1-5-21-1000-2000-3000-1001";

@@ -3,7 +3,7 @@ using ObdaRix.Domain;
 
 namespace ObdaRix.Tests.Host;
 
-/// <summary>Job 50: the console messages between the users' apps and the Host, as lines on the pipe.</summary>
+/// <summary>The console messages between the users' apps and the Host, as lines on the pipe.</summary>
 public sealed class ConsoleWireFormatTests
 {
     private static readonly InstallationId Display = new(Guid.NewGuid());

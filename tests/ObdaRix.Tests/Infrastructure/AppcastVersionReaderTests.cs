@@ -3,7 +3,7 @@ using ObdaRix.Infrastructure.Updates;
 
 namespace ObdaRix.Tests.Infrastructure;
 
-/// <summary>Job 39: which version the update feed offers this PC.</summary>
+/// <summary>Which version the update feed offers this PC.</summary>
 public sealed class AppcastVersionReaderTests
 {
     private const string Item = """<item><enclosure url="https://example.com/{0}" sparkle:os="{0}" sparkle:version="{1}" sparkle:shortVersionString="{2}" /></item>""";

@@ -9,7 +9,7 @@ using ObdaRix.Tests.Infrastructure;
 
 namespace ObdaRix.Tests.Platform;
 
-/// <summary>Job 50: the app's link to the Host's pipe, against a pipe that speaks the Host's lines.</summary>
+/// <summary>The app's link to the Host's pipe, against a pipe that speaks the Host's lines.</summary>
 public sealed class ConsoleHostLinkTests
 {
     private static readonly TimeSpan Patience = TimeSpan.FromSeconds(10);
