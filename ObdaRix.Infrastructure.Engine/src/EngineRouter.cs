@@ -103,18 +103,18 @@ internal sealed class EngineRouter(ILog log)
                         fileListener.Opened(opened.Opened.SealedInstallation, displayIdentity);
                     break;
                 case FilesMessageEvent messages when media.TryGetValue(
-                        messages.Files, out var entry2) &&
-                    entry2.Listener is IFilesChannelListener fileListener2:
-                    fileListener2.Received(messages.Kind, messages.Body);
+                        messages.Files, out var messageEntry) &&
+                    messageEntry.Listener is IFilesChannelListener messageListener:
+                    messageListener.Received(messages.Kind, messages.Body);
                     break;
                 case FileContentEvent file when media.TryGetValue(
-                        file.Files, out var entry3) &&
-                    entry3.Listener is IFilesChannelListener fileListener3:
-                    fileListener3.Content(file.Request, file.Offset, file.Chunk);
+                        file.Files, out var contentEntry) &&
+                    contentEntry.Listener is IFilesChannelListener contentListener:
+                    contentListener.Content(file.Request, file.Offset, file.Chunk);
                     break;
                 case CameraPictureNeededEvent needed when media.TryGetValue(
-                        needed.Media, out var entry4) &&
-                    entry4.Listener is ICameraChannelListener cameraListener:
+                        needed.Media, out var cameraEntry) &&
+                    cameraEntry.Listener is ICameraChannelListener cameraListener:
                     cameraListener.PictureNeeded();
                     break;
                 case SessionClosedEvent closed:

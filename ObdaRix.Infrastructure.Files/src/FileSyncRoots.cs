@@ -229,7 +229,7 @@ public sealed class FileSyncRoots : IFileSyncRoots, IDisposable
     private static string Id(InstallationId display) => $"{Provider}!{UserSid()}!{display}";
 
     private static InstallationId? DisplayOf(string id) =>
-        id.Split('!') is [Provider, var user, var account] && user == UserSid() && Guid.TryParse(account, out var value)
+        id.Split('!') is [Provider, var user, var display] && user == UserSid() && Guid.TryParse(display, out var value)
             ? new InstallationId(value)
             : null;
 

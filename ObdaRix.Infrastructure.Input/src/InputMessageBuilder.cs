@@ -193,7 +193,7 @@ internal sealed class InputMessageBuilder
 
 		bool contact = update.State.HasFlag(PenState.InContact);
 
-		bool hovering = contact || update.State.HasFlag(PenState.InRange);
+		bool inRange = contact || update.State.HasFlag(PenState.InRange);
 
 
 
@@ -207,14 +207,14 @@ internal sealed class InputMessageBuilder
 			// update, whatever its other flags say.
 			flags |= 32u | (penDown ? 2u : 0);
 
-			hovering = contact = false;
+			inRange = contact = false;
 
 		}
 		else
 		{
 			flags |= Transition(contact, penDown);
 
-			flags |= hovering ? 4u : 0;
+			flags |= inRange ? 4u : 0;
 			flags |= update.State.HasFlag(PenState.Barrel) ? 8u : 0;
 			flags |= update.State.HasFlag(PenState.Eraser) ? 16u : 0;
 		}
@@ -228,13 +228,13 @@ internal sealed class InputMessageBuilder
 
 
 		penDown = contact;
-		penInRange = hovering;
+		penInRange = inRange;
 
 
 
-		penHolder = hovering ? display : null;
+		penHolder = inRange ? display : null;
 
-		if (!hovering && !wasInRange)
+		if (!inRange && !wasInRange)
 			return ReadOnlySpan<SdInputMessage>.Empty;
 
 

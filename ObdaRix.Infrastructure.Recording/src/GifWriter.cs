@@ -143,12 +143,12 @@ internal sealed class GifWriter(Stream stream)
             var row = Size.Width * 4;
             // A 2D buffer may pad its rows, so lines are copied one by one using its pitch, which
             // can be negative for bottom-up images.
-            if (media.Value is IMF2DBuffer contiguous)
+            if (media.Value is IMF2DBuffer buffer2D)
             {
-                contiguous.Lock2D(out var top, out var pitch);
+                buffer2D.Lock2D(out var top, out var pitch);
                 for (var line = 0; line < Size.Height; line++)
                     new ReadOnlySpan<byte>((void*)(top + (nint)((long)line * pitch)), row).CopyTo(pixels.AsSpan(line * row, row));
-                contiguous.Unlock2D();
+                buffer2D.Unlock2D();
             }
             else
             {

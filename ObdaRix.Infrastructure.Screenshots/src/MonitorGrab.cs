@@ -57,25 +57,25 @@ internal sealed class MonitorGrab : IDisposable
         }
     }
 
-    private async Task<StillPicture> GrabAsync(nint monitor, IDirect3DDevice on)
+    private async Task<StillPicture> GrabAsync(nint monitor, IDirect3DDevice captureDevice)
     {
         // Every grab awaits the same stored task, so the access request runs at most once per
         // process.
-        var nobody = await borderless.Value;
-        var pick = Direct3DDevices.MonitorItem(monitor);
+        var borderlessAllowed = await borderless.Value;
+        var item = Direct3DDevices.MonitorItem(monitor);
 
         // Free-threaded, so the frame-arrived handler needs no dispatcher of its own.
         using var pool = Direct3D11CaptureFramePool.CreateFreeThreaded(
-            on,
+            captureDevice,
             DirectXPixelFormat.B8G8R8A8UIntNormalized,
             1,
-            pick.Size
+            item.Size
         );
 
-        using var session = pool.CreateCaptureSession(pick);
+        using var session = pool.CreateCaptureSession(item);
         session.IsCursorCaptureEnabled = false;
 
-        if (nobody)
+        if (borderlessAllowed)
         {
             session.IsBorderRequired = false;
         }
@@ -167,7 +167,7 @@ internal sealed class MonitorGrab : IDisposable
     private static StillPicture Pixels(SoftwareBitmap bitmap)
     {
         var width = bitmap.PixelWidth;
-        var high = bitmap.PixelHeight;
+        var height = bitmap.PixelHeight;
 
         var stride = 0;
 
@@ -178,7 +178,7 @@ internal sealed class MonitorGrab : IDisposable
 
         // The buffer is sized by stride, not width, because CopyToBuffer writes padded rows;
         // widened to nint so large monitors do not overflow int.
-        var rows = new byte[(nint)stride * high];
+        var rows = new byte[(nint)stride * height];
 
         bitmap.CopyToBuffer(rows.AsBuffer());
 
@@ -186,24 +186,24 @@ internal sealed class MonitorGrab : IDisposable
         // second copy.
         if (stride == width * 4)
         {
-            return new StillPicture(width, high, rows);
+            return new StillPicture(width, height, rows);
         }
 
-        var packed = new byte[(nint)width * 4 * high];
+        var packed = new byte[(nint)width * 4 * height];
 
-        for (var y = 0; y < high; y++)
+        for (var y = 0; y < height; y++)
         {
             // Each row drops its padding: for width 1366 and stride 5472, 5464 bytes are kept and
             // 8 skipped per row.
             Buffer.BlockCopy(rows, y * stride, packed, y * width * 4, width * 4);
         }
 
-        return new StillPicture(width, high, packed);
+        return new StillPicture(width, height, packed);
     }
 
     private static IDirect3DDevice CreateDevice()
     {
-        var (device, dxgi) = Direct3DDevices.CreateDevice();
+        var (device, context) = Direct3DDevices.CreateDevice();
 
         try
         {
@@ -213,7 +213,7 @@ internal sealed class MonitorGrab : IDisposable
         {
             // The WinRT device holds its own reference, so the raw pointers are released whether
             // or not wrapping succeeded.
-            Marshal.Release(dxgi);
+            Marshal.Release(context);
             Marshal.Release(device);
         }
     }

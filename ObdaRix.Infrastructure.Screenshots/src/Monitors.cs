@@ -33,15 +33,15 @@ internal static class Monitors
 
         monitors.AddRange(MonitorList.Read().Select(monitor =>
         {
-            var device = new string(monitor.Item2.DeviceName);
+            var device = new string(monitor.Info.DeviceName);
 
             var name = names.TryGetValue(device, out var mapped)
                 ? mapped
                 : device.TrimStart('\\', '.');
 
             return new ValueTuple<ScreenEntry, double>(
-                new ScreenEntry(monitor.Item1, name, monitor.Item2.Monitor.Desktop, false),
-                monitor.Item3 / 96.0
+                new ScreenEntry(monitor.Handle, name, monitor.Info.Monitor.Desktop, false),
+                monitor.Dpi / 96.0
             );
         }));
 

@@ -27,11 +27,11 @@ public sealed class ForegroundWindows : IForegroundWindows
     /// without changing stacking order or focus.
     /// </summary>
     private const uint Placement = 532u;
-    private IElevatedWindowPlacer cp;
+    private IElevatedWindowPlacer elevatedPlacer;
 
     public ForegroundWindows(IElevatedWindowPlacer elevated)
     {
-        cp = elevated;
+        elevatedPlacer = elevated;
     }
 
     public ForegroundWindow? Focused(out WindowRefusal refusal)
@@ -66,10 +66,10 @@ public sealed class ForegroundWindows : IForegroundWindows
             var style = WindowApi.GetWindowLongPtr(window, -16);
             // WS_CAPTION and WS_THICKFRAME bits of GWL_STYLE. A captioned window without a sizing
             // border is flagged IsFixedSize; one with neither is flagged IsBorderless.
-            var maximise = (style & 0x00C00000L) != 0;
+            var hasCaption = (style & 0x00C00000L) != 0;
             var resize = (style & 0x00040000L) != 0;
             return new ForegroundWindow(window, frame, Native.User32.IsZoomed(window),
-                IsBorderless: !maximise && !resize, IsFixedSize: maximise && !resize);
+                IsBorderless: !hasCaption && !resize, IsFixedSize: hasCaption && !resize);
         }
         refusal = rule ?? 0;
         return null;
@@ -94,7 +94,7 @@ public sealed class ForegroundWindows : IForegroundWindows
         // SW_RESTORE. If the window is still zoomed and refuses access, the helper is asked to
         // restore it.
         Native.User32.ShowWindow(window, 9);
-        if (Native.User32.IsZoomed(window) && IsOutOfReach(window) && cp.TryShow(window, false))
+        if (Native.User32.IsZoomed(window) && IsOutOfReach(window) && elevatedPlacer.TryShow(window, false))
         {
             AwaitHelper(() => !Native.User32.IsZoomed(window));
         }
@@ -106,7 +106,7 @@ public sealed class ForegroundWindows : IForegroundWindows
     {
         // SW_MAXIMIZE, with the same helper fallback as Restore.
         Native.User32.ShowWindow(window, 3);
-        if (!Native.User32.IsZoomed(window) && IsOutOfReach(window) && cp.TryShow(window, true))
+        if (!Native.User32.IsZoomed(window) && IsOutOfReach(window) && elevatedPlacer.TryShow(window, true))
         {
             AwaitHelper(() => Native.User32.IsZoomed(window));
         }
@@ -148,7 +148,7 @@ public sealed class ForegroundWindows : IForegroundWindows
         {
             return true;
         }
-        if (Marshal.GetLastPInvokeError() != AccessDenied || !cp.TrySetBounds(window, outer))
+        if (Marshal.GetLastPInvokeError() != AccessDenied || !elevatedPlacer.TrySetBounds(window, outer))
         {
             return false;
         }

@@ -125,9 +125,9 @@ public sealed partial class WorkspaceWindows(IElevatedWindowPlacer elevated, Fun
     /// The frame the window has when neither minimised nor maximised: the one it shows, or, for a
     /// window that is either, the one Windows keeps for its restore.
     /// </summary>
-    private static DesktopRect? NormalFrame(nint window, bool placed)
+    private static DesktopRect? NormalFrame(nint window, bool minimisedOrMaximised)
     {
-        if (!placed) return ForegroundWindows.VisibleFrame(window);
+        if (!minimisedOrMaximised) return ForegroundWindows.VisibleFrame(window);
         var placement = new Placement { Length = (uint)Marshal.SizeOf<Placement>() };
         if (!GetWindowPlacement(window, ref placement)
             || !MonitorList.TryInfo(MonitorList.MonitorFromWindow(window, Nearest), out var info))

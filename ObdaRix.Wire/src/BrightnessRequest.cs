@@ -19,7 +19,7 @@ public sealed record BrightnessRequest(long LevelMillionths) : IControlMessage
     IControlMessage IControlMessage.Checked(FieldCheck check)
     {
         FieldCheck.Within(LevelMillionths, 0, Millionths.Whole,
-                          "levelMillionths", SoundFields.ClampedRecorded);
+                          "levelMillionths", SoundFields.NoPrefix);
 
         return this;
     }

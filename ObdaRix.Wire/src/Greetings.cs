@@ -54,7 +54,7 @@ internal static class Greetings
 /// their fields stand at the top of the message, so none.</summary>
 internal static class SoundFields
 {
-    internal const string ClampedRecorded = "";
+    internal const string NoPrefix = "";
 }
 
 /// <summary>Text as a JSON string literal, for naming a received word in a fault.</summary>

@@ -25,19 +25,19 @@ public sealed record PenSample(
     {
         FieldCheck.Token(Phase, PenPhase.All, "phase", prefix);
         FieldCheck.Within(Time, 0L, Int64.MaxValue, "time", prefix);
-        var firm = PenPhase.CarriesStylus(Phase);
+        var carriesStylus = PenPhase.CarriesStylus(Phase);
         // Out-of-range positions are clamped, never rejected.
         return this with
         {
             X = check.Clamp(X, 0, Millionths.Whole, "x", prefix),
             Y = check.Clamp(Y, 0, Millionths.Whole, "y", prefix),
-            Pressure = firm ? check.Clamp(Pressure, 0, Millionths.Whole, "pressure", prefix)
+            Pressure = carriesStylus ? check.Clamp(Pressure, 0, Millionths.Whole, "pressure", prefix)
                 : check.Dropped(Pressure, "pressure", prefix),
-            Altitude = firm ? check.Clamp(Altitude, 0, PerpendicularMicroradians, "altitude", prefix)
+            Altitude = carriesStylus ? check.Clamp(Altitude, 0, PerpendicularMicroradians, "altitude", prefix)
                 : check.Dropped(Altitude, "altitude", prefix),
-            Azimuth = firm ? check.Clamp(Azimuth, -TurnMicroradians, TurnMicroradians, "azimuth", prefix)
+            Azimuth = carriesStylus ? check.Clamp(Azimuth, -TurnMicroradians, TurnMicroradians, "azimuth", prefix)
                 : check.Dropped(Azimuth, "azimuth", prefix),
-            Roll = firm ? check.Clamp(Roll, -TurnMicroradians, TurnMicroradians, "roll", prefix)
+            Roll = carriesStylus ? check.Clamp(Roll, -TurnMicroradians, TurnMicroradians, "roll", prefix)
                 : check.Dropped(Roll, "roll", prefix),
             Tool = Phase == PenPhase.Enter ? FieldCheck.Token(Tool ?? throw new FieldFault(ControlFault.InvalidField, prefix + "tool"), PenTool.All, "tool", prefix)
                 : check.Dropped(Tool, "tool", prefix)

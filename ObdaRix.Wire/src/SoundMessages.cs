@@ -23,11 +23,11 @@ public sealed record SoundState(string Playback,
         {
             Playback = check.Recognised(Playback, SoundPlayback.All,
                                         "failed",
-                                        "playback", SoundFields.ClampedRecorded),
+                                        "playback", SoundFields.NoPrefix),
 
             Output = check.Recognised(Output, SoundOutput.All,
                                       "other",
-                                      "output", SoundFields.ClampedRecorded)
+                                      "output", SoundFields.NoPrefix)
         };
 }
 
@@ -53,7 +53,7 @@ public sealed record SoundVolumeState(long? LevelMillionths,
         // The bounds 0 and 1 000 000 match the scale used for every millionths level in these
         // messages.
         FieldCheck.Within(LevelMillionths, 0, Millionths.Whole,
-                          "levelMillionths", SoundFields.ClampedRecorded);
+                          "levelMillionths", SoundFields.NoPrefix);
 
         return this;
     }
@@ -74,7 +74,7 @@ public sealed record SoundVolumeRequest(long LevelMillionths,
     IControlMessage IControlMessage.Checked(FieldCheck check)
     {
         FieldCheck.Within(LevelMillionths, 0, Millionths.Whole,
-                          "levelMillionths", SoundFields.ClampedRecorded);
+                          "levelMillionths", SoundFields.NoPrefix);
 
         return this;
     }
