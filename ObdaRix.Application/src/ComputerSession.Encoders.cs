@@ -151,9 +151,9 @@ internal sealed partial class ComputerSession
 
         // Before the stream has ever run, a card the monitor never showed on is left
         // behind and the monitor moves to another one; otherwise it is unavailable.
-        if (!hasConnected && stream is null && failed is { } consent && !failedRenderers.Contains(consent))
+        if (!hasConnected && stream is null && failed is { } failedCard && !failedRenderers.Contains(failedCard))
         {
-            failedRenderers.Add(consent);
+            failedRenderers.Add(failedCard);
             AbandonMove();
             ReleaseMonitor();
             // movingRenderer is set before asking, so an answer that arrives after ForgetRenderers

@@ -359,13 +359,13 @@ internal sealed partial class ComputerSession
     private void FollowFilesPicture()
     {
         if (connection is null || display is not { } facts) return;
-        bool holds = stage is SessionStage.Streaming or SessionStage.Held
+        bool isLinked = stage is SessionStage.Streaming or SessionStage.Held
                      || (stage == SessionStage.StartingPicture && filesPicture is { IsLinked: true });
-        bool asking = stage != SessionStage.Streaming || speedTest != null || smoothness.IsRunning;
+        bool isHeld = stage != SessionStage.Streaming || speedTest != null || smoothness.IsRunning;
         // A measurement taken on a different link is not used for the budget.
         var estimate = measurement is { Link: var link } && link == facts.Link ? measurement : null;
         var next = new FilesPicture(
-            holds, asking,
+            isLinked, isHeld,
             FilesBudget(facts, estimate?.SustainedRate),
             FileTransferDefault.StartsPrioritized(estimate, facts.Panel));
         // Listeners hear only about a picture that differs from the last one published.
@@ -506,10 +506,10 @@ internal sealed partial class ComputerSession
             .Distinct().Take(MaximumModes)
             .Select(mode => new MonitorMode(mode, refresh)).ToList();
         monitor = ports.Monitors.Add(new MonitorRequest(id,
-            MonitorIdentity.For(id), inputs.Display.Panel.PhysicalSize, modes), out var failed);
+            MonitorIdentity.For(id), inputs.Display.Panel.PhysicalSize, modes), out var error);
         if (monitor == null)
         {
-            TrailFailure(failed, "the driver refused the monitor on " + Named(ports.Monitors.RenderAdapter));
+            TrailFailure(error, "the driver refused the monitor on " + Named(ports.Monitors.RenderAdapter));
             return false;
         }
         Trail($"arrived as adapter {monitor.Output.Adapter.Luid:X} target {monitor.Output.TargetId}"

@@ -176,20 +176,20 @@ internal sealed partial class ComputerSession
         var restrictions = Handshake.Restrictions(resolved);
         var notes = Handshake.Notes(resolved);
 
-        var picture =
+        var inputReadiness =
             "ready";
 
-        var gesturing = hooks.Sound?.Playing == id;
+        var playsSound = hooks.Sound?.Playing == id;
 
-        var pacedStream = false;
+        var usesMicrophone = false;
 
-        var captured = ports.Settings.Read<bool>(ComputerCamera.UsesCamera(id));
+        var usesCamera = ports.Settings.Read<bool>(ComputerCamera.UsesCamera(id));
 
         return new SessionSettings(
-            picture,
-            gesturing,
-            pacedStream,
-            captured,
+            inputReadiness,
+            playsSound,
+            usesMicrophone,
+            usesCamera,
             Handshake.QualityToken(chosen),
             estimate is null ? null : Handshake.QualityToken(estimate.Value),
             known is null || estimate is null ? null

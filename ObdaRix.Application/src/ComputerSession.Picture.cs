@@ -511,11 +511,11 @@ internal sealed partial class ComputerSession
             {
                 if (stream is { } failing)
                     ports.Streams.Stop(failing);
-                stream = ports.Streams.Start(connection!.Value, newConfig, out var didStart);
+                stream = ports.Streams.Start(connection!.Value, newConfig, out var sessionClosed);
                 framesCaptured = 0;
                 // A stream that did not start though the start went through means another session
                 // got there first.
-                if (stream is null && didStart)
+                if (stream is null && sessionClosed)
                 {
                     SessionWentFirst();
                     return;
@@ -561,21 +561,21 @@ internal sealed partial class ComputerSession
     private bool RetuneRate(StreamProfile planned, QualityLevel level, StreamConfig config)
     {
         if (stream is not { } running || config.Codec == CodecKind.Raw
-            || streamConfig is not { } restarting)
+            || streamConfig is not { } runningConfig)
             return false;
 
         // The running refinement's rate is carried over so only a difference outside the rates
         // blocks an in-place retune.
         var restartRefinement = config.Refinement;
-        if (restartRefinement is not null && restarting.Refinement is { } runningRefinement)
+        if (restartRefinement is not null && runningConfig.Refinement is { } runningRefinement)
             restartRefinement = restartRefinement with { BitRate = runningRefinement.BitRate };
         var retunable = config with
         {
-            BitRate = restarting.BitRate,
-            TileByteRate = restarting.TileByteRate,
+            BitRate = runningConfig.BitRate,
+            TileByteRate = runningConfig.TileByteRate,
             Refinement = restartRefinement,
         };
-        if (retunable != restarting)
+        if (retunable != runningConfig)
             return false;
 
         Send(Handshake.Announcement(planned, generation, level));

@@ -282,10 +282,10 @@ internal sealed partial class ComputerSession
         // figure and gets a full session test in its place.
         if (firstDisplay
             && outcome is not SpeedTestOutcome.Failed { Failure: SpeedTestFailure.Cancelled }
-            && display is { } facts2)
+            && display is { } greetedFacts)
         {
             measurement = null;
-            Launch(SpeedTestPurpose.SessionTest, facts2, run.Connection);
+            Launch(SpeedTestPurpose.SessionTest, greetedFacts, run.Connection);
             return;
         }
         // Every remaining case, a cancelled run included, marks the link as failing raw and shows
@@ -581,9 +581,9 @@ internal sealed partial class ComputerSession
         StreamPlanInputs inputs = PlanInputs(facts);
         CodecKind? codec = stage == SessionStage.Streaming ? profile?.Codec : null;
         // The Good level counts as available until a quality has been resolved.
-        bool separate = quality is not { } resolved
+        bool highestAllowed = quality is not { } resolved
             || resolved.Availability(QualityLevel.Highest).IsAvailable;
-        return EncodingFactsPolicy.Of(inputs, codec, separate);
+        return EncodingFactsPolicy.Of(inputs, codec, highestAllowed);
     }
 
     private void TilesPlanned(StreamProfile planned, QualityLevel level)

@@ -488,7 +488,7 @@ public sealed partial class ComputerSessions : IConsoleHostListener, IDiscoveryL
         // A primary is sent only if it is among the displays published; otherwise the Host gets
         // none.
         host.Publish(new ConsolePublish(computer.Installation, displays,
-            primary is { } no && displays.Any(display => display.Id == no) ? primary : null,
+            primary is { } primaryId && displays.Any(display => display.Id == primaryId) ? primary : null,
             entitlement?.Signed, ports.Settings.Read(ComputerSettings.ShowsSignInScreen)));
     }
 

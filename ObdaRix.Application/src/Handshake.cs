@@ -5,7 +5,7 @@ using QualityNote = ObdaRix.Domain.QualityNote;
 using QualityLevel = ObdaRix.Domain.QualityLevel;
 using PixelLayout = ObdaRix.Domain.PixelLayout;
 using QualityRestriction = ObdaRix.Domain.QualityRestriction;
-using ClockSurface = ObdaRix.Wire.Surface;
+using WireSurface = ObdaRix.Wire.Surface;
 
 namespace ObdaRix.Application;
 
@@ -89,7 +89,7 @@ internal static class Handshake
     /// Every size goes through Clamped, so negative wire values become 0 and oversized ones
     /// int.MaxValue.
     /// </summary>
-    public static DisplayPanel Panel(Panel panel, ClockSurface surface)
+    public static DisplayPanel Panel(Panel panel, WireSurface surface)
     {
         // ScaleThousandths is read as thousandths: 2000 gives a backing scale of 2.0.
         var value = new DisplayPanel
@@ -163,7 +163,7 @@ internal static class Handshake
     /// Backing pixel size is kept only when both backing dimensions are present, otherwise it is
     /// cleared.
     /// </summary>
-    private static DisplayPanel WithSurface(DisplayPanel panel, ClockSurface surface)
+    private static DisplayPanel WithSurface(DisplayPanel panel, WireSurface surface)
     {
         var value = panel with
         {

@@ -10,7 +10,7 @@ internal sealed class MediaStatisticsLines(ComputerPorts ports, IMediaChannels m
     /// Per display: the connection last seen, its statistics then and when they were taken; the
     /// next line is the difference from this entry.
     /// </summary>
-    private readonly Dictionary<InstallationId, (EngineMedia Connection, MediaStatistics Seen, MonotonicInstant Pressed)> opened = new();
+    private readonly Dictionary<InstallationId, (EngineMedia Connection, MediaStatistics Seen, MonotonicInstant TakenAt)> opened = new();
 
     public void Write(IEnumerable<(InstallationId Display, EngineMedia Connection)> connections)
     {
@@ -29,7 +29,7 @@ internal sealed class MediaStatisticsLines(ComputerPorts ports, IMediaChannels m
             // display only records its first snapshot, since counters of different connections
             // cannot be subtracted.
             if (opened.TryGetValue(display, out var before) && before.Connection == connection)
-                ports.Log.Write(LogLevel.Info, "statistics", Line(display, now - before.Pressed, before.Seen, seen));
+                ports.Log.Write(LogLevel.Info, "statistics", Line(display, now - before.TakenAt, before.Seen, seen));
             // Replaced even when no line was written, so each line covers exactly the time since
             // this display's previous snapshot.
             opened[display] = (connection, seen, now);

@@ -301,7 +301,7 @@ public sealed class ScreenRecordings
     /// <summary>
     /// The place to save into, and whether that is somewhere else than was asked for.
     /// </summary>
-    private (string folder, bool fellBack) Target(string? folder, string? name, string extension)
+    private (string path, bool fellBack) Target(string? folder, string? name, string extension)
     {
         // An empty choice, or one equal to the default folder, resolves to the default without
         // counting as a fallback. Only a named folder that does not exist sets fellBack.

@@ -85,7 +85,7 @@ public sealed class ScreenshotFeature : IAsyncDisposable
             _ports.Settings.Read(ScreenshotSettings.ShowsPointer),
             ShowsLoupe,
             _ports.Writer.Folders,
-            Enum.GetValues<CaptureAction>().All(pair => Shortcut(pair) == Default(pair)));
+            Enum.GetValues<CaptureAction>().All(action => Shortcut(action) == Default(action)));
     /// <summary>Follows the Pro gate and registers the capture shortcuts on the mailbox.</summary>
     public void Start()
     {

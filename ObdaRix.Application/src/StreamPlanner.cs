@@ -81,18 +81,18 @@ internal static class StreamPlanner
             Math.Min(raster.Width, panel.NativePixelSize.Width), Math.Min(raster.Height, panel.NativePixelSize.Height)));
         // With-expressions copy the record, so setting the pixel sizes below leaves the panel
         // passed in unchanged.
-        var panel2 = panel with { SurfaceSize = tile };
+        var stagePanel = panel with { SurfaceSize = tile };
         // A lone tile keeps at least the full surface raster, even where the native clamp would
         // cut it. Shared tiles take the clamped raster.
-        panel2 = panel2 with { SurfacePixelSize = computers == 1
+        stagePanel = stagePanel with { SurfacePixelSize = computers == 1
             ? new PixelSize(Math.Max(encoderRaster.Width, panel.SurfacePixelSize.Width), Math.Max(encoderRaster.Height, panel.SurfacePixelSize.Height))
             : encoderRaster };
         if (panel.SurfaceBackingPixelSize is { } backing)
         {
             // The backing raster is scaled like the surface but is not held to the native raster.
-            panel2 = panel2 with { SurfaceBackingPixelSize = Tile(backing) };
+            stagePanel = stagePanel with { SurfaceBackingPixelSize = Tile(backing) };
         }
-        return panel2;
+        return stagePanel;
     }
 
     /// <summary>A length of <paramref name="pixels"/> scaled by the share <paramref name="tilePoints"/>

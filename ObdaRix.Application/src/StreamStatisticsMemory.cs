@@ -40,9 +40,9 @@ internal sealed class StreamStatisticsMemory
     {
         // Latency and loss are stored separately, so a report carrying only one of them leaves the
         // other's age untouched.
-        if (latencies is { } router)
+        if (latencies is { } summary)
         {
-            this.latency = router.Median;
+            this.latency = summary.Median;
             this.latencyMeasuredAt = arrival;
         }
 
@@ -86,7 +86,7 @@ internal sealed class StreamStatisticsMemory
 
         // Only a report that is current may speak for a window: a client that owes no reports
         // has nothing at all to say, and the delivery loop's count then answers on its own.
-        var displayLoss = since is { } startedAt ? FrameLossWatch.Rate(mark.Lost - startedAt.Lost, length) : null;
+        var displayLoss = since is { } sinceMark ? FrameLossWatch.Rate(mark.Lost - sinceMark.Lost, length) : null;
         var reportAvailable = this.displayReportedAt is { } reportedAt
             && now - reportedAt <= FrameLossWatch.ReportLifetime;
 
@@ -106,7 +106,7 @@ internal sealed class StreamStatisticsMemory
             judgement,
 
             // A latency is current for a lifetime of the readout only.
-            Latency: this.latencyMeasuredAt is { } router && now - router <= StreamReadout.LatencyLifetime ? this.latency : null,
+            Latency: this.latencyMeasuredAt is { } measuredAt && now - measuredAt <= StreamReadout.LatencyLifetime ? this.latency : null,
             BitRate: movingNow && profile.Codec != CodecKind.Raw && since is { } from
                 ? new BitRate((long)((mark.Bytes - from.Bytes) * 8 / length.TotalSeconds))
                 : null);

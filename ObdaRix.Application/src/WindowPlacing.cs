@@ -74,17 +74,17 @@ internal static class WindowPlacing
         var accepted = WindowGeometry.HasSize(opened, wanted);
         // A window that kept a larger minimum size is given its own size at the wanted corner,
         // then clamped into the area so none of it hangs off the monitor.
-        var original = accepted ? wanted : WindowGeometry.Clamp(opened with { X = wanted.X, Y = wanted.Y }, area);
+        var destination = accepted ? wanted : WindowGeometry.Clamp(opened with { X = wanted.X, Y = wanted.Y }, area);
         // The window stayed at the frame it started from while the frame it should reach differs,
         // so the setting did not take; nothing is reported placed and the remembered frame is
         // kept.
-        if (WindowGeometry.IsClose(opened, before) && !WindowGeometry.IsClose(original, before))
+        if (WindowGeometry.IsClose(opened, before) && !WindowGeometry.IsClose(destination, before))
             return null;
 
         // A second setting is made only when the size was refused and the clamped frame differs
         // from where the window opened; if that setting fails, where it opened is still returned.
-        return !accepted && !WindowGeometry.IsClose(original, opened)
-            ? windows.SetFrame(window, original) ?? opened
+        return !accepted && !WindowGeometry.IsClose(destination, opened)
+            ? windows.SetFrame(window, destination) ?? opened
             : opened;
     }
 }

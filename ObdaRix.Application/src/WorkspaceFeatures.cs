@@ -211,8 +211,8 @@ namespace ObdaRix.Application {
         }
         // A monitor with no matching display is left out, so windows saved on it cannot be placed
         // again.
-        if (ports.DisplayOn(id) is var (installation, displayId))
-          screens.Add((SavedScreen.OfDisplay(installation, displayId), screen.Area));
+        if (ports.DisplayOn(id) is var (installation, displayName))
+          screens.Add((SavedScreen.OfDisplay(installation, displayName), screen.Area));
       }
       return screens;
     }

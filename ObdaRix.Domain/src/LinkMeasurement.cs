@@ -52,6 +52,6 @@ public sealed record LinkMeasurement(LinkKind Link,
         // Only Thunderbolt is tied to its negotiated speed. A reading with no recorded speed
         // passes, and one with a speed must equal currentSpeed exactly, so a null currentSpeed
         // fails it.
-        return Link != LinkKind.Thunderbolt || NegotiatedSpeed is not { } measuredAt || measuredAt == currentSpeed;
+        return Link != LinkKind.Thunderbolt || NegotiatedSpeed is not { } negotiatedSpeed || negotiatedSpeed == currentSpeed;
     }
 }

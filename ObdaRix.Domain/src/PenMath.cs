@@ -50,7 +50,7 @@ public static class PenMath
     }
 
     /// <summary>The stylus direction resolved into X and Y tilts.</summary>
-    private static (short X, short YStar) Tilt(double altitude, double azimuth)
+    private static (short X, short Y) Tilt(double altitude, double azimuth)
     {
         double onGroundplane = Math.Cos(altitude);
         double height = Math.Sin(altitude);

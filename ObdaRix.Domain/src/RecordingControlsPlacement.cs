@@ -65,7 +65,7 @@ public static class RecordingControlsPlacement
         // The centred position is clamped to the work area, so a recording near an edge moves the
         // bar along it rather than failing the fit.
         int left = Clamp(recorded.X + (recorded.Width - size.Width) / 2, work.X, work.Right - size.Width);
-        int above = Clamp(recorded.Y + (recorded.Height - size.Height) / 2, work.Y, work.Bottom - size.Height);
+        int centredTop = Clamp(recorded.Y + (recorded.Height - size.Height) / 2, work.Y, work.Bottom - size.Height);
 
         // Sides are tried in order below, above, right, left; the first that fits wins.
         return
@@ -74,8 +74,8 @@ public static class RecordingControlsPlacement
             {
                 new DesktopRect(left, recorded.Bottom + gap, size.Width, size.Height),
                 new DesktopRect(left, recorded.Y - gap - size.Height, size.Width, size.Height),
-                new DesktopRect(recorded.Right + gap, above, size.Width, size.Height),
-                new DesktopRect(recorded.X - gap - size.Width, above, size.Width, size.Height),
+                new DesktopRect(recorded.Right + gap, centredTop, size.Width, size.Height),
+                new DesktopRect(recorded.X - gap - size.Width, centredTop, size.Width, size.Height),
             }
             where Holds(work, side)
             select (DesktopRect?)side

@@ -44,8 +44,8 @@ public static class TextFocusPlacement
 
         // The tap fraction is mapped back to desktop points against the unclipped field. For
         // example, with monitor X 100 and width 1000, a tap at 0.5 lands at 600.
-        var reveals = tap is { } upper && field.Frame.Contains(
-            new DesktopPosition(monitor.X + upper.X * monitor.Width, monitor.Y + upper.Y * monitor.Height),
+        var reveals = tap is { } tapPoint && field.Frame.Contains(
+            new DesktopPosition(monitor.X + tapPoint.X * monitor.Width, monitor.Y + tapPoint.Y * monitor.Height),
             RevealMargin);
 
         // A caret off the monitor becomes null while the field is still reported.
