@@ -47,5 +47,5 @@ public class AppIcon : Observable
     /// Only Fade is raised: the flag is private and nothing else reads it, so an unchanged answer
     /// raises nothing.
     /// </summary>
-    internal void Install(bool installed) => Set(ref isInstalled, installed, nameof(Fade));
+    internal void ShowInstalled(bool installed) => Set(ref isInstalled, installed, nameof(Fade));
 }

@@ -29,7 +29,7 @@ internal sealed class AppIconCache(Func<SavedApp, int, StillPicture?> read)
         // Applications without an AppUserModelId are keyed by their executable path, and the same
         // application at two sizes gets two reads.
         var key = (app.AppUserModelId ?? app.ExePath, icon.Dip);
-        if (!reads.TryGetValue(key, out var on))
+        if (!reads.TryGetValue(key, out var pending))
         {
             // For example a 16 DIP icon is read at 48 pixels; a fractional Dip is truncated before
             // multiplying.
@@ -37,11 +37,11 @@ internal sealed class AppIconCache(Func<SavedApp, int, StillPicture?> read)
             // The task is stored before it finishes, so a second list asking in the meantime
             // awaits this same read instead of starting another; a read that returned null is kept
             // too and never retried.
-            on = reads[key] = Task.Run(() => read(app, pixels));
+            pending = reads[key] = Task.Run(() => read(app, pixels));
         }
         // Loaded is replaced on every call, so it finishes with the latest read this icon was
         // given.
-        icon.Loaded = Show(icon, on);
+        icon.Loaded = Show(icon, pending);
         return icon;
     }
 

@@ -362,26 +362,26 @@ public sealed partial class CaptureCoordinator : IDisposable
     private void StartWatching()
     {
         if (watcher is not null) return;
-        var display = DisplayArea.CreateWatcher();
+        var displayWatcher = DisplayArea.CreateWatcher();
         var isListed = false;
         // Added and Removed also fire for displays that already exist during the initial
         // enumeration; those are ignored until enumeration completes.
-        display.EnumerationCompleted += (_, _) => isListed = true;
-        display.Added += Displays;
-        display.Removed += Displays;
+        displayWatcher.EnumerationCompleted += (_, _) => isListed = true;
+        displayWatcher.Added += OnDisplaysChanged;
+        displayWatcher.Removed += OnDisplaysChanged;
 
-        void Displays(DisplayAreaWatcher watcher, DisplayArea area)
+        void OnDisplaysChanged(DisplayAreaWatcher watcher, DisplayArea area)
         {
             if (isListed) ui.TryEnqueue(() =>
             {
                 // Compared against the current watcher so a late event from a stopped watcher
                 // cannot close a newer capture.
-                if (this.watcher == display) End();
+                if (this.watcher == displayWatcher) End();
             });
         }
 
-        watcher = display;
-        display.Start();
+        watcher = displayWatcher;
+        displayWatcher.Start();
     }
 
     private void StopWatching()

@@ -77,12 +77,12 @@ public sealed class KeyboardMouseSettingsViewModel : Observable
             index => new KeyboardMouseSwitch(macs[index].Id, displays.Actions, displays.Settings));
         // Switches now holds one item per Mac in the order of macs, so Zip pairs each display with
         // its own switch.
-        foreach (var (display, on) in macs.Zip(Switches))
+        foreach (var (display, displaySwitch) in macs.Zip(Switches))
         {
-            on.Title = display.Name;
+            displaySwitch.Title = display.Name;
             // IsOn has no field and no notice of its own; raising every property makes a reused
             // switch pick up a setting stored meanwhile.
-            on.Reread();
+            displaySwitch.Reread();
         }
         // With no macOS computer connected the group is hidden, not left as an empty heading.
         IsShown = Switches.Count > 0;

@@ -7,7 +7,6 @@ using Microsoft.UI.Xaml.Shapes;
 using ObdaRix.Application;
 using ObdaRix.Domain;
 using Windows.Graphics.Imaging;
-using ImageX = Microsoft.UI.Xaml.Controls.Image;
 
 namespace ObdaRix.Presentation;
 
@@ -49,7 +48,7 @@ internal sealed class Loupe : UserControl
         IsHitTestVisible = false;
 
         Grid content = new();
-        content.Children.Add(new ImageX { Source = source, Width = Side, Height = Side, Stretch = Stretch.Fill });
+        content.Children.Add(new Image { Source = source, Width = Side, Height = Side, Stretch = Stretch.Fill });
 
         content.Children.Add(new Rectangle
         {

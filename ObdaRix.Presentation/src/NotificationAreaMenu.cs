@@ -605,8 +605,8 @@ namespace ObdaRix.Presentation
             }
             // True only when recording starts or ends; that is when click behaviour and the
             // tooltip source switch.
-            bool minuteChanged = (previous is null) != (this.recording is null);
-            if (minuteChanged)
+            bool startedOrStopped = (previous is null) != (this.recording is null);
+            if (startedOrStopped)
             {
                 // While recording, a left click stops the recording and the menu opens only on
                 // double-click.
@@ -616,7 +616,7 @@ namespace ObdaRix.Presentation
             }
             // Pausing or resuming swaps the stop glyph and the pause or resume item text, so both
             // are refreshed.
-            if (minuteChanged || previous?.IsPaused != this.recording?.IsPaused)
+            if (startedOrStopped || previous?.IsPaused != this.recording?.IsPaused)
             {
                 this.ShowIcon();
                 this.ShowMenu();

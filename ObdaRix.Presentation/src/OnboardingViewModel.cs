@@ -310,20 +310,20 @@ public sealed class OnboardingViewModel : Observable
             linkedName = display.Name;
         }
 
-        // Edge detection: "onboarded" is true only on the status where a display is first reached
+        // Edge detection: "displayJustReached" is true only on the status where a display is first reached
         // after none was, so a display that stays connected moves the walk on once.
         var found = FirstReached() is not null;
-        var onboarded = found && !wasReached;
+        var displayJustReached = found && !wasReached;
         wasReached = found;
 
         // Same edge detection for the camera: only the switch into Ready or InUse counts.
         var cameraReady = LinkedCamera is CameraFact.Ready or CameraFact.InUse;
-        var cameraOnboarded = cameraReady && !wasCameraReady;
+        var cameraJustReady = cameraReady && !wasCameraReady;
         wasCameraReady = cameraReady;
 
         // Reported once, because connectSince is cleared here and only set again when the walk
         // returns to Connect.
-        if (onboarded && IsConnect && connectSince is { } since)
+        if (displayJustReached && IsConnect && connectSince is { } since)
         {
             connectSince = null;
             recordEvent(new AnalyticsEvent.DisplayFound(
@@ -334,7 +334,7 @@ public sealed class OnboardingViewModel : Observable
 
         // A display found on the connect step, or a camera that became ready after it was
         // turned on, moves the walk on by itself.
-        if (onboarded && IsConnect || cameraOnboarded && ShowsCameraLine)
+        if (displayJustReached && IsConnect || cameraJustReady && ShowsCameraLine)
         {
             // Continue raises the page itself through Go, so the else branch covers the case where
             // the step does not change.

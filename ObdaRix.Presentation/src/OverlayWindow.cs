@@ -9,7 +9,7 @@ using ObdaRix.Application;
 using ObdaRix.Domain;
 using ObdaRix.Text;
 using UiColor = Windows.UI.Color;
-using UiPoint = Microsoft.UI.Input.PointerPoint;
+using PointerPoint = Microsoft.UI.Input.PointerPoint;
 using Path = Microsoft.UI.Xaml.Shapes.Path;
 
 namespace ObdaRix.Presentation;
@@ -229,7 +229,7 @@ internal sealed class OverlayWindow
         editorHost.Children.Clear();
     }
 
-    private void DragPicture(UiPoint point) => dragSource.StartDragAsync(point);
+    private void DragPicture(PointerPoint point) => dragSource.StartDragAsync(point);
 
     // The selection: its frame and size label, and once there is a session its
     // handles, drag source and chrome; null or an empty area hides them.
@@ -288,7 +288,7 @@ internal sealed class OverlayWindow
         if (Session != null) return;
         hover.Visibility = area is null ? Visibility.Collapsed : Visibility.Visible;
         hole.Rect = area is { } rect ? Rect(rect) : default;
-        if (area is { } rect2) Place(hover, rect2);
+        if (area is { } hoverRect) Place(hover, hoverRect);
     }
 
     // The lens round the cursor, while the coordinator asks for one.

@@ -420,7 +420,7 @@ public sealed partial class ProTourViewModel : Observable
         // Every known display that is not connected is marked here, including ones outside the
         // reached list, so an item's second argument is true only when its display has no live
         // session.
-        var register = status.Displays
+        var notConnected = status.Displays
             .Where(display => !display.Session.Phase.IsConnected)
             .Select(display => display.Id)
             .ToHashSet();
@@ -428,7 +428,7 @@ public sealed partial class ProTourViewModel : Observable
         // each item gets the row for its own display.
         foreach (var (row, item) in shown.Zip(FilesDisplays))
         {
-            item.Show(row, register.Contains(row.Display));
+            item.Show(row, notConnected.Contains(row.Display));
         }
     }
 }

@@ -17,17 +17,17 @@ public sealed class RecordingFlow : IRunningRecording
     private readonly RecordingText text;
     private readonly RecordingControlsText controlsText;
     private readonly Action<RecordingNotice> notify;
-    private readonly ScreenshotFeature chrome;
+    private readonly ScreenshotFeature feature;
     private readonly DispatcherQueue queue;
     private readonly DispatcherQueueTimer clock;
     private Run? run;
     private Action? afterCard;
     private TimeSpan? lastShown;
 
-    public RecordingFlow(ScreenRecordings recordings, Words words, ScreenshotFeature chrome, Action<RecordingNotice> notify)
+    public RecordingFlow(ScreenRecordings recordings, Words words, ScreenshotFeature feature, Action<RecordingNotice> notify)
     {
         this.recordings = recordings;
-        this.chrome = chrome;
+        this.feature = feature;
         this.notify = notify;
         text = new RecordingText(words.Catalog);
         controlsText = new RecordingControlsText(words.Catalog);
@@ -69,7 +69,7 @@ public sealed class RecordingFlow : IRunningRecording
         // Only one recording at a time. A second Begin while one is open is ignored.
         if (run is { })
             return;
-        var current = new Run(target, options, chrome, onAction, onEnded, onClose);
+        var current = new Run(target, options, feature, onAction, onEnded, onClose);
         run = current;
 
         // `bar` is declared first so the refit callback can capture the same instance the
@@ -79,7 +79,7 @@ public sealed class RecordingFlow : IRunningRecording
             recordings.MicrophoneAllowed, Cancel, () => _ = StartAsync(current),
             () => RecordingChrome.Refit(bar!, current.Beside));
         current.Bar = bar;
-        RecordingChrome.ShowFitted(bar, current.Beside, activate: true, chrome.MakeFrameless);
+        RecordingChrome.ShowFitted(bar, current.Beside, activate: true, feature.MakeFrameless);
     }
 
     public void Stop()
@@ -334,9 +334,9 @@ public sealed class RecordingFlow : IRunningRecording
     {
         var area = current.Target.Area;
         // The card is given the output size the plan derives from the recorded area's pixel size.
-        var monitor = RecordingPlan.For(new PixelSize(area.Width, area.Height)).Output;
-        current.Card = new RecordingCard(text, this, current.Result!, current.Options.Format, monitor, problem);
-        RecordingChrome.ShowFitted(current.Card, current.Over, activate: true, chrome.MakeFrameless);
+        var outputSize = RecordingPlan.For(new PixelSize(area.Width, area.Height)).Output;
+        current.Card = new RecordingCard(text, this, current.Result!, current.Options.Format, outputSize, problem);
+        RecordingChrome.ShowFitted(current.Card, current.Over, activate: true, feature.MakeFrameless);
     }
 
     private void Done(Run current, CaptureActionKind action, RecordingNotice? notice)
@@ -363,7 +363,7 @@ public sealed class RecordingFlow : IRunningRecording
     }
 
     /// <summary>Everything one recording owns while it is in progress.</summary>
-    private sealed class Run(RecordingTarget target, RecordingOptions options, ScreenshotFeature chrome,
+    private sealed class Run(RecordingTarget target, RecordingOptions options, ScreenshotFeature feature,
         Action<CaptureActionKind> onAction, Action onEnded, Action<RecordingSummary?> onClose)
     {
         private readonly List<RecordingEdge> edges = [];
@@ -414,10 +414,10 @@ public sealed class RecordingFlow : IRunningRecording
 
             var controls = new RecordingControls(text, togglePause, stop, KeepOutOfRecording);
             var handle = WindowSetup.Handle(controls);
-            chrome.KeepOutOfStills(handle);
-            chrome.KeepInactive(handle);
+            feature.KeepOutOfStills(handle);
+            feature.KeepInactive(handle);
             Controls = controls;
-            RecordingChrome.ShowFitted(controls, PlaceControls, activate: false, chrome.MakeFrameless);
+            RecordingChrome.ShowFitted(controls, PlaceControls, activate: false, feature.MakeFrameless);
             // The overlap check runs once here because the controls have just been placed. After
             // that, the controls call it again whenever they move.
             KeepOutOfRecording();
@@ -447,7 +447,7 @@ public sealed class RecordingFlow : IRunningRecording
         }
 
         private void ShowEdges(string title) => edges.AddRange(RecordingEdge.Around(title, Target.Area,
-            Target.Monitor, chrome));
+            Target.Monitor, feature));
 
         /// <summary>
         /// Turns the measured size into logical units before placing the controls.
@@ -484,7 +484,7 @@ public sealed class RecordingFlow : IRunningRecording
                 && position.Y < area.Bottom && area.Y < position.Y + size.Height;
             // Exclusion applies only to area recordings. For a window recording, the controls are
             // never excluded here.
-            chrome.ExcludeFromCaptures(WindowSetup.Handle(controls), excluded: Target.Window is null && inPicture);
+            feature.ExcludeFromCaptures(WindowSetup.Handle(controls), excluded: Target.Window is null && inPicture);
         }
     }
 }

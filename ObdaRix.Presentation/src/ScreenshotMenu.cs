@@ -81,8 +81,8 @@ internal sealed class ScreenshotsMenu
 
         // The indexer requires every listed action to have an entry in Shortcuts; a missing key
         // throws here and in Action.
-        string edited = text.WithShortcut(text.Action(CaptureAction.CaptureScreen), state.Shortcuts[CaptureAction.CaptureScreen]);
-        MenuFlyoutSubItem screens = new() { Text = edited };
+        string captureScreenTitle = text.WithShortcut(text.Action(CaptureAction.CaptureScreen), state.Shortcuts[CaptureAction.CaptureScreen]);
+        MenuFlyoutSubItem screens = new() { Text = captureScreenTitle };
         // With an empty screen list the submenu still appears, just with no entries.
         foreach (ScreenEntry screen in this.screens)
         {

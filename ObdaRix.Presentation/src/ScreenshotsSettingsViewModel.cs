@@ -32,9 +32,9 @@ public sealed class ScreenshotsSettingsViewModel : Observable
             new CaptureShortcutRowItem(action, text, actions, Refresh)));
         Rows = [.. rows];
 
-        var settings = new List<string>();
-        settings.AddRange(AfterCaptureChoices.Select(text.AfterCapture));
-        AfterCaptureOptions = [.. settings];
+        var afterCaptureLabels = new List<string>();
+        afterCaptureLabels.AddRange(AfterCaptureChoices.Select(text.AfterCapture));
+        AfterCaptureOptions = [.. afterCaptureLabels];
 
         // Builds the folder list and shows every row before the page first binds.
         Refresh();

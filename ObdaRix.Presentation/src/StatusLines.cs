@@ -95,27 +95,27 @@ public sealed class StatusLines(Words words)
     /// is the one that can read as healthy while frames go.</remarks>
     public string Statistics(StreamReadout readout, bool isEncrypted)
     {
-        var catalog = words.Statistics;
+        var statistics = words.Statistics;
         // Encoding and frame rate are always present, so the list is never empty and always starts
         // with those two.
         var parts = new List<string>
         {
-            catalog.Encoding(readout.Codec, readout.HasTileLayer),
-            catalog.FrameRate(readout.FrameRate)
+            statistics.Encoding(readout.Codec, readout.HasTileLayer),
+            statistics.FrameRate(readout.FrameRate)
         };
         // A reported drop count is shown even when it is zero, and then it suppresses bandwidth
         // below; null means no figure was reported.
         if (readout.DroppedPerSecond is { } dropped)
-            parts.Add(catalog.Dropped(dropped));
+            parts.Add(statistics.Dropped(dropped));
         // A latency that rounds to zero milliseconds adds nothing rather than showing "0".
         if (WholeMilliseconds(readout.Latency) is { } latency)
             parts.Add(latency);
         // Bandwidth appears only when no drop figure exists, so the order is drops or latency
         // first, then bandwidth, then encryption last.
         if (readout is { DroppedPerSecond: null, BitRate: { } rate })
-            parts.Add(catalog.Megabits(rate.Megabits));
+            parts.Add(statistics.Megabits(rate.Megabits));
         if (isEncrypted)
-            parts.Add(catalog.Encryption);
+            parts.Add(statistics.Encryption);
 
         // Aggregate without a seed throws on an empty sequence, which the two leading entries rule
         // out. Pairs fold left: four parts become Pair(Pair(Pair(a, b), c), d).

@@ -21,7 +21,7 @@ internal sealed class TimerCountdown
     private readonly ScreenshotFeature feature;
     private readonly List<RecordingEdge> edges;
     private readonly Window badge = new();
-    private readonly TextBlock left = new() { FontSize = 17, FontWeight = FontWeights.SemiBold, HorizontalAlignment = HorizontalAlignment.Center, VerticalAlignment = VerticalAlignment.Center };
+    private readonly TextBlock secondsLeftText = new() { FontSize = 17, FontWeight = FontWeights.SemiBold, HorizontalAlignment = HorizontalAlignment.Center, VerticalAlignment = VerticalAlignment.Center };
     private readonly DispatcherQueueTimer ticks;
     private readonly CountdownSeconds count;
     private bool isClosed;
@@ -50,7 +50,7 @@ internal sealed class TimerCountdown
         {
             Width = BadgeSide,
             Height = BadgeSide,
-            Children = { left },
+            Children = { secondsLeftText },
         };
         WindowSetup.Floating(badge, framed: false);
         badge.SystemBackdrop = new DesktopAcrylicBackdrop();
@@ -78,7 +78,7 @@ internal sealed class TimerCountdown
             seconds,
             feature,
             post: work => queue.TryEnqueue(() => work()),
-            show: shown => left.Text = shown.ToString(System.Globalization.CultureInfo.CurrentCulture),
+            show: shown => secondsLeftText.Text = shown.ToString(System.Globalization.CultureInfo.CurrentCulture),
             // The clock stops before the capture is reported, so no tick
             // follows it.
             finished: () => { ticks.Stop(); finished(); },

@@ -87,8 +87,8 @@ public sealed partial class WorkspaceDialog : ContentDialog
     private static void ShowRemove(object chip, bool shown)
     {
         // Assumes the chip template: the icon first, the remove button second.
-        if (chip is Grid amount && amount.Children is { Count: 2 } amounts &&
-            amounts[1] is Button remove)
+        if (chip is Grid chipGrid && chipGrid.Children is { Count: 2 } chipChildren &&
+            chipChildren[1] is Button remove)
         {
             remove.Opacity = shown ? 1 : 0;
         }
@@ -111,8 +111,8 @@ public sealed partial class WorkspaceDialog : ContentDialog
         hovered = null;
         // A focused affordance stays visible so keyboard users can still see it after the pointer
         // leaves.
-        if (sender is Grid amount && amount.Children is { Count: 2 } amounts &&
-            amounts[1] is Button remove && remove.FocusState is FocusState.Unfocused)
+        if (sender is Grid chipGrid && chipGrid.Children is { Count: 2 } chipChildren &&
+            chipChildren[1] is Button remove && remove.FocusState is FocusState.Unfocused)
         {
             ShowRemove(sender, false);
         }
@@ -172,8 +172,8 @@ public sealed partial class WorkspaceDialog : ContentDialog
         // Clamping to count - 1 moves focus to the new last chip when the removed one was last; an
         // empty row falls back to the name box.
         if (count > 0 && repeater!.TryGetElement(Math.Min(index, count - 1)) is Grid succeeding &&
-            succeeding.Children is { Count: 2 } succeedingAmounts &&
-            succeedingAmounts[1] is Button remove)
+            succeeding.Children is { Count: 2 } succeedingChildren &&
+            succeedingChildren[1] is Button remove)
         {
             remove.Focus(FocusState.Keyboard);
         }

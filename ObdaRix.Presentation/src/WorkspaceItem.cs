@@ -121,7 +121,7 @@ public sealed class WorkspaceItem : Observable
         // get an install state; apps past the badge are skipped.
         foreach (var (icon, app) in Icons.Zip(apps))
         {
-            icon.Install(!missing.Any(app.IsSameApp));
+            icon.ShowInstalled(!missing.Any(app.IsSameApp));
         }
     }
 

@@ -58,7 +58,7 @@ public sealed class WorkspaceSheetViewModel : Observable
             screens.Add(line);
         Screens = screens;
         foreach (var chip in Screens.SelectMany(screen => screen.Apps))
-            chip.Install(!missing.Any(chip.App.IsSameApp));
+            chip.ShowInstalled(!missing.Any(chip.App.IsSameApp));
     }
 
     /// <summary>Opens to save: at the number the shortcut chose, or else the
