@@ -35,7 +35,7 @@ public abstract partial record AnalyticsEvent
         WaitBucket TimeToPicture, PeerCountBucket ConnectedDisplays,
         bool Encrypted, AnalyticsEncoding Encoding) : AnalyticsEvent;
 
-    /// <summary>The picture stopped. End of the computer session.</summary>
+    /// <summary>The picture is still streaming: reported at each activity interval of the computer session.</summary>
     public sealed record ComputerSessionActive(
         LinkKind Link, QualityLevel Quality,
         SessionLengthBucket Length, bool Encrypted) : AnalyticsEvent;

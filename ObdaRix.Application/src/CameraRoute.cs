@@ -29,10 +29,10 @@ internal sealed partial class CameraRoute : MediaRoute
                 return false;
             }
 
-            CameraState? s = State;
+            CameraState? state = State;
             // A route with no state yet counts as having no camera.
-            return s is not null
-                && s.Availability is not ("noCamera" or "unsupported");
+            return state is not null
+                && state.Availability is not ("noCamera" or "unsupported");
         }
     }
 

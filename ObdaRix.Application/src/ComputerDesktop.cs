@@ -315,9 +315,9 @@ public sealed partial class ComputerDesktop : IDesktopInputListener, IAsyncDispo
                 waiting.Add(send);
             }
 
-            if (outcome.Gesture is { } stroke)
+            if (outcome.Gesture is { } gesture)
             {
-                Forward(stroke);
+                Forward(gesture);
             }
         }
 

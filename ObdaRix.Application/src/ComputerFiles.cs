@@ -39,7 +39,7 @@ public sealed class ComputerFiles : IAsyncDisposable
 
     private const string IdentityRecord = "connection.identity";
     private const int IdentitySeedLength = 32;
-    private const string Tagged = "files";
+    private const string LogCategory = "files";
 
     public event Action<IReadOnlyList<DisplayFilesRow>>? Changed;
 
@@ -176,7 +176,7 @@ public sealed class ComputerFiles : IAsyncDisposable
         // An ask that was already carried or cleared leaves the route alone.
         if (route.PendingAsk == null) return;
 
-        ports.Log.Write(LogLevel.Info, Tagged, $"The files ask to {display} was not carried within {AskWindow.TotalSeconds:0} s and is dropped");
+        ports.Log.Write(LogLevel.Info, LogCategory, $"The files ask to {display} was not carried within {AskWindow.TotalSeconds:0} s and is dropped");
 
         route.PendingAsk = null;
 
@@ -206,7 +206,7 @@ public sealed class ComputerFiles : IAsyncDisposable
     {
         if (!files.SendFilesAsk())
         {
-            ports.Log.Write(LogLevel.Warning, Tagged, $"The files ask to {display} could not be sent");
+            ports.Log.Write(LogLevel.Warning, LogCategory, $"The files ask to {display} could not be sent");
 
             Ended(display, route, "the ask was not sent");
             Failed(display, route);
@@ -221,7 +221,7 @@ public sealed class ComputerFiles : IAsyncDisposable
         route.IsDenied = false;
         route.WasNotShared = false;
 
-        ports.Log.Write(LogLevel.Info, Tagged, $"Asked {display} to share its files ({trigger})");
+        ports.Log.Write(LogLevel.Info, LogCategory, $"Asked {display} to share its files ({trigger})");
     }
 
     private void Dial(InstallationId display, FilesRoute route)
@@ -275,7 +275,7 @@ public sealed class ComputerFiles : IAsyncDisposable
                 folder => Relist(display, route, roots.ShownFolder(display, folder.Root, folder.Path))),
             new FilesTransferLog(ports.Log, ports.Clock, display, () => ++transfers, route.EndedTransfers));
 
-        ports.Log.Write(LogLevel.Info, Tagged, $"Files connection to {display} opens");
+        ports.Log.Write(LogLevel.Info, LogCategory, $"Files connection to {display} opens");
     }
 
     private void CloseFiles(InstallationId display, FilesRoute route)
@@ -298,7 +298,7 @@ public sealed class ComputerFiles : IAsyncDisposable
 
         var tally = files.Tally;
 
-        ports.Log.Write(LogLevel.Info, Tagged,
+        ports.Log.Write(LogLevel.Info, LogCategory,
             $"Files connection to {display} closes ({reason}): {tally.Requests} requests, {tally.Downloads} downloads, " +
             $"{tally.Uploads} uploads, {tally.Failures} failures, {tally.BytesIn} bytes in, {tally.BytesOut} bytes out, " +
             $"{files.Governor.Pauses} pauses");
@@ -320,7 +320,7 @@ public sealed class ComputerFiles : IAsyncDisposable
 
     private void Broken(InstallationId display, FilesRoute route, string reason)
     {
-        ports.Log.Write(LogLevel.Warning, Tagged, $"Files connection to {display} broke the files rules: {reason}");
+        ports.Log.Write(LogLevel.Warning, LogCategory, $"Files connection to {display} broke the files rules: {reason}");
 
         Ended(display, route, "broken by the Display");
         Failed(display, route);
@@ -410,7 +410,7 @@ public sealed class ComputerFiles : IAsyncDisposable
 
         route.Access = access.Access;
 
-        ports.Log.Write(LogLevel.Info, Tagged, $"{display} answers files access {access.Access}");
+        ports.Log.Write(LogLevel.Info, LogCategory, $"{display} answers files access {access.Access}");
 
         switch (access.Access)
         {
@@ -676,7 +676,7 @@ public sealed class ComputerFiles : IAsyncDisposable
     {
         if (!roots.Connect(display, name, calls))
         {
-            ports.Log.Write(LogLevel.Warning, Tagged, $"Windows refused the files location of {display}");
+            ports.Log.Write(LogLevel.Warning, LogCategory, $"Windows refused the files location of {display}");
 
             return false;
         }
@@ -740,7 +740,7 @@ public sealed class ComputerFiles : IAsyncDisposable
             // touching the store again.
             if (stored.Status != SecureReadStatus.Absent)
             {
-                ports.Log.Write(LogLevel.Warning, Tagged, "The stored files identity cannot be read; files stay off");
+                ports.Log.Write(LogLevel.Warning, LogCategory, "The stored files identity cannot be read; files stay off");
 
                 isIdentityUnreadable = true;
 

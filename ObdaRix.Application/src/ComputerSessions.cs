@@ -790,7 +790,7 @@ public sealed partial class ComputerSessions : IConsoleHostListener, IDiscoveryL
         reports.Remove(display);
         // A check on the forgotten display is dropped, so the next display's check is not held
         // back.
-        if (checking is ({ } of, _) && of == display)
+        if (checking is ({ } checkedDisplay, _) && checkedDisplay == display)
         {
             checking = null;
         }
@@ -1554,10 +1554,10 @@ public sealed partial class ComputerSessions : IConsoleHostListener, IDiscoveryL
     {
         // Only one check runs at a time; the same display may ask again while its own check is
         // running.
-        if (checking is ({ } of, _) && of != display)
+        if (checking is ({ } checkedDisplay, _) && checkedDisplay != display)
         {
             ports.Log.Write(LogLevel.Info, "statistics",
-                $"The smoothness check of {display} waits until the one of {of} ends");
+                $"The smoothness check of {display} waits until the one of {checkedDisplay} ends");
             return;
         }
 
@@ -1623,7 +1623,7 @@ public sealed partial class ComputerSessions : IConsoleHostListener, IDiscoveryL
     /// <summary>A display answered whether its smoothness check started.</summary>
     private void SmoothnessCheckAnswered(InstallationId display, bool started)
     {
-        if (checking is ({ } of, _) && of == display)
+        if (checking is ({ } checkedDisplay, _) && checkedDisplay == display)
         {
             // A refused start clears the slot at once.
             checking = started ? (display, true) : null;
@@ -1640,7 +1640,7 @@ public sealed partial class ComputerSessions : IConsoleHostListener, IDiscoveryL
         }
 
         // A running check ends when its pattern leaves the report.
-        if (checking is ({ } of, true) && of == report.Display && report.Pattern is null)
+        if (checking is ({ } checkedDisplay, true) && checkedDisplay == report.Display && report.Pattern is null)
         {
             checking = null;
         }
@@ -1666,7 +1666,7 @@ public sealed partial class ComputerSessions : IConsoleHostListener, IDiscoveryL
             ? sharing?.StateOf(report.Display, finished.ResultId)
             : null;
         // A display cannot start a check while another display's check holds the slot.
-        var checkRunning = checking is ({ } of, _) && of != report.Display;
+        var checkRunning = checking is ({ } checkedDisplay, _) && checkedDisplay != report.Display;
         return kept with { CanCheck = kept.CanCheck && !checkRunning, Share = share };
     }
 

@@ -636,9 +636,9 @@ internal sealed class FilesConnection
         foreach (FileDownload file in fileDownloads.Values.ToList())
         {
             // A file with fetches still counting on it fails. One only idling ends as done.
-            bool drawing = file.Fetches > 0;
-            EndFile(file, drawing ? FilesTransferLog.Failed(SyncRootFailure.Offline) : FileTransferPhase.Done,
-                drawing ? "failed (connection closed)" : "done");
+            bool stillFetching = file.Fetches > 0;
+            EndFile(file, stillFetching ? FilesTransferLog.Failed(SyncRootFailure.Offline) : FileTransferPhase.Done,
+                stillFetching ? "failed (connection closed)" : "done");
         }
         downloads.Clear();
         reads.Clear();

@@ -186,7 +186,7 @@ internal static class StreamPlanner
         var untimed = capture != video
             ? new ScaledEncodeProbe(chosen.Codec, video, capture, entry.AverageBitRate, frameRate)
             : null;
-        var coster = untimed is not null ? inputs.ScaleCosts?.GetValueOrDefault(untimed) : null;
+        var scaleCost = untimed is not null ? inputs.ScaleCosts?.GetValueOrDefault(untimed) : null;
         var bitRate = CompressedStreamLimits.Limiting(inputs.BitRateLimit, entry.AverageBitRate);
         // Refinement is postponed only when the video is the full even surface and the rung's
         // pixel limit, if any, is not passed.
@@ -200,10 +200,10 @@ internal static class StreamPlanner
                 format.Codec == CodecKind.Hevc && format.HardwareDecode),
             VideoDecodesInHardware: inputs.Display.Formats.Any(format =>
                 format.Codec == chosen.Codec && format.DecodesInHardware(video)),
-            inputs.SustainedRate, inputs.TileProbe, coster, inputs.TilesFailed, inputs.FullColour,
+            inputs.SustainedRate, inputs.TileProbe, scaleCost, inputs.TilesFailed, inputs.FullColour,
             still is { BitRate: var refine } && refine > bitRate));
         // A scaled layer whose cost has not been measured yet composes no tiles until it is.
-        if (plan.Mode is not TileMode.None && untimed is not null && coster is null)
+        if (plan.Mode is not TileMode.None && untimed is not null && scaleCost is null)
         {
             plan = plan with { Mode = TileMode.None, Reason = null, Untimed = untimed };
         }

@@ -146,14 +146,14 @@ namespace ObdaRix.Application {
       private void WaitForApps() {
         IReadOnlyList<OpenWindow> open = Windows.Read();
         foreach (StartedApp app in started.Where(app => !app.IsDone)) {
-          List<OpenWindow> its = open.Where(window =>
+          List<OpenWindow> appWindows = open.Where(window =>
             window is { Desktop: not null, IsOnCurrentDesktop: true } && app.App.IsSameApp(window.App)).ToList();
-          if (its.Count != app.WindowCount) {
-            app.WindowCount = its.Count;
+          if (appWindows.Count != app.WindowCount) {
+            app.WindowCount = appWindows.Count;
             app.CountChanged = Now;
           }
           // Windows that already fill a spot are passed over, so one window never takes two spots.
-          foreach (OpenWindow window in its.Where(window => spots.All(spot => spot?.Handle != window.Handle))) {
+          foreach (OpenWindow window in appWindows.Where(window => spots.All(spot => spot?.Handle != window.Handle))) {
             if (WorkspaceMatch.FreeSpot(saved, spots, window) is {} index) {
               Fill(index, window);
               filledByStartedApps.Add(index);

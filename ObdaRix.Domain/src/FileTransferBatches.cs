@@ -126,12 +126,12 @@ public sealed class FileTransferBatches
         MonotonicInstant now)
     {
         // Batches still named by a running sample stay alive even with no new Join or Ended.
-        var laggards = running.Where(sample => sample.Batch is not null).Select(sample => sample.Batch).ToHashSet();
+        var liveBatches = running.Where(sample => sample.Batch is not null).Select(sample => sample.Batch).ToHashSet();
         var heads = new List<FileTransferSample>();
         // Iterates a copy because closed batches are removed inside the loop.
         foreach (var batch in batches.ToList())
         {
-            if (laggards.Contains(batch.Id))
+            if (liveBatches.Contains(batch.Id))
             {
                 batch.LastLive = now;
             }

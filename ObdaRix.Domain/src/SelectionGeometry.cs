@@ -164,11 +164,11 @@ public static class SelectionGeometry
         double width = Math.Max(Math.Abs(deltaX), Math.Abs(deltaY) * aspect);
 
         // Room from the anchor to the display edge in the drag's direction.
-        double canX = deltaX < 0 ? anchor.X : screen.Width - anchor.X;
-        double canY = deltaY < 0 ? anchor.Y : screen.Height - anchor.Y;
+        double roomX = deltaX < 0 ? anchor.X : screen.Width - anchor.X;
+        double roomY = deltaY < 0 ? anchor.Y : screen.Height - anchor.Y;
         // Capping the width by both rooms keeps the ratio while staying on the display; an anchor
         // at the edge caps it to 0.
-        width = Math.Min(width, Math.Min(canX, canY * aspect));
+        width = Math.Min(width, Math.Min(roomX, roomY * aspect));
 
         double height = width / aspect;
         // A zero delta takes the positive sign.

@@ -27,13 +27,13 @@ public static class WorkspaceMatch
         var here = open.Where(window => window.IsOnCurrentDesktop).ToList();
         int covered = Spots(saved, here.Where(window => window.IsOnCurrentDesktop));
         OpenWindow? pick = null;
-        foreach (var on in open.Where(window => !window.IsOnCurrentDesktop).GroupBy(window => window.Desktop))
+        foreach (var desktopWindows in open.Where(window => !window.IsOnCurrentDesktop).GroupBy(window => window.Desktop))
         {
-            int fits = Spots(saved, on);
+            int fits = Spots(saved, desktopWindows);
             if (fits > covered)
             {
                 covered = fits;
-                pick = on.First(window => saved.Any(spot => spot.App.IsSameApp(window.App)));
+                pick = desktopWindows.First(window => saved.Any(spot => spot.App.IsSameApp(window.App)));
             }
         }
         return pick;
