@@ -99,20 +99,20 @@ internal sealed class DiscoverySession : IDisposable
             log.BrowseAnswered();
 
             var live = LiveInterfaces();
-            foreach (var (record, add) in DnsSdApi.ReadBrowse(records))
+            foreach (var (instance, add) in DnsSdApi.ReadBrowse(records))
             {
                 if (add)
                 {
                     // A non-short-circuit | is used so a name re-announced while leaving is both
                     // added and taken out of leaving before it is resolved again.
-                    if (names.Add(record) | leaving.Remove(record)) Resolve(record, live);
+                    if (names.Add(instance) | leaving.Remove(instance)) Resolve(instance, live);
                 }
-                else if (names.Contains(record) && leaving.Add(record))
+                else if (names.Contains(instance) && leaving.Add(instance))
                 {
                     // A removal drops only sightings on interfaces that are no longer live;
                     // sightings on live interfaces wait for the fresh resolve to confirm or drop
                     // them.
-                    changed |= Goodbye(record, live);
+                    changed |= Goodbye(instance, live);
                 }
             }
         }

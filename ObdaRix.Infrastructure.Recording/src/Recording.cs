@@ -215,10 +215,10 @@ internal sealed class RecordingWriter : IDisposable
             {
                 using Owned<IMFMediaType> stored = MediaFoundation.SoundType(true);
                 using Owned<IMFMediaType> handed = MediaFoundation.SoundType(false);
-                sink.AddStream(stored.Value, out uint s);
+                sink.AddStream(stored.Value, out uint soundStream);
                 // The stream's own type first, then what is handed to it.
-                sink.SetInputMediaType(s, handed.Value, null);
-                sound = s;
+                sink.SetInputMediaType(soundStream, handed.Value, null);
+                sound = soundStream;
             }
             sink.BeginWriting();
             // Asked for only after BeginWriting, which is when the sink writer has its encoder

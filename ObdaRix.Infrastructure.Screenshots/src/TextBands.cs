@@ -41,8 +41,8 @@ internal static class TextBands
     {
         // Rows are tried outward from the ideal one, one step at a time above and below, so the
         // nearest blank row wins.
-        for (var out_ = 0; out_ <= reach; out_++)
-            foreach (var row in stackalloc[] { ideal - out_, ideal + out_ })
+        for (var offset = 0; offset <= reach; offset++)
+            foreach (var row in stackalloc[] { ideal - offset, ideal + offset })
             {
                 if (row <= 0 || row >= height || !Blank(grey, width, row)) continue;
 

@@ -69,15 +69,15 @@ public sealed record WakeAddresses
         // A null port passes through as absent; a present one must fit an unsigned 16-bit port, 1
         // to 65535.
         FieldCheck.Within(WakePort, 1, 0xFFFF, "wakePort", "");
-        var well = new List<string>(Addresses.Length);
+        var wellFormed = new List<string>(Addresses.Length);
         for (var index = 0; index < Addresses.Length; index++) {
-            if (IsWellFormed(Addresses[index])) well.Add(Addresses[index]);
+            if (IsWellFormed(Addresses[index])) wellFormed.Add(Addresses[index]);
             else check.Listed.Add($"addresses[{index}]");
         }
         // Malformed addresses are dropped and their positions recorded in check.Listed rather than
         // failing the message; only when none remain is the message rejected.
-        FieldCheck.Within(well.Count, 1, MaximumCount, "addresses", "");
-        return this with { Addresses = [.. well] };
+        FieldCheck.Within(wellFormed.Count, 1, MaximumCount, "addresses", "");
+        return this with { Addresses = [.. wellFormed] };
     }
 
     /// <summary>True if the address is six lower-case hexadecimal pairs separated
