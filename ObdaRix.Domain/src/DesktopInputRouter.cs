@@ -60,7 +60,7 @@ public sealed class DesktopInputRouter
     public DesktopRoute Route(CapturedInput input) => input switch
     {
         CapturedInput.Key { IsUp: false } key => KeyboardScanCodes.UsageOf(key.Code) is { } usage ? KeyDown(usage) : DesktopRoute.Dropped,
-        CapturedInput.Key key => KeyboardScanCodes.UsageOf(key.Code) is { } usage ? KeyUp(usage, key.IsSwallowed) : DesktopRoute.Dropped,
+        CapturedInput.Key key => KeyboardScanCodes.UsageOf(key.Code) is { } usage ? KeyUp(usage) : DesktopRoute.Dropped,
         CapturedInput.PointerAt move => Moved(move.Point),
         CapturedInput.Button { IsUp: false } button when forwardedButtons.Add(button.Which) => Press(new DesktopInputEvent.ButtonDown(button.Which)),
         CapturedInput.Button { IsUp: true } button when forwardedButtons.Remove(button.Which) => Forward(new DesktopInputEvent.ButtonUp(button.Which)),
@@ -101,7 +101,7 @@ public sealed class DesktopInputRouter
     }
 
     /// <returns>Forwarded only when the key's down event crossed.</returns>
-    private DesktopRoute KeyUp(ushort usage, bool isSwallowed)
+    private DesktopRoute KeyUp(ushort usage)
     {
         if (usage is CapsLockUsage)
         {

@@ -105,6 +105,8 @@ public sealed class DriverConnection : IDisposable
     {
         lock (gate)
         {
+            // Set under the lock so a concurrent Connected() cannot open a new device after
+            // disposal, and a second Dispose returns here.
             if (disposed) return;
             disposed = true;
         }
@@ -117,9 +119,6 @@ public sealed class DriverConnection : IDisposable
 
         lock (gate)
         {
-            // Set under the lock so a concurrent Connected() cannot open a new device after
-            // disposal.
-            disposed = true;
             device?.Dispose();
             leaving?.Dispose();
             (device, leaving) = (null, null);
