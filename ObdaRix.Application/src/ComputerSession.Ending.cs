@@ -380,9 +380,9 @@ internal sealed partial class ComputerSession
             return new FilesLinkBudget(facts.Link, measured, BitRate.Zero, 0);
         if (profile.Codec != CodecKind.Raw)
             return new FilesLinkBudget(facts.Link, measured, profile.BitRate ?? BitRate.Zero, 0);
-        // For passthrough the budget is pixels times a per-layout factor. For example, 1920x1080
-        // with the factor of 12 gives 24,883,200.
-        int lanes = profile.Layout == PixelLayout.Nv12VideoRange ? MaximumModes : 12;
+        // For passthrough the budget is pixels times the layout's bits a pixel. For example,
+        // 1920x1080 in NV12, at 12, gives 24,883,200.
+        int lanes = profile.Layout == PixelLayout.Nv12VideoRange ? 12 : 32;
         return new FilesLinkBudget(facts.Link, measured, BitRate.Zero,
             (long)profile.Size.Width * profile.Size.Height * lanes);
     }

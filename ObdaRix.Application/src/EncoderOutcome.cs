@@ -14,8 +14,8 @@ public sealed record EncoderOutcome(
     /// Whether the reason is one that withholds the BC7 tile pick.
     /// </summary>
     public bool LimitsBc7Pick => this.Reason
-        is TileLayerReason.ComputerTooSlow
-        or TileLayerReason.ComputerTooSlow
+        is TileLayerReason.NotOffered
+        or TileLayerReason.LinkTooSlow
         or TileLayerReason.ComputerTooSlow
         or TileLayerReason.FullNotCarried;
 }

@@ -128,8 +128,8 @@ public sealed class FilesDisplayItem : Observable
         : text.FilesLine(row.State, row.Name, row.IsTouchDisplay);
 
     /// <summary>
-    /// Whether there is something to show: this computer holds nothing for the display,
-    /// and no picture is awaited for it.
+    /// Whether there is something to show: the display's files are available, and no picture
+    /// is awaited for it.
     /// </summary>
     public bool OffersReveal => row?.State == DisplayFilesState.Available && !awaitsPicture;
 

@@ -3,6 +3,7 @@ using ObdaRix.Domain;
 using ObdaRix.Wire;
 using static ObdaRix.Tests.Application.Fakes;
 using DesktopControlState = ObdaRix.Wire.DesktopControlState;
+using PixelLayout = ObdaRix.Domain.PixelLayout;
 using StagePresentationState = ObdaRix.Wire.StagePresentationState;
 
 namespace ObdaRix.Tests.Application;
@@ -60,6 +61,29 @@ public sealed class DisplayToolsTests
 
         Assert.Equal(SyncRootFailure.CancelledByPerson, upload.Failure);
         Assert.Empty(rows);
+    }
+
+    [Fact]
+    public void Beside_a_raw_picture_files_get_what_the_link_leaves_after_frames_of_four_bytes_a_pixel()
+    {
+        var rig = new Rig(measured: false) { Offers = [new FormatOffer("raw", "bgra")] };
+        var twelveGigabits = BitRate.GigabitsPerSecond(12);
+        rig.Known.Save(new KnownDisplay(Rig.Studio, "Studio", false, [Rig.Fast with { SustainedRate = twelveGigabits, BurstRate = twelveGigabits }]));
+        rig.Start().Pro().Files.SetShowsDisplayFiles(true);
+        rig.Find();
+        rig.Answer("files");
+        rig.MeasureLink(12_000);
+        rig.Accept();
+        rig.Engine.Say(new FilesSharingState("on"));
+        rig.FilesChannels.Opened[^1].Listener.Opened(Rig.Studio, Rig.Key(2));
+        rig.FilesChannels.Say(new FilesAccessState("allowed", 7, [new FileRoot(1, "home", "Home", 1_000_000, 500_000)]));
+
+        rig.Roots.Connected[Rig.Studio].Listener.Upload(Rig.Studio, new Upload(FileLocation.RootFolder(1), "Photo.jpg", 4096));
+        rig.Play(12);
+
+        // 70 % of 12 Gbit/s, less 2560x1600 BGRA frames at 32 bits a pixel, 60 a second.
+        Assert.Equal((CodecKind.Raw, PixelLayout.Bgra), (rig.Picture.Codec, rig.Picture.Layout));
+        Assert.Contains(rig.Log.Lines, line => line.EndsWith("content at 32 of 536 Mbit/s, unanswered"));
     }
 
     [Fact]

@@ -74,19 +74,19 @@ public sealed class StreamPlanningTests
         Assert.Equal(new IdleReason.StartFailed(failure), rig.Idle);
     }
 
-    public static TheoryData<FormatOffer[], TileEncoderProbeAnswer, double, bool, TileMode, TileLayerReason> Layers => new()
+    public static TheoryData<FormatOffer[], TileEncoderProbeAnswer, double, bool, TileMode, TileLayerReason, bool> Layers => new()
     {
-        { [Hevc], Quick, 900, false, TileMode.None, TileLayerReason.NotOffered },
-        { [Hevc, Tiles], new TileEncoderProbeAnswer.Unsupported(), 900, false, TileMode.None, TileLayerReason.ComputerTooSlow },
-        { [Hevc, Tiles], Quick, 10, false, TileMode.None, TileLayerReason.LinkTooSlow },
-        { [Hevc, Tiles], Quick, 900, false, TileMode.None, TileLayerReason.RasterNotLimited },
-        { [Hevc, Tiles], Quick, 900, true, TileMode.OverlayYielding, TileLayerReason.FullColour },
+        { [Hevc], Quick, 900, false, TileMode.None, TileLayerReason.NotOffered, true },
+        { [Hevc, Tiles], new TileEncoderProbeAnswer.Unsupported(), 900, false, TileMode.None, TileLayerReason.ComputerTooSlow, true },
+        { [Hevc, Tiles], Quick, 10, false, TileMode.None, TileLayerReason.LinkTooSlow, true },
+        { [Hevc, Tiles], Quick, 900, false, TileMode.None, TileLayerReason.RasterNotLimited, false },
+        { [Hevc, Tiles], Quick, 900, true, TileMode.OverlayYielding, TileLayerReason.FullColour, false },
     };
 
     [Theory]
     [MemberData(nameof(Layers))]
     public void The_tile_layer_rides_on_the_picture_only_where_the_display_the_link_and_this_PC_allow_it(
-        FormatOffer[] offers, TileEncoderProbeAnswer probe, double megabits, bool fullColour, TileMode mode, TileLayerReason reason)
+        FormatOffer[] offers, TileEncoderProbeAnswer probe, double megabits, bool fullColour, TileMode mode, TileLayerReason reason, bool limitsBc7Pick)
     {
         var rig = Streaming(offers, rig =>
         {
@@ -96,6 +96,7 @@ public sealed class StreamPlanningTests
 
         Assert.Equal(mode, rig.Picture.Tiles);
         Assert.Equal(reason, rig.Row.EncoderOutcome!.Reason);
+        Assert.Equal(limitsBc7Pick, rig.Row.EncoderOutcome.LimitsBc7Pick);
     }
 
     [Fact]
