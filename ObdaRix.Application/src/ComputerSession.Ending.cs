@@ -380,11 +380,10 @@ internal sealed partial class ComputerSession
             return new FilesLinkBudget(facts.Link, measured, BitRate.Zero, 0);
         if (profile.Codec != CodecKind.Raw)
             return new FilesLinkBudget(facts.Link, measured, profile.BitRate ?? BitRate.Zero, 0);
-        // For passthrough the budget is pixels times the layout's bits a pixel. For example,
-        // 1920x1080 in NV12, at 12, gives 24,883,200.
-        int lanes = profile.Layout == PixelLayout.Nv12VideoRange ? 12 : 32;
+        // For passthrough the budget is the bits of one frame in the stream's layout. For example,
+        // 1920x1080 in NV12 is 3,110,400 bytes, 24,883,200 bits.
         return new FilesLinkBudget(facts.Link, measured, BitRate.Zero,
-            (long)profile.Size.Width * profile.Size.Height * lanes);
+            profile.Layout.RawFrameByteCount(profile.Size).Bytes * 8);
     }
 
     // The beat is what changed since the previous statistics.

@@ -17,6 +17,12 @@ public sealed class DisplayToolsTests
         var rig = new Rig().Start().Pro();
         rig.Files.SetShowsDisplayFiles(true);
         rig.Stream("files");
+        return SharesHome(rig);
+    }
+
+    /// <summary>Studio shares its home folder over the files channel.</summary>
+    private static Rig SharesHome(Rig rig)
+    {
         rig.Engine.Say(new FilesSharingState("on"));
         rig.FilesChannels.Opened[^1].Listener.Opened(Rig.Studio, Rig.Key(2));
         rig.FilesChannels.Say(new FilesAccessState("allowed", 7, [new FileRoot(1, "home", "Home", 1_000_000, 500_000)]));
@@ -74,9 +80,7 @@ public sealed class DisplayToolsTests
         rig.Answer("files");
         rig.MeasureLink(12_000);
         rig.Accept();
-        rig.Engine.Say(new FilesSharingState("on"));
-        rig.FilesChannels.Opened[^1].Listener.Opened(Rig.Studio, Rig.Key(2));
-        rig.FilesChannels.Say(new FilesAccessState("allowed", 7, [new FileRoot(1, "home", "Home", 1_000_000, 500_000)]));
+        SharesHome(rig);
 
         rig.Roots.Connected[Rig.Studio].Listener.Upload(Rig.Studio, new Upload(FileLocation.RootFolder(1), "Photo.jpg", 4096));
         rig.Play(12);
